@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+using Parser;
+using VisTool.MapCompiler;
+using System.Reflection;
+using System.IO;
+using System.Windows.Forms;
+using VisLibrary;
+namespace VisTool
+{
+  /// <summary>
+  /// A group of instances of one template under one parent instance; Last is the index the next
+  /// instance will get.
+  /// </summary>
+  public class Bundle
+  {
+    public List<ControlInstance> Instances;
+    public Template template;
+    public ControlInstance Parent;
+    public object[] parameters;
+    public int Last { get { return Instances.Count; } }
+    public string SQLstring = null;
+    public Bundle(int numOfInstances, Template tpl, ControlInstance Parent)
+    {
+      template = tpl;
+      this.Parent = Parent;
+      Instances = new List<ControlInstance>(numOfInstances);
+    }
+  }
+
+  public class TemplateProperty
+  {
+    public string Name, Formula;
+    public Expression expr;
+    public Token startChain = null;
+    public EventInfo PropertyEventSetter;
+    public PropertyInfo PropertyGUISetter,PropertyExtendedSetter;
+    public Type PropertyValueType;
+    public ProprtyKind PropertyType;
+    public long ErrorCount;
+    /// <summary>
+    /// -1 means the property has no per-instance slot, and the evaluators return early for it.
+    /// </summary>
+    public int IntancePropIndex = -1;
+    public TemplateProperty(string name, Type propValueType, ProprtyKind propType)
+    {
+      Name = name;
+      PropertyValueType = propValueType;
+      PropertyType = propType;
+    }
+  }
+  /// <summary>
+  /// Per-instance state of one formula: its value plus the flags used for dependency ordering and
+  /// cycle detection.
+  /// </summary>
+  public class InstanceProp
+  {
+    public object Value;
+    public TemplateProperty TplProp;
+    public bool Updated;
+    public bool Visited;
+    public bool Initialized;
+    public InstanceProp(TemplateProperty tplProp)
+    {
+      TplProp = tplProp;
+      Value = null;
+      Updated = Visited = false;
+    }
+  }
+  public class Template
+  {
+    public bool Updated, DataSourceCompiled, Visited;
+    public Dictionary<string, TemplateProperty> Properties = new Dictionary<string, TemplateProperty>(StringComparer.OrdinalIgnoreCase);
+    public List<Bundle> bundles = new List<Bundle>();
+    public Type typeControlInstance; // Type of dynamic control
+    public string Name, Comment;
+    public int IndexInParent = -1;
+    public string SQLstring = null;
+    public string ParentName;
+    public Template ParentTemplate;
+    public bool SQLchanged;
+    public RecordSetExpr dataSource = null;
+    public List<Template> ChildTemplates= new List<Template>();
+    FormTemplate ownerForm;
+    protected Template() { Updated = Visited = false; }
+    public Template(string name, Type typeControlInstance, FormTemplate frmTpl)
+    {
+      Name = name;
+      FormTpl = frmTpl;
+      this.typeControlInstance = typeControlInstance;
+    }
+
+    public virtual FormTemplate FormTpl { get { return ownerForm; } set { ownerForm = value; } }
+    public virtual RecordSetExpr DataSource
+    {
+      get
+      {
+        if (!DataSourceCompiled)
+          CompileDataSource();
+        return dataSource;
+      }
+    }
+    /// <summary>
+    /// The parent's data source is compiled first; Visited detects a cycle through parent
+    /// templates.
+    /// </summary>
+    public virtual void CompileDataSource()
+    {
+        TemplateProperty dataSource = null;
+        if (ParentTemplate != null)
+            if (!ParentTemplate.DataSourceCompiled)
+                if (!ParentTemplate.Visited)
+                {
+                    ParentTemplate.CompileDataSource();
+                }
+
+        if (!DataSourceCompiled)
+        {
+            if (Visited)
+            {
+                Parser.Parser.error("Cyclical reference in data sources", null); ;
+                throw new LoggedException();
+            }
+            Visited = true;
+            if (Properties.TryGetValue("DataSource", out dataSource))
+            {
+                // Compiling a nested formula overwrites the parser's static context, so it is
+                // saved and restored around the nested parse.
+                PathInfo path = Parser.Parser.pi;
+                Parser.Parser.pi = new PathInfo();
+                String ptmpl = Parser.Parser.tplName;
+                String ppropName = Parser.Parser.propName;
+                Parser.Parser p = new Parser.Parser(this, new StringReader(dataSource.Formula), dataSource);
+                p.Formula(dataSource);
+                Parser.Parser.pi = path;
+                Parser.Parser.tplName = ptmpl;
+                Parser.Parser.propName = ppropName;
+                this.dataSource = (RecordSetExpr)dataSource.expr;
+            }
+            // Visited is reset only on success; after a thrown cycle error it stays set.
+            Visited = false;
+            DataSourceCompiled = true;
+        }
+    }
+    public virtual void deleteInstances()
+    {
+        foreach (Bundle bundle in bundles)
+        {
+            foreach (ControlInstance inst in bundle.Instances)
+            {
+                if (!inst.IsShape)
+                {
+                    Form f = inst.guiInstance.FindForm();
+                    inst.guiInstance.Dispose();
+                    inst.guiInstance = null;
+
+                }
+                else
+                    inst.Shape = null;
+                inst.childBundles = null;
+            }
+            bundle.Instances.Clear();
+            bundle.template = null;
+            bundle.Parent = null;
+        }
+        bundles.Clear();
+    }
+
+      /// <summary>
+      /// Disposes the GUI of instances first through first+count-1 but leaves them in the list;
+      /// removing them is up to the caller.
+      /// </summary>
+      public virtual void deleteInstances(Bundle bundle,int first, int count)
+      {
+          for (int i = first; i < first + count; i++)
+          {
+              ControlInstance inst = bundle.Instances[i];
+              if (!inst.IsShape)
+              {
+                  Form f = inst.guiInstance.FindForm();
+                  inst.guiInstance.Dispose();
+                  inst.guiInstance = null;
+
+              }
+              else
+                  inst.Shape = null;
+          }
+      }
+  }
+
+  // Form specific template data structure
+  public class FormTemplate : Template
+  {
+      public bool IsDirty;
+    public override FormTemplate FormTpl
+    {
+        get
+        {
+            return this;
+        }
+    }
+
+    protected string formPath;
+    protected string formDir;
+    public string FormPath
+    {
+        get
+        {
+            return formPath;
+        }
+    }
+    public string FormDir
+    {
+        get
+        {
+            return formDir;
+        }
+    }
+
+
+    public int openBundles = 0;
+    public Dictionary<string, Template> Templates = new Dictionary<string, Template>(StringComparer.OrdinalIgnoreCase); // Map from name to child Template
+
+    public FormTemplate(string name, string path)
+    {
+      Name = name; formPath = path;
+      // Strips the "<name>.vis" file name to get the folder. For example, "C:\f\Main.vis" gives
+      // "C:\f\".
+      formDir = path.Replace(name + ".vis", "");
+      typeControlInstance = typeof(FormInstance);
+      // The form registers itself under its own name, so template lookup also finds the form.
+      Templates[name] = this;
+    }
+  }
+}

@@ -1,0 +1,73 @@
+using System.Windows.Forms;
+using System.Drawing;
+
+namespace PRILATRO.Controls
+{
+    /// <summary>
+    /// A control that fills with BackColor and draws a rectangular border of BorderColor and
+    /// BorderWidth.
+    /// </summary>
+    public class Box : Control
+    {
+        private Color _clrBorder = Color.Black;
+        private float _intWidth = 1.0f;
+
+        /// <summary>
+        /// Initializes a new instance of the box class.
+        /// </summary>
+        public Box()
+        {
+            this.BackColor = Color.White;
+        }
+
+        /// <summary>
+        /// Draw the box...
+        /// </summary>
+        /// <param name="e"></param>
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            Graphics graphics = e.Graphics;
+            // The rectangle is shrunk by the truncated pen width so the right and bottom edges
+            // stay inside the client area; a width of 2.5 subtracts 2.
+            graphics.DrawRectangle(new Pen( new SolidBrush(_clrBorder), _intWidth), new Rectangle(0, 0, Width - (int)_intWidth, Height - (int)_intWidth));
+            // Disposes the Graphics owned by the PaintEventArgs, after which the event's caller
+            // can no longer use it.
+            graphics.Dispose();
+        }
+
+        /// <summary>
+        /// Indicates the border color of the Box.
+        /// </summary>
+        public Color BorderColor
+        {
+            get
+            {
+                return this._clrBorder;
+            }
+
+            // The setter does not call Invalidate, so a new color shows only after the next
+            // repaint.
+            set
+            {
+                this._clrBorder = value;
+            }
+        }
+
+        /// <summary>
+        /// Indicates the border width of the Box.
+        /// </summary>
+        public float BorderWidth
+        {
+            get
+            {
+                return this._intWidth;
+            }
+
+            set
+            {
+                this._intWidth = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using WinStudio.VisPropertyBox;
+using VisTool;
+using WinStudio.VisDatamap;
+
+namespace WinStudio.VisCommands
+{
+}

@@ -1,0 +1,41 @@
+using System;
+using VisTool;
+
+namespace uVisStudio.VisDesigner
+{
+     /// <summary>
+    /// Class that represent a move state of a visual element.
+    /// </summary>
+    /// 
+    public class MoveTransaction
+    {
+        public VisComponent Instance;
+        public VisTool.Template tpl;
+        public string CanvasFormula = String.Empty;
+        public VisTool.FormTemplate newFrmTpl = null;
+        public int NewLeft;
+        public int NewTop;
+        public string[] oldFormulas;
+
+        /// <summary>
+        /// A null instance leaves every other field at its default and oldFormulas null.
+        /// </summary>
+        public MoveTransaction(VisComponent instance, FormTemplate newFrmTpl)
+        {
+            this.Instance = instance;
+            if(instance == null) return; //Case when the dragged item is null
+
+            this.tpl = instance.tpl;
+            this.newFrmTpl = newFrmTpl;
+
+            // The canvas formula and every value property formula are saved before the move, so
+            // the old placement can be restored.
+            this.CanvasFormula = tpl.propCanvas.Formula;
+
+            int length = tpl.valPropArray.Length;
+            this.oldFormulas = new string[length];
+            for (int i = 0; i < length; i++)
+                this.oldFormulas[i] = ((TplProperty)tpl.valPropArray[i]).Formula;
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+
+using VisTool;
+
+namespace uVisStudio.VisDesigner
+{
+    /// <summary>
+    /// Class that represent a resize state of a visual element.
+    /// </summary>
+    /// 
+    public class ResizeTransaction
+    {
+        /// <summary>
+        /// Before values are read from the instance when the transaction is built; the New values
+        /// are set by the caller.
+        /// </summary>
+        public VisComponent Instance;
+        public VisTool.Template tpl;
+        public int BeforeLeft;
+        public int BeforeTop;
+        public int BeforeWidth;
+        public int BeforeHeight;
+
+        public int NewLeft;
+        public int NewTop;
+        public int NewWidth;
+        public int NewHeight;
+
+        public string[] oldFormulas;
+
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        /// <param name="instance">
+        /// Object of the Visual Instance (before resizing).
+        /// </param>
+        public ResizeTransaction(VisComponent instance)
+        {
+            this.Instance = instance;
+            this.tpl = instance.tpl;
+            this.BeforeLeft = instance.Left;
+            this.BeforeTop = instance.Top;
+            this.BeforeWidth = instance.Width;
+            this.BeforeHeight = instance.Height;
+
+            // Keeps each value property formula in array order, since resizing can overwrite
+            // formulas that set position or size.
+            int length = tpl.valPropArray.Length;
+            this.oldFormulas = new string[length];
+            for (int i = 0; i < length; i++)
+                this.oldFormulas[i] = ((TplProperty)tpl.valPropArray[i]).Formula;
+        }
+    }
+}
