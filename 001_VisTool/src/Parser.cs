@@ -830,11 +830,11 @@ namespace VisTool
                         joinOp = Operator.IJ;
                         break;
                     case ">-":
-                        if (cardinality != CardinalityType.manyone)
+                        if (cardinality != CardinalityType.ONE)
                             joinOp = Operator.IJ;
                         break;
                     default:
-                        if (cardinality == CardinalityType.onemany)
+                        if (cardinality == CardinalityType.MANY)
                             joinOp = Operator.IJ;
                         break;
                 }
@@ -879,7 +879,7 @@ namespace VisTool
             }
             // Only many-to-one relations lead to a single record. Other cardinalities return false
             // after the tokens have been consumed, so the caller then sees the advanced position.
-            if (relation.Cardinality != CardinalityType.manyone)
+            if (relation.Cardinality != CardinalityType.ONE)
                 return false;
             // The relation is only recorded here. Its join is added to the data source when a
             // field is read through it, and the path's value is the record reference built below.
@@ -904,7 +904,7 @@ namespace VisTool
             List<Relationship> relations = Maps.Hotmap.GetRelations(pi.GetSetNames(), relationName);
             if (relations.Count == 1)
             {
-                if (relations[0].Cardinality != CardinalityType.manyone)
+                if (relations[0].Cardinality != CardinalityType.ONE)
                     return false;
                 pi.JoinOne.Add(relations[0]);
                 pi.Tsource.dataSource.primaryTable = relations[0].ToTableName;

@@ -1,6 +1,6 @@
 namespace VisTool
 {
-    using Maps;
+    using static VisTool.Maps;
     using System;
     using System.Collections.Generic;
     using System.Data;
@@ -365,12 +365,12 @@ namespace VisTool
             // cardinality leaves both arrays null.
             switch (cardinality)
             {
-                case CardinalityType.manyone:
+                case CardinalityType.ONE:
                     parentColumns = linkKey;
                     childColumns = primaryKey;
                     break;
 
-                case CardinalityType.onemany:
+                case CardinalityType.MANY:
                     parentColumns = primaryKey;
                     childColumns = linkKey;
                     break;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text.RegularExpressions;
 namespace VisTool
 {
-    public enum CardinalityType { ONE, MANY }
+    public enum CardinalityType { ONE, MANY, Unknown }
 
     public class Relationship
     {

@@ -11,7 +11,7 @@ namespace VisTool
     /// Wraps one database table: its columns and keys are read from the two schema tables once, at
     /// construction, and relationships are added later.
     /// </summary>
-    public class Table
+    public partial class Table
     {
         private string name;
         private DataTable schema;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Parser;
 using VisTool.MapCompiler;
 using System.Reflection;
 using System.IO;
@@ -118,7 +117,7 @@ namespace VisTool
         {
             if (Visited)
             {
-                Parser.Parser.error("Cyclical reference in data sources", null); ;
+                Parser.error("Cyclical reference in data sources", null); ;
                 throw new LoggedException();
             }
             Visited = true;
@@ -126,15 +125,15 @@ namespace VisTool
             {
                 // Compiling a nested formula overwrites the parser's static context, so it is
                 // saved and restored around the nested parse.
-                PathInfo path = Parser.Parser.pi;
-                Parser.Parser.pi = new PathInfo();
-                String ptmpl = Parser.Parser.tplName;
-                String ppropName = Parser.Parser.propName;
-                Parser.Parser p = new Parser.Parser(this, new StringReader(dataSource.Formula), dataSource);
+                PathInfo path = Parser.pi;
+                Parser.pi = new PathInfo();
+                String ptmpl = Parser.tplName;
+                String ppropName = Parser.propName;
+                Parser p = new Parser(this, new StringReader(dataSource.Formula), dataSource);
                 p.Formula(dataSource);
-                Parser.Parser.pi = path;
-                Parser.Parser.tplName = ptmpl;
-                Parser.Parser.propName = ppropName;
+                Parser.pi = path;
+                Parser.tplName = ptmpl;
+                Parser.propName = ppropName;
                 this.dataSource = (RecordSetExpr)dataSource.expr;
             }
             // Visited is reset only on success; after a thrown cycle error it stays set.

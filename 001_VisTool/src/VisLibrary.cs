@@ -277,11 +277,11 @@ namespace VisTool
 			count1 = 0;
 
 			// RuntimeState is ordered, so a higher state also does the work of the lower ones.
-			// ParentChange rebuilds the tree, and ParentChange or TemplateCompile recompiles the
+			// TreeChange rebuilds the tree, and TreeChange or FormulaChange recompiles the
 			// formulas.
-			if (runtime >= Parser.RuntimeState.ParentChange) VisEngine.ResetTemplates(frmTpl);
-			if (runtime >= Parser.RuntimeState.ParentChange) VisEngine.CreateParentTree(frmTpl);
-			if (runtime >= Parser.RuntimeState.TemplateCompile) VisEngine.CompileTemplates(frmTpl);
+			if (runtime >= Parser.RuntimeState.TreeChange) VisEngine.ResetTemplates(frmTpl);
+			if (runtime >= Parser.RuntimeState.TreeChange) VisEngine.CreateParentTree(frmTpl);
+			if (runtime >= Parser.RuntimeState.FormulaChange) VisEngine.CompileTemplates(frmTpl);
 			// Instances are rebuilt and shown only for forms with an open bundle.
 			if (frmTpl.openBundles > 0)
 			{
@@ -513,8 +513,8 @@ namespace VisTool
 							// Here the SQL statement is generated
 							string SQLstring = tpl.dataSource.GetSelect(tpl) + " FROM " + table.ToString();
 							// The data is reloaded only when the SQL text changes or the state is
-							// at least TableChange.
-							if (SQLstring != bundle.SQLstring || runtime >= Parser.RuntimeState.TableChange)
+							// at least Requery.
+							if (SQLstring != bundle.SQLstring || runtime >= Parser.RuntimeState.Requery)
 							{
 								bundle.SQLstring = SQLstring;
 								tpl.SQLchanged = true;
@@ -543,7 +543,7 @@ namespace VisTool
 
 					string SQLstring = tpl.dataSource.GetSelect(tpl) + " FROM " + table.ToString();
 					DataRow[] rows;
-					if (SQLstring != tpl.SQLstring || runtime >= Parser.RuntimeState.TableChange)
+					if (SQLstring != tpl.SQLstring || runtime >= Parser.RuntimeState.Requery)
 					{
 						tpl.SQLstring = SQLstring;
 						tpl.SQLchanged = true;

@@ -289,11 +289,11 @@ bool WeakSeparator(int n, int syFol, int repFol) {
 		Expect(colon_Sym);
 		if (la.kind == 9) {
 			Get();
-			// "one" gives manyone and "many" gives onemany, naming the relation from the far side.
-			cardinality = CardinalityType.manyone;
+			// "one" gives ONE and "many" gives MANY, naming the relation from the far side.
+			cardinality = CardinalityType.ONE;
 		} else if (la.kind == 8) {
 			Get();
-			cardinality = CardinalityType.onemany;
+			cardinality = CardinalityType.MANY;
 		} else SynErr(17);
 		Expect(comma_Sym);
 		AnyFormulaText(out defAnyFormulaText);

@@ -5,6 +5,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 
 namespace VisLibrary {
+	public enum ErrorMode { CompileTime, RunTime }
+	public enum Priority { Error, MsgBox }
+
 	public class ErrorLogging {
 
 	public	static List<Error> Errors;
@@ -28,6 +31,10 @@ namespace VisLibrary {
 
 		
 		
+		public static void Log(ErrorMode mode, Priority priority, string formName, string templateName, string propertyName, string errorMessage) {
+			Log(mode, priority, formName, templateName, propertyName, errorMessage, "", 0, 0);
+		}
+
 		public static void Log(ErrorMode mode,  Priority priority, string formName,string templateName, string propertyName,string errorMessage,string target,int line, int col) {
 				// if an error for a given template property already exists in the Errors list
 				// then do not create a new entrance in the list, but simply increment the
