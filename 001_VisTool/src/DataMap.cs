@@ -138,9 +138,8 @@ namespace VisTool
 
         public string GetMapFileDirectory()
         {
-            // For example, "X\maps\a.map" gives "X\maps". Without a backslash, Substring(0, -1)
-            // throws ArgumentOutOfRangeException.
-            return filePath.Substring(0,filePath.LastIndexOf("\\"));
+            // For example, "X\maps\a.map" gives "X\maps"; a path written with '/' is cut at its last '/'.
+            return filePath.Substring(0,filePath.LastIndexOfAny(new[] { '\\', '/' }));
         }
 
         private DataSet dataSet;

@@ -136,6 +136,8 @@ namespace VisTool
         public static DateTime RealOrSimulatedDateTime()
         {
             string x = Maps.Hotmap.TimeMode;
+            // A map may also give the time as its own SimulatedTime setting.
+            if (x.Trim() == "simulated") x += "," + Maps.Hotmap.SimulatedTime;
 
 
             if (x.Contains("simulated,"))

@@ -122,18 +122,22 @@ namespace VisTool
 	/// </summary>
 	public static void CompileTemplates(FormTemplate frm)
 	{
-		ErrorLogging.ClearAllErrors(frm.Name);
 		CompileProperties(frm);
 	}
 
 	public static void CompileProperties(Template tpl)
 	{
+		// The DataSource is compiled here too, as a template whose other formulas name no field
+		// would otherwise never compile it.
+		if (!tpl.DataSourceCompiled) tpl.CompileDataSource();
 		foreach (KeyValuePair<string, TemplateProperty> item in tpl.Properties)
 		{
 			TemplateProperty TplProp;
 			TplProp = item.Value;
 			// Standard properties have no formula to compile here.
 			if (TplProp.PropertyType == ProprtyKind.Standard) continue;
+			// A recompiled formula drops its earlier errors; errors found while reading the file stay.
+			ErrorLogging.Errors.RemoveAll(e => e.formName == tpl.FormTpl.Name && e.templateName == tpl.Name && e.propertyName == TplProp.Name);
 
 			Parser parser = new Parser(tpl, new StringReader(TplProp.Formula), TplProp);
 			parser.Formula(TplProp);
@@ -455,7 +459,7 @@ namespace VisTool
 		foreach (FormInstance inst in bundle.Instances)
 		{
 			if(isDesignMode)
-				ShowForm(inst, new DesignModeEventArgs((Form)(object)inst.guiInstance, frmtpl));
+				ShowForm?.Invoke(inst, new DesignModeEventArgs((Form)(object)inst.guiInstance, frmtpl));
 			else
 				inst.guiInstance.Show();
 		}

@@ -335,7 +335,7 @@ public class Errors {
 
 	public int count = 0;                                    // number of errors detected
 	public string errMsgFormat = "file {0} : ({1}, {2}) {3}";
-	public StringBuilder mergedList;
+	public StringBuilder mergedList = new StringBuilder();
 	Buffer buffer;
 	ErrorRec first = null, last;
 	bool eof = false;
@@ -366,13 +366,10 @@ public class Errors {
 	}
 
 	void Display(string s, ErrorRec e) {
-		// mergedList is never created in this class, so it must be assigned before Summarize is
-		// called.
 		mergedList.Append("**** ");
-		// Copies tabs from the source line so the caret lines up; a column past the line's end
-		// throws.
+		// Copies tabs from the source line so the caret lines up, also past the line's end.
 		for (int c = 1; c < e.col; c++)
-			if (s[c-1] == '\t') mergedList.Append("\t"); else mergedList.Append(" ");
+			if (c <= s.Length && s[c-1] == '\t') mergedList.Append("\t"); else mergedList.Append(" ");
 		mergedList.AppendLine("^ " + e.str);
 	}
 

@@ -296,9 +296,9 @@ namespace VisTool
 
     public class ComboboxInstance : ControlInstance
     {
-        public new static PropSpec[] propSpecification = new PropSpec[3]{new PropSpec(){PropName = "Bottom", Mode = AccessMode.READ}, 
-                                                                         new PropSpec(){PropName = "Right", Mode = AccessMode.READ}, 
-                                                                         new PropSpec(){PropName = "DataSource", Mode = AccessMode.WRITE}};
+        public new static PropSpec[] propSpecification = new PropSpec[3]{new PropSpec(){PropName = "Bottom", Mode = AccessMode.ReadOnly}, 
+                                                                         new PropSpec(){PropName = "Right", Mode = AccessMode.ReadOnly}, 
+                                                                         new PropSpec(){PropName = "DataSource", Mode = AccessMode.ReadWrite}};
         public new static string GuiType = "System.Windows.Forms.Combobox";
         public static new string GuiLibrary = "System.Windows.Forms, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089";
 
@@ -487,7 +487,7 @@ namespace VisTool
             List<Column> childKeys = new List<Column>();
             // For one-to-many the child row is matched on the relation's ToKeys, otherwise on
             // FromKeys.
-            if(recordRef.relation.Cardinality==CardinalityType.OneToMany)
+            if(recordRef.relation.Cardinality==CardinalityType.MANY)
                 childKeys = recordRef.relation.ToKeys;
             else  childKeys =recordRef.relation.FromKeys;
             List<Bundle> bundles = this.Bundle.template.bundles;

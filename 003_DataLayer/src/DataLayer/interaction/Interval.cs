@@ -28,6 +28,7 @@ namespace DataLayer.interaction
         private bool readyToMoveBorder = false;
         private bool movingBorder;
         private int movingBorderStatus = Constant.V_NOBORDER;
+        private static class Constant { public const int V_NOBORDER = 0, V_LEFT_PREV = 1, V_LEFT_OUT = 2, V_RIGHT_OUT = 3, V_RIGHT_NEXT = 4; }
         Dictionary<TimeScalePresenationType, float> minUnits;
         public int SidePosition = 0;
         #endregion

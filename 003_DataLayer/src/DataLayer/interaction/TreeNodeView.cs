@@ -6,6 +6,7 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
 using VisTool;
+using CheckBox = System.Windows.Forms.CheckBox;
 
 namespace DataLayer.interaction
 {
