@@ -277,6 +277,8 @@ namespace VisTool
             foreach (string fromTableName in fromTableNames)
             {
                 Table fromTable = getTable(fromTableName);
+                // A table without relationships has none to match.
+                if (fromTable.Relationships == null) continue;
                 Dictionary<string, Relationship>.Enumerator relationsEnumerator = fromTable.Relationships.GetEnumerator();
                 while (relationsEnumerator.MoveNext())
                 {

@@ -687,9 +687,11 @@ namespace VisTool
         public override object Eval(ControlInstance context, Template tpl, Parser.RuntimeState runtime)
         {
 
-            ControlInstance ci = exp.Eval(context, tpl, runtime) as ControlInstance;
+            object left = exp.Eval(context, tpl, runtime);
             VisEngine.curExprToken = token;
-            object ret = ci.Row[tableName + "." + fieldName];
+            // After a many-to-one step the field is read from the joined row of the record.
+            DataRow row = left is RecordRef ? ((RecordRef)left).Row : ((ControlInstance)left).Row;
+            object ret = row[tableName + "." + fieldName];
 
             return ret;
         }

@@ -890,7 +890,7 @@ namespace VisTool
                 foreach (Field f in relation.FromKeysFields)
                     pi.Tsource.dataSource.AddField(f);
             }
-            pi.tempRecordRefExpr = new RecordRefExpr(pi.leftNode ?? new MeExpr(token), relation, relationToken);
+            pi.leftNode = pi.tempRecordRefExpr = new RecordRefExpr(pi.leftNode ?? new MeExpr(token), relation, relationToken);
             return true;
         }
 
@@ -913,7 +913,7 @@ namespace VisTool
                     foreach (Field f in relations[0].FromKeysFields)
                         pi.Tsource.dataSource.AddField(f);
                 }
-                pi.tempRecordRefExpr = new RecordRefExpr(pi.leftNode ?? new MeExpr(token), relations[0], token);
+                pi.leftNode = pi.tempRecordRefExpr = new RecordRefExpr(pi.leftNode ?? new MeExpr(token), relations[0], token);
                 return true;
             }
             if (relations.Count > 1)

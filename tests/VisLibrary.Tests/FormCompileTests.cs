@@ -23,7 +23,7 @@ namespace VisLibrary.Tests
         {
             FormTemplate frm = Compile("ConstForm", "Text: \"Hello\"\nWidth: 300\n----------\nLabel: lbl1\nTop: 10 + 2 * 5\nText: \"a\" & \"b\"\n");
             Template lbl = frm.Templates["lbl1"];
-            Assert.Equal(typeof(ControlInstance), lbl.typeControlInstance);
+            Assert.Equal(typeof(LabelInstance), lbl.typeControlInstance);
             Assert.Equal("Hello", frm.Properties["Text"].expr.Eval(null, frm, Parser.RuntimeState.Default));
             Assert.Equal(300, frm.Properties["Width"].expr.Eval(null, frm, Parser.RuntimeState.Default));
             Assert.Equal(20, lbl.Properties["Top"].expr.Eval(null, lbl, Parser.RuntimeState.Default));

@@ -234,7 +234,7 @@ namespace VisTool
             set
             {
                 _value = value;
-                this.guiInstance.Text = _value.ToString();
+                ((System.Windows.Forms.CheckBox)this.guiInstance).Checked = Convert.ToBoolean(_value);
             }
         }
 
@@ -243,11 +243,12 @@ namespace VisTool
         {
             guiInstance = new System.Windows.Forms.CheckBox();
             guiInstance.Tag = this;
+            ((System.Windows.Forms.CheckBox)this.guiInstance).CheckedChanged += new EventHandler(TextboxInstance_TextChanged);
         }
 
         private void TextboxInstance_TextChanged(object sender, EventArgs e)
         {
-            _value = guiInstance.Text;
+            _value = ((System.Windows.Forms.CheckBox)this.guiInstance).Checked;
         }
     }
 
@@ -299,7 +300,7 @@ namespace VisTool
         public new static PropSpec[] propSpecification = new PropSpec[3]{new PropSpec(){PropName = "Bottom", Mode = AccessMode.ReadOnly}, 
                                                                          new PropSpec(){PropName = "Right", Mode = AccessMode.ReadOnly}, 
                                                                          new PropSpec(){PropName = "DataSource", Mode = AccessMode.ReadWrite}};
-        public new static string GuiType = "System.Windows.Forms.Combobox";
+        public new static string GuiType = "System.Windows.Forms.ComboBox";
         public static new string GuiLibrary = "System.Windows.Forms, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089";
 
         public ComboboxInstance(int numOfFormulas, int numOfChildBundle, System.Data.DataRow row, Bundle bundle)
@@ -376,8 +377,9 @@ namespace VisTool
             : base(numOfFormulas, numOfChildBundle, row, bundle)
         {
             // The point is a 1x1 control whose own paint draws a line to the previous point.
-            // guiInstance is used here without being created in this constructor, so it must
-            // already exist when the base constructor returns.
+            // guiInstance is the Label that GuiType names.
+            guiInstance = new Label();
+            guiInstance.Tag = this;
             guiInstance.Width = guiInstance.Height = 1;
             guiInstance.Paint += new PaintEventHandler(guiInstance_Paint);
         }

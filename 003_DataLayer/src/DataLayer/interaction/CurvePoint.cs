@@ -30,6 +30,7 @@ namespace DataLayer.interaction
                 // Point is the centre of the Width by Height box at Location.
                 this.point = new PointF(location.X + Width / 2f,location.Y + Height / 2f);
                 this.Create(Left, Top, Width, Height);
+                this.triggerLocationChanged();
             }
         }
         private void defineDiamondPoints()

@@ -95,7 +95,7 @@ namespace DataLayer.interaction
             get {
                 // Throws InvalidCastException if Tag holds anything other than a ControlInstance.
                 ControlInstance c = (ControlInstance)Tag;
-                if (c != null)
+                if (c != null && c.Bundle.template.Properties.ContainsKey("ColumnsWidth"))
                     ColumnsWidth = (List<int>)c.EvalProperty(c, "ColumnsWidth");
                 // Returns the cached field, not base.Width. Layout code assigns the field
                 // directly, so the two can differ.
@@ -112,7 +112,7 @@ namespace DataLayer.interaction
         {
             get {
                 ControlInstance c = (ControlInstance)Tag;
-                if (c != null)
+                if (c != null && c.Bundle.template.Properties.ContainsKey("RowsHeight"))
                     RowsHeight = (List<int>)c.EvalProperty(c, "RowsHeight");
                 return height;}
             set { base.Height = value; height = value; }
@@ -128,7 +128,7 @@ namespace DataLayer.interaction
             oldV = value;
             for (int i = 0; i < oldV.Count; i++)
             {
-                if (assignable[i])
+                if (i < assignable.Count && assignable[i])
                     oldV[i] = newV[i];
             }
         }

@@ -307,6 +307,10 @@ namespace DataLayer.interaction
             this.Path.AddRectangle(rec);
             this.updateRec();
         }
+        public override void Create(int Height, int Width, int X, int Y)
+        {
+            this.create();
+        }
         protected override void onSizeChanged(object sender, EventArgs e)
         {
             this.create();

@@ -213,6 +213,11 @@ namespace DataLayer.interaction
             }
         }
 
+        public override void Create(int Height, int Width, int X, int Y)
+        {
+            created = false;
+        }
+
         public override void Paint(PaintEventArgs e)
         {
             if (Visible)

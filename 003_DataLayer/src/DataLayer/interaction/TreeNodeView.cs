@@ -321,8 +321,8 @@ namespace DataLayer.interaction
             Padding = new Padding(0,0,0,0);
             Margin = new Padding(0, 0, 0, 0);
             textBox.BorderStyle = BorderStyle.None;
-            ExpandIcon = Image.FromFile(VisEngine.CurrentDirectory + "\\expand.PNG");
-            CollapseIcon = Image.FromFile(VisEngine.CurrentDirectory + "\\collapse.PNG");
+            ExpandIcon = Image.FromFile(System.IO.Path.Combine(VisEngine.CurrentDirectory, "expand.PNG"));
+            CollapseIcon = Image.FromFile(System.IO.Path.Combine(VisEngine.CurrentDirectory, "collapse.PNG"));
             DistanceBetweenNodes = 2;
             leftMargin = 4;
 

@@ -66,7 +66,10 @@ namespace DataLayer.interaction
         }
         #endregion
 
-
+        protected override void onMouseMove(object sender, MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Left && Drag != null) Drag(this, e);
+        }
 
         public event EventHandler Drag;
     }

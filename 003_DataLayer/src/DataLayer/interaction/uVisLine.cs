@@ -56,7 +56,7 @@ namespace DataLayer.interaction
         }
 
         /// <summary>
-        /// Path stays empty: the loop only reads point pairs, and a missing Y counts as 0.
+        /// Path joins the point pairs, so hit tests find the line; a missing Y counts as 0.
         /// </summary>
         public override void Create()
         {
@@ -81,6 +81,7 @@ namespace DataLayer.interaction
 
                     if (this.YPoints.Count > i + 1) y2 = this.YPoints[i + 1]; else y2 = 0;
                     x2 = this.XPoints[i + 1];
+                    this.Path.AddLine(x1, y1, x2, y2);
                 }
             }
         }
