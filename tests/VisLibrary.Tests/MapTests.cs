@@ -26,6 +26,8 @@ namespace VisLibrary.Tests
             Assert.Equal(CardinalityType.ONE, visit.getRelationship("Owner").Cardinality);
             Assert.Equal("Patient", visit.getRelationship("Owner").ToTableName);
             Assert.Equal(CardinalityType.MANY, map.Tables["Patient"].getRelationship("Visits").Cardinality);
+            Maps.Hotmap = map;
+            Assert.Equal(new System.DateTime(2012, 3, 1, 9, 0, 0), SystemMethods.Now());
         }
 
         static FormTemplate OpenStartForm()
