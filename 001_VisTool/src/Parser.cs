@@ -103,6 +103,7 @@ namespace VisTool
             tplProp = p;
             propName = p.Name;
             tplName = tpl.Name;
+            frmName = tpl.FormTpl.Name;
             this.Template = tpl;
             // A property that was already tokenized is parsed again from its stored token chain
             // and does not read the reader. Static line and col are reset only when scanning fresh
@@ -169,7 +170,7 @@ namespace VisTool
                 {
                     try
                     {
-                        tplName = null;
+                        tplName = propName = null;
                         tpl = null;
                         tplType = null;
 
@@ -367,7 +368,7 @@ namespace VisTool
             {
                 case PathState.Forms:
                 case PathState.Templates:
-                    if ((pi.dot == null || IsDot(pi.dot, ".", "!")) && IsForm())
+                    if ((pi.dot == null || IsDot(pi.dot, ".", "!")) && (pi.state == PathState.Templates ? IsTemplate() : IsForm()))
                     {
                         pi.state = PathState.Control;
                         return true;
@@ -540,12 +541,12 @@ namespace VisTool
         }
 
         /// <summary>
-        /// A table name is accepted only as the first step of a path. It starts a new record set
-        /// whose join list is that single table.
+        /// A table name is accepted only as the first step of a path, or right after "Map.". It
+        /// starts a new record set whose join list is that single table.
         /// </summary>
         bool IsSet()
         {
-            if (pi.dot == null && IsSetName(pi.ident.val))
+            if ((pi.dot == null || pi.state == PathState.Map) && IsSetName(pi.ident.val))
             {
                 TableExpr table = new TableExpr(pi.ident.val);
                 RecordSetExpr rse = new RecordSetExpr(this.Template.Name);
@@ -616,14 +617,16 @@ namespace VisTool
 
         /// <summary>
         /// This handles "Table.Field". The next token must be "." and the table must be one of the
-        /// data source's set names. It consumes the dot and the field name, and an unknown field
-        /// after a valid prefix is a hard error, not a fallback to other tries.
+        /// data source's set names. It consumes the dot and the field name. A relation name after
+        /// the prefix is left to the relation tries, and any other unknown name after a valid prefix
+        /// is a hard error, not a fallback to other tries.
         /// </summary>
         bool IsPrefixedField()
         {
             if (pi.Tsource == null)
                 return false;
             Token next = la;
+            ResetPeek();
             Token fieldToken = Peek();
             string prefix = pi.ident.val;
             string fieldName = fieldToken.val;
@@ -634,6 +637,8 @@ namespace VisTool
             if (!IsDot(next, "."))
                 return false;
             if (!pi.Tsource.dataSource.GetSetNames().Contains(prefix, StringComparer.OrdinalIgnoreCase))
+                return false;
+            if (IsRelationName(fieldName, prefix, out _))
                 return false;
 
             pi.prefix = pi.ident;
@@ -774,6 +779,7 @@ namespace VisTool
         bool IsPrefixedRelation()
         {
             Token next = la;
+            ResetPeek();
             Token relationToken = Peek();
             string setName = pi.ident.val;
             string relationName = relationToken.val;
@@ -815,7 +821,7 @@ namespace VisTool
             List<Relationship> relations = Maps.Hotmap.GetRelations(pi.GetSetNames(), relationName);
             if (relations.Count == 1)
             {
-                string dot = pi.dot.val;
+                string dot = pi.dot?.val;
                 CardinalityType cardinality = relations[0].Cardinality;
                 Operator joinOp = Operator.LJ;
                 // This picks the join type from the operator. "-<" gives a left join and "=<" or
@@ -854,6 +860,7 @@ namespace VisTool
             if (pi.Tsource == null)
                 return false;
             Token next = la;
+            ResetPeek();
             Token relationToken = Peek();
             string setName = pi.ident.val;
             string relationName = relationToken.val;
@@ -1011,10 +1018,9 @@ namespace VisTool
                     error("Not possible to aggregate data from another form. Use a Designer property in the other form.", token);
                     throw new LoggedException();
                 }
-                pi.aggregateName = pi.ident.val;
                 if (pi.Tsource == null)
                 {
-                    error(pi.aggregateName + " needs a data source", token);
+                    error(pi.ident.val + " needs a data source", token);
                     throw new LoggedException();
                 }
                 if (pi.Tsource.dataSource.exprGroupby == null)
@@ -1022,6 +1028,7 @@ namespace VisTool
                     error("The data source needs a Group By", token);
                     throw new LoggedException();
                 }
+                pi.aggregateName = pi.ident.val;
                 if (pi.leftNode == null) pi.leftNode = new MeExpr(token);
                 pi.leftNode = new AggregateCall(pi.leftNode, "A_G_G_R_E_G_T_E_" + (pi.Tsource.dataSource.GetDynamicFieldExpressions().Count + 1).ToString(), token);
                 return true;
@@ -1222,6 +1229,7 @@ namespace VisTool
         /// </summary>
         public bool IsUserEventHandlerName(Template targetTemplate, out MethodInfo funcEventInfo)
         {
+            ResetPeek();
             Token methodToken = Peek();
             funcEventInfo = null;
             if (targetTemplate != null && token.val.ToUpper() == "CS" && IsDot(la, "!", "."))

@@ -32,10 +32,6 @@ namespace VisTool
         protected bool pathWidened;
         protected Point[] points;//the points that make up the shape
         public GraphicsPath Path;
-        /// <summary>
-        /// Set by the first BackColor assignment, so later assignments leave drawingColor alone.
-        /// Hover code can then change the drawing color without BackColor overriding it.
-        /// </summary>
         protected bool init;
         protected Color drawingColor;
         private Color backColor;
@@ -112,12 +108,8 @@ namespace VisTool
         {
             get { return backColor; }
             set { backColor = value;
-                // Only the first assignment copies the color into drawingColor. After that the new
-                // color shows only once onMouseLeave resets drawingColor.
-                if (!init)
-                    drawingColor = backColor;
-                    
-                    init = true;
+                drawingColor = backColor;
+                triggerBackColorChange();
             }
         }
         /// <summary>
@@ -219,6 +211,7 @@ namespace VisTool
             get { return height; }
             set
             {
+                if (canvas != null && height != value) canvas.Invalidate();
                 height = value;
                 // Rebuilds the shape at the current location. Height comes first in Create's
                 // parameters.
@@ -233,6 +226,7 @@ namespace VisTool
             get { return width; }
             set
             {
+                if (canvas != null && width != value) canvas.Invalidate();
                 width = value;
                 Create(height,value,location.X,location.Y);
             }
@@ -248,7 +242,6 @@ namespace VisTool
                 Weight = 1;
 
             // Self-subscribing every event ensures Trigger* calls never invoke a null delegate.
-            // Events without a self-subscription, MouseClick for example, are never raised here.
             MouseMove += onMouseMove;
             MouseLeave += onMouseLeave;
             MouseDown +=onMouseDown;
@@ -351,6 +344,10 @@ namespace VisTool
         public void TriggerMouseLeave(MouseEventArgs e)
         {
             MouseLeave(this, e);
+        }
+        public void TriggerMouseClick(MouseEventArgs e)
+        {
+            if (MouseClick != null) MouseClick(this, e);
         }
         public void TriggerClick(EventArgs e)
         {

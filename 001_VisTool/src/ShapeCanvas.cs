@@ -106,6 +106,9 @@ namespace VisTool
             base.OnMouseMove(e);
 
             List<Shape> TriggeredShapes = getTriggeredShapes(e);
+            if (activeShape != null && !TriggeredShapes.Contains(activeShape))
+                activeShape.TriggerMouseLeave(e);
+            activeShape = TriggeredShapes.Count > 0 ? TriggeredShapes[0] : null;
             foreach (Shape S in TriggeredShapes)
                  S.TriggerMouseMove(e);
             
@@ -142,7 +145,10 @@ namespace VisTool
 
             List<Shape> TriggeredShapes = getTriggeredShapes(e);
             foreach(Shape S in TriggeredShapes)
+            {
                 S.TriggerClick(e);
+                S.TriggerMouseClick(e);
+            }
 
         }
 

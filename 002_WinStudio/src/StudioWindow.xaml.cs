@@ -7,7 +7,7 @@ using System.Windows.Documents;
 
 using VisTool;
 
-namespace WinStudio
+namespace uVisStudio
 {
   /// <summary>
   /// Interaction logic for StudioWindow.xaml

@@ -6,7 +6,7 @@ using System.Data.OleDb;
 using VisTool;
 using System.Data.Odbc;
 
-namespace WinStudio.VisDatamap {
+namespace uVisStudio.VisDatamap {
     /// <summary>
     /// A WinForms window that shows one table from the first data map in a grid and sizes itself to
     /// fit the content.

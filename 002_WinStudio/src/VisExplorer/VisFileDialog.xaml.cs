@@ -1,12 +1,11 @@
 using System.Windows;
 using System.Windows.Controls;
 using VisLibrary;
-using VisManager;
 using System.Windows.Forms;
 using System;
 using VisTool;
 
-namespace WinStudio.VisExplorer
+namespace uVisStudio.VisExplorer
 {
     public partial class VisFileDialog
     {

@@ -4,10 +4,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using VisTool;
-using WinStudio.VisDesigner;
+using uVisStudio.VisDesigner;
 using DragEventArgs = System.Windows.Forms.DragEventArgs;
 
-namespace WinStudio.VisToolbox
+namespace uVisStudio.VisToolbox
 {
     public partial class VisToolboxItem
     {

@@ -1,9 +1,8 @@
 using System;
 using VisTool;
-using WinStudio.VisPropertyBox;
-using WinStudio.VisViewer;
+using uVisStudio.VisPropertyBox;
 
-namespace WinStudio {
+namespace uVisStudio {
   /// <summary>
   /// Carries the component an event is about, and optionally the property grid it belongs to.
   /// </summary>

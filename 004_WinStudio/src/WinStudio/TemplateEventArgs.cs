@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using VisTool;
-using WinStudio.VisPropertyBox;
-using WinStudio.VisDesigner;
+using uVisStudio.VisPropertyBox;
+using uVisStudio.VisDesigner;
 
-namespace WinStudio
+namespace uVisStudio
 {
     /// <summary>
     /// Static entry point that raises the selection events. Raising with no subscriber throws,

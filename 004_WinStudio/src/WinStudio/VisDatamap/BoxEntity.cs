@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 
-namespace WinStudio.VisDatamap
+namespace uVisStudio.VisDatamap
 {
     /// <summary>
     /// A table box on the data map: position, size, field list and the twelve link points that

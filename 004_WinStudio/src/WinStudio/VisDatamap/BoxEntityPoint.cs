@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace WinStudio.VisDatamap
+namespace uVisStudio.VisDatamap
 {
     /// <summary>
     /// A link point in canvas coordinates and which side of its box it lies on.

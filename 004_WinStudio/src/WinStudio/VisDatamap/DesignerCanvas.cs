@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace WinStudio.VisDatamap
+namespace uVisStudio.VisDatamap
 {
     public class DesignerCanvas : Canvas
     {

@@ -1,4 +1,4 @@
-namespace WinStudio.VisDatamap
+namespace uVisStudio.VisDatamap
 {
      /// <summary>
      /// A link between two table boxes, compared by which boxes and in which direction.

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
-namespace WinStudio.VisPropertyBox
+namespace uVisStudio.VisPropertyBox
 {
     public partial class PropertyBox : INotifyPropertyChanged
     {
