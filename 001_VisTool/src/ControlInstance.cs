@@ -435,11 +435,11 @@ namespace VisTool
           Expression sthExpr = ss.expressions[0];
           if (sthExpr is FunctionProperty)
           {
-              MethodInfo listener = (prop.expr.Eval(context, tpl, Parser.RuntimeState.Default) as MethodObject).Method;
+              MethodInfo listener = (sthExpr.Eval(context, tpl, Parser.RuntimeState.Default) as MethodObject).Method;
               Type hType = prop.PropertyEventSetter.EventHandlerType;
               // A function reference is bound as a static delegate of the event's own handler
               // type.
-              Delegate d = Delegate.CreateDelegate(hType, (prop.expr.Eval(context, tpl, Parser.RuntimeState.Default) as MethodObject).Method);
+              Delegate d = Delegate.CreateDelegate(hType, listener);
                 // Set the event property
               if (IsShape)
                   prop.PropertyEventSetter.AddEventHandler(Shape, d);
@@ -484,7 +484,7 @@ namespace VisTool
               // A null result from Eval throws here and goes to the logging path.
               bool isArray = value.GetType().IsArray;
             if (isArray)
-              if (prop.PropertyValueType.GetGenericTypeDefinition() == typeof(List<>))
+              if (prop.PropertyValueType.IsGenericType && prop.PropertyValueType.GetGenericTypeDefinition() == typeof(List<>))
                   value = getListValue((object[])value, prop.PropertyGUISetter);
 
             return value;

@@ -10,6 +10,20 @@ namespace VisTool
         { this.lhs = lhs; this.rhs = rhs; token = t; }
         public override object Eval(ControlInstance context, Template tpl, Parser.RuntimeState runtime)
         {
+            // The value is stored where the property path on the left reads it from.
+            object value = rhs.Eval(context, tpl, runtime);
+            ControlProperty cp = lhs as ControlProperty;
+            ExtendedProperty ep = lhs as ExtendedProperty;
+            DesignerProperty dp = lhs as DesignerProperty;
+            if (cp != null)
+            {
+                ControlInstance ci = (ControlInstance)cp.exp.Eval(context, tpl, runtime);
+                cp.propGUI.SetValue(ci.IsShape ? (object)ci.Shape : ci.guiInstance, value, null);
+            }
+            else if (ep != null)
+                ep.propExtended.SetValue(ep.exp.Eval(context, tpl, runtime), value, null);
+            else if (dp != null)
+                ((ControlInstance)dp.exp.Eval(context, tpl, runtime)).propertyValues[dp.index].Value = value;
             return null;
         }
     }
@@ -21,9 +35,10 @@ namespace VisTool
         public override object Eval(ControlInstance context, Template tpl, Parser.RuntimeState runtime)
         {
             object[] args = new object[expressions.Count];
-            // At Init every expression is evaluated. At other times, expressions flagged Init are
-            // skipped and leave null in their slot, so argument positions stay fixed.
-            if (runtime == Parser.RuntimeState.Init)
+            // At Init, and at a property's first evaluation (Default), every expression is
+            // evaluated. At other times, expressions flagged Init are skipped and leave null in
+            // their slot, so argument positions stay fixed.
+            if (runtime == Parser.RuntimeState.Init || runtime == Parser.RuntimeState.Default)
                 for (int i = 0; i < args.Length; i++)
                     args[i] = expressions[i] == null ? null : expressions[i].Eval(context, tpl, runtime);
             else

@@ -30,13 +30,13 @@ namespace VisTool
         public Parser.KeyType keyType;
     }
 
-    public enum Operator { Unknown, Add, Sub, Mul, Div, Mod, Exp, StrConcat, Eq, Neq, Lt, Gt, Le, Ge, And, Or, Xor, Not, Neg, LJ, IJ, JO }
+    public enum Operator { Unknown, Add, Sub, Mul, Div, Mod, Exp, StrConcat, Eq, Neq, Lt, Gt, Le, Ge, And, Or, Xor, Not, Neg, LJ, IJ, JO, IntDiv, Like }
 
     /// <summary>How a template property is applied to its instances.</summary>
     public enum ProprtyKind { Standard, GUI, Extended, EventHandler, Designer }
 
     /// <summary>What the parser expects or has found on the path it is reading.</summary>
-    public enum PathState { ExpectPrimary, Init, Unary, Value, Unknown, Control, Forms, Templates, System, Map, RecordSet, Record, Field, Aggregate, Property }
+    public enum PathState { ExpectPrimary, Init, Unary, Value, Unknown, Control, Forms, Templates, System, Map, RecordSet, Record, Field, Aggregate, Property, stop }
 
     /// <summary>Thrown after Parser.error has logged the message, to skip the rest of the formula.</summary>
     public class LoggedException : Exception { }
@@ -46,10 +46,18 @@ namespace VisTool
 
     public enum AccessMode { ReadWrite, ReadOnly }
 
-    /// <summary>Access rules for a property of a control type.</summary>
+    /// <summary>Access rules for a property of a control type, and how the studio shows it.</summary>
     public class PropSpec
     {
         public string PropName;
         public AccessMode Mode;
+        public enum PropertyType { Normal, Formula, Static }
+        public PropertyType PropType;
+        public string DefaultFormula, PropertyCategory, ShortHelp, LongHelp;
+        public bool ShowInitially, Exposed = true;
+        public int Position;
+        public bool ReadOnly { get { return Mode == AccessMode.ReadOnly; } set { Mode = value ? AccessMode.ReadOnly : AccessMode.ReadWrite; } }
+        public PropSpec() { }
+        public PropSpec(PropertyType propType, string defaultFormula) { PropType = propType; DefaultFormula = defaultFormula; }
     }
 }

@@ -159,6 +159,10 @@ namespace VisTool
                         return Convert.ToInt32(v1) * Convert.ToInt32(v2);
                 case Operator.And:
                     return Convert.ToBoolean(v1) && Convert.ToBoolean(v2);
+                case Operator.Or:
+                    return Convert.ToBoolean(v1) || Convert.ToBoolean(v2);
+                case Operator.Xor:
+                    return Convert.ToBoolean(v1) ^ Convert.ToBoolean(v2);
                 case Operator.Div:
                     if (c1 == TypeCode.Double || c2 == TypeCode.Double)
                     {
@@ -168,6 +172,13 @@ namespace VisTool
                         return Convert.ToInt32(v1) / Convert.ToInt32(v2);
                 case Operator.Mod:
                     return Convert.ToInt32(v1) % Convert.ToInt32(v2);
+                case Operator.IntDiv:
+                    return Convert.ToInt32(v1) / Convert.ToInt32(v2);
+                case Operator.Like:
+                    // * is any text, ? one character, # one digit and [..] or [!..] a character
+                    // list, compared ignoring case as "=" does.
+                    return Regex.IsMatch(v1.ToString(), "^" + Regex.Escape(v2.ToString()).Replace(@"\*", ".*").Replace(@"\?", ".")
+                        .Replace(@"\#", @"\d").Replace(@"\[!", "[^").Replace(@"\[", "[") + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
                 case Operator.Eq:
                     {
 
@@ -577,8 +588,14 @@ namespace VisTool
             VisEngine.curExprToken = token;
             MethodInfo mi = method.Method;           
             object[] methodParams = new object[param.Count];
+            ParameterInfo[] pars = mi.GetParameters();
             for (int i = 0; i < param.Count; i++)            
+            {
                 methodParams[i] = param[i].Eval(context, tpl, runtime);
+                // An argument is converted to the parameter's type, so "2012-01-01" can be a DateTime.
+                if (methodParams[i] is IConvertible && i < pars.Length && !pars[i].ParameterType.IsInstanceOfType(methodParams[i]))
+                    methodParams[i] = Convert.ChangeType(methodParams[i], pars[i].ParameterType);
+            }
             object ReturnValue=null;
             
                 ReturnValue = mi.Invoke(method.Instance, methodParams);
@@ -829,7 +846,7 @@ namespace VisTool
             {
                 //删除order by语句
                 string str = @"order\s+by\s+";
-                string orderFiled = regexSpace.Replace(Tsource.dataSource.ClauseOrderBy, @"\s+");
+                string orderFiled = regexSpace.Replace(Tsource.dataSource.ClauseOrderBy.Trim(), @"\s+");
                 orderFiled = orderFiled.Replace(".", @"\.");
                 str += orderFiled;
                 Regex regex = new Regex(str, RegexOptions.IgnoreCase);

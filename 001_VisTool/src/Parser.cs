@@ -1095,6 +1095,11 @@ namespace VisTool
                         }
                         pi.leftNode = new ParamExpr(pi.leftNode, paramIndex, token);
                         break;
+                    case "NAME":
+                        pi.leftNode = new Constant<string>(pi.T.Name);
+                        break;
+                    case "DATASOURCE":
+                        return false;
                 }
                 resultType = typeof(object);
                 return true;
@@ -1274,8 +1279,12 @@ namespace VisTool
             if (!IsFormName(formName))
                 return false;
             // A name counts as a form only if its .vis file exists and loads. An optional "(arg)"
-            // after it is parsed as a separate expression.
+            // after it is parsed as a separate expression. Loading compiles the other form, which
+            // overwrites the parser's static context, so it is saved and restored around it.
+            PathInfo path = pi;
+            string pfrm = frmName, ptmpl = tplName, pprop = propName;
             FormTemplate form = VisEngine.LoadForm(formName);
+            pi = path; frmName = pfrm; tplName = ptmpl; propName = pprop;
             if (form == null)
                 return false;
             Expression formArg = null;
@@ -1395,6 +1404,8 @@ namespace VisTool
                 else
                 {
                     p.expr = new ExpressionList();
+                    if (e != null)
+                        e.Init = init;
                     (p.expr as ExpressionList).Add(e);
                     while (la.kind == tk.Operator && la.val == ",")
                     {
@@ -1415,6 +1426,9 @@ namespace VisTool
                             e.Init = init;
                         (p.expr as ExpressionList).Add(e);
                     }
+                    // The list itself is Init only when every item is, so that its other items
+                    // are evaluated again.
+                    init = (p.expr as ExpressionList).expressions.All(x => x != null && x.Init);
                 }
                 // Path errors are recovered inside Path and only flagged, so the whole formula is
                 // rejected here after parsing has finished.
@@ -1736,7 +1750,7 @@ namespace VisTool
                 IEnumerable<MethodInfo> methodOverloads = targetMethod.DeclaringType.GetMethods().Where(p=>p.Name==targetMethod.Name && p.GetParameters().Length==paramLength);
                 if (methodOverloads != null && methodOverloads.Count() == 1)
                 {
-                    targetMethod = methodOverloads.First();
+                    targetMethod = (pi.leftNode as FunctionProperty).MethodInfo = methodOverloads.First();
                     methodParams = targetMethod.GetParameters();
                 }
             }
@@ -1864,7 +1878,7 @@ namespace VisTool
             Compare(out e);
             if (Not)
             {
-                e = new UnOp(Operator.Unknown, e, t);
+                e = new UnOp(Operator.Not, e, t);
                 pi.state = PathState.Value;
             }
         }
@@ -1912,6 +1926,7 @@ namespace VisTool
                 else if (la.kind == tk.Ident && la.val.ToUpper() == "LIKE")
                 {
                     Get();
+                    opr = Operator.Like;
                 }
                 else
                     return;
@@ -1972,6 +1987,7 @@ namespace VisTool
                 else if (la.kind == tk.Operator && la.val == "\\")
                 {
                     Get();
+                    opr = Operator.IntDiv;
                 }
                 else if (la.kind == tk.Ident && la.val.ToUpper() == "MOD")
                 {
@@ -1989,7 +2005,7 @@ namespace VisTool
         }
 
         /// <summary>
-        /// Unary plus is also built as a Neg node.
+        /// Unary plus leaves its operand as it is; only unary minus builds a Neg node.
         /// </summary>
         void Unary(out Expression e)
         {
@@ -2011,7 +2027,7 @@ namespace VisTool
             Primary(out e);
             if (minus || plus)
             {
-                e = new UnOp(Operator.Neg, e, t);
+                if (minus) e = new UnOp(Operator.Neg, e, t);
                 pi.state = PathState.Value;
             }
         }
@@ -2524,8 +2540,8 @@ namespace VisTool
                                 // A Long becomes an Int32. Text that is too large, such as
                                 // "3000000000", or malformed, such as "1.2.3", fails to convert.
                                 // It is then logged, and the rest of the line is swallowed as a
-                                // comment.
-                                t.obj = (t.kind == tk.Double) ? (object)Convert.ToDouble(t.val) : (object)Convert.ToInt32(t.val);
+                                // comment. "." is the decimal point whatever the current culture.
+                                t.obj = (t.kind == tk.Double) ? (object)Convert.ToDouble(t.val, System.Globalization.CultureInfo.InvariantCulture) : (object)Convert.ToInt32(t.val);
                             }
                             catch { space.Append(t.val); error("Wrong number", t); state = ScanState.Rem; }
                         }
@@ -2546,8 +2562,8 @@ namespace VisTool
                                 {
                                     // The enclosing '#' characters are removed before conversion.
                                     // For example "#24-12-2012 10:55#" is converted from
-                                    // "24-12-2012 10:55" under the current culture's date rules.
-                                    t.obj = Convert.ToDateTime(t.val.Substring(1, t.val.Length - 2));
+                                    // "24-12-2012 10:55", day first whatever the current culture.
+                                    t.obj = Convert.ToDateTime(t.val.Substring(1, t.val.Length - 2), new System.Globalization.DateTimeFormatInfo { ShortDatePattern = "dd-MM-yyyy" });
                                 }
                                 catch { space.Append(t.val); error("Wrong DateTime format", t); state = ScanState.Rem; }
                             }

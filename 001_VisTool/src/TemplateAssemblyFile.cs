@@ -193,6 +193,7 @@ namespace VisTool
         public static string GetConfigLibrary(string name)
         {
             XmlNode node = doc.SelectSingleNode("//Template[@Name='" + name + "']");
+            if (node == null) throw new Exception("Control type doesn't exist");
             return node.Attributes["Library"].Value;
         }
     }
@@ -410,6 +411,43 @@ namespace VisTool
         {
             get { return iconPath; }
             set { iconPath = value; }
+        }
+
+        Dictionary<string, TemplateProperty> propertyByName;
+        /// <summary>
+        /// The properties a template of this type can have, in the order SetTemplateFormula looks
+        /// for them: the standard ones, the GUI control's, the control instance's own (Extended)
+        /// and the GUI control's events; each without formula, with its category and help from
+        /// the library's presentation in VisAttribute.
+        /// </summary>
+        public Dictionary<string, TemplateProperty> PropertyByName
+        {
+            get
+            {
+                if (propertyByName != null) return propertyByName;
+                propertyByName = new Dictionary<string, TemplateProperty>(StringComparer.OrdinalIgnoreCase);
+                Type inst = Reflector.GetType(library, type);
+                Type gui = Reflector.GetType(inst.GetField("GuiLibrary").GetValue(null).ToString(), inst.GetField("GuiType").GetValue(null).ToString());
+                TemplatePresentation presentation = TemplateAssemblyManager.GetTemplatePresentation(library);
+                foreach (string name in new[] { "Name", "Parent", "DataSource", "Index", "Last", "Param" })
+                    Add(new TemplateProperty(name, typeof(object), ProprtyKind.Standard), name == "Parent" || name == "DataSource", presentation);
+                foreach (PropertyInfo p in gui.GetProperties(BindingFlags.Instance | BindingFlags.Public))
+                    Add(new TemplateProperty(p.Name, p.PropertyType, ProprtyKind.GUI) { PropertyGUISetter = p }, p.CanWrite, presentation);
+                foreach (PropertyInfo p in inst.GetProperties(BindingFlags.Instance | BindingFlags.Public))
+                    Add(new TemplateProperty(p.Name, p.PropertyType, ProprtyKind.Extended) { PropertyExtendedSetter = p }, p.CanWrite, presentation);
+                foreach (EventInfo e in gui.GetEvents(BindingFlags.Instance | BindingFlags.Public))
+                    Add(new TemplateProperty(e.Name, null, ProprtyKind.EventHandler) { PropertyEventSetter = e }, true, presentation);
+                return propertyByName;
+            }
+        }
+
+        void Add(TemplateProperty p, bool exposed, TemplatePresentation presentation)
+        {
+            if (propertyByName.ContainsKey(p.Name)) return;
+            // Index and Last are computed, so the parser refuses formulas for them.
+            p.VisAttribute = new PropSpec { PropName = p.Name, Exposed = exposed, ReadOnly = p.Name == "Index" || p.Name == "Last", ShortHelp = presentation.GetDescription(p.Name),
+                PropertyCategory = p.PropertyType == ProprtyKind.EventHandler ? "EventHandler" : presentation.GetCategory(p.Name) };
+            propertyByName.Add(p.Name, p);
         }
 
         #region 字段

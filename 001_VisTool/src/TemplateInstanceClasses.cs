@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using VisTool.MapCompiler;
 using System.Reflection;
 using System.IO;
@@ -37,6 +38,12 @@ namespace VisTool
     public Type PropertyValueType;
     public ProprtyKind PropertyType;
     public long ErrorCount;
+    public Template tpl;                // the template the property belongs to
+    public PropSpec VisAttribute;       // how the studio shows a property of a type (TypeTemplate.PropertyByName)
+    /// <summary>The property of the same name in the template's type, or null (designer properties).</summary>
+    public TemplateProperty PropInfo { get { TemplateProperty p = null; if (tpl != null) tpl.Info.PropertyByName.TryGetValue(Name, out p); return p; } }
+    /// <summary>The logged errors of this property.</summary>
+    public List<Error> tokenErrors { get { return ErrorLogging.Errors.Where(e => tpl != null && e.formName == tpl.FormTpl.Name && e.templateName == tpl.Name && e.propertyName == Name).ToList(); } }
     /// <summary>
     /// -1 means the property has no per-instance slot, and the evaluators return early for it.
     /// </summary>
@@ -46,6 +53,21 @@ namespace VisTool
       Name = name;
       PropertyValueType = propValueType;
       PropertyType = propType;
+    }
+
+    /// <summary>
+    /// The template's property of that name; a property of the template's type that has no formula
+    /// yet comes back unset (Formula null). info is the type's property, null for other names.
+    /// </summary>
+    public static TemplateProperty GetTemplateProperty(Template tpl, string name, out TemplateProperty info)
+    {
+      TemplateProperty p;
+      tpl.Info.PropertyByName.TryGetValue(name, out info);
+      if (tpl.Properties.TryGetValue(name, out p) || info == null) return p;
+      p = new TemplateProperty(info.Name, info.PropertyValueType, info.PropertyType) { tpl = tpl, PropertyGUISetter = info.PropertyGUISetter, PropertyExtendedSetter = info.PropertyExtendedSetter, PropertyEventSetter = info.PropertyEventSetter };
+      // Parent is kept as ParentName, not as a formula.
+      if (info.Name == "Parent") p.Formula = tpl.ParentName;
+      return p;
     }
   }
   /// <summary>
@@ -90,6 +112,35 @@ namespace VisTool
     }
 
     public virtual FormTemplate FormTpl { get { return ownerForm; } set { ownerForm = value; } }
+    /// <summary>The catalogue entry of the template's type; a type the catalogue does not list gets one named as TemplateAssemblyManager.WriteFile names it.</summary>
+    public TypeTemplate Info
+    {
+      get
+      {
+        if (info == null || info.Type != typeControlInstance.FullName)
+          info = TemplateAssemblyManager.TypeTemplates.Find(t => t.Type == typeControlInstance.FullName) ?? new TypeTemplate(typeControlInstance.Name.Replace("Instance", ""), typeControlInstance.FullName, typeControlInstance.Assembly.GetName().Name, "", "");
+        return info;
+      }
+    }
+    TypeTemplate info;
+    public Bundle RowBundle { get { return bundles.Count > 0 ? bundles[0] : null; } }
+    /// <summary>The value properties (evtPropArray: the events) of the template's type in the type's order, as GetTemplateProperty gives them.</summary>
+    public TemplateProperty[] valPropArray { get { return TypeProperties(false); } }
+    public TemplateProperty[] evtPropArray { get { return TypeProperties(true); } }
+    TemplateProperty[] TypeProperties(bool events)
+    {
+      TemplateProperty info;
+      return Info.PropertyByName.Values.Where(p => (p.PropertyType == ProprtyKind.EventHandler) == events).Select(p => TemplateProperty.GetTemplateProperty(this, p.Name, out info)).ToArray();
+    }
+    public Dictionary<string, TemplateProperty> DesignProperties { get { return Properties.Values.Where(p => p.PropertyType == ProprtyKind.Designer).ToDictionary(p => p.Name, StringComparer.OrdinalIgnoreCase); } }
+    public TemplateProperty propLeft { get { return Prop("Left"); } }
+    public TemplateProperty propTop { get { return Prop("Top"); } }
+    public TemplateProperty propRight { get { return Prop("Right"); } }
+    public TemplateProperty propBottom { get { return Prop("Bottom"); } }
+    public TemplateProperty propWidth { get { return Prop("Width"); } }
+    public TemplateProperty propHeight { get { return Prop("Height"); } }
+    public TemplateProperty propCanvas { get { return Prop("Canvas"); } }
+    TemplateProperty Prop(string name) { TemplateProperty info; return TemplateProperty.GetTemplateProperty(this, name, out info); }
     public virtual RecordSetExpr DataSource
     {
       get

@@ -31,7 +31,38 @@ namespace VisTool
 
 	#region Form initialization
 	public static readonly string CurrentDirectory = Directory.GetCurrentDirectory();
-	public static string ApplicationDirectory = "";
+	/// <summary>The folder of the open map, where its forms are; "" before a map is open.</summary>
+	public static string ApplicationDirectory { get { return Maps.Hotmap == null ? "" : Maps.Hotmap.GetMapFileDirectory(); } }
+	/// <summary>The open map's file name without its extension.</summary>
+	public static string MapFile { get { return Path.GetFileNameWithoutExtension(Maps.Hotmap.GetMapFilePath()); } }
+	/// <summary>When set, FormRefresh compiles but does not rebuild or show the instances.</summary>
+	public static bool CompileOnly;
+	/// <summary>When set, each query reads at most MaxRows rows.</summary>
+	public static bool LimitedRows;
+	public static int MaxRows = 100;
+	/// <summary>Days the simulated time moves on at each MasterRefresh when simulatedUpdate is set.</summary>
+	public static double simulatedTimeIncrement;
+	public static bool simulatedUpdate;
+	/// <summary>Whether the open map runs on a simulated time (its TimeMode).</summary>
+	public static bool simulatedTime
+	{
+		get { return Maps.Hotmap.TimeMode.Trim().StartsWith("simulated"); }
+		set { if (value) Maps.Hotmap.SimulatedTime = SystemMethods.Now().ToString(); Maps.Hotmap.TimeMode = value ? "simulated" : "real"; }
+	}
+	/// <summary>The time the time functions give; set, it becomes the map's simulated time.</summary>
+	public static DateTime simulatedDateTime
+	{
+		get { return SystemMethods.Now(); }
+		set { Maps.Hotmap.SimulatedTime = value.ToString(); if (simulatedTime) Maps.Hotmap.TimeMode = "simulated"; }
+	}
+	/// <summary>How a click on a form is taken: as use (viewmode) or as design, always (designmode), with Ctrl (editmode) or with Alt (contextmode).</summary>
+	public enum interactionMode { viewmode, designmode, editmode, contextmode }
+	/// <summary>Kept in the open map's InteractionMode; viewmode while no map is open or it names no mode.</summary>
+	public static interactionMode InteractionMode
+	{
+		get { interactionMode mode; return Maps.Hotmap != null && Enum.TryParse(Maps.Hotmap.InteractionMode, true, out mode) ? mode : interactionMode.viewmode; }
+		set { if (Maps.Hotmap != null) Maps.Hotmap.InteractionMode = value.ToString(); }
+	}
 	public static Dictionary<string, FormTemplate> Forms = new Dictionary<string, FormTemplate>(StringComparer.OrdinalIgnoreCase);
 	public static Dictionary<string, Template> curTemplatesDict = new Dictionary<string, Template>(StringComparer.OrdinalIgnoreCase);
 	public static event EventHandler<DesignModeEventArgs> ShowForm;
@@ -50,12 +81,10 @@ namespace VisTool
 	/// </summary>
 	public static bool CompileUserCode(string visFilePath)
 	{
-		// The whole path is upper-cased before ".VIS" is replaced, so "C:\a\Form1.vis" gives
-		// "C:\A\FORM1.CS" and every ".VIS" in the path is replaced. This relies on the file system
-		// ignoring case.
-		string cs_proj_Path = visFilePath.ToUpperInvariant().Replace(".VIS", ".CS");
-		// This gives "C:\A\FORM1.csproj": the path is upper-case and the extension lower-case.
-		string target_csproj_Path = visFilePath.ToUpperInvariant().Replace(".VIS", ".csproj");
+		// Only the extension is changed, so "C:\a\Form1.vis" gives "C:\a\Form1.cs" and
+		// "C:\a\Form1.csproj".
+		string cs_proj_Path = Path.ChangeExtension(visFilePath, ".cs");
+		string target_csproj_Path = Path.ChangeExtension(visFilePath, ".csproj");
 		// The text between the last backslash and the last dot, so "C:\a\Form1.vis" gives "Form1".
 		// It also names the output dll.
 		string nameSpace = visFilePath.Substring(visFilePath.LastIndexOf("\\") + 1, (visFilePath.LastIndexOf(".") - visFilePath.LastIndexOf("\\") - 1));
@@ -91,7 +120,7 @@ namespace VisTool
 				// Any VisLibrary reference is redirected to the copy beside the running
 				// application, whatever path the project gives.
 				if (refName.ToUpperInvariant().Contains("VISLIBRARY.DLL"))
-					compPars.ReferencedAssemblies.Add(AppDomain.CurrentDomain.BaseDirectory + "VisLibrary.dll");
+					compPars.ReferencedAssemblies.Add(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VisLibrary.dll"));
 				else
 					compPars.ReferencedAssemblies.Add(refName);
 			}
@@ -137,7 +166,7 @@ namespace VisTool
 			// Standard properties have no formula to compile here.
 			if (TplProp.PropertyType == ProprtyKind.Standard) continue;
 			// A recompiled formula drops its earlier errors; errors found while reading the file stay.
-			ErrorLogging.Errors.RemoveAll(e => e.formName == tpl.FormTpl.Name && e.templateName == tpl.Name && e.propertyName == TplProp.Name);
+			foreach (Error e in ErrorLogging.Errors.Where(e => e.formName == tpl.FormTpl.Name && e.templateName == tpl.Name && e.propertyName == TplProp.Name).ToList()) ErrorLogging.Errors.Remove(e);
 
 			Parser parser = new Parser(tpl, new StringReader(TplProp.Formula), TplProp);
 			parser.Formula(TplProp);
@@ -212,8 +241,11 @@ namespace VisTool
 		if (!VisEngine.Forms.TryGetValue(frmName, out frm))
 		{
 			string visFile = Maps.Hotmap.GetMapFileDirectory() + @"\" + frmName + ".vis";
+			// The form's own .cs is built into its .dll first, so CS.x() formulas can bind to it.
+			VisEngine.CompileUserCode(visFile);
 			frm = Parser.OpenVisFile(visFile);
 			if (frm == null) return null;
+			frm.IsDirty = false;
 			VisEngine.Forms.Add(frmName, frm);
 			// The parent tree must exist before compiling, because CompileProperties walks
 			// ChildTemplates.
@@ -287,7 +319,7 @@ namespace VisTool
 			if (runtime >= Parser.RuntimeState.TreeChange) VisEngine.CreateParentTree(frmTpl);
 			if (runtime >= Parser.RuntimeState.FormulaChange) VisEngine.CompileTemplates(frmTpl);
 			// Instances are rebuilt and shown only for forms with an open bundle.
-			if (frmTpl.openBundles > 0)
+			if (frmTpl.openBundles > 0 && !CompileOnly)
 			{
 				VisEngine.ResetUpdated(frmTpl);
 				VisEngine.CreateInstanceTree(frmTpl, runtime);
@@ -299,6 +331,7 @@ namespace VisTool
 	public static void MasterRefresh(Parser.RuntimeState runtime)
 	{
 		count1 = 0;
+		if (simulatedUpdate && simulatedTime) simulatedDateTime = simulatedDateTime.AddDays(simulatedTimeIncrement);
 		foreach (KeyValuePair<string, FormTemplate> pair in VisEngine.Forms)
 		{
 			FormTemplate frmTpl = pair.Value;
@@ -515,7 +548,7 @@ namespace VisTool
 							Object table = tpl.dataSource.Eval(inst, tpl, runtime);
 							if (table == null) goto createdatasource;
 							// Here the SQL statement is generated
-							string SQLstring = tpl.dataSource.GetSelect(tpl) + " FROM " + table.ToString();
+							string SQLstring = Limit(tpl.dataSource.GetSelect(tpl)) + " FROM " + table.ToString();
 							// The data is reloaded only when the SQL text changes or the state is
 							// at least Requery.
 							if (SQLstring != bundle.SQLstring || runtime >= Parser.RuntimeState.Requery)
@@ -545,7 +578,7 @@ namespace VisTool
 					if (table == null) goto createdatasource;
 					// Here the SQL statement is generated
 
-					string SQLstring = tpl.dataSource.GetSelect(tpl) + " FROM " + table.ToString();
+					string SQLstring = Limit(tpl.dataSource.GetSelect(tpl)) + " FROM " + table.ToString();
 					DataRow[] rows;
 					if (SQLstring != tpl.SQLstring || runtime >= Parser.RuntimeState.Requery)
 					{
@@ -635,6 +668,12 @@ createdatasource:
 			tpl.Visited = false;
 			ErrorLogging.Log(ErrorMode.RunTime, Priority.Error, tpl.FormTpl.Name, tpl.Name, "DataSource", ex.Message);
 		}
+	}
+
+	/// <summary>With LimitedRows, a select without its own TOP gets TOP MaxRows.</summary>
+	static string Limit(string select)
+	{
+		return LimitedRows && !select.StartsWith("SELECT TOP ") ? "SELECT TOP " + MaxRows + select.Substring(6) : select;
 	}
 
 	static void UpdateBundle(ConstructorInfo ciCreateCtlInst, DataRow[] rows, Template tpl, ControlInstance parentInst, int bundleIndex, int numOfChildBundles)
@@ -807,8 +846,70 @@ createdatasource:
 		// parent.
 		template.IndexInParent = formTemplate.Templates.Count;
 		template.FormTpl.Templates.Add(name, template);
+		// Every template has a Name formula, as the parser gives each one it reads.
+		SetTemplateFormula(template, "Name", name);
 		formTemplate.IsDirty = true;
 		return template;
+	}
+
+	/// <summary>
+	/// Puts a template back into a form, as it was when it was deleted; null when the form already
+	/// has a template of that name.
+	/// </summary>
+	public static Template CreateTemplate(Template template, FormTemplate formTemplate)
+	{
+		if (formTemplate.Templates.ContainsKey(template.Name))
+			return null;
+		template.FormTpl = formTemplate;
+		formTemplate.Templates.Add(template.Name, template);
+		formTemplate.IsDirty = true;
+		return template;
+	}
+
+	/// <summary>
+	/// A copy of the template with its formulas and parent in the form, under the first free name of
+	/// the template's name followed by a number.
+	/// </summary>
+	public static Template CopyTemplate(Template template, FormTemplate formTemplate)
+	{
+		string name = template.Name;
+		for (int i = 1; formTemplate.Templates.ContainsKey(name); i++)
+			name = template.Name + i;
+		Template copy = CreateTemplate(name, template.typeControlInstance, formTemplate);
+		foreach (TemplateProperty p in template.Properties.Values)
+			if (p.Name != "Name") SetTemplateFormula(copy, p.Name, p.Formula);
+		copy.ParentName = template.ParentName;
+		return copy;
+	}
+
+	/// <summary>
+	/// Gives the template the control type the catalogue lists under typeName. Its formulas stay and
+	/// take the kind they have in the new type. A form keeps its type.
+	/// </summary>
+	public static bool ChangeTemplateType(Template tpl, string typeName)
+	{
+		TypeTemplate tt = TemplateAssemblyManager.TypeTemplates.Find(t => t.Name == typeName);
+		if (tt == null || tpl is FormTemplate)
+			return false;
+		tpl.typeControlInstance = Reflector.GetType(tt.Library, tt.Type);
+		List<TemplateProperty> props = tpl.Properties.Values.ToList();
+		tpl.Properties.Clear();
+		foreach (TemplateProperty p in props)
+			SetTemplateFormula(tpl, p.Name, p.Formula);
+		return true;
+	}
+
+	/// <summary>
+	/// Closes the windows of every open form; afterwards no form is open.
+	/// </summary>
+	public static void CloseAllForms()
+	{
+		foreach (FormTemplate frm in Forms.Values.ToList())
+			foreach (Bundle bundle in frm.bundles.ToList())
+				if (bundle != null)
+					foreach (ControlInstance inst in bundle.Instances.ToList())
+						(inst.guiInstance as Form).Close();
+		Forms.Clear();
 	}
 
 	/// <summary>
@@ -816,9 +917,11 @@ createdatasource:
 	/// Precondition: Template is empty
 	/// </summary>
 	/// <param name="template"></param>
-	public static void DeleteTemplate(Template template)
+	public static bool DeleteTemplate(Template template)
 	{
 		FormTemplate formTpl = template.FormTpl;
+		if (!formTpl.Templates.ContainsKey(template.Name))
+			return false;
 		foreach (Template childTempl in template.ChildTemplates)
 		{
 			// Only direct children are removed here.
@@ -829,6 +932,7 @@ createdatasource:
 		formTpl.IsDirty = true;
 		//delete instances
 		template.deleteInstances();
+		return true;
 	}
 
 	/// <summary>
@@ -864,21 +968,30 @@ createdatasource:
 	/// <summary>
 	/// Method to delete templateproperty in editor
 	/// </summary>
-	public static void DeleteTemplateProperty(Template template, TemplateProperty templateProperty)
+	public static bool DeleteTemplateProperty(Template template, TemplateProperty templateProperty)
 	{
-		template.Properties.Remove(templateProperty.Name);
+		if (!template.Properties.Remove(templateProperty.Name))
+			return false;
+		// The slots are numbered again so that they stay below the property count, which sizes the
+		// instances' value arrays.
+		int i = 0;
+		foreach (TemplateProperty p in template.Properties.Values)
+			p.IntancePropIndex = i++;
 		template.FormTpl.IsDirty = true;
+		return true;
 	}
 
 	/// <summary>
 	/// Metod to rename templateproperty in editor
 	/// </summary>
-	public static void RenameTemplateProperty(Template template, TemplateProperty templateProperty, string newName)
+	public static bool RenameTemplateProperty(Template template, TemplateProperty templateProperty, string newName)
 	{
-		templateProperty.Name = newName;
-		template.FormTpl.IsDirty = true;
-		//rename in instancetemplated dictionary is not needed here,
-		//as instancepropertydictionary use internally a list
+		// The property is keyed by its name, and the new name can give it another kind, so it is
+		// set again under the new name.
+		string formula = templateProperty.Formula;
+		if (template.Properties.ContainsKey(newName) || !DeleteTemplateProperty(template, templateProperty))
+			return false;
+		return SetTemplateFormula(template, newName, formula) != null;
 	}
 
 	/// <summary>
@@ -897,6 +1010,19 @@ createdatasource:
 	/// </summary>
 	public static TemplateProperty SetTemplateFormula(Template tpl, string name, string formula)
 	{
+		TemplateProperty info;
+		// Parent is kept as the name of the parent template; no formula (null) removes a property.
+		if (name.Equals("Parent", StringComparison.OrdinalIgnoreCase) && !(tpl is FormTemplate))
+		{
+			tpl.ParentName = string.IsNullOrWhiteSpace(formula) ? null : formula.Trim();
+			tpl.FormTpl.IsDirty = true;
+			return TemplateProperty.GetTemplateProperty(tpl, "Parent", out info);
+		}
+		if (formula == null)
+		{
+			if (tpl.Properties.TryGetValue(name, out info)) DeleteTemplateProperty(tpl, info);
+			return null;
+		}
 		string propName = name;
 		ProprtyKind propKind;
 		Type type = null;
@@ -949,12 +1075,32 @@ createdatasource:
 			if (ppI != null) tplProp.PropertyGUISetter = ppI;
 			if (pax != null) tplProp.PropertyExtendedSetter = pax;
 			if (eax != null) tplProp.PropertyEventSetter = eax;
+			tplProp.tpl = tpl;
 			tpl.Properties[name] = tplProp;
 		}
 
 		tplProp.Formula = formula;
+		tpl.FormTpl.IsDirty = true;
 
 		return tplProp;
+	}
+
+	/// <summary>
+	/// Moves a position or size formula from oldValue to value: no formula or a number becomes the new
+	/// number, any other formula gets the difference added, e.g. "Parent.Left + 5" moved from 20 to
+	/// 30 gives "Parent.Left + 5 + 10".
+	/// </summary>
+	public static TemplateProperty SetTemplateFormula(Template tpl, string name, int value, int oldValue)
+	{
+		TemplateProperty p;
+		int number;
+		if (!tpl.Properties.TryGetValue(name, out p) || string.IsNullOrWhiteSpace(p.Formula))
+			return SetTemplateFormula(tpl, name, value.ToString());
+		if (int.TryParse(p.Formula.Trim(), out number))
+			return SetTemplateFormula(tpl, name, (number + value - oldValue).ToString());
+		if (value == oldValue)
+			return p;
+		return SetTemplateFormula(tpl, name, p.Formula.TrimEnd() + (value > oldValue ? " + " : " - ") + Math.Abs(value - oldValue));
 	}
 
 	/// <summary>
@@ -991,6 +1137,36 @@ createdatasource:
 	}
 
 	#endregion Code and runtime generation
+
+	/// <summary>
+	/// Where an instance is (form, template, bundle and index), to find the instance again after the
+	/// engine has made the instances anew.
+	/// </summary>
+	public class ControlAddress
+	{
+		string form, template;
+		int bundle, index;
+		public ControlAddress(ControlInstance inst)
+		{
+			Template tpl = inst.Bundle == null ? null : inst.Bundle.template;
+			if (tpl == null) return;
+			form = tpl.FormTpl.Name;
+			template = tpl.Name;
+			bundle = tpl.bundles.IndexOf(inst.Bundle);
+			index = inst.Index;
+		}
+		/// <summary>The instance at the address now, or null when there is none.</summary>
+		public ControlInstance GetControl()
+		{
+			FormTemplate frm;
+			Template tpl;
+			if (form == null || !Forms.TryGetValue(form, out frm) || !frm.Templates.TryGetValue(template, out tpl))
+				return null;
+			if (bundle < 0 || bundle >= tpl.bundles.Count || tpl.bundles[bundle] == null || index >= tpl.bundles[bundle].Instances.Count)
+				return null;
+			return tpl.bundles[bundle].Instances[index];
+		}
+	}
   }
 
  public class DesignModeEventArgs: EventArgs

@@ -2,6 +2,7 @@ using VisTool;
 using System.Windows.Forms;
 using System.IO;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Diagnostics;
 
 namespace VisLibrary {
@@ -10,7 +11,7 @@ namespace VisLibrary {
 
 	public class ErrorLogging {
 
-	public	static List<Error> Errors;
+	public	static ObservableCollection<Error> Errors;
 
 	/// <summary>
 	/// The log is truncated on the first use of the class, and AutoFlush keeps it current if the
@@ -26,7 +27,7 @@ namespace VisLibrary {
 		Trace.Listeners.Add(tr);
 		
 		
-		Errors = new List<Error>();
+		Errors = new ObservableCollection<Error>();
 	}
 
 		
@@ -107,7 +108,7 @@ namespace VisLibrary {
 					tp=GetProperty(err.formName, err.templateName,err.propertyName);
 					if(tp!=null)tp.ErrorCount=0;
 					// Step back one so the item shifted into slot i is not skipped.
-					Errors.RemoveRange(i,1);i--;
+					Errors.RemoveAt(i);i--;
 				}
 			}
 		}
@@ -120,7 +121,7 @@ namespace VisLibrary {
 				TemplateProperty tp;
 				tp=GetProperty(err.formName, err.templateName,err.propertyName);
 				if(tp!=null)tp.ErrorCount=0;
-				Errors.RemoveRange(i,1);i--;
+				Errors.RemoveAt(i);i--;
 			}
 		}
 		//print out the Errors in a debug view or whatever
@@ -154,6 +155,11 @@ public class Error {
 	public string    target;
     public int       line;
     public int       col;
+    public int       Index = -1;   // the row index of the instance, -1 when no particular row
+    /// <summary>The template of the error, null when its form or template is not open.</summary>
+    public Template  tpl { get { Template t = null; FormTemplate ft; if (templateName != null && formName != null && VisEngine.Forms.TryGetValue(formName, out ft)) ft.Templates.TryGetValue(templateName, out t); return t; } }
+    /// <summary>The token where the error was found: its text, line and column.</summary>
+    public Token     token { get { return new Token { val = target, line = line, col = col, space = "" }; } }
     
 	public Error(ErrorMode mode, Priority priority, string formName, string templateName, string propertyName, string errorMessage, string target, int line, int col) {
 		this.mode = mode;

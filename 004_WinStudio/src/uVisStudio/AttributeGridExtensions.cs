@@ -1,4 +1,6 @@
 using VisTool;
+using TplProperty = VisTool.TemplateProperty;
+using VisComponent = VisTool.ControlInstance;
 
 namespace uVisStudio
     {
@@ -9,14 +11,14 @@ namespace uVisStudio
         {
 			// The label reads "<count> row(s): <SQL>", e.g. 3 rows gives "3 rows: " plus the SQL
 			// text, 1 gives "1 row: ", and 0 gives "0 rows: ".
-			string text = Template.RowTpl.SQLstring;
+			string text = Template.SQLstring;
 			// Without a row expression or a record set there is no count, so only the SQL text is
 			// shown.
-			if (Template.RowTpl.RowsExpr == null || Template.RowTpl.RowsExpr.RecordSet == null)
+			if (Template.dataSource == null || Template.dataSource.RecordSet == null)
 				return "Not a query: " + text;
 			else
             {
-				long count = Template.RowTpl.RowsExpr.RecordSet.Rows.Count;
+				long count = Template.dataSource.RecordSet.Rows.Count;
 				return count.ToString() + (count == 1 ? " row: " : " rows: ") + text;
 			}
 			

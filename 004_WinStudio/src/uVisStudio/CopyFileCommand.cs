@@ -18,10 +18,8 @@ namespace uVisStudio {
             // existing "_copy" file makes File.Copy throw.
             System.IO.File.Copy(file, newFile);
             
-            SystemItems.Refresh();
+            SystemMethods.Refresh();
             StudioBase.Explorer.UpdateExplorer();
-            
-            VisEngine.UpdateFormDirectories(null, null);
             
             return true;
         }
@@ -36,12 +34,8 @@ namespace uVisStudio {
                 System.IO.File.Delete(newFile);
             }
 
-            SystemItems.Refresh();
+            SystemMethods.Refresh();
             StudioBase.Explorer.UpdateExplorer();
-
-            // The refresh runs after deletion so the form directories no longer list the removed
-            // copy.
-            VisEngine.UpdateFormDirectories(null, null);
 
             return true;
         }

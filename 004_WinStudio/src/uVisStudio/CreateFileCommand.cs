@@ -12,13 +12,13 @@ namespace uVisStudio {
             string ext = System.IO.Path.GetExtension(file);
             // The template is "default" plus the new file's extension in the program directory,
             // e.g. "form.vis" copies "default.vis".
-            string defaultFile = VisEngine.ProgramDirectory + "\\default" + ext;
+            string defaultFile = VisEngine.CurrentDirectory + "\\default" + ext;
             string newFile = VisEngine.ApplicationDirectory + "\\" + file;
 
             // File.Copy throws if the target already exists, since no overwrite flag is passed.
             System.IO.File.Copy(defaultFile, newFile);
 
-            SystemItems.Refresh();
+            SystemMethods.Refresh();
             StudioBase.Explorer.UpdateExplorer();
 
             return true;

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Drawing;
 
 using VisTool;
+using VisComponent = VisTool.ControlInstance;
 
 
 namespace uVisStudio
@@ -51,7 +52,7 @@ namespace uVisStudio
 				// The refresh happens only after an undo that succeeded; false from Undo skips it.
 				if (!command.Undo())
 					return false;
-				SystemItems.Refresh();
+				SystemMethods.Refresh();
 				return true;
 			}
 			catch (Exception e)
@@ -66,20 +67,19 @@ namespace uVisStudio
 
 		public static Form FindForm(this VisComponent cmp)
 		{
-			VisForm form = cmp.Form();
-			// Null when the form's GuiInstance is not a Windows Forms Form.
-			return form.GuiInstance as Form;
+			// Null when the component is on no Windows Forms Form.
+			return cmp.guiInstance.FindForm();
 
 		}
 
 		public static int GetWidth(this VisComponent instance)
         {
 			// The live client size is used when a GUI instance exists, otherwise the stored width.
-			return instance.GuiInstance != null ? instance.GuiInstance.ClientRectangle.Width : instance.width;
+			return instance.guiInstance != null ? instance.guiInstance.ClientRectangle.Width : instance.Shape.Width;
 		}
 		public static int GetHeight(this VisComponent instance)
 		{
-			return instance.GuiInstance != null ? instance.GuiInstance.ClientRectangle.Height : instance.height;
+			return instance.guiInstance != null ? instance.guiInstance.ClientRectangle.Height : instance.Shape.Height;
 		}
 
 		/// <summary>

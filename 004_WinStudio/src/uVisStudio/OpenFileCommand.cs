@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using VisTool;
 using System.IO;
+using VisTool.VisCompiler;
 
 namespace uVisStudio {
     public class OpenFileCommand : ICommand {
@@ -33,15 +34,15 @@ namespace uVisStudio {
                 VisEngine.CloseAllForms();
 
                 StudioBase.datamap.Clean();
-                if (!Parser.OpenMapFile(file))
+                if ((Maps.Hotmap = SerializationHelper.RestoreVism(file, System.Text.Encoding.Default)) == null)
                     return false;
 
-                StudioBase.Studio.Title = "Application: " + VisEngine.ApplicationDirectory + "\\" + VisEngine.MapFile + ".vism     uVis: " + VisEngine.ProgramDirectory;
+                StudioBase.Studio.Title = "Application: " + VisEngine.ApplicationDirectory + "\\" + VisEngine.MapFile + ".vism     uVis: " + VisEngine.CurrentDirectory;
                 MapFileOpened(this, new EventArgs());
 
                 // The start-up form named in the map is opened only after the title is set and
                 // subscribers are notified.
-                form = VisEngine.OpenForm(VisEngine.startUpForm, null, out errorLine);
+                form = VisEngine.OpenForm(Maps.Hotmap.StartUpForm, new object[0], out errorLine);
             }
             return true;
         }

@@ -5,6 +5,9 @@ using System.Windows;
 using System.Windows.Controls;
 
 using VisTool;
+using TplProperty = VisTool.TemplateProperty;
+using VisComponent = VisTool.ControlInstance;
+using VisPropAtt = VisTool.PropSpec;
 
 namespace uVisStudio
 {
@@ -34,7 +37,7 @@ namespace uVisStudio
 		}
 		public virtual string GetGUIType()
 		{
-			return Template.Info.Type.Name; //type
+			return Template.Info.Name; //type
 		}
 
 		public virtual string GetFormula()
@@ -54,8 +57,8 @@ namespace uVisStudio
 			// it pointed to may have been replaced since this property was created.
 			visComponent = controlAddress.GetControl();
 			if (visComponent == null) return "No component selected";
-			bool ok;
-			dynamic value = VisEngine.GetValue(visComponent, TemplateProperty.Name, out ok);
+			// An event formula is run only by its event; a property without formula has no value.
+			dynamic value = TemplateProperty.PropertyType == ProprtyKind.EventHandler || !Template.Properties.ContainsKey(TemplateProperty.Name) ? null : visComponent.EvalProperty(visComponent, TemplateProperty.Name);
 			if (value != null && value.GetType().IsArray)
 			{
 				//arrays
@@ -88,16 +91,15 @@ namespace uVisStudio
 			{
 				if (value is VisComponent)
 				{
-					var VisComponent = value as VisComponent;
-					return VisComponent.tpl.Name + "[" + VisComponent.Index() + ", last=" + VisComponent.Last() + "]";
+					var VisComponent = value as ControlInstance;
+					return VisComponent.Bundle.template.Name + "[" + VisComponent.Index + ", last=" + (VisComponent.Bundle.Last - 1) + "]";
 				}
 				else
-				if (value is BundleRef)
+				if (value is Bundle)
 				{
-					var BundleRef = value as BundleRef;
-					var bundle = BundleRef.bundle;
+					var bundle = value as Bundle;
 					// The last index is Instances.Count - 1, so 4 instances show "last=3".
-					return "bundle[" + BundleRef.index + ", last=" + (bundle.Instances.Count - 1) + "] is " + bundle.Target.tpl.Name + "[" + bundle.Target.Index() + "]";
+					return "bundle[last=" + (bundle.Instances.Count - 1) + "] of " + bundle.template.Name;
 				}
 				else
 				if (value == null) return "null";
@@ -113,7 +115,7 @@ namespace uVisStudio
 
 			// When a conversion above throws, the value is treated as null, and Convert.ToString
 			// turns null into an empty string, so a broken object shows as blank.
-			return System.Convert.ToString(value, VisEngine.codeCulture);
+			return System.Convert.ToString(value, System.Globalization.CultureInfo.CurrentCulture);
 		}
 	}
 }

@@ -1,0 +1,156 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using VisLibrary;
+using VisTool;
+using VisTool.VisCompiler;
+using Xunit;
+
+namespace VisLibrary.Tests
+{
+    /// <summary>
+    /// Formulas compiled by the engine's parser and evaluated by the engine on a copy of the sample project,
+    /// one test per rule; each test also holds a formula the engine rejects with a reported error.
+    /// </summary>
+    public class FormulaTests
+    {
+        static string dir;
+
+        // Copies examples/Clinic to a new folder, adds the given files (name, text, ...) and opens the form.
+        static FormTemplate Open(string form, params string[] files)
+        {
+            dir = Path.Combine(Path.GetTempPath(), "Formulas" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            foreach (string f in Directory.GetFiles(Path.GetDirectoryName(MapTests.ClinicMap)))
+                File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+            for (int i = 0; i < files.Length; i += 2)
+                File.WriteAllText(Path.Combine(dir, files[i]), files[i + 1]);
+            Maps.Hotmap = SerializationHelper.RestoreVism(Path.Combine(dir, "Clinic.vism"), Encoding.Default);
+            VisEngine.Forms.Clear();
+            int bundle;
+            return VisEngine.OpenForm(form, new object[0], out bundle);
+        }
+
+        static FormTemplate OpenLabel(string form, string formulas)
+        {
+            return Open(form, form + ".vis", "Text: \"x\"\n----------\nLabel: a\n" + formulas);
+        }
+
+        static ControlInstance[] Instances(FormTemplate frm, string tpl)
+        {
+            return frm.Templates[tpl].bundles.SelectMany(b => b.Instances).ToArray();
+        }
+
+        static string[] Texts(FormTemplate frm, string tpl)
+        {
+            return Instances(frm, tpl).Select(i => i.guiInstance.Text).ToArray();
+        }
+
+        static object[] Values(FormTemplate frm, string tpl, params string[] props)
+        {
+            return props.Select(p => Instances(frm, tpl)[0].propertyValues[frm.Templates[tpl].Properties[p].IntancePropIndex].Value).ToArray();
+        }
+
+        static void AssertError(string form, string tpl, string prop, string message)
+        {
+            Assert.Contains(ErrorLogging.Errors, e => e.formName == form && e.templateName == tpl && e.propertyName == prop && e.ErrorMessage.StartsWith(message));
+        }
+
+        [Fact]
+        public void Operators()
+        {
+            FormTemplate frm = OpenLabel("Ops", "V1: Not False\nV2: False Or True\nV3: True Xor True\nV4: 7.5 \\ 2\nV5: \"Abc\" Like \"a?[a-c]\"\nV6: +5\nV7: 1 +\n");
+            Assert.Equal(new object[] { true, true, false, 4, true, 5 }, Values(frm, "a", "V1", "V2", "V3", "V4", "V5", "V6"));
+            AssertError("Ops", "a", "V7", "Operand expected");
+        }
+
+        [Fact]
+        public void StatementsAndEvents()
+        {
+            FormTemplate frm = Open("Code", "Code.vis", "Text: \"x\"\n----------\nLabel: a\nClick: CS.OnClick()\n----------\nLabel: b\nClick: !CS.OnClick()\n"
+                    + "----------\nButton: c\nClicks: Init 0\nClick: Me.Text = \"clicked\", Me.Clicks = Me.Clicks + 1, Parent.Text = \"form\"\nV1: Refresh()\n",
+                "Code.cs", "namespace Code { public class Code { public static void OnClick(object sender, System.EventArgs e) { ((System.Windows.Forms.Control)sender).Text = \"by code\"; } } }",
+                "Code.csproj", "<Project><ItemGroup><Reference Include=\"System\" /><Reference Include=\"System.Windows.Forms\" /><Reference Include=\"VisLibrary\" /></ItemGroup></Project>");
+            MethodInfo onClick = typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance);
+            foreach (string t in new[] { "a", "b", "c" })
+                onClick.Invoke(Instances(frm, t)[0].guiInstance, new object[] { EventArgs.Empty });
+            Assert.Equal(new[] { "by code", "by code", "clicked", "form" }, new[] { "a", "b", "c", "Code" }.SelectMany(t => Texts(frm, t)));
+            Assert.Equal(new object[] { 1 }, Values(frm, "c", "Clicks"));
+            AssertError("Code", "c", "V1", "Cannot be used in expressions");
+        }
+
+        [Fact]
+        public void InitLists()
+        {
+            FormTemplate frm = OpenLabel("Lists", "V1: 5, Init 6\nV2: Init 5, 6\nV3: Init\n");
+            Assert.Equal(new object[] { new object[] { 5, 6 }, new object[] { 5, 6 } }, Values(frm, "a", "V1", "V2"));
+            Assert.DoesNotContain(ErrorLogging.Errors, e => e.formName == "Lists" && e.propertyName != "V3");
+            // A later evaluation skips the Init items and leaves their slots null.
+            VisEngine.FormRefresh(frm, Parser.RuntimeState.ValueChange);
+            Assert.Equal(new object[] { new object[] { 5, null }, new object[] { null, 6 } }, Values(frm, "a", "V1", "V2"));
+            AssertError("Lists", "a", "V3", "Operand expected");
+        }
+
+        [Fact]
+        public void Functions()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("sv-SE");
+            try
+            {
+                FormTemplate frm = OpenLabel("Funcs", "V1: Rnd(1, 2)\nV2: Day(\"2012-01-05\")\nV3: 1.5 * 2\nV4: #24-12-2012 10:55#\nV5: Day(\"someday\")\n");
+                Assert.Equal(new object[] { 1, 5, 3.0, new DateTime(2012, 12, 24, 10, 55, 0) }, Values(frm, "a", "V1", "V2", "V3", "V4"));
+                AssertError("Funcs", "a", "V5", "");  // Mono words this message by culture
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void NamesAndPaths()
+        {
+            FormTemplate frm = Open("Names", "Names.vis", "Text: Name\n----------\nLabel: pat\nDataSource: Map.Patient Order By Name\n"
+                + "Text: Templates.vis.Text & \"/\" & Name\nV1: Visits\nV2: DataSource\n----------\nLabel: vis\nDataSource: Visit Order By Day\nText: Visit.Doctor.Name\n");
+            Assert.Equal(new[] { "Names" }, Texts(frm, "Names"));
+            Assert.Equal(new[] { "Dr. Hansen/Anna Berg", "Dr. Hansen/Carl Dahl", "Dr. Hansen/Eva Frost" }, Texts(frm, "pat"));
+            Assert.Equal(new[] { "Dr. Hansen", "Dr. Lund", "Dr. Hansen", "Dr. Lund", "Dr. Hansen" }, Texts(frm, "vis"));
+            AssertError("Names", "pat", "V1", "Cannot join with the left side");
+            AssertError("Names", "pat", "V2", "Unknown identifier");
+        }
+
+        [Fact]
+        public void Queries()
+        {
+            FormTemplate frm = OpenLabel("Sums", "DataSource: Patient Order By Name\nWidth: Sum(Id)\nText: Name\n----------\nLabel: v\nParent: a\nDataSource: Parent.Visits\nText: Reason\n");
+            Assert.Equal(new[] { "Anna Berg", "Carl Dahl", "Eva Frost" }, Texts(frm, "a"));
+            Assert.Equal(new[] { "Check-up", "Flu", "Back pain", "Allergy", "Follow-up" }, Texts(frm, "v"));
+            // v's query nests the query of a, without a's Order By.
+            Assert.DoesNotContain("ORDER BY", frm.Templates["v"].SQLstring.ToUpperInvariant());
+            AssertError("Sums", "a", "Width", "The data source needs a Group By");
+        }
+
+        [Fact]
+        public void ErrorReporting()
+        {
+            Open("Errs", "Errs.vis", "Text: \"x\"\n----------\nFoo: odd\nText: \"y\"\n----------\nLabel: b\nText: Forms.Second.Width & Nope\n",
+                "Second.vis", "Text: \"x\"\n----------\nLabel: a\nTop: (10 +\n");
+            AssertError("Errs", "odd", null, "Control type doesn't exist");
+            Assert.DoesNotContain(ErrorLogging.Errors, e => e.formName == "Errs" && e.ErrorMessage.StartsWith("Object reference"));
+            // b's formula loads and compiles Second before it reaches Nope, and its error still carries b's names.
+            AssertError("Errs", "b", "Text", "Unknown identifier");
+            // Second is compiled after Errs was read, and its error carries its own name.
+            FormTemplate second = Parser.OpenVisFile(Path.Combine(dir, "Second.vis"));
+            Parser.OpenVisFile(Path.Combine(dir, "Errs.vis"));
+            VisEngine.CreateParentTree(second);
+            VisEngine.CompileTemplates(second);
+            AssertError("Second", "a", "Top", "Operand expected");
+        }
+    }
+}
