@@ -239,14 +239,14 @@ namespace VisTool
                       if (tpl.Properties.TryGetValue("Height", out heightProp) && heightProp.expr!=null)
                           ctrl.EvalAndSetGuiProperty(ctrl, tpl, heightProp.PropertyGUISetter, heightProp.IntancePropIndex);
 
-                      ctrl.guiInstance.Top = bottomValue - ctrl.guiInstance.Height;       //If both height and Top were undefined, Height is used.   
+                      if (ctrl.IsShape) ctrl.Shape.Top = bottomValue - ctrl.Shape.Height; else ctrl.guiInstance.Top = bottomValue - ctrl.guiInstance.Height;       //If both height and Top were undefined, Height is used.   
                   }
                   else if (!tpl.Properties.TryGetValue("Height",out heightProp) || heightProp.expr == null)
                   {
                       if (tpl.Properties.TryGetValue("Top", out topProp) && topProp.expr != null)
                           ctrl.EvalAndSetGuiProperty(ctrl, tpl, topProp.PropertyGUISetter, topProp.IntancePropIndex);
 
-                      ctrl.guiInstance.Height = bottomValue - ctrl.guiInstance.Top;
+                      if (ctrl.IsShape) ctrl.Shape.Height = bottomValue - ctrl.Shape.Top; else ctrl.guiInstance.Height = bottomValue - ctrl.guiInstance.Top;
                   }
                   else
                       throw new Exception("Ignoring Bottom since Top and Height are defined");
@@ -262,7 +262,7 @@ namespace VisTool
                       if (tpl.Properties.TryGetValue("Width", out widthProp) && widthProp.expr!= null)
                           ctrl.EvalAndSetGuiProperty(ctrl, tpl, widthProp.PropertyGUISetter, widthProp.IntancePropIndex);
 
-                      ctrl.guiInstance.Left = rightValue - ctrl.guiInstance.Width;       //If both width and left are not used to compute the left position
+                      if (ctrl.IsShape) ctrl.Shape.Left = rightValue - ctrl.Shape.Width; else ctrl.guiInstance.Left = rightValue - ctrl.guiInstance.Width;       //If both width and left are not used to compute the left position
                   }
                   else if (!tpl.Properties.TryGetValue("Width", out widthProp) || widthProp.expr == null)
                   {
@@ -270,7 +270,7 @@ namespace VisTool
                           ctrl.EvalAndSetGuiProperty(ctrl, tpl, leftProp.PropertyGUISetter, leftProp.IntancePropIndex);
 
                       // For example, Right 300 and Left 100 give Width 200.
-                      ctrl.guiInstance.Width = rightValue - ctrl.guiInstance.Left;
+                      if (ctrl.IsShape) ctrl.Shape.Width = rightValue - ctrl.Shape.Left; else ctrl.guiInstance.Width = rightValue - ctrl.guiInstance.Left;
                   }
                   else
                       throw new Exception("Ignoring Right since Left and Width are defined");
