@@ -28,6 +28,8 @@ namespace VisTool
         public bool EOF;
         public Token next;
         public Parser.KeyType keyType;
+        public bool cutToken;                       // a word cut off where the text being completed ends
+        public int pos { get { return col - 1; } }  // 0-based position in its line
     }
 
     public enum Operator { Unknown, Add, Sub, Mul, Div, Mod, Exp, StrConcat, Eq, Neq, Lt, Gt, Le, Ge, And, Or, Xor, Not, Neg, LJ, IJ, JO, IntDiv, Like }

@@ -43,17 +43,17 @@ namespace VisTool
 	/// <summary>Days the simulated time moves on at each MasterRefresh when simulatedUpdate is set.</summary>
 	public static double simulatedTimeIncrement;
 	public static bool simulatedUpdate;
-	/// <summary>Whether the open map runs on a simulated time (its TimeMode).</summary>
+	/// <summary>Whether the open map runs on a simulated time (its TimeMode); without a map, no.</summary>
 	public static bool simulatedTime
 	{
-		get { return Maps.Hotmap.TimeMode.Trim().StartsWith("simulated"); }
-		set { if (value) Maps.Hotmap.SimulatedTime = SystemMethods.Now().ToString(); Maps.Hotmap.TimeMode = value ? "simulated" : "real"; }
+		get { return Maps.Hotmap != null && Maps.Hotmap.TimeMode.Trim().StartsWith("simulated"); }
+		set { if (Maps.Hotmap == null) return; if (value) Maps.Hotmap.SimulatedTime = SystemMethods.Now().ToString(); Maps.Hotmap.TimeMode = value ? "simulated" : "real"; }
 	}
-	/// <summary>The time the time functions give; set, it becomes the map's simulated time.</summary>
+	/// <summary>The time the time functions give; set, it becomes the open map's simulated time.</summary>
 	public static DateTime simulatedDateTime
 	{
 		get { return SystemMethods.Now(); }
-		set { Maps.Hotmap.SimulatedTime = value.ToString(); if (simulatedTime) Maps.Hotmap.TimeMode = "simulated"; }
+		set { if (Maps.Hotmap == null) return; Maps.Hotmap.SimulatedTime = value.ToString(); if (simulatedTime) Maps.Hotmap.TimeMode = "simulated"; }
 	}
 	/// <summary>How a click on a form is taken: as use (viewmode) or as design, always (designmode), with Ctrl (editmode) or with Alt (contextmode).</summary>
 	public enum interactionMode { viewmode, designmode, editmode, contextmode }
@@ -1148,7 +1148,7 @@ createdatasource:
 		int bundle, index;
 		public ControlAddress(ControlInstance inst)
 		{
-			Template tpl = inst.Bundle == null ? null : inst.Bundle.template;
+			Template tpl = inst == null || inst.Bundle == null ? null : inst.Bundle.template;
 			if (tpl == null) return;
 			form = tpl.FormTpl.Name;
 			template = tpl.Name;

@@ -25,9 +25,10 @@ namespace uVisStudio
     {
       // Creates the form interaction object before the XAML components are built.
       new VisDesigner.FormInteraction();
+      StudioBase.Studio = this;
       InitializeComponent();
 
-      Title = Directory.GetParent(VisEngine.ProgramDirectory).Name;
+      Title = Directory.GetParent(VisEngine.CurrentDirectory).Name;
 
       // Puts the window's right edge on the primary screen's right edge. With a 1920-wide screen
       // and Width 450, Left becomes 1470.
@@ -116,7 +117,7 @@ namespace uVisStudio
 
     private void StudioWindowLoaded(object sender, RoutedEventArgs e)
     {
-      string filename = VisEngine.ProgramDirectory + "\\WindowPositions.xml";
+      string filename = VisEngine.CurrentDirectory + "\\WindowPositions.xml";
       if (File.Exists(filename))
       {
         dockManager.RestoreLayout(filename);
@@ -132,7 +133,7 @@ namespace uVisStudio
     {
       controller.SaveAll(true);
 
-      string filename = VisEngine.ProgramDirectory + "\\WindowPositions.xml";
+      string filename = VisEngine.CurrentDirectory + "\\WindowPositions.xml";
       propertyBoxManager.CloseGrids();
 
       dockManager.SaveLayout(filename);
@@ -277,7 +278,7 @@ namespace uVisStudio
       {
         // The default layout is applied only when its file exists, otherwise the current layout
         // stays.
-        string filename = VisEngine.ProgramDirectory + "\\DefaultWindowPositions.xml";
+        string filename = VisEngine.CurrentDirectory + "\\DefaultWindowPositions.xml";
         if (File.Exists(filename))
         {
           dockManager.RestoreLayout(filename);
@@ -294,20 +295,20 @@ namespace uVisStudio
     {
       if (interactionCombo.SelectedIndex == 0)
       {
-        VisEngine.InteractionMode = VisEngine.interactionModeType.None;
-        VisDesigner.SelectionBox.Instance().Reset();
+        VisEngine.InteractionMode = VisEngine.interactionMode.viewmode;
+        VisDesigner.SelectionBox.DeleteAll();
       }
       else if (interactionCombo.SelectedIndex == 1)
       {
-        VisEngine.InteractionMode = VisEngine.interactionModeType.Form;
+        VisEngine.InteractionMode = VisEngine.interactionMode.designmode;
       }
       else if (interactionCombo.SelectedIndex == 2)
       {
-        VisEngine.InteractionMode = VisEngine.interactionModeType.Control;
+        VisEngine.InteractionMode = VisEngine.interactionMode.editmode;
       }
       else if (interactionCombo.SelectedIndex == 3)
       {
-        VisEngine.InteractionMode = VisEngine.interactionModeType.Point;
+        VisEngine.InteractionMode = VisEngine.interactionMode.contextmode;
       }
     }
 
@@ -319,7 +320,7 @@ namespace uVisStudio
 
     private void RequeryClick(object sender, RoutedEventArgs e)
     {
-      SystemMethods.Requery();
+      VisEngine.MasterRefresh(Parser.RuntimeState.Requery);
     }
 
 

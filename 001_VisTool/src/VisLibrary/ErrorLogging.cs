@@ -158,8 +158,8 @@ public class Error {
     public int       Index = -1;   // the row index of the instance, -1 when no particular row
     /// <summary>The template of the error, null when its form or template is not open.</summary>
     public Template  tpl { get { Template t = null; FormTemplate ft; if (templateName != null && formName != null && VisEngine.Forms.TryGetValue(formName, out ft)) ft.Templates.TryGetValue(templateName, out t); return t; } }
-    /// <summary>The token where the error was found: its text, line and column.</summary>
-    public Token     token { get { return new Token { val = target, line = line, col = col, space = "" }; } }
+    /// <summary>The token where the error was found: its text, line and column; an error with no line is at the end of the text (the end token has none).</summary>
+    public Token     token { get { return new Token { val = target, line = line, col = col, space = "", EOF = line <= 0 }; } }
     
 	public Error(ErrorMode mode, Priority priority, string formName, string templateName, string propertyName, string errorMessage, string target, int line, int col) {
 		this.mode = mode;

@@ -79,7 +79,7 @@ namespace uVisStudio.VisDatamap {
                 try {
                     // getTable is used only as an existence check; a column with no table of the
                     // same name throws, and the handler returns after showing a message.
-                    var check = VisEngine.DataMaps[0].getTable(columnName);
+                    var check = Maps.Hotmap.getTable(columnName);
                     conditions = " WHERE " + columnName + " = " + cell_collection[0].ToString();
                 }catch(Exception){
                     MessageBox.Show("Couldnt find table named: " + columnName);
@@ -93,7 +93,7 @@ namespace uVisStudio.VisDatamap {
         public void FillData(string tabel_name) {
             SetTitle(tabel_name);
             // Only the first data map is used, so DataMaps must not be empty.
-            using (OleDbConnection conn = new OleDbConnection(VisEngine.DataMaps[0].ConnectionString)) {
+            using (OleDbConnection conn = new OleDbConnection(Maps.Hotmap.ConnectionString)) {
                 conn.Open();
                 // The table name is quoted through the provider so that names with spaces or
                 // reserved words work.
@@ -112,7 +112,7 @@ namespace uVisStudio.VisDatamap {
 
         public void FillDataWithConditions(string tabel_name,string conditions) {
             SetTitle(tabel_name);
-            using (OleDbConnection conn = new OleDbConnection(VisEngine.DataMaps[0].ConnectionString)) {
+            using (OleDbConnection conn = new OleDbConnection(Maps.Hotmap.ConnectionString)) {
                 conn.Open();
                 string quotedTableName = new OleDbCommandBuilder().QuoteIdentifier(tabel_name, conn);
                 // The conditions string is appended as it is, so it must start with a space, as in

@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Forms;
 using VisTool;
+using VisComponent = VisTool.ControlInstance;
+using VisForm = VisTool.FormInstance;
 
-namespace WinStudio.VisDesigner
+namespace uVisStudio.VisDesigner
 {
     /// <summary>
     /// Singleton that owns the current selection of designed components and the outline drawn while
@@ -24,7 +26,7 @@ namespace WinStudio.VisDesigner
         /// </summary>
         public const int BorderWidth = 2;
 
-        List<Selection> selections = new List<Selection>();
+        List<Selection> outlines = new List<Selection>();
 
         /// <summary>
         /// The four edges of the drag outline. They are created once and moved between forms as
@@ -54,13 +56,89 @@ namespace WinStudio.VisDesigner
         }
 
         /// <summary>
+        /// The box of each selected template, the box last clicked or made, the components under
+        /// the last design click (clickedStack, latestIndex the one chosen), the grab point's
+        /// offset in a drag and the box drawn while a new component is drawn.
+        /// </summary>
+        public static Dictionary<Template, SelectionBox> selections = new Dictionary<Template, SelectionBox>();
+        public static SelectionBox selected;
+        public static List<VisComponent> clickedStack = new List<VisComponent>();
+        public static int latestIndex, dragOffsetX, dragOffsetY;
+        public static BlueBox DrawingBox;
+
+        /// <summary>
+        /// A selected component, its template, its form (as control and as instance), the frame that
+        /// follows a drag or resize, and the frame's offset from the form's corner.
+        /// </summary>
+        public VisComponent cmp;
+        public Template tpl;
+        public Form form;
+        public VisForm frm;
+        public BlueBox blueBox;
+        public int relativeX, relativeY;
+
+        /// <summary>
+        /// Selects a component: outlines it on its form and puts its box into selections in place of
+        /// an earlier box of its template. The frame covers the component, or a form's inside.
+        /// </summary>
+        public SelectionBox(VisComponent cmp)
+        {
+            this.cmp = cmp;
+            tpl = cmp.Bundle.template;
+            form = cmp.FindForm();
+            frm = form.Tag as VisForm;
+            System.Drawing.Point origin = cmp.guiInstance.PointToScreen(new System.Drawing.Point());
+            blueBox = new BlueBox(origin, cmp is VisForm ? form.ClientSize : cmp.guiInstance.Size);
+            relativeX = origin.X - form.Left;
+            relativeY = origin.Y - form.Top;
+            outlines.Add(new Selection(cmp));
+            DeleteBox(tpl);
+            selections[tpl] = this;
+        }
+
+        /// <summary>
+        /// Removes every box.
+        /// </summary>
+        public static void DeleteAll()
+        {
+            foreach (Template t in new List<Template>(selections.Keys))
+                DeleteBox(t);
+        }
+
+        /// <summary>
+        /// Removes the template's box with its outline and its frame.
+        /// </summary>
+        public static void DeleteBox(Template tpl)
+        {
+            SelectionBox box;
+            if (!selections.TryGetValue(tpl, out box))
+                return;
+            selections.Remove(tpl);
+            box.Reset();
+            box.blueBox.Close();
+            if (selected == box)
+                selected = null;
+        }
+
+        /// <summary>
+        /// The box whose outline or inside holds the screen point, or null.
+        /// </summary>
+        public static SelectionBox SelectionClicked(System.Drawing.Point point)
+        {
+            foreach (SelectionBox box in selections.Values)
+                if (box.ResizeMode(point) != HookResizeMode.Nothing || box.IsMoveable(point))
+                    return box;
+            return null;
+        }
+
+        /// <summary>
         /// returns all the instances being selected currently
         /// </summary>
         public List<VisComponent> GetInstances()
         {
             List<VisComponent> instances = new List<VisComponent>();
 
-            foreach (Selection selection in selections)
+            foreach (Selection selection in outlines)
             {
                 VisComponent instance = selection.Instance;
                 if (instance != null)
@@ -86,7 +164,7 @@ namespace WinStudio.VisDesigner
             List<VisComponent> newInstances = new List<VisComponent>(instances);
 
             //Determines if a full reset needs to be done, or just a partial one
-            foreach (Selection selection in selections)
+            foreach (Selection selection in outlines)
             {
                 VisComponent instance = selection.Instance;
                 // Any current selection not in the request forces a full reset. For example, if A
@@ -109,7 +187,7 @@ namespace WinStudio.VisDesigner
             foreach (VisComponent instance in newInstances)
             {
                 Selection selection = new Selection(instance);
-                selections.Add(selection);
+                outlines.Add(selection);
             }
 
             UpdateSelection();
@@ -183,7 +261,7 @@ namespace WinStudio.VisDesigner
         /// </summary>
         public void Reset()
         {
-            foreach (Selection selection in selections)
+            foreach (Selection selection in outlines)
             {
                 Form form = selection.Form;
                 foreach (Panel panel in selection.Lines)
@@ -196,7 +274,7 @@ namespace WinStudio.VisDesigner
                 }
             }
 
-            selections.Clear();
+            outlines.Clear();
 
             UpdateSelection();
         }
@@ -207,7 +285,7 @@ namespace WinStudio.VisDesigner
         /// </summary>
         public bool IsPointClicked(System.Drawing.Point point)
         {
-            foreach (Selection selection in selections)
+            foreach (Selection selection in outlines)
             {
                 if (selection.IsPointClicked(point))
                 {
@@ -223,7 +301,7 @@ namespace WinStudio.VisDesigner
         /// </summary>
         public void Click(System.Drawing.Point point)
         {
-            foreach(Selection selection in selections)
+            foreach(Selection selection in outlines)
             {
                 selection.Click(point);
             }
@@ -234,7 +312,7 @@ namespace WinStudio.VisDesigner
         /// </summary>
         public bool IsFocused()
         {
-            foreach (Selection selection in selections)
+            foreach (Selection selection in outlines)
             {
                 if (selection.Form.ContainsFocus)
                     return true;
@@ -244,7 +322,7 @@ namespace WinStudio.VisDesigner
 
         public bool IsMoveable(System.Drawing.Point point)
         {
-            foreach (Selection selection in selections)
+            foreach (Selection selection in outlines)
             {
                 if (selection.IsMoveable(point))
                 {
@@ -259,7 +337,7 @@ namespace WinStudio.VisDesigner
         /// </summary>
         public HookResizeMode ResizeMode(System.Drawing.Point point)
         {
-            foreach (Selection selection in selections)
+            foreach (Selection selection in outlines)
             {
                 HookResizeMode resizeMode = selection.ResizeMode(point);
                 if (resizeMode != HookResizeMode.Nothing)
@@ -271,7 +349,7 @@ namespace WinStudio.VisDesigner
 
         public void UpdateSelection()
         {
-            foreach (Selection selection in selections)
+            foreach (Selection selection in outlines)
             {
                 selection.UpdateSelection();
             }
@@ -283,9 +361,9 @@ namespace WinStudio.VisDesigner
         void OnShowForm(object sender, DesignModeEventArgs e)
         {
             // Iterates backwards because entries are removed during the loop.
-            for (int i = selections.Count - 1; i >= 0; i--)
+            for (int i = outlines.Count - 1; i >= 0; i--)
             {
-                Selection selection = selections[i];
+                Selection selection = outlines[i];
                 Form form = selection.Form;
 
                 // A selection counts as in scope only while its component's bundle still has a
@@ -302,7 +380,7 @@ namespace WinStudio.VisDesigner
                     {
                         form.Controls.Remove(sPoint);
                     }
-                    selections.Remove(selection);
+                    outlines.Remove(selection);
                 }
             }
 
@@ -486,7 +564,7 @@ namespace WinStudio.VisDesigner
         {
             // The component's origin is converted through screen coordinates so the outline is
             // positioned in the form's client space, whatever the component is nested in.
-            System.Drawing.Point screenPoint = Instance.PointToScreen(new System.Drawing.Point());
+            System.Drawing.Point screenPoint = Instance.guiInstance.PointToScreen(new System.Drawing.Point());
             System.Drawing.Point formPoint = Instance.FindForm().PointToClient(screenPoint);
 
             // The area is two pixels smaller than the component. For example, a 100x40 component

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using VisTool;
+using ComponentInfo = VisTool.TypeTemplate;
 using uVisStudio.VisDesigner;
 using DragEventArgs = System.Windows.Forms.DragEventArgs;
 
@@ -27,7 +28,7 @@ namespace uVisStudio.VisToolbox
         public VisToolboxItem(ComponentInfo componentInfo) : this()
         {
             ComponentInfo = componentInfo;
-            itemLabel.Content = ComponentInfo.Type.Name;
+            itemLabel.Content = ComponentInfo.Name;
         }
 
         /// <summary>
@@ -53,7 +54,7 @@ namespace uVisStudio.VisToolbox
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                SelectionBox.Instance().Reset();
+                SelectionBox.DeleteAll();
                 dragUserControl.DoDragDrop(ComponentInfo, System.Windows.Forms.DragDropEffects.Copy);
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using VisTool;
+using VisComponent = VisTool.ControlInstance;
 using uVisStudio.VisPropertyBox;
 
 namespace uVisStudio {

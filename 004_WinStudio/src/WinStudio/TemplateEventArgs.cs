@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using VisTool;
+using VisComponent = VisTool.ControlInstance;
 using uVisStudio.VisPropertyBox;
 using uVisStudio.VisDesigner;
 
@@ -21,11 +22,8 @@ namespace uVisStudio
             if (template.bundles.Count > 0 && template.bundles[0] != null && template.bundles[0].Instances.Count > 0)
             {
                 selectedInstance = template.bundles[0].Instances[0];
-                SelectionBox selectBox = SelectionBox.Instance();
-
-                List<VisComponent> instances = new List<VisComponent>();
-                instances.Add(selectedInstance);
-                selectBox.ShowInstances(instances);
+                SelectionBox.DeleteAll();
+                SelectionBox.selected = new SelectionBox(selectedInstance);
             }
             TemplateSelected(template, new TemplateEventArgs(template));
         }

@@ -36,7 +36,7 @@ namespace uVisStudio
 
 		}
 
-		public bool TemplateDropped(ComponentInfo componentInfo, VisTool.ContainerComponent container, System.Drawing.Point relativePoint)
+		public bool TemplateDropped(TypeTemplate componentInfo, ControlInstance container, System.Drawing.Point relativePoint)
 		{
             // Zero width and height are passed, unlike TemplateDrawn, which passes the dragged
             // size.
@@ -48,7 +48,7 @@ namespace uVisStudio
             return isExecuted;        
 		}
 
-        public bool TemplateDrawn(ComponentInfo componentInfo, VisTool.ContainerComponent container, System.Drawing.Point relativePoint, int width, int height)
+        public bool TemplateDrawn(TypeTemplate componentInfo, ControlInstance container, System.Drawing.Point relativePoint, int width, int height)
         {
             TemplateDrawnCommand command = new TemplateDrawnCommand(componentInfo, container, relativePoint, width, height);
             bool isExecuted = command.TryExecute();
@@ -114,9 +114,7 @@ namespace uVisStudio
             // Each dirty form gets its own prompt; Cancel on one form does not stop the others.
             foreach (var nameTemplatesPair in VisEngine.Forms)
             {
-                string name = nameTemplatesPair.Key;
-                int foundCount = 0;
-                var frm = VisEngine.GetFormTemplate(name, ref foundCount);
+                var frm = nameTemplatesPair.Value;
                 if (frm != null)
                     SaveFile(frm, showMessage);
             }
@@ -127,7 +125,7 @@ namespace uVisStudio
         /// </summary>
         public bool SaveFile(VisTool.FormTemplate frm, bool showMessage)
         {
-            if (!frm.isDirty)
+            if (!frm.IsDirty)
                 return false;
 
             if (showMessage)
@@ -141,12 +139,12 @@ namespace uVisStudio
 
                 // Answering No also clears the dirty flag, so the form is not offered again until
                 // it changes.
-                frm.isDirty = false;
+                frm.IsDirty = false;
             }
             else
             {
                 Save(frm);
-                frm.isDirty = false;
+                frm.IsDirty = false;
             }
             return false;
         }
@@ -171,8 +169,9 @@ namespace uVisStudio
         void WriteTemplate(VisTool.Template tpl, List<string> lines)
         {
             string name = tpl.Name;
-            string compName = tpl.Info.Type.Name;
-            var nameProp = tpl.valPropArray[VisTool.VisComponent.NameID];
+            string compName = tpl.Info.Name;
+            VisTool.TemplateProperty info;
+            var nameProp = VisTool.TemplateProperty.GetTemplateProperty(tpl, "Name", out info);
 
             if (tpl is VisTool.FormTemplate)
             {
@@ -195,10 +194,10 @@ namespace uVisStudio
         {
             var propertyGrids = PropertyBoxMenu.CreateCategories(template.Info);
 
-            foreach (VisTool.TplPropValue valProp in template.valPropArray)
+            foreach (VisTool.TemplateProperty valProp in template.valPropArray)
             {
                 // The name is already written in the block's header line.
-                if (valProp.cmpPropIndex == VisTool.VisComponent.NameID)
+                if (valProp.Name == "Name")
                     continue;
 
                 if (string.IsNullOrWhiteSpace(valProp.Formula))
@@ -229,7 +228,7 @@ namespace uVisStudio
             }
 
             // Events come after value and design properties within each block.
-            foreach (VisTool.TplPropEvent propEvent in template.evtPropArray)
+            foreach (VisTool.TemplateProperty propEvent in template.evtPropArray)
             {
                 if (string.IsNullOrWhiteSpace(propEvent.Formula))
                 {
@@ -322,7 +321,7 @@ namespace uVisStudio
 
 		}
 
-		public bool ChangeTemplatePropertyName(VisTool.TplProperty property, string newName)
+		public bool ChangeTemplatePropertyName(VisTool.TemplateProperty property, string newName)
 		{
             // The comparison is case-sensitive, so a case-only change goes through; an identical
             // name leaves no undo entry.
@@ -338,7 +337,7 @@ namespace uVisStudio
 
         }
 
-		public bool ChangePropertyFormula(VisTool.TplProperty property, string oldFormula, string newFormula)
+		public bool ChangePropertyFormula(VisTool.TemplateProperty property, string oldFormula, string newFormula)
 		{
             ChangePropertyCommand command = new ChangePropertyCommand(property, oldFormula, newFormula);
             bool isExecuted = command.TryExecute();
@@ -359,7 +358,7 @@ namespace uVisStudio
             return isExecuted;
         }
 
-        public bool AddTemplateProperty(VisTool.Template tpl, VisTool.PropInfo propInfo)
+        public bool AddTemplateProperty(VisTool.Template tpl, VisTool.TemplateProperty propInfo)
         {
             ICommand command = null;
             
@@ -378,13 +377,8 @@ namespace uVisStudio
 
             }
             
-            TplProperty prop;
-            // Value properties live in valPropArray and events in evtPropArray, both indexed by
-            // propIndex.
-            if (propInfo is VisTool.ValueInfo)
-                prop = tpl.valPropArray[propInfo.propIndex];
-            else
-                prop = tpl.evtPropArray[propInfo.propIndex];
+            TemplateProperty info;
+            TemplateProperty prop = TemplateProperty.GetTemplateProperty(tpl, propInfo.Name, out info);
 
             
             // A null formula means the property is not set yet; one already present, even if

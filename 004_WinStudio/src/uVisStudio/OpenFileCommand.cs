@@ -22,6 +22,7 @@ namespace uVisStudio {
 
             int errorLine = 0;
             FormTemplate form;
+            VisEngine.isDesignMode = true;
 
             // The extension match ignores case, so ".Vis" and ".VISM" are treated alike; any other
             // extension opens nothing and still returns true.

@@ -3,7 +3,11 @@ using System.Windows.Media;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using VisTool;
-using uVisStudio.VisRuntime;
+using VisComponent = VisTool.ControlInstance;
+using ContainerComponent = VisTool.ControlInstance;
+using VisForm = VisTool.FormInstance;
+using TplProperty = VisTool.TemplateProperty;
+using PropInfo = VisTool.TemplateProperty;
 using System.Windows.Forms;
 using System.Drawing;
 using uVisStudio.VisDesigner;
@@ -108,7 +112,7 @@ namespace uVisStudio
             // set back afterwards so later refreshes draw again.
             if (!StudioBase.Studio.refreshCB.IsChecked.Value)
                 VisEngine.CompileOnly = true;
-            VisEngine.FormRefresh(form);
+            VisEngine.FormRefresh(form, Parser.RuntimeState.TreeChange);
             VisEngine.CompileOnly = false;
         }
     }
@@ -119,7 +123,7 @@ namespace uVisStudio
     /// </summary>
     public class TemplateDrawnCommand : ICommand
     {
-        VisTool.ComponentInfo componentInfo;
+        TypeTemplate componentInfo;
         private Template tpl;
         private ContainerComponent container;
         private System.Drawing.Point relativePoint;
@@ -134,7 +138,7 @@ namespace uVisStudio
         /// <param name="relativePoint">The top left corner of the new widget relative to the container</param>
         /// <param name="width">Initial width of the new widget</param>
         /// <param name="height">Initial height of the new widget</param>
-        public TemplateDrawnCommand(VisTool.ComponentInfo componentInfo, ContainerComponent container, System.Drawing.Point relativePoint, int width, int height)
+        public TemplateDrawnCommand(TypeTemplate componentInfo, ContainerComponent container, System.Drawing.Point relativePoint, int width, int height)
         {
             this.componentInfo = componentInfo;
             this.container = container;
@@ -149,7 +153,7 @@ namespace uVisStudio
         /// </summary>
         public bool Execute()
         {
-            if (componentInfo.Type == typeof(VisForm))
+            if (componentInfo.Type == typeof(VisForm).FullName)
             {
                 // New Form
                 Directory.SetCurrentDirectory(VisEngine.ApplicationDirectory);
@@ -187,42 +191,42 @@ namespace uVisStudio
                 StudioBase.Explorer.UpdateExplorer();
 
                 int projIndex;
-                tpl = VisEngine.OpenForm(newFrmName, null, out projIndex);
-                System.Windows.Forms.Form form = tpl.RowBundle.Instances[0].cmp.GuiInstance as System.Windows.Forms.Form;
+                tpl = VisEngine.OpenForm(newFrmName, new object[0], out projIndex);
+                System.Windows.Forms.Form form = tpl.RowBundle.Instances[0].guiInstance as System.Windows.Forms.Form;
             }
             else
             {
-                FormTemplate frm = container.tpl.FormTpl;
-                var tplName = VisDesigner.HookState.CreateTemplateName(frm, componentInfo.Type.Name);
-                tpl = VisEngine.CreateTemplate(tplName, componentInfo, frm);
+                FormTemplate frm = container.Bundle.template.FormTpl;
+                var tplName = VisDesigner.HookState.CreateTemplateName(frm, componentInfo.Name);
+                tpl = VisEngine.CreateTemplate(tplName, Reflector.GetType(componentInfo.Library, componentInfo.Type), frm);
                 if (tpl == null) return false;
                 foreach (var info in componentInfo.PropertyByName.Values)
                 {
-                    VisPropAtt prop = info.VisAttribute;
+                    PropSpec prop = info.VisAttribute;
                     if (prop == null) continue;
                     // Only writable properties with a non-empty default formula are copied into
                     // the new template.
                     if (prop.DefaultFormula == null || prop.ReadOnly) continue;
                     var def = prop.DefaultFormula.ToString();
                     if (string.IsNullOrEmpty(def)) continue;
-                    else VisEngine.CreateOrSetTemplateProperty(tpl, info.Name, def);
+                    else VisEngine.SetTemplateFormula(tpl, info.Name, def);
                 }
-                var sc = container.GuiInstance as System.Windows.Forms.ScrollableControl;
+                var sc = container.guiInstance as System.Windows.Forms.ScrollableControl;
                 // New widget
-                VisComponent.SetTopFormula(componentInfo, tpl, tpl, VisComponent.LogS(relativePoint.Y + sc.VerticalScroll.Value));
-                VisComponent.SetLeftFormula(componentInfo, tpl, tpl, VisComponent.LogS(relativePoint.X + sc.HorizontalScroll.Value));
+                VisEngine.SetTemplateFormula(tpl, "Top", (relativePoint.Y + sc.VerticalScroll.Value).ToString());
+                VisEngine.SetTemplateFormula(tpl, "Left", (relativePoint.X + sc.HorizontalScroll.Value).ToString());
                 // A drag of 3 pixels or less counts as a click, so no height or width formula is
                 // written and the widget keeps its type's default size.
-                if (height > 3) VisComponent.SetHeightFormula(componentInfo, tpl, tpl, VisComponent.LogS(height));
-                if (width > 3) VisComponent.SetWidthFormula(componentInfo, tpl, tpl, VisComponent.LogS(width));
+                if (height > 3) VisEngine.SetTemplateFormula(tpl, "Height", height.ToString());
+                if (width > 3) VisEngine.SetTemplateFormula(tpl, "Width", width.ToString());
                 // The Canvas property is set only when the container supplies a canvas formula.
-                var parentID = container.GetCanvasFormula();
+                var parentID = container is VisForm ? null : container.Bundle.template.Name;
                 if (parentID != null)
-                    VisEngine.CreateOrSetTemplateProperty(tpl, "Canvas", parentID);
+                    VisEngine.SetTemplateFormula(tpl, "Canvas", parentID);
                 UndoManager.Refresh(tpl);
 
                 VisDesigner.SelectionBox.DeleteAll();
-                VisComponent comp = tpl.RowBundle.Instances[0].cmp;
+                VisComponent comp = tpl.RowBundle.Instances[0];
                 VisDesigner.SelectionBox.selected = new VisDesigner.SelectionBox(comp);
                 TemplateHandler.SelectTemplate(comp);
             }
@@ -236,7 +240,7 @@ namespace uVisStudio
             if (tpl is FormTemplate)
             {
                 // Form
-                SystemItems.CloseForm(tpl.RowBundle.Instances[0].cmp);
+                (tpl.RowBundle.Instances[0].guiInstance as System.Windows.Forms.Form).Close();
                 try
                 {
                     Directory.SetCurrentDirectory(VisEngine.ApplicationDirectory);
@@ -368,8 +372,6 @@ namespace uVisStudio
                 if (copiedTpl == null) return false;
                 // A template that cannot be locked without clones is not copied, and the whole
                 // command fails.
-                if (!VisEngine.LockNoClones(copiedTpl)) return false;
-                VisEngine.UnLockForm(copiedTpl);
                 newFrmTpl = tran.newFrmTpl;
                 var newTpl = VisEngine.CopyTemplate(copiedTpl, newFrmTpl);
                 if (newTpl == null) return false;
@@ -379,9 +381,9 @@ namespace uVisStudio
                 newTpl.propLeft.startChain = copiedTpl.propLeft.startChain;
                 newTpl.propTop.startChain = copiedTpl.propTop.startChain;
                 // Update formulas
-                formulaOk &= VisComponent.SetLeftFormula(newTpl.Info, newTpl, copiedTpl, tran.NewLeft, tran.Instance.left);
-                formulaOk &= VisComponent.SetTopFormula(newTpl.Info, newTpl, copiedTpl, tran.NewTop, tran.Instance.top);
-                VisEngine.CreateOrSetTemplateProperty(newTpl, "Canvas", tran.CanvasFormula);
+                formulaOk &= VisEngine.SetTemplateFormula(newTpl, "Left", tran.NewLeft, tran.Instance.guiInstance.Left) != null;
+                formulaOk &= VisEngine.SetTemplateFormula(newTpl, "Top", tran.NewTop, tran.Instance.guiInstance.Top) != null;
+                VisEngine.SetTemplateFormula(newTpl, "Canvas", tran.CanvasFormula);
             }
             UndoManager.Refresh(newFrmTpl);
 
@@ -392,7 +394,7 @@ namespace uVisStudio
                 var temp = newTransactions[n].tpl;
                 if (temp.RowBundle.Instances.Count > 0)
                 {
-                    VisComponent comp = temp.RowBundle.Instances[0].cmp;
+                    VisComponent comp = temp.RowBundle.Instances[0];
                     VisDesigner.SelectionBox.selected = new VisDesigner.SelectionBox(comp);
                     TemplateHandler.SelectTemplate(comp);
                     break;
@@ -412,8 +414,6 @@ namespace uVisStudio
             {
                 t = tran.tpl.LookUp();
                 if (t == null) return false;
-                if (!VisEngine.LockNoClones(t)) return false;
-                VisEngine.UnLockForm(t);
                 VisEngine.DeleteTemplate(t);
             }
             // Only the form of the last deleted copy is refreshed, so all copies are taken to
@@ -447,31 +447,29 @@ namespace uVisStudio
             {
                 tpl = tran.tpl.LookUp();
                 if (tpl == null) return false;
-                if (!VisEngine.LockNoClones(tpl)) return false;
-                VisEngine.UnLockForm(tpl);
 
                 // Left is written when a left formula exists or when neither right nor width fixes
                 // the horizontal position; right is written only when it already has a formula.
                 // Top and bottom follow the same rule.
                 if (tpl.propLeft.expr != null || (tpl.propRight.expr == null && tpl.propWidth.expr == null))
-                    formulaOk &= VisComponent.SetLeftFormula(tpl.Info, tpl, tran.tpl, tran.NewLeft, tran.Instance.left);
+                    formulaOk &= VisEngine.SetTemplateFormula(tpl, "Left", tran.NewLeft, tran.Instance.guiInstance.Left) != null;
                 if (tpl.propRight.expr != null)
-                    formulaOk &= VisComponent.SetRightFormula(tpl.Info, tpl, tran.tpl, tran.NewLeft, tran.Instance.left);
+                    formulaOk &= VisEngine.SetTemplateFormula(tpl, "Right", tran.NewLeft, tran.Instance.guiInstance.Left) != null;
                 if (tpl.propTop.expr != null || (tpl.propBottom.expr == null && tpl.propHeight.expr == null))
-                    formulaOk &= VisComponent.SetTopFormula(tpl.Info, tpl, tran.tpl, tran.NewTop, tran.Instance.top);
+                    formulaOk &= VisEngine.SetTemplateFormula(tpl, "Top", tran.NewTop, tran.Instance.guiInstance.Top) != null;
                 if (tpl.propBottom.expr != null)
-                    formulaOk &= VisComponent.SetBottomFormula(tpl.Info, tpl, tran.tpl, tran.NewTop, tran.Instance.top);
+                    formulaOk &= VisEngine.SetTemplateFormula(tpl, "Bottom", tran.NewTop, tran.Instance.guiInstance.Top) != null;
 
                 // Update "Canvas" if it was nonempty
-                VisEngine.CreateOrSetTemplateProperty(tpl, "Canvas", tran.CanvasFormula);
+                VisEngine.SetTemplateFormula(tpl, "Canvas", tran.CanvasFormula);
 
                 // Forms are refreshed one by one inside the loop, but widgets only once after it,
                 // which assumes the moved widgets share the form of the last one. An empty list
                 // would throw at the final check.
-                if (tpl.Info.Type == typeof(VisForm))
+                if (tpl.Info.Type == typeof(VisForm).FullName)
                     UndoManager.Refresh(tpl);
             }
-            if (tpl.Info.Type != typeof(VisForm))
+            if (tpl.Info.Type != typeof(VisForm).FullName)
                 UndoManager.Refresh(tpl);
             PropertyBoxManager.UpdateAllGrids(false);
             if (!formulaOk) System.Windows.Forms.MessageBox.Show("Couldn't change one or more formulas to reflect the move", "uVis");
@@ -485,8 +483,6 @@ namespace uVisStudio
             {
                 tpl = tran.tpl.LookUp();
                 if (tpl == null) return false;
-                if (!VisEngine.LockNoClones(tpl)) return false;
-                VisEngine.UnLockForm(tpl);
 
                 // Undo puts back every saved formula whose value differs, by position in
                 // valPropArray, so oldFormulas must be in the same order as valPropArray.
@@ -494,13 +490,13 @@ namespace uVisStudio
                 {
                     var formula = tran.oldFormulas[i];
                     if (tpl.valPropArray[i].Formula != formula)
-                        VisEngine.CreateOrSetTemplateProperty(tpl, tpl.valPropArray[i].Name, formula);
+                        VisEngine.SetTemplateFormula(tpl, tpl.valPropArray[i].Name, formula);
                 }
 
-                if (tpl.Info.Type == typeof(VisForm))
+                if (tpl.Info.Type == typeof(VisForm).FullName)
                     UndoManager.Refresh(tpl);
             }
-            if (tpl.Info.Type != typeof(VisForm))
+            if (tpl.Info.Type != typeof(VisForm).FullName)
                 UndoManager.Refresh(tpl);
             PropertyBoxManager.UpdateAllGrids(false);
             return true;
@@ -531,8 +527,6 @@ namespace uVisStudio
             {
                 rtpl = tran.tpl.LookUp();
                 if (rtpl == null) return false;
-                if (!VisEngine.LockNoClones(rtpl)) return false;
-                VisEngine.UnLockForm(rtpl);
                 // A changed left edge means the left side was dragged: left moves and width makes
                 // up the change. Otherwise a changed width means the right side was dragged, so
                 // right is set from left plus width. For example left 10 and width 50 give right
@@ -540,37 +534,37 @@ namespace uVisStudio
                 if (tran.BeforeLeft != tran.NewLeft)
                 {
                     if (rtpl.propLeft.expr != null || (rtpl.propWidth.expr == null && rtpl.propRight.expr == null))
-                        formulaOk &= VisComponent.SetLeftFormula(rtpl.Info, rtpl, rtpl, tran.NewLeft, tran.Instance.Left);
+                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Left", tran.NewLeft, tran.Instance.guiInstance.Left) != null;
                     // Width is left alone only when both left and right formulas exist, because
                     // those two already fix the width.
                     if (rtpl.propLeft.expr == null || rtpl.propRight.expr == null)
-                        formulaOk &= VisComponent.SetWidthFormula(rtpl.Info, rtpl, rtpl, tran.NewWidth, tran.Instance.Width);
+                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Width", tran.NewWidth, tran.Instance.guiInstance.Width) != null;
                 }
                 else if (tran.BeforeWidth != tran.NewWidth)
                 {
                     if (rtpl.propRight.expr != null || (rtpl.propWidth.expr == null && rtpl.propLeft.expr == null))
-                        formulaOk &= VisComponent.SetRightFormula(rtpl.Info, rtpl, rtpl, tran.NewLeft + tran.NewWidth, tran.Instance.Left + tran.Instance.Width);
+                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Right", tran.NewLeft + tran.NewWidth, tran.Instance.guiInstance.Left + tran.Instance.guiInstance.Width) != null;
                     if (rtpl.propLeft.expr == null || rtpl.propRight.expr == null)
-                        formulaOk &= VisComponent.SetWidthFormula(rtpl.Info, rtpl, rtpl, tran.NewWidth, tran.Instance.Width);
+                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Width", tran.NewWidth, tran.Instance.guiInstance.Width) != null;
                 }
                 if (tran.BeforeTop != tran.NewTop)
                 {
                     if (rtpl.propTop.expr != null || (rtpl.propHeight.expr == null && rtpl.propBottom.expr == null))
-                        formulaOk &= VisComponent.SetTopFormula(rtpl.Info, rtpl, rtpl, tran.NewTop, tran.Instance.top);
+                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Top", tran.NewTop, tran.Instance.guiInstance.Top) != null;
                     if (rtpl.propTop.expr == null || rtpl.propBottom.expr == null)
-                        formulaOk &= VisComponent.SetHeightFormula(rtpl.Info, rtpl, rtpl, tran.NewHeight, tran.Instance.height);
+                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Height", tran.NewHeight, tran.Instance.guiInstance.Height) != null;
                 }
                 else if (tran.BeforeHeight != tran.NewHeight)
                 {
                     if (rtpl.propBottom.expr != null || (rtpl.propHeight.expr == null && rtpl.propTop.expr == null))
-                        formulaOk &= VisComponent.SetBottomFormula(rtpl.Info, rtpl, rtpl, tran.NewTop + tran.NewHeight, tran.Instance.top + tran.Instance.height);
+                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Bottom", tran.NewTop + tran.NewHeight, tran.Instance.guiInstance.Top + tran.Instance.guiInstance.Height) != null;
                     if (rtpl.propTop.expr == null || rtpl.propBottom.expr == null)
-                        formulaOk &= VisComponent.SetHeightFormula(rtpl.Info, rtpl, rtpl, tran.NewHeight, tran.Instance.height);
+                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Height", tran.NewHeight, tran.Instance.guiInstance.Height) != null;
                 }
-                if (rtpl.Info.Type == typeof(VisForm))
+                if (rtpl.Info.Type == typeof(VisForm).FullName)
                     UndoManager.Refresh(rtpl);
             }
-            if (rtpl.Info.Type != typeof(VisForm))
+            if (rtpl.Info.Type != typeof(VisForm).FullName)
                 UndoManager.Refresh(rtpl);
             PropertyBoxManager.UpdateAllGrids(false);
             if (!formulaOk) System.Windows.Forms.MessageBox.Show("Couldn't change one or more formulas to reflect the new size", "uVis");
@@ -588,20 +582,18 @@ namespace uVisStudio
                 // Unlike the other undos, a template that is missing or locked is skipped and the
                 // rest are still restored. If every entry is skipped the final check throws.
                 if (tpl == null) continue;
-                if (!VisEngine.LockNoClones(tpl)) continue;
-                VisEngine.UnLockForm(tpl);
 
                 for (int i = 0; i < tran.oldFormulas.Length; i++)
                 {
                     var formula = tran.oldFormulas[i];
                     if (tpl.valPropArray[i].Formula != formula)
-                        VisEngine.CreateOrSetTemplateProperty(tpl, tpl.valPropArray[i].Name, formula);
+                        VisEngine.SetTemplateFormula(tpl, tpl.valPropArray[i].Name, formula);
                 }
 
-                if (tpl.Info.Type == typeof(VisForm))
+                if (tpl.Info.Type == typeof(VisForm).FullName)
                     UndoManager.Refresh(tpl);
             }
-            if (tpl.Info.Type != typeof(VisForm))
+            if (tpl.Info.Type != typeof(VisForm).FullName)
                 UndoManager.Refresh(tpl);
             PropertyBoxManager.UpdateAllGrids(false);
             return true;
@@ -637,7 +629,6 @@ namespace uVisStudio
             }
             PropertyBoxManager.UpdateAllGrids(false);
             StudioBase.Explorer.UpdateExplorer();
-            VisEngine.UpdateFormDirectories(null, null);
             return true;
         }
 
@@ -649,7 +640,6 @@ namespace uVisStudio
             }
             PropertyBoxManager.UpdateAllGrids(false);
             StudioBase.Explorer.UpdateExplorer();
-            VisEngine.UpdateFormDirectories(null, null);
             return true;
         }
     }
@@ -700,7 +690,7 @@ namespace uVisStudio
         {
             template = template.LookUp();
             if (template == null) return false;
-            if (VisEngine.CreateOrSetTemplateProperty(template, propName, formula) != null)
+            if (VisEngine.SetTemplateFormula(template, propName, formula) != null)
             {
                 UndoManager.Refresh(template);
                 TemplateHandler.SelectTemplate(template);
@@ -740,7 +730,7 @@ namespace uVisStudio
             // If the name is taken a number is added, for example Color, Color1, Color2. The
             // chosen name is kept so Undo deletes the same property.
             propName = CreatePropertyName(template, propName);
-            TplProperty prop = VisEngine.CreateOrSetTemplateProperty(template, propName, formula);
+            TplProperty prop = VisEngine.SetTemplateFormula(template, propName, formula);
             if (prop != null)
             {
                 UndoManager.Refresh(template);
@@ -921,7 +911,7 @@ namespace uVisStudio
         {
             Template tpl = property.tpl;
             string name = property.Name;
-            return VisEngine.CreateOrSetTemplateProperty(tpl, name, value);
+            return VisEngine.SetTemplateFormula(tpl, name, value);
         }
     }
 

@@ -14,6 +14,7 @@ using Brushes = System.Windows.Media.Brushes;
 using Label = System.Windows.Controls.Label;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using HorizontalAlignment = System.Windows.HorizontalAlignment;
+using Canvas = System.Windows.Controls.Canvas;
 using uVisStudio.Properties;
 
 
@@ -135,7 +136,7 @@ namespace uVisStudio.VisDatamap
         {            
             // The canvas side also grows with the square root of the table count. For example, 16
             // tables give 150 * 4 = 600.
-            double defSize = 150 * Math.Sqrt(VisEngine.DataMaps[0].getTableNames().Count);
+            double defSize = 150 * Math.Sqrt(Maps.Hotmap.getTableNames().Count);
             this.Width = defSize;
             this.Height = defSize;
             this.MinHeight = defSize;
@@ -150,9 +151,9 @@ namespace uVisStudio.VisDatamap
             borderDictionary.Clear();
 
             Dictionary<string,BoxEntity> tmp_entities = new Dictionary<string, BoxEntity>();
-            if(VisEngine.DataMaps[0] == null)
+            if(Maps.Hotmap == null)
                 return;
-            List<string> tables = VisEngine.DataMaps[0].getTableNames();
+            List<string> tables = Maps.Hotmap.getTableNames();
 
             if (tables == null)
                 return;
@@ -160,16 +161,15 @@ namespace uVisStudio.VisDatamap
             // The row width grows with the square root of the table count. With 16 tables it is
             // 200 * 4 − 150 = 650, so boxes placed 200 pixels apart starting at 5 give four per
             // row, and the next row starts 100 pixels lower.
-            int crossWidthTemp = (int)(200 * Math.Sqrt(VisEngine.DataMaps[0].getTableNames().Count)) - 150;
+            int crossWidthTemp = (int)(200 * Math.Sqrt(Maps.Hotmap.getTableNames().Count)) - 150;
             int topPos = 5;
             int leftPos = 5;
             for (int row = 0, col = 0; row < tables.Count; row++)
             {
-                // PKList must contain every table name. A missing table makes the indexer throw,
-                // which aborts the whole build.
-                string pk = VisTool.DataMap.PKList[tables[row]];
+                // The first primary key column of the table, null when it has none.
+                string pk = Maps.Hotmap.Tables[tables[row]].Keys.Keys.FirstOrDefault();
                 List<string> collists = new List<string>();
-                foreach (KeyValuePair<string, Column> col_pair in VisEngine.DataMaps[0].Tables[tables[row]].Columns)
+                foreach (KeyValuePair<string, Column> col_pair in Maps.Hotmap.Tables[tables[row]].Columns)
                 {
                     if (col_pair.Key != pk)
                         collists.Add(col_pair.Key);
@@ -202,30 +202,20 @@ namespace uVisStudio.VisDatamap
                     // Only the first relationship between a table pair is shown. Because the loop
                     // visits both (A,B) and (B,A), a relationship can produce two Relation
                     // objects, and the duplicate cleanup below collapses those.
-                    if (VisEngine.DataMaps[0].GetRelations(targetTable, sourceTable).Count > 0)
+                    if (Maps.Hotmap.GetRelations(targetTable, sourceTable).Count > 0)
                     {
 
-                        Relationship rel = VisEngine.DataMaps[0].GetRelations(targetTable, sourceTable)[0];
+                        Relationship rel = Maps.Hotmap.GetRelations(targetTable, sourceTable)[0];
                         BoxEntity sourceBox = tmp_entities[sourceTable];
                         Relation relation;
-                        if (rel.Cardinality == CardinalityType.OneToMany)
+                        if (rel.Cardinality == CardinalityType.MANY)
                         {
                             relation = new Relation(sourceBox, targetBox, RelationType.onemany);
                             relations.Add(relation);
                         }
-                        else if (rel.Cardinality == CardinalityType.ManyToOne)
+                        else if (rel.Cardinality == CardinalityType.ONE)
                         {
                             relation = new Relation(sourceBox, targetBox, RelationType.manyone);
-                            relations.Add(relation);
-                        }
-                        else if (rel.Cardinality == CardinalityType.OneToOne)
-                        {
-                            relation = new Relation(sourceBox, targetBox, RelationType.oneone);
-                            relations.Add(relation);
-                        }
-                        else if (rel.Cardinality == CardinalityType.ManyToMany)
-                        {
-                            relation = new Relation(sourceBox, targetBox, RelationType.manymany);
                             relations.Add(relation);
                         }
                         else

@@ -7,6 +7,8 @@ using System.Windows.Forms;
 using System.Windows.Media;
 using System.Windows;
 using VisTool;
+using ComponentInfo = VisTool.TypeTemplate;
+using VisForm = VisTool.FormInstance;
 using uVisStudio.VisPropertyBox;
 
 
@@ -22,6 +24,7 @@ namespace uVisStudio.VisDesigner
 		public FormInteraction()
 		{
 			VisEngine.ShowForm += ShowForm;
+			Hook.StartHook();
 
 		}
 
@@ -43,6 +46,7 @@ namespace uVisStudio.VisDesigner
 		public void ShowForm(object sender, DesignModeEventArgs e)
 		{
 			Form form = e.form;
+			form.Visible = true;
 			form.AllowDrop = true;
 
 			// Each handler is removed before it is added, so showing the same form again does not
@@ -79,7 +83,7 @@ namespace uVisStudio.VisDesigner
 
 			VisForm visForm = (VisForm) form.Tag;
 
-			FormTemplate temp = visForm.tpl.FormTpl;
+			FormTemplate temp = visForm.Bundle.template.FormTpl;
 			
 
 			// Only the first selection entry is checked; if it is on this form, every selection
@@ -91,11 +95,8 @@ namespace uVisStudio.VisDesigner
 					SelectionBox.DeleteAll();
 			}
 
-			int remainingOB = 0;
 			// This is the last form close, so save nd close the app from listing.
-			foreach (FormTemplate clone in temp.clones)
-				if (clone != null && clone.open)
-					remainingOB++;
+			int remainingOB = temp.openBundles;
 
 			// More than one open clone means other copies remain, so nothing is saved.
 			if (remainingOB > 1) // not last one
@@ -111,7 +112,7 @@ namespace uVisStudio.VisDesigner
 		public void FormDragDrop(object sender, System.Windows.Forms.DragEventArgs e)
 		{
 			Form frm = (Form)sender;
-			ContainerComponent container = frm.Tag as ContainerComponent;
+			ControlInstance container = frm.Tag as ControlInstance;
 
 			// e.X and e.Y are screen coordinates; they are converted to the container's client
 			// coordinates before the drop.
@@ -122,7 +123,7 @@ namespace uVisStudio.VisDesigner
 			// A drop outside any container is ignored.
 			if (container != null)
 			{
-				System.Drawing.Point clientPos = container.GuiInstance.PointToClient(p);
+				System.Drawing.Point clientPos = container.guiInstance.PointToClient(p);
 				controller.TemplateDropped(tplData, container, clientPos);
 			}
 
@@ -133,7 +134,7 @@ namespace uVisStudio.VisDesigner
 			Template temp = null;
 			Form form = (Form)sender;
 
-			VisComponent vcmp = form.Tag as VisComponent;
+			ControlInstance vcmp = form.Tag as ControlInstance;
 			if (vcmp == null)
 				return;
 
@@ -150,7 +151,7 @@ namespace uVisStudio.VisDesigner
 			}
 
 
-			temp = vcmp.tpl;
+			temp = vcmp.Bundle.template;
 			StudioGrid sg = PropertyBoxManager.FindStudioGrid(temp);
 			if (sg == null)
 				return;

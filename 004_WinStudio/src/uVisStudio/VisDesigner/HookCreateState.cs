@@ -39,10 +39,10 @@ namespace uVisStudio.VisDesigner
 
         public override void MouseLeftButtonUp(Point point)
         {
-            ContainerComponent cont = null;
+            ControlInstance cont = null;
             Hook.currentForm = Hook.GetClickedForm(Hook.StartPoint);
             if (Hook.currentForm != null)
-                cont = Hook.currentForm.Tag as ContainerComponent;
+                cont = Hook.currentForm.Tag as ControlInstance;
 
             int width = Math.Abs(Hook.StartPoint.X - point.X);
             int height = Math.Abs(Hook.StartPoint.Y - point.Y);
@@ -52,7 +52,7 @@ namespace uVisStudio.VisDesigner
             Point newLoc = new Point(initX, initY);
 
             // Read before Deselect, which may clear the selected tool.
-            ComponentInfo ci = VisToolboxItem.SelectedTool.ComponentInfo;
+            TypeTemplate ci = VisToolboxItem.SelectedItem.ComponentInfo;
 
             if (SelectionBox.DrawingBox != null)
             {
@@ -76,7 +76,7 @@ namespace uVisStudio.VisDesigner
             if (cont == null)
                 p = newLoc;
             else
-                p = cont.GuiInstance.PointToClient(newLoc);
+                p = cont.guiInstance.PointToClient(newLoc);
 
             controller.TemplateDrawn(ci, cont, p, width, height);
         }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using VisTool;
+using VisForm = VisTool.FormInstance;
 using System.Windows.Forms;
 using System.Drawing;
 
@@ -12,8 +13,8 @@ namespace uVisStudio.VisDesigner
     public class HookMoveState : HookState
     {
         private Form form;
-        public static Cursor cCopy = new Cursor(VisEngine.ProgramDirectory + "\\Icons\\compCopy.cur");
-        public static Cursor cForm = new Cursor(VisEngine.ProgramDirectory + "\\Icons\\form.cur");
+        public static Cursor cCopy = new Cursor(VisEngine.CurrentDirectory + "\\Icons\\compCopy.cur");
+        public static Cursor cForm = new Cursor(VisEngine.CurrentDirectory + "\\Icons\\form.cur");
 
         public override void MouseMove(Point point)
         {
@@ -59,7 +60,7 @@ namespace uVisStudio.VisDesigner
 
         public override void MouseLeftButtonUp(Point point)
         {
-            ContainerComponent cont = null;
+            ControlInstance cont = null;
             VisForm frmto = null;
             // A dragged form gets no destination, so cont and frmto stay null.
             if (!(SelectionBox.selected.cmp is VisForm))
@@ -69,7 +70,7 @@ namespace uVisStudio.VisDesigner
                 {
                     // Released outside any form: the selection stays on the canvas and form it
                     // already has.
-                    cont = SelectionBox.selected.cmp.canvas;
+                    cont = SelectionBox.selected.cmp.guiInstance.Parent.Tag as ControlInstance;
                     frmto = SelectionBox.selected.frm;
                 }
                 else
@@ -86,7 +87,7 @@ namespace uVisStudio.VisDesigner
             {
                 if (t.Instance == cont)
                 {
-                    cont = cont.canvas;
+                    cont = cont.guiInstance.Parent.Tag as ControlInstance;
                     list = GetMoves(cont, frmto);
                     break;
                 }

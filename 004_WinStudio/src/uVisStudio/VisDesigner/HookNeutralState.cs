@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using VisTool;
+using VisForm = VisTool.FormInstance;
 using uVisStudio.VisToolbox;
 using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 using Keys = System.Windows.Forms.Keys;
@@ -24,9 +25,9 @@ namespace uVisStudio.VisDesigner
 			Hook.currentForm = Hook.GetClickedForm(point);
 			// With a tool chosen, a click on a form, or anywhere when the tool creates a form,
 			// starts creation and clears the selection.
-			if (VisToolboxItem.SelectedTool != null)
+			if (VisToolboxItem.SelectedItem != null)
 			{
-				if (VisToolboxItem.SelectedTool.ComponentInfo.Type == typeof(VisForm) || Hook.currentForm != null)
+				if (VisToolboxItem.SelectedItem.ComponentInfo.Type == typeof(VisForm).FullName || Hook.currentForm != null)
 				{
 					SelectionBox.DeleteAll();
 					Hook.State = new HookCreateState(point);
@@ -92,10 +93,10 @@ namespace uVisStudio.VisDesigner
 				Hook.Handled = false;
 				return;
 			}
-			if (VisToolboxItem.SelectedTool != null && IsDesignMode())
+			if (VisToolboxItem.SelectedItem != null && IsDesignMode())
 			{
 				Hook.currentForm = Hook.GetClickedForm(point);
-				if (VisToolboxItem.SelectedTool.ComponentInfo.Type == typeof(VisForm))
+				if (VisToolboxItem.SelectedItem.ComponentInfo.Type == typeof(VisForm).FullName)
 					System.Windows.Forms.Cursor.Current = HookMoveState.cForm;
 				else
 				{
@@ -109,7 +110,7 @@ namespace uVisStudio.VisDesigner
 				if (clicked != null)
 					SelectionBox.selected = clicked;
 				SelectionBox box = SelectionBox.selected;
-				VisComponent cmp;
+				ControlInstance cmp;
 				if (box == null || (cmp = box.cmp) == null)
 				{
 					Hook.Handled = false;
@@ -127,7 +128,7 @@ namespace uVisStudio.VisDesigner
 						if (SelectionBox.selected == null) return;
 						SelectionBox.selected.form.Capture = true;
 						Hook.mouseCapture = SelectionBox.selected.form;
-						System.Drawing.Point p = cmp.PointToScreen(new System.Drawing.Point(0, 0));
+						System.Drawing.Point p = cmp.guiInstance.PointToScreen(new System.Drawing.Point(0, 0));
 						// The offset keeps the grab point under the cursor while the component is
 						// dragged.
 						SelectionBox.dragOffsetX = point.X - p.X;
@@ -172,7 +173,7 @@ namespace uVisStudio.VisDesigner
 		{
 			// Arrow keys and Ctrl+Delete act only when the selected component's form has focus, so
 			// typing elsewhere is not captured.
-			if (SelectionBox.selected != null && SelectionBox.selected.frm.GuiInstance.Focused)
+			if (SelectionBox.selected != null && SelectionBox.selected.frm.guiInstance.Focused)
 			{
 				if (Keys.Left == key) MoveOneStep(HookState.StepDirection.Left);
 				else if (Keys.Right == key) MoveOneStep(HookState.StepDirection.Right);

@@ -4,6 +4,9 @@ using System.Drawing;
 using System.Windows.Input;
 using System.Windows.Forms;
 using VisTool;
+using VisComponent = VisTool.ControlInstance;
+using ContainerComponent = VisTool.ControlInstance;
+using VisForm = VisTool.FormInstance;
 using uVisStudio.VisToolbox;
 using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 using Keys = System.Windows.Forms.Keys;
@@ -69,17 +72,18 @@ namespace uVisStudio.VisDesigner
 		{
 			if (container == null) return null;
 
-            for (int i = 0; i < container.visComponents.Length; i++)
+            // The containers are the components whose control can hold and scroll others.
+            foreach (System.Windows.Forms.Control child in container.guiInstance.Controls)
 			{
-                ContainerComponent newContainer = container.visComponents[i] as ContainerComponent;
+                ContainerComponent newContainer = child is ScrollableControl ? child.Tag as ContainerComponent : null;
 				if (newContainer == null) continue;
 
-                System.Drawing.Point newPoint = newContainer.GuiInstance.PointToScreen(new System.Drawing.Point(0, 0));
+                System.Drawing.Point newPoint = newContainer.guiInstance.PointToScreen(new System.Drawing.Point(0, 0));
 
                 if (newPoint.X <= screenPoint.X &&
-                    newPoint.X + VisTool.VisComponent.PhyS(newContainer.width) >= screenPoint.X &&
+                    newPoint.X + newContainer.guiInstance.Width >= screenPoint.X &&
                     newPoint.Y <= screenPoint.Y &&
-                    newPoint.Y + VisTool.VisComponent.PhyS(newContainer.height) >= screenPoint.Y)
+                    newPoint.Y + newContainer.guiInstance.Height >= screenPoint.Y)
                     return FindContainer(newContainer, screenPoint);
 			}
 			return container;
@@ -129,8 +133,8 @@ namespace uVisStudio.VisDesigner
 
 			do
 			{
-				while (Components[i].BiggerSize(Components[i], x)) i++;
-				while (Components[j].BiggerSize(x, Components[j])) j--;
+				while (BiggerSize(Components[i], x)) i++;
+				while (BiggerSize(x, Components[j])) j--;
 				if (i <= j)
 				{
 
@@ -147,6 +151,14 @@ namespace uVisStudio.VisDesigner
 				SortShapes(left, i - 1, ref Components);
 			if (i < right)
 				SortShapes(i, right, ref Components);
+		}
+
+		/// <summary>
+		/// True when a covers a larger area than b.
+		/// </summary>
+		static bool BiggerSize(VisComponent a, VisComponent b)
+		{
+			return a.guiInstance.Width * a.guiInstance.Height > b.guiInstance.Width * b.guiInstance.Height;
 		}
 
 		public static void DesignClick(Form form, System.Drawing.Point point)
@@ -175,7 +187,7 @@ namespace uVisStudio.VisDesigner
 			// lies on a different canvas than that one.
 			foreach (KeyValuePair<Template, SelectionBox> find in SelectionBox.selections)
 			{ // there is a selectionbox with other root
-				if (find.Value.cmp.canvas != visComponent.canvas) return;
+				if (find.Value.cmp.guiInstance.Parent != visComponent.guiInstance.Parent) return;
 				else break; // only one loop
 			}
 		
@@ -191,21 +203,21 @@ namespace uVisStudio.VisDesigner
 		{
 			ScrollableControl cvs = null;
 			FormTemplate form = null;
-			if (container != null) cvs = container.GuiInstance as ScrollableControl;
+			if (container != null) cvs = container.guiInstance as ScrollableControl;
 		
 			List<MoveTransaction> Transactions = new List<MoveTransaction>();
-			if (newFrm != null) form = newFrm.tpl as FormTemplate;
+			if (newFrm != null) form = newFrm.Bundle.template as FormTemplate;
 			foreach (KeyValuePair<Template, SelectionBox> pair in SelectionBox.selections)
 			{
 				SelectionBox box = pair.Value;
 				MoveTransaction move = new MoveTransaction(box.cmp, form);
 				if (newFrm != null)
 				{
-					move.CanvasFormula = container.GetCanvasFormula();
+					move.CanvasFormula = container is VisForm ? null : container.Bundle.template.Name;
 					System.Drawing.Point parentPoint = box.blueBox.PointToScreen(new System.Drawing.Point(0, 0));
 					System.Drawing.Point cvsPoint = cvs.PointToClient(parentPoint);
-					move.NewLeft = (int)((cvsPoint.X + cvs.HorizontalScroll.Value) / SystemItems.Zoom2 + 0.5);
-					move.NewTop = (int)((cvsPoint.Y + cvs.VerticalScroll.Value) / SystemItems.Zoom2 + 0.5);
+					move.NewLeft = cvsPoint.X + cvs.HorizontalScroll.Value;
+					move.NewTop = cvsPoint.Y + cvs.VerticalScroll.Value;
 				}
 				else
 				{
@@ -230,8 +242,8 @@ namespace uVisStudio.VisDesigner
 			{
 				SelectionBox selBox = pair.Value;
 				VisComponent cmp = selBox.cmp;
-				int phyWidth = (cmp is VisForm ? (cmp as VisForm).form.ClientSize.Width : VisComponent.PhyS(cmp.width));
-				int phyHeight = (cmp is VisForm ? (cmp as VisForm).form.ClientSize.Height : VisComponent.PhyS(cmp.height));
+				int phyWidth = (cmp is VisForm ? (cmp.guiInstance as Form).ClientSize.Width : cmp.guiInstance.Width);
+				int phyHeight = (cmp is VisForm ? (cmp.guiInstance as Form).ClientSize.Height : cmp.guiInstance.Height);
 				BlueBox blue = selBox.blueBox;
 				if (resizeMode == HookResizeMode.West)
 				{
@@ -239,7 +251,7 @@ namespace uVisStudio.VisDesigner
 					// West and north drags stop once they would make the box width or height zero
 					// or negative.
 					if (diffX >= blue.Width) continue;
-					System.Drawing.Point p = cmp.PointToScreen(new System.Drawing.Point(diffX, 0));
+					System.Drawing.Point p = cmp.guiInstance.PointToScreen(new System.Drawing.Point(diffX, 0));
 					blue.Location = p;
 					blue.Width = phyWidth - diffX;
 				}
@@ -247,7 +259,7 @@ namespace uVisStudio.VisDesigner
 				{
 					if (diffY == 0) return;
 					if (diffY >= blue.Height) continue;
-					System.Drawing.Point p = cmp.PointToScreen(new System.Drawing.Point(0, diffY));
+					System.Drawing.Point p = cmp.guiInstance.PointToScreen(new System.Drawing.Point(0, diffY));
 					blue.Location = p;
 					blue.Height = phyHeight - diffY;
 				}
@@ -285,25 +297,25 @@ namespace uVisStudio.VisDesigner
 				
 				// A component with no canvas is handled without the scroll and trim offsets used
 				// for components on a canvas.
-				if(box.cmp.canvas == null)
+				if(box.cmp is VisForm)
 				{					
-					resize.NewLeft = VisComponent.LogS((box.blueBox.Left - box.relativeX));
-					resize.NewTop = VisComponent.LogS((box.blueBox.Top - box.relativeY));
-					resize.NewWidth = VisComponent.LogS(box.blueBox.Width + 2 * box.relativeX);
+					resize.NewLeft = box.blueBox.Left - box.relativeX;
+					resize.NewTop = box.blueBox.Top - box.relativeY;
+					resize.NewWidth = box.blueBox.Width + 2 * box.relativeX;
 					resize.NewHeight = (box.blueBox.Height + box.relativeX + box.relativeY);
 				}
 				else
 				{
-					ScrollableControl canvas = box.cmp.canvas.GuiInstance as ScrollableControl;
+					ScrollableControl canvas = box.cmp.guiInstance.Parent as ScrollableControl;
 					System.Drawing.Point newPoint = box.blueBox.PointToScreen(new System.Drawing.Point(0, 0));
 					System.Drawing.Point controlPoint = canvas.PointToClient(newPoint);
 					// Htrim and Vtrim are the box's margin around the component; they are removed
 					// from the position and twice from the size before converting to logical
 					// units.
-					resize.NewLeft = VisComponent.LogS(controlPoint.X + canvas.HorizontalScroll.Value + box.blueBox.Htrim);
-					resize.NewTop = VisComponent.LogS(controlPoint.Y + canvas.VerticalScroll.Value + box.blueBox.Vtrim);
-					resize.NewWidth = VisComponent.LogS(box.blueBox.Width - box.blueBox.Htrim * 2);
-					resize.NewHeight = VisComponent.LogS(box.blueBox.Height - box.blueBox.Vtrim * 2);
+					resize.NewLeft = controlPoint.X + canvas.HorizontalScroll.Value + box.blueBox.Htrim;
+					resize.NewTop = controlPoint.Y + canvas.VerticalScroll.Value + box.blueBox.Vtrim;
+					resize.NewWidth = box.blueBox.Width - box.blueBox.Htrim * 2;
+					resize.NewHeight = box.blueBox.Height - box.blueBox.Vtrim * 2;
 				}
 				Transactions.Add(resize);
 			}
@@ -332,24 +344,24 @@ namespace uVisStudio.VisDesigner
 			foreach (KeyValuePair<Template, SelectionBox> pair in SelectionBox.selections)
 			{
 				VisComponent cmp = pair.Value.cmp;
-				MoveTransaction move = new MoveTransaction(cmp, cmp.tpl.FormTpl);
-				move.NewLeft = cmp.left;
-				move.NewTop = cmp.top;
+				MoveTransaction move = new MoveTransaction(cmp, cmp.Bundle.template.FormTpl);
+				move.NewLeft = cmp.guiInstance.Left;
+				move.NewTop = cmp.guiInstance.Top;
 				if (direction == StepDirection.Left)
 				{
-					move.NewLeft = cmp.Left - 1;
+					move.NewLeft = cmp.guiInstance.Left - 1;
 				}
 				else if (direction == StepDirection.Right)
 				{
-					move.NewLeft = cmp.Left + 1;
+					move.NewLeft = cmp.guiInstance.Left + 1;
 				}
 				else if (direction == StepDirection.Up)
 				{
-					move.NewTop = cmp.Top - 1;
+					move.NewTop = cmp.guiInstance.Top - 1;
 				}
 				else if (direction == StepDirection.Down)
 				{
-					move.NewTop = cmp.Top + 1;
+					move.NewTop = cmp.guiInstance.Top + 1;
 				}
 				Transactions.Add(move);
 			}

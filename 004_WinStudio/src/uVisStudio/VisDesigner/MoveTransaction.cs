@@ -1,5 +1,6 @@
 using System;
 using VisTool;
+using VisComponent = VisTool.ControlInstance;
 
 namespace uVisStudio.VisDesigner
 {
@@ -25,7 +26,7 @@ namespace uVisStudio.VisDesigner
             this.Instance = instance;
             if(instance == null) return; //Case when the dragged item is null
 
-            this.tpl = instance.tpl;
+            this.tpl = instance.Bundle.template;
             this.newFrmTpl = newFrmTpl;
 
             // The canvas formula and every value property formula are saved before the move, so
@@ -35,7 +36,7 @@ namespace uVisStudio.VisDesigner
             int length = tpl.valPropArray.Length;
             this.oldFormulas = new string[length];
             for (int i = 0; i < length; i++)
-                this.oldFormulas[i] = ((TplProperty)tpl.valPropArray[i]).Formula;
+                this.oldFormulas[i] = ((TemplateProperty)tpl.valPropArray[i]).Formula;
         }
     }
 }

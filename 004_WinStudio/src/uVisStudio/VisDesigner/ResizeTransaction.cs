@@ -1,6 +1,7 @@
 using System;
 
 using VisTool;
+using VisComponent = VisTool.ControlInstance;
 
 namespace uVisStudio.VisDesigner
 {
@@ -37,18 +38,18 @@ namespace uVisStudio.VisDesigner
         public ResizeTransaction(VisComponent instance)
         {
             this.Instance = instance;
-            this.tpl = instance.tpl;
-            this.BeforeLeft = instance.Left;
-            this.BeforeTop = instance.Top;
-            this.BeforeWidth = instance.Width;
-            this.BeforeHeight = instance.Height;
+            this.tpl = instance.Bundle.template;
+            this.BeforeLeft = instance.guiInstance.Left;
+            this.BeforeTop = instance.guiInstance.Top;
+            this.BeforeWidth = instance.guiInstance.Width;
+            this.BeforeHeight = instance.guiInstance.Height;
 
             // Keeps each value property formula in array order, since resizing can overwrite
             // formulas that set position or size.
             int length = tpl.valPropArray.Length;
             this.oldFormulas = new string[length];
             for (int i = 0; i < length; i++)
-                this.oldFormulas[i] = ((TplProperty)tpl.valPropArray[i]).Formula;
+                this.oldFormulas[i] = ((TemplateProperty)tpl.valPropArray[i]).Formula;
         }
     }
 }

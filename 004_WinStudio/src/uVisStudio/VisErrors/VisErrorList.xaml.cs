@@ -7,6 +7,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using VisTool;
+using VisLibrary;
+using TplProperty = VisTool.TemplateProperty;
 
 namespace uVisStudio.VisErrors
    {
@@ -58,10 +60,10 @@ namespace uVisStudio.VisErrors
 				string templateName = error.formName + ": " + error.templateName;
 				// Load errors add the property, token line and token text. Other errors add
 				// "[index]" only for runtime errors with an index of 0 or more.
-				if (error.mode == ErrorMode.FORMLOAD)
+				if (error.mode == ErrorMode.CompileTime)
 					templateName += " " + error.propertyName + ", line " + error.token.line + " " + error.token.val + ": " + error.ErrorMessage;
 				else
-					templateName += (error.mode == ErrorMode.RUNTIME && error.Index >= 0 ? "[" + error.Index + "]" : "") + "! " + error.propertyName + ": " + error.ErrorMessage;
+					templateName += (error.mode == ErrorMode.RunTime && error.Index >= 0 ? "[" + error.Index + "]" : "") + "! " + error.propertyName + ": " + error.ErrorMessage;
 
 				// Every entry is drawn in red whatever its mode.
 				ErrorItem item = new ErrorItem(error, templateName, Brushes.Red);
@@ -97,7 +99,7 @@ namespace uVisStudio.VisErrors
 		public readonly Error Error;
 		public readonly Template Template;
 		public readonly TplProperty Property;
-		public readonly VisComponent cmp;
+		public readonly ControlInstance cmp;
 
 		public TemplateErrorEventArgs(Error error, Template template, TplProperty property)
 		{
@@ -109,7 +111,7 @@ namespace uVisStudio.VisErrors
 			// means no particular row.
 			if (error.Index >= 0 && error.Index < template.RowBundle.Instances.Count)
 			{
-				cmp = bundle[error.Index].cmp;
+				cmp = bundle[error.Index];
 			}
 		}
 	}

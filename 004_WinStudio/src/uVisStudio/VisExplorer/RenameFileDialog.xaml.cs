@@ -43,7 +43,6 @@ namespace uVisStudio.VisExplorer
 
         void Rename()
         {
-            int foundCount = 0;
             VisTool.FormTemplate frm = null;
             string oldName = null;
 
@@ -52,7 +51,7 @@ namespace uVisStudio.VisExplorer
             if (fileNameWithExtension.EndsWith(".vis", StringComparison.InvariantCultureIgnoreCase))
             {
                 oldName = fileNameWithExtension.Remove(fileNameWithExtension.Length - 4);
-                frm = VisEngine.GetFormTemplate(oldName, ref foundCount);
+                VisEngine.Forms.TryGetValue(oldName, out frm);
             }
 
             string filename = this.textBox.Text.Trim();
@@ -74,7 +73,7 @@ namespace uVisStudio.VisExplorer
                 // Whitespace before the extension is dropped, so "Chart .vis" becomes "Chart.vis";
                 // names without .vis skip the identifier check.
                 string ident = filename.Remove(filename.Length - 4).Trim();
-                if (!Parser.IsIdent(ident))
+                if (!System.Text.RegularExpressions.Regex.IsMatch(ident, @"^\p{L}[\p{L}\d_]*$"))
                 {
                     MessageBox.Show(ident + " is not an identifier");
                     return;

@@ -72,15 +72,13 @@ namespace uVisStudio.VisExplorer
 		{
 			ManageFiles();
 			ManageTemplates();
-			VisEngine.UpdateFormDirectories(null, null);
 		}
 
 		private void OnShowForm(object sender, DesignModeEventArgs e)
 		{
 			Form frm = e.form;
-			VisForm visForm = (VisForm)frm.Tag;
-			visForm.FormClosed -= OnFormsClosed;
-			visForm.FormClosed += OnFormsClosed;
+			frm.FormClosed -= OnFormsClosed;
+			frm.FormClosed += OnFormsClosed;
 
 			ManageFiles();
 			ManageTemplates();

@@ -81,13 +81,11 @@ namespace uVisStudio.VisPropertyBox
 
         private void OnShowForm(object sender, VisTool.DesignModeEventArgs e)
         {
-             VisForm form = (VisForm)e.form.Tag;
             // Removing first keeps the handler attached once when the same form is shown again.
-            form.FormClosed -= new EventHandler(OnFormsClosed);
-            form.FormClosed += new EventHandler(OnFormsClosed);
+            e.form.FormClosed -= OnFormsClosed;
+            e.form.FormClosed += OnFormsClosed;
 
-            StudioBase.Studio.simulatedDateTextbox.Text = SystemItems.Now().ToString();
-            StudioBase.Studio.Zoom.Text = SystemItems.Zoom2.ToString();
+            StudioBase.Studio.simulatedDateTextbox.Text = SystemMethods.Now().ToString();
                 
             
             // Values are refreshed on every grid before any menu is rebuilt.
@@ -118,7 +116,7 @@ namespace uVisStudio.VisPropertyBox
             }
         }
 
-        public static void UpdateRichText(TplProperty tplProp) {
+        public static void UpdateRichText(TemplateProperty tplProp) {
             foreach (StudioGrid sg in StudioGrids) {
                 foreach (Category cat in sg.Grid.Categories) {
                     foreach (PropertyGridLine pgl in cat.Properties) {
@@ -147,7 +145,7 @@ namespace uVisStudio.VisPropertyBox
             
             foreach (StudioGrid sg in StudioGrids) {
                 VisTool.Template tpl = sg.Grid.Tpl;
-                VisTool.VisComponent cmp = sg.Grid.cmp;
+                VisTool.ControlInstance cmp = sg.Grid.cmp;
                 if (tpl != null) {
                     sgrid = sg.Grid;
                     if (restructure)
@@ -155,8 +153,8 @@ namespace uVisStudio.VisPropertyBox
                     sg.Grid.UpdateProperties();
                     // Example title: template "Button" on clone 2 at row index 3 gives
                     // "Button(2)[3]". Clone 0 and components without a row add nothing.
-                    sg.Dock.Title = tpl.Name + (tpl.FormTpl.cloneID == 0 ? "" : "(" + tpl.FormTpl.cloneID.ToString() + ")") +
-                        (cmp == null || cmp.Row == null ? "" : "["+(cmp.Index())+"]");  
+                    sg.Dock.Title = tpl.Name +
+                        (cmp == null || cmp.Row == null ? "" : "["+(cmp.Index)+"]");  
                 }
             }
             // The menu is rebuilt once, from the last grid that has a template.
@@ -259,18 +257,8 @@ namespace uVisStudio.VisPropertyBox
         }
         private void OnFormsClosed(object sender, EventArgs e)
         {
-            VisForm form = sender as VisForm;
-
-            FormTemplate ftemplate = form.tpl as FormTemplate;
-            List<FormTemplate> clones = ftemplate.clones;
-            int openClones = 0;
-
-            for (int i = 0; i < clones.Count; i++) {
-                if (clones[i] == null)
-                    continue;
-                if (clones[i].open)
-                    openClones++;
-            }
+            FormTemplate ftemplate = ((sender as System.Windows.Forms.Form).Tag as ControlInstance).Bundle.template as FormTemplate;
+            int openClones = ftemplate.openBundles;
 
             int openDocks = 0;
             foreach (StudioGrid sgx in StudioGrids) {
@@ -312,7 +300,7 @@ namespace uVisStudio.VisPropertyBox
             StudioBase.Studio.Focus();
 
             // With no instance, the sender is taken as the template itself.
-            VisTool.Template tpl = e.Instance == null ? (VisTool.Template)sender : e.Instance.tpl;
+            VisTool.Template tpl = e.Instance == null ? (VisTool.Template)sender : e.Instance.Bundle.template;
             StudioGrid studioGrid = e.grid;
 
             bool free = false;
@@ -325,7 +313,7 @@ namespace uVisStudio.VisPropertyBox
             if (studioGrid != null && studioGrid.Dock.State == DockableContentState.DockableWindow)
                 floating = true;
 
-            string ext = (tpl.FormTpl.cloneID == 0 ? "" : "(" + tpl.FormTpl.cloneID.ToString() + ")") + (e.Instance == null || e.Instance.Row == null ? "" : "[" + (e.Instance.Index()) + "]");
+            string ext = (e.Instance == null || e.Instance.Row == null ? "" : "[" + (e.Instance.Index) + "]");
 
 
             StudioGrid sg = FindStudioGrid(tpl);
@@ -369,9 +357,6 @@ namespace uVisStudio.VisPropertyBox
                 }
                 if (floating) {
                     studioGrid.Grid.Tpl = tpl;
-                    string clone = "";
-                    if (tpl is FormTemplate)
-                        clone = " cloneID " + (tpl as FormTemplate).cloneID.ToString();
                     studioGrid.Dock.Title = tpl.Name + ext;
                     studioGrid.Grid.UpdateMenu();
                     studioGrid.Grid.CreateProperties(e.Instance);
@@ -380,12 +365,12 @@ namespace uVisStudio.VisPropertyBox
            }
         }
 
-        public static void ShowError(VisTool.Error error) {
+        public static void ShowError(VisLibrary.Error error) {
             VisTool.Template tpl = error.tpl;
             if (tpl == null)
                 return;
            
-            string ext = tpl.FormTpl.cloneID == 0 ? "" : "(" + tpl.FormTpl.cloneID.ToString() + ")";
+            string ext = "";
  
             StudioGrid sg = FindStudioGrid(tpl);
             if (sg == null)
@@ -394,13 +379,13 @@ namespace uVisStudio.VisPropertyBox
             sg.Dock.Title = tpl.Name + ext;
             sg.Grid.UpdateMenu();
 
-            VisTool.VisComponent cmp = null;
+            VisTool.ControlInstance cmp = null;
             if (tpl.RowBundle != null && tpl.RowBundle.Instances.Count > 0) {
-                List<CmpProp> instances = tpl.RowBundle.Instances;
+                List<ControlInstance> instances = tpl.RowBundle.Instances;
                 // The row index is shown only when it is within the instances; otherwise the
                 // template's own properties are listed.
                 if (error.Index >= 0 && error.Index < tpl.RowBundle.Instances.Count) {
-                    cmp = instances[error.Index].cmp;
+                    cmp = instances[error.Index];
                     sg.Dock.Title += "[" + error.Index + "]";
                 }
             }
@@ -416,7 +401,7 @@ namespace uVisStudio.VisPropertyBox
         private void TemplateSelected(object sender, TemplateEventArgs e)
         {
             VisTool.Template tpl = e.template;
-            string ext = tpl.FormTpl.cloneID == 0 ? "" : "(" + tpl.FormTpl.cloneID.ToString() + ")";
+            string ext = "";
             StudioGrid sg = FindStudioGrid(tpl);
             if (sg != null) {
                 sg.Dock.Title = tpl.Name + ext;

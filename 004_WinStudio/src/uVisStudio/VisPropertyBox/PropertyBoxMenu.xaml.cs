@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using VisTool;
+using VisComponent = VisTool.ControlInstance;
+using PropInfo = VisTool.TemplateProperty;
+using VisPropAtt = VisTool.PropSpec;
+using Button = System.Windows.Controls.Button;
 using System.Windows.Media.Imaging;
 using System.Windows;
 using System.Windows.Controls;
@@ -102,7 +106,7 @@ namespace uVisStudio.VisPropertyBox
 
             // The key must be built exactly as in PopulateOnlyTemplateCombobox, with the "
             // Ignore" suffix, or no item matches and the selection is cleared.
-            KeyValuePair<string, Template> templateKVP = new KeyValuePair<string, Template>(CurrentTemplate.Name + (CurrentTemplate.Ignore ? "    Ignore" : ""), CurrentTemplate);
+            KeyValuePair<string, Template> templateKVP = new KeyValuePair<string, Template>(CurrentTemplate.Name, CurrentTemplate);
 
             formComboBox.SelectedItem = formKVP;
             templateComboBox.SelectedItem = templateKVP;
@@ -138,7 +142,7 @@ namespace uVisStudio.VisPropertyBox
                 // Repeats the count test from the condition above; with Count of 0 visComponent
                 // stays null.
                 if (bundle.Instances.Count > 0)
-                    visComponent = bundle.Instances[0].cmp;
+                    visComponent = bundle.Instances[0];
                 
             }
 
@@ -193,13 +197,13 @@ namespace uVisStudio.VisPropertyBox
         public void SelectTemplate(Template template)
         {
             PopulateTemplateCombobox(template.FormTpl);
-            KeyValuePair<string, Template> kvp = new KeyValuePair<string, Template>(template.Name + (template.Ignore ? "    Ignore" : ""), template);
+            KeyValuePair<string, Template> kvp = new KeyValuePair<string, Template>(template.Name, template);
             templateComboBox.SelectedItem = kvp;
         }
         public void SelectTemplateOnly(Template template)
         {
             PopulateOnlyTemplateCombobox(template);
-            KeyValuePair<string, Template> kvp = new KeyValuePair<string, Template>(template.Name + (template.Ignore ? "    Ignore" : ""), template);
+            KeyValuePair<string, Template> kvp = new KeyValuePair<string, Template>(template.Name, template);
             templateComboBox.SelectedItem = kvp;
         }
         /// <summary>
@@ -237,22 +241,9 @@ namespace uVisStudio.VisPropertyBox
 
             //All open forms
             Dictionary<string, FormTemplate> openForms = new Dictionary<string, FormTemplate>();
-            foreach (KeyValuePair<string, List<FormTemplate>> tmpForm in VisEngine.Forms)
-            {
-                List<FormTemplate> ft_list = tmpForm.Value;
-                if (ft_list == null) continue;
-                for (int i = 0; i < ft_list.Count; i++)
-                {
-                    // Only the first open form for each key is taken; the break below keeps Add
-                    // from throwing on a duplicate key.
-                    if (ft_list[i] == null) continue;
-                    if (ft_list[i].open)
-                    {
-                        openForms.Add(tmpForm.Key, ft_list[i]);
-                        break;
-                    }
-                }
-            }
+            foreach (KeyValuePair<string, FormTemplate> tmpForm in VisEngine.Forms)
+                if (tmpForm.Value.openBundles > 0)
+                    openForms.Add(tmpForm.Key, tmpForm.Value);
 
             List<KeyValuePair<string, FormTemplate>> listt = openForms.OrderBy(v => v.Key).ToList();
             formComboBox.ItemsSource = listt;
@@ -275,12 +266,12 @@ namespace uVisStudio.VisPropertyBox
             // if their names collide, which would make Add throw.
             Dictionary<string, Template> tplMap = new Dictionary<string, Template>(50);
             foreach (KeyValuePair<string, Template> tpl in formTemplate.Templates)
-                tplMap.Add(tpl.Key + (tpl.Value.Ignore ? "    Ignore" : ""), tpl.Value);
+                tplMap.Add(tpl.Key, tpl.Value);
             List<KeyValuePair<string, Template>> lst = tplMap.OrderBy(v => v.Key).ToList();
             templateComboBox.ItemsSource = lst;
             templateComboBox.DisplayMemberPath = "Key";
             templateComboBox.SelectedValuePath = "Value";
-            KeyValuePair<string, Template> kvp = new KeyValuePair<string, Template>(template.Name + (template.Ignore ? "    Ignore" : ""), template);
+            KeyValuePair<string, Template> kvp = new KeyValuePair<string, Template>(template.Name, template);
             templateComboBox.SelectedItem = kvp;
         }
         private void PopulateTemplateCombobox(Template template)
@@ -316,7 +307,7 @@ namespace uVisStudio.VisPropertyBox
         /// the order first met. Only exposed, non-static properties are included. Each list is
         /// ordered by Position, then Name, so equal positions get a stable alphabetical order.
         /// </summary>
-        public static List<CategoryData> CreateCategories(ComponentInfo cmpInfo)
+        public static List<CategoryData> CreateCategories(TypeTemplate cmpInfo)
         {
             List<CategoryData> categories = new List<CategoryData>(10)
             {
@@ -376,7 +367,7 @@ namespace uVisStudio.VisPropertyBox
             Image designerImage = new Image();
             // The "Designer..." item has no Tag, which MenuItemClick reads as a request for a
             // designer property.
-            designerImage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(VisEngine.ProgramDirectory + "\\Icons\\designer.png"));
+            designerImage.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(VisEngine.CurrentDirectory + "\\Icons\\designer.png"));
             designerImage.Height = 13;
             designerImage.Width = 13;
             MenuItem designer = new MenuItem();
@@ -408,7 +399,7 @@ namespace uVisStudio.VisPropertyBox
                     icon.Height = 16;
                     // A category with an empty icon name gives a Uri pointing at the Icons folder
                     // itself.
-                    icon.Source = new BitmapImage(new Uri(VisEngine.ProgramDirectory + "\\Icons\\" + categoryData.Icon));
+                    icon.Source = new BitmapImage(new Uri(VisEngine.CurrentDirectory + "\\Icons\\" + categoryData.Icon));
                     menuItem.Icon = icon;
                     menuItem.ToolTip = visAtt.LongHelp == null ? visAtt.ShortHelp : visAtt.LongHelp;
                     menuItem.Tag = info;
@@ -441,23 +432,19 @@ namespace uVisStudio.VisPropertyBox
                 foreach (Category category in studioGrid.Grid.Categories)
                     foreach (PropertyGridLine property in category.Properties)
                     {
-                        // A line matches when it belongs to the current template, has the same
-                        // component property index, and its kind agrees: value with value, event
-                        // with event.
-                        TplProperty tplp = property.Property.TemplateProperty;
+                        // A line matches when it belongs to the current template and has the
+                        // property's name.
+                        TemplateProperty tplp = property.Property.TemplateProperty;
                         if (propInfo == null) //is designer
                         {
-                            if (tplp is TplPropDesigner)
+                            if (tplp.PropertyType == ProprtyKind.Designer)
                             {
                                 property.formulaEditor.Focus();
                                 return;
                             }
                         }
                         else
-                        if (tplp.tpl == CurrentTemplate && tplp.cmpPropIndex == propInfo.propIndex &&
-                            (tplp is TplPropValue && propInfo is ValueInfo ||
-                             tplp is TplPropEvent && propInfo is EvtInfo)
-                            )
+                        if (tplp.tpl == CurrentTemplate && tplp.Name == propInfo.Name)
                         {
                             property.formulaEditor.Focus();
                             return;

@@ -6,7 +6,8 @@ using System.Linq;
 using System.Windows;
 using System.Diagnostics;
 using VisTool;
-using uVisStudio.VisProject;
+using VisComponent = VisTool.ControlInstance;
+using VisPropAtt = VisTool.PropSpec;
 using uVisStudio.VisDesigner;
 
 namespace uVisStudio.VisPropertyBox
@@ -60,7 +61,7 @@ namespace uVisStudio.VisPropertyBox
         /// The property are searched by the name and marked if found.
         /// </summary>
         /// <param name="error">The error to be displayed.</param>
-        public void ShowError(Error error)
+        public void ShowError(VisLibrary.Error error)
         {
             String propName;
             // Every shown line whose template property name equals the error's property name is
@@ -92,7 +93,7 @@ namespace uVisStudio.VisPropertyBox
             // null and only the template is shown.
             if (template.RowBundle != null && template.RowBundle.Instances.Count > 0 )
             {
-                cmp = template.RowBundle.Instances[0].cmp;
+                cmp = template.RowBundle.Instances[0];
             }
             else
             {
@@ -113,7 +114,7 @@ namespace uVisStudio.VisPropertyBox
         /// <param name="instance">The component the properties are shown from.</param>
         public void CreateProperties(VisComponent instance)
         {
-            Template template = instance.tpl;
+            Template template = instance.Bundle.template;
             Tpl = template;
             cmp = instance;
             menu.VisComponent = instance;
@@ -135,7 +136,7 @@ namespace uVisStudio.VisPropertyBox
             if (cmp == null)
             {
                 if (Tpl.RowBundle == null || Tpl.RowBundle.Instances.Count == 0) return;
-                cmp = Tpl.RowBundle.Instances[0].cmp;
+                cmp = Tpl.RowBundle.Instances[0];
             }
             CreateProperties(Tpl, cmp);
             Update();
@@ -169,11 +170,11 @@ namespace uVisStudio.VisPropertyBox
             Template tpl = PropertyBoxManager.SelectedStudioGrid.Grid.Tpl;
             // A missing or disposed component is replaced by the first instance of the template's
             // row bundle, if there is one.
-            if (instance == null || instance.Disposed) 
+            if (instance == null || instance.guiInstance == null || instance.guiInstance.IsDisposed) 
             {
                 instance = null;
                 if (tpl.RowBundle != null && tpl.RowBundle.Instances.Count > 0)
-                    instance = tpl.RowBundle.Instances[0].cmp;
+                    instance = tpl.RowBundle.Instances[0];
             }
 
             if (instance == null)
@@ -288,26 +289,26 @@ namespace uVisStudio.VisPropertyBox
             };
 
             String propertyCategory;
-            ComponentInfo info = VisEngine.ComponentByName[template.Info.Type.Name];
+            TypeTemplate info = template.Info;
             
             // Type is not part of valPropArray. It is built from the template type name and always
             // goes into Common with Position 2.
-            TplProperty tplProp = new TplProperty(template, "Type");
-            tplProp.Formula = template.Info.Type.Name;
-            StudioProperty studioProp = new TypeProperty(template, tplProp);
+            TemplateProperty tplProp = new TemplateProperty("Type", typeof(string), ProprtyKind.Standard) { tpl = template };
+            tplProp.Formula = template.Info.Name;
+            StudioProperty studioProp = new TypeProperty(template, tplProp, instance);
             studioProp.attr = new VisPropAtt(VisPropAtt.PropertyType.Normal, null);
             studioProp.attr.Position = 2;
             AddCategorizedItem(categories, "Common", studioProp);
 
-            foreach (TplPropValue tplPropVal in template.valPropArray)
+            foreach (TemplateProperty tplPropVal in template.valPropArray)
             {
                 // Name and Rows are always shown. Other values are shown only when they have a
                 // formula or their attribute asks to be shown initially.
-                if (tplPropVal.cmpPropIndex == VisComponent.NameID)
+                if (tplPropVal.Name == "Name")
                 {
                     studioProp = new NameProperty(template, tplPropVal, instance);
                 }
-                else if (tplPropVal.cmpPropIndex == VisComponent.RowsID)
+                else if (tplPropVal.Name == "DataSource")
                 {
                     studioProp = new RowsProperty(template, tplPropVal, instance);
                 }
@@ -330,7 +331,7 @@ namespace uVisStudio.VisPropertyBox
                 AddCategorizedItem(categories, propertyCategory, studioProp);
             }
 
-            foreach (TplPropEvent tplPropEvt in template.evtPropArray)
+            foreach (TemplateProperty tplPropEvt in template.evtPropArray)
             {
                 if (tplPropEvt.Formula != null || tplPropEvt.PropInfo.VisAttribute.ShowInitially)
                 {
@@ -349,7 +350,7 @@ namespace uVisStudio.VisPropertyBox
             // Designer properties are added in key order, so their order does not depend on the
             // dictionary.
             var designerProps = template.DesignProperties.OrderBy(v => v.Key);
-            foreach (KeyValuePair<String, TplPropDesigner> i in designerProps)
+            foreach (KeyValuePair<String, TemplateProperty> i in designerProps)
             {
                 studioProp = new StudioProperty(template, i.Value, instance);
                 studioProp.attr = new VisPropAtt(VisPropAtt.PropertyType.Normal, " ");

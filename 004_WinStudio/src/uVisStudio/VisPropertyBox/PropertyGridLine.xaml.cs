@@ -7,7 +7,9 @@ using System.Windows.Documents;
 using System.Windows;
 using System.Windows.Input;
 using System.IO;
-using uVisStudio.UVisForm;
+using VisLibrary;
+using TplProperty = VisTool.TemplateProperty;
+using TokenError = VisLibrary.Error;
 using System.ComponentModel;
 
 namespace uVisStudio.VisPropertyBox
@@ -23,6 +25,7 @@ namespace uVisStudio.VisPropertyBox
         /// the panel.
         /// </summary>
         private static PathInfo pi;
+        private static Token la;   // the text's last token; it holds the word cut off at the caret
         /// <summary>
         /// Index 0 must stay "Operator": BuildSuggestions joins that category into one syntax row
         /// and lists the others as separate items. Categories that are not found are appended at
@@ -60,7 +63,6 @@ namespace uVisStudio.VisPropertyBox
         /// does not close the popup or commit.
         /// </summary>
         private bool popUpGettingFocus = false;
-        private bool popUpWhenFocus = VisEngine.intellisensePopUpInitially;
         public PropertyGridLine(PropertyBoxTemplate propertyBox, StudioProperty property) : this()
         {
             PropertyBox = propertyBox;
@@ -104,7 +106,7 @@ namespace uVisStudio.VisPropertyBox
         public void UpdateData(StudioProperty property)
         {
             Property = property;
-            VisPropAtt attr = Property.attr;
+            PropSpec attr = Property.attr;
             nameEditor.ToolTip = attr.LongHelp ?? attr.ShortHelp;
             // Name and Type rows show a fixed label, while other rows show the template property's
             // own name.
@@ -136,7 +138,7 @@ namespace uVisStudio.VisPropertyBox
             {
                 // Moves the caret to the end of each matching token; with duplicates, the last
                 // match wins.
-                if (tt.TokenError.error.Equals(error))
+                if (tt.TokenError.Equals(error))
                 {
                     TextRange range = tt.TextRange;
                     formulaEditor.CaretPosition = range.End;
@@ -150,9 +152,6 @@ namespace uVisStudio.VisPropertyBox
             if (Property.attr.ReadOnly) return;
             string newRichText = GetRichText();
             Template tpl = Property.Template;
-            // While the form template is updating, changes are ignored so that a reload does not
-            // write back stale text.
-            if (tpl.FormTpl.updating) return;
             TplProperty tplProp = Property.TemplateProperty;
             if (Property is TypeProperty)
             {
@@ -164,7 +163,7 @@ namespace uVisStudio.VisPropertyBox
                 controller.ChangeTemplateType(Property.Template, Property.GetGUIType(), newRichText);
                 // The stored formula is reset to the type that was actually applied, which can
                 // differ from what was typed.
-                tplProp.Formula = tpl.Info.Type.Name;
+                tplProp.Formula = tpl.Info.Name;
             }
             else
             {
@@ -210,7 +209,7 @@ namespace uVisStudio.VisPropertyBox
             {
                 // An error at EOF with fewer than two trailing spaces gets two spaces again, so
                 // FindTokenRange has a character to mark.
-                if (ter.t.EOF && ter.t.space.TrimEnd().Length < 2) formula = formula.TrimEnd() + "  ";
+                if (ter.token.EOF && ter.token.space.TrimEnd().Length < 2) formula = formula.TrimEnd() + "  ";
             }
             if (cursorPos < 0 && formulaEditor.Document != null)
             {
@@ -276,7 +275,7 @@ namespace uVisStudio.VisPropertyBox
             Template tpl = tplProp.tpl;
             // A null name marks a property that cannot be renamed. If the rename is refused, the
             // text box goes back to the stored name.
-            if (tpl.FormTpl.updating || tplProp.Name == null) return;
+            if (tplProp.Name == null) return;
             if (!controller.ChangeTemplatePropertyName(tplProp, newName)) nameEditor.Text = tplProp.Name;
         }
 
@@ -419,7 +418,7 @@ namespace uVisStudio.VisPropertyBox
                     if (dotOperator == null) dotOperator = "";
                     // The space in front of the lookahead token is kept, so the inserted word
                     // keeps the user's spacing.
-                    dot = pi.la.space;
+                    dot = la.space;
                     // cut last word if not complete
                     if (pi.dot != null)
                     {
@@ -427,14 +426,14 @@ namespace uVisStudio.VisPropertyBox
                         // A dot at the end of the input is replaced by the chosen dot operator in
                         // the inserted text. Otherwise the token is rewritten, so
                         // GetFormulaFromTokens outputs it.
-                        if (pi.dot.next.kind == Parser.TkKind.EOF) middle = dotOperator;
+                        if (pi.dot.next.EOF) middle = dotOperator;
                         else pi.dot.val = dotOperator;
                     }
                     middle += dot + (nameItem.PrefixNeeded ? nameItem.Prefix + nameItem.Name : nameItem.Name);
                     // A half-typed word and its leading space are cut, so the suggestion replaces
                     // it rather than adding to it.
-                    if (pi.la.cutToken) startLength += pi.la.val.Length + pi.la.space.Length;
-                    newBeforeCursor = Parser.GetFormulaFromTokens(startChainBeforeCursor);
+                    if (la.cutToken) startLength += la.val.Length + la.space.Length;
+                    newBeforeCursor = GetFormulaFromTokens(startChainBeforeCursor);
 
                     int newCursorPos = newBeforeCursor.Length;
                     // Example: "Rec.Na" with a cut token "Na" gives startLength 2, which leaves
@@ -464,6 +463,16 @@ namespace uVisStudio.VisPropertyBox
             else return false;
         }
 
+        /// <summary>
+        /// The text of a token chain, up to and with its end-of-text token.
+        /// </summary>
+        static string GetFormulaFromTokens(Token t)
+        {
+            string text = "";
+            for (; t != null; t = t.EOF ? null : t.next) text += t.space + t.val;
+            return text;
+        }
+
         private void ShowPopup(string curText)
         {
             // The text around the caret is re-read because callers can pass a string that is out
@@ -490,7 +499,7 @@ namespace uVisStudio.VisPropertyBox
             Paragraph pg = (Paragraph)formulaEditor.Document.Blocks.FirstBlock; tagTokens.Clear();
             foreach (TokenError te in TokenErrors)
             {
-                TextRange tokenRange = FindTokenRange(pg.ContentStart, te.t);
+                TextRange tokenRange = FindTokenRange(pg.ContentStart, te.token);
                 if (tokenRange == null) continue;
                 tagTokens.Add(new TagToken(tokenRange, te));
             }
@@ -506,7 +515,7 @@ namespace uVisStudio.VisPropertyBox
         private TextRange FindTokenRange(TextPointer position, Token token)
         {
             TextPointer start, end;
-            if (token.kind == Parser.TkKind.StringLex)
+            if (token.kind == Parser.tk.String)
             {
                 // For string tokens, only one character is marked, located from pos minus the
                 // leading space.
@@ -536,18 +545,16 @@ namespace uVisStudio.VisPropertyBox
                 else
                 {
                     List<NameItem> classItems = new List<NameItem>();
-                    foreach (KeyValuePair<string, ComponentInfo> entry in VisEngine.ComponentByName)
+                    foreach (TypeTemplate ca in TemplateAssemblyManager.TypeTemplates)
                     {
-                        VisClassAtt ca = entry.Value.ClassAttribute;
-                        if (ca == null || !ca.ShowInToolbox) continue;
-                        String path = VisEngine.ProgramDirectory + "\\Icons\\" + ca.Icon;
+                        String path = VisEngine.CurrentDirectory + "\\Icons\\" + ca.IconPath;
                         ImageSource image = null;
                         if (File.Exists(path))
                         {
                             System.Drawing.Bitmap bit = new System.Drawing.Bitmap(path);
                             image = bit.GetImage();
                         }
-                        classItems.Add(new NameItem(image, null, null, false, entry.Key, true, ca.LongHelp ?? ca.ShortHelp, ca.ShortHelp, 0));
+                        classItems.Add(new NameItem(image, null, null, false, ca.Name, true, ca.Type, ca.Group, 0));
                     }
                     classItems.Sort(delegate(NameItem s1, NameItem s2)
                     {
@@ -560,28 +567,34 @@ namespace uVisStudio.VisPropertyBox
             {
                 // Parsing the text before the caret sets errors and the chain on the property. The
                 // old formula is set again afterwards, so the stored state is not changed by the
-                // parse.
+                // parse. The word being typed at the caret is cut off before the parse and put back
+                // as the end-of-text token, the cut token.
                 ErrorLogging.ClearAllErrors(Property.Template.FormTpl.Name);
                 string oldFormula = Property.TemplateProperty.Formula;
-                if (VisEngine.CreateOrSetTemplateProperty(Property.Template, Property.TemplateProperty.Name, formulaBeforeCursor) == null)
+                string cut = System.Text.RegularExpressions.Regex.Match(formulaBeforeCursor, @"\p{L}[\p{L}\d_]*$").Value;
+                string beforeCut = formulaBeforeCursor.Substring(0, formulaBeforeCursor.Length - cut.Length);
+                if (VisEngine.SetTemplateFormula(Property.Template, Property.TemplateProperty.Name, beforeCut) == null)
                     return;
-                Parser ppr = new Parser(Property.Template, new StringReader(formulaBeforeCursor), Property.TemplateProperty, true);
+                Parser ppr = new Parser(Property.Template, new StringReader(beforeCut), Property.TemplateProperty);
                 TplProperty tplProp = Property.TemplateProperty;
                 Error parsererr = null;
                 try
                 {
                     ppr.Formula(tplProp);
                 }
-                catch (CutException) { }
+                catch (LoggedException) { }
                 pi = Parser.pi;
-                parsererr = ErrorLogging.GetError(tplProp);
-                if (parsererr != null) { pi.state = PathState.stop; } // set the last state
+                parsererr = ErrorLogging.GetError(Property.Template.FormTpl.Name, Property.Template.Name, tplProp.Name);
+                // An error where the text ends only says that the formula is not finished.
+                if (parsererr != null && !parsererr.token.EOF) { pi.state = PathState.stop; } // set the last state
                 startChainBeforeCursor = Property.TemplateProperty.startChain;
+                for (la = ppr.la; !la.EOF; la = ppr.Peek()) ;
+                la.val = cut; la.cutToken = cut != "";
                 // The partial word at the caret, in lower case, filters the suggestions; it is
                 // empty when no word is cut at EOF.
-                VisIntelliSense.match = ((pi.la.cutToken && pi.la.kind == Parser.TkKind.EOF) ? pi.la.val : "").ToLower();
+                VisIntelliSense.match = (la.cutToken ? la.val : "").ToLower();
                 possibleEntities = VisIntelliSense.GetSuggestions(pi, Property.Template, Property.TemplateProperty, formulaBeforeCursor);
-                VisEngine.CreateOrSetTemplateProperty(Property.Template, Property.TemplateProperty.Name, oldFormula);
+                VisEngine.SetTemplateFormula(Property.Template, Property.TemplateProperty.Name, oldFormula);
                 foreach (PopupCategory pc in categories) pc.nameItems.Clear(); // clear old suggestion list
                 bool startVar = false;
                 foreach (KeyValuePair<string, List<Suggestion>> entry in possibleEntities)

@@ -1,4 +1,4 @@
-using System.Windows.Documents; using VisTool;
+using System.Windows.Documents; using VisTool; using TokenError = VisLibrary.Error;
 
 namespace uVisStudio.VisPropertyBox
 {

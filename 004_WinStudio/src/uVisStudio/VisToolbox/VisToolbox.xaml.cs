@@ -36,12 +36,9 @@ namespace uVisStudio.VisToolbox
         private void CreateToolboxGroups()
         {
             List<string> categories = new List<string>();
-            foreach (ComponentInfo info in VisEngine.ComponentByName.Values)
+            foreach (TypeTemplate info in TemplateAssemblyManager.TypeTemplates)
             {
-                // Components without a class attribute never appear in the toolbox.
-                if (info.ClassAttribute == null)
-                    continue;
-                string categoryName = info.ClassAttribute.ToolboxCategory;
+                string categoryName = info.Group;
                 if (!categories.Contains(categoryName))
                 {
                     VisToolboxGroup group = new VisToolboxGroup(categoryName);
@@ -53,17 +50,14 @@ namespace uVisStudio.VisToolbox
                 }
             }
 
-            foreach (ComponentInfo info in VisEngine.ComponentByName.Values)
+            foreach (TypeTemplate info in TemplateAssemblyManager.TypeTemplates)
             {
-                if (info.ClassAttribute == null)
-                    continue;
-                string categoryName = info.ClassAttribute.ToolboxCategory;
+                string categoryName = info.Group;
 
                 foreach (VisToolboxGroup group in this.ToolboxGroups)
                 {
                     if (group.nameLabel.Content.Equals(categoryName))
-                        if (info.ClassAttribute.ShowInToolbox)
-                            group.AddToolboxItem(new VisToolboxItem(info));
+                        group.AddToolboxItem(new VisToolboxItem(info));
                 }
             }
         }
@@ -92,7 +86,7 @@ namespace uVisStudio.VisToolbox
                         items.Add(child);
                     }
             }
-            items.Sort(delegate(VisToolboxItem a, VisToolboxItem b) { return a.ComponentInfo.Type.Name.CompareTo(b.ComponentInfo.Type.Name); });
+            items.Sort(delegate(VisToolboxItem a, VisToolboxItem b) { return a.ComponentInfo.Name.CompareTo(b.ComponentInfo.Name); });
 
             foreach (VisToolboxItem item in items)
                 itemsPanel.Items.Add(item);
