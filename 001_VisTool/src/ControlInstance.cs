@@ -86,6 +86,18 @@ namespace VisTool
       }
 
       /// <summary>
+      /// Gives an instance that a refresh keeps (a form's) a slot for each property its template has
+      /// now, at the property's index; a property it had keeps its slot.
+      /// </summary>
+      public void UpdatePropertySlots()
+      {
+          InstanceProp[] old = propertyValues;
+          propertyValues = new InstanceProp[Bundle.template.Properties.Count];
+          foreach (TemplateProperty p in Bundle.template.Properties.Values)
+              propertyValues[p.IntancePropIndex] = Array.Find(old, ip => ip != null && ip.TplProp == p) ?? new InstanceProp(p);
+      }
+
+      /// <summary>
       /// A property may be assigned when its formula is an Init formula or has not produced a value
       /// yet; an unknown property is always assignable.
       /// </summary>

@@ -43,11 +43,11 @@ namespace VisTool
 	/// <summary>Days the simulated time moves on at each MasterRefresh when simulatedUpdate is set.</summary>
 	public static double simulatedTimeIncrement;
 	public static bool simulatedUpdate;
-	/// <summary>Whether the open map runs on a simulated time (its TimeMode); without a map, no.</summary>
+	/// <summary>Whether the open map runs on a simulated time (its TimeMode); without a map, no. Switched on, it runs from the simulated time set last, or from the time it was switched at.</summary>
 	public static bool simulatedTime
 	{
 		get { return Maps.Hotmap != null && Maps.Hotmap.TimeMode.Trim().StartsWith("simulated"); }
-		set { if (Maps.Hotmap == null) return; if (value) Maps.Hotmap.SimulatedTime = SystemMethods.Now().ToString(); Maps.Hotmap.TimeMode = value ? "simulated" : "real"; }
+		set { if (Maps.Hotmap == null) return; if (Maps.Hotmap.SimulatedTime == null) Maps.Hotmap.SimulatedTime = SystemMethods.Now().ToString(); Maps.Hotmap.TimeMode = value ? "simulated" : "real"; }
 	}
 	/// <summary>The time the time functions give; set, it becomes the open map's simulated time.</summary>
 	public static DateTime simulatedDateTime
@@ -345,15 +345,18 @@ namespace VisTool
 		{
 			Template tpl;
 			tpl = item.Value;
-			// The form template keeps its own instances and drops only their child bundles. All
-			// other templates lose their instances.
+			// The form template keeps its own instances, drops only their child bundles and fits
+			// their value slots to its properties now. All other templates lose their instances.
 			if (tpl == frm)
 			{
 				foreach (Bundle iBundle in frm.bundles)
 				if (iBundle != null)
 				{
 					foreach (ControlInstance iInstance in iBundle.Instances)
+					{
 						iInstance.childBundles = null;
+						iInstance.UpdatePropertySlots();
+					}
 				}
 			}
 			else

@@ -222,7 +222,7 @@ namespace uVisStudio
       {
         // Saves only the form that owns the template in the selected property grid.
         VisPropertyBox.StudioGrid studioGrid= VisPropertyBox.PropertyBoxManager.SelectedStudioGrid;
-        Template formTemplate = studioGrid.Grid.Tpl;
+        Template formTemplate = studioGrid == null ? null : studioGrid.Grid.Tpl;
         
         if (formTemplate != null)
         {

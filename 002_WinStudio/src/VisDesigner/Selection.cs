@@ -68,7 +68,8 @@ namespace uVisStudio.VisDesigner
 
         /// <summary>
         /// A selected component, its template, its form (as control and as instance), the frame that
-        /// follows a drag or resize, and the frame's offset from the form's corner.
+        /// follows a drag or resize, the frame's offset from the form's corner, and where the
+        /// component is, to find it again when a refresh makes it anew.
         /// </summary>
         public VisComponent cmp;
         public Template tpl;
@@ -76,6 +77,7 @@ namespace uVisStudio.VisDesigner
         public VisForm frm;
         public BlueBox blueBox;
         public int relativeX, relativeY;
+        VisEngine.ControlAddress address;
 
         /// <summary>
         /// Selects a component: outlines it on its form and puts its box into selections in place of
@@ -91,6 +93,7 @@ namespace uVisStudio.VisDesigner
             blueBox = new BlueBox(origin, cmp is VisForm ? form.ClientSize : cmp.guiInstance.Size);
             relativeX = origin.X - form.Left;
             relativeY = origin.Y - form.Top;
+            address = new VisEngine.ControlAddress(cmp);
             outlines.Add(new Selection(cmp));
             DeleteBox(tpl);
             selections[tpl] = this;
@@ -264,6 +267,7 @@ namespace uVisStudio.VisDesigner
             foreach (Selection selection in outlines)
             {
                 Form form = selection.Form;
+                form.SizeChanged -= selection.OnFormSizeChanged;
                 foreach (Panel panel in selection.Lines)
                 {
                     form.Controls.Remove(panel);
@@ -356,10 +360,23 @@ namespace uVisStudio.VisDesigner
         }
 
         /// <summary>
-        /// Removes all selections whose component no longer belongs to a template
+        /// Removes all selections whose component no longer belongs to a template. The form was
+        /// refreshed, which makes its components anew: each box on it is made again for the
+        /// component now at its address, or dropped when there is none.
         /// </summary>
         void OnShowForm(object sender, DesignModeEventArgs e)
         {
+            foreach (SelectionBox box in new List<SelectionBox>(selections.Values))
+            {
+                if (box.form != e.form) continue;
+                bool wasSelected = box == selected;
+                DeleteBox(box.tpl);
+                VisComponent again = box.address.GetControl();
+                if (again == null) continue;
+                SelectionBox newBox = new SelectionBox(again);
+                if (wasSelected) selected = newBox;
+            }
+
             // Iterates backwards because entries are removed during the loop.
             for (int i = outlines.Count - 1; i >= 0; i--)
             {
@@ -464,7 +481,7 @@ namespace uVisStudio.VisDesigner
             SelectionBox.Instance().Reset();
         }
 
-        void OnFormSizeChanged(object sender, EventArgs e)
+        internal void OnFormSizeChanged(object sender, EventArgs e)
         {
             UpdateSelection();
         }

@@ -173,15 +173,11 @@ namespace uVisStudio
             VisTool.TemplateProperty info;
             var nameProp = VisTool.TemplateProperty.GetTemplateProperty(tpl, "Name", out info);
 
-            if (tpl is VisTool.FormTemplate)
-            {
-                // A form writes the trimmed text of the token after its name instead of a formula.
-                var tok = nameProp.startChain;
-                if (tok != null && tok.next != null)
-                    lines.Add(tok.next.space.Trim()); //form has a span intead of formula
-
-            }
-            else
+            // A form's block starts with its leading comment (a form has no header line), a
+            // template's with its comment and its header.
+            if (!string.IsNullOrWhiteSpace(tpl.Comment))
+                lines.Add(tpl.Comment.Trim());
+            if (!(tpl is VisTool.FormTemplate))
                 lines.Add(compName + ": " + nameProp.Formula);
 
             this.WriteTemplateProperties(tpl, lines);
@@ -295,6 +291,8 @@ namespace uVisStudio
         
         public bool RenameFile(string file, string newNameWithExtension)
 		{
+            // The dialog gives bare file names, which resolve against the application folder.
+            Directory.SetCurrentDirectory(VisEngine.ApplicationDirectory);
             RenameFileCommand command = new RenameFileCommand(file, newNameWithExtension);
             bool result = command.TryExecute();
             if (result)

@@ -381,8 +381,8 @@ namespace uVisStudio
                 newTpl.propLeft.startChain = copiedTpl.propLeft.startChain;
                 newTpl.propTop.startChain = copiedTpl.propTop.startChain;
                 // Update formulas
-                formulaOk &= VisEngine.SetTemplateFormula(newTpl, "Left", tran.NewLeft, tran.Instance.guiInstance.Left) != null;
-                formulaOk &= VisEngine.SetTemplateFormula(newTpl, "Top", tran.NewTop, tran.Instance.guiInstance.Top) != null;
+                formulaOk &= VisEngine.SetTemplateFormula(newTpl, "Left", tran.NewLeft, tran.OldLeft) != null;
+                formulaOk &= VisEngine.SetTemplateFormula(newTpl, "Top", tran.NewTop, tran.OldTop) != null;
                 VisEngine.SetTemplateFormula(newTpl, "Canvas", tran.CanvasFormula);
             }
             UndoManager.Refresh(newFrmTpl);
@@ -452,13 +452,13 @@ namespace uVisStudio
                 // the horizontal position; right is written only when it already has a formula.
                 // Top and bottom follow the same rule.
                 if (tpl.propLeft.expr != null || (tpl.propRight.expr == null && tpl.propWidth.expr == null))
-                    formulaOk &= VisEngine.SetTemplateFormula(tpl, "Left", tran.NewLeft, tran.Instance.guiInstance.Left) != null;
+                    formulaOk &= VisEngine.SetTemplateFormula(tpl, "Left", tran.NewLeft, tran.OldLeft) != null;
                 if (tpl.propRight.expr != null)
-                    formulaOk &= VisEngine.SetTemplateFormula(tpl, "Right", tran.NewLeft, tran.Instance.guiInstance.Left) != null;
+                    formulaOk &= VisEngine.SetTemplateFormula(tpl, "Right", tran.NewLeft, tran.OldLeft) != null;
                 if (tpl.propTop.expr != null || (tpl.propBottom.expr == null && tpl.propHeight.expr == null))
-                    formulaOk &= VisEngine.SetTemplateFormula(tpl, "Top", tran.NewTop, tran.Instance.guiInstance.Top) != null;
+                    formulaOk &= VisEngine.SetTemplateFormula(tpl, "Top", tran.NewTop, tran.OldTop) != null;
                 if (tpl.propBottom.expr != null)
-                    formulaOk &= VisEngine.SetTemplateFormula(tpl, "Bottom", tran.NewTop, tran.Instance.guiInstance.Top) != null;
+                    formulaOk &= VisEngine.SetTemplateFormula(tpl, "Bottom", tran.NewTop, tran.OldTop) != null;
 
                 // Update "Canvas" if it was nonempty
                 VisEngine.SetTemplateFormula(tpl, "Canvas", tran.CanvasFormula);
@@ -534,32 +534,32 @@ namespace uVisStudio
                 if (tran.BeforeLeft != tran.NewLeft)
                 {
                     if (rtpl.propLeft.expr != null || (rtpl.propWidth.expr == null && rtpl.propRight.expr == null))
-                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Left", tran.NewLeft, tran.Instance.guiInstance.Left) != null;
+                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Left", tran.NewLeft, tran.BeforeLeft) != null;
                     // Width is left alone only when both left and right formulas exist, because
                     // those two already fix the width.
                     if (rtpl.propLeft.expr == null || rtpl.propRight.expr == null)
-                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Width", tran.NewWidth, tran.Instance.guiInstance.Width) != null;
+                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Width", tran.NewWidth, tran.BeforeWidth) != null;
                 }
                 else if (tran.BeforeWidth != tran.NewWidth)
                 {
                     if (rtpl.propRight.expr != null || (rtpl.propWidth.expr == null && rtpl.propLeft.expr == null))
-                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Right", tran.NewLeft + tran.NewWidth, tran.Instance.guiInstance.Left + tran.Instance.guiInstance.Width) != null;
+                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Right", tran.NewLeft + tran.NewWidth, tran.BeforeLeft + tran.BeforeWidth) != null;
                     if (rtpl.propLeft.expr == null || rtpl.propRight.expr == null)
-                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Width", tran.NewWidth, tran.Instance.guiInstance.Width) != null;
+                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Width", tran.NewWidth, tran.BeforeWidth) != null;
                 }
                 if (tran.BeforeTop != tran.NewTop)
                 {
                     if (rtpl.propTop.expr != null || (rtpl.propHeight.expr == null && rtpl.propBottom.expr == null))
-                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Top", tran.NewTop, tran.Instance.guiInstance.Top) != null;
+                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Top", tran.NewTop, tran.BeforeTop) != null;
                     if (rtpl.propTop.expr == null || rtpl.propBottom.expr == null)
-                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Height", tran.NewHeight, tran.Instance.guiInstance.Height) != null;
+                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Height", tran.NewHeight, tran.BeforeHeight) != null;
                 }
                 else if (tran.BeforeHeight != tran.NewHeight)
                 {
                     if (rtpl.propBottom.expr != null || (rtpl.propHeight.expr == null && rtpl.propTop.expr == null))
-                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Bottom", tran.NewTop + tran.NewHeight, tran.Instance.guiInstance.Top + tran.Instance.guiInstance.Height) != null;
+                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Bottom", tran.NewTop + tran.NewHeight, tran.BeforeTop + tran.BeforeHeight) != null;
                     if (rtpl.propTop.expr == null || rtpl.propBottom.expr == null)
-                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Height", tran.NewHeight, tran.Instance.guiInstance.Height) != null;
+                        formulaOk &= VisEngine.SetTemplateFormula(rtpl, "Height", tran.NewHeight, tran.BeforeHeight) != null;
                 }
                 if (rtpl.Info.Type == typeof(VisForm).FullName)
                     UndoManager.Refresh(rtpl);

@@ -110,6 +110,7 @@ namespace uVisStudio.VisDatamap
 
             MouseMove += CanvasMouseMove;
             MouseLeftButtonUp += CanvasMouseUp;
+            MouseRightButtonDown += RightClickOnCanvas;
 
             OpenFileCommand.MapFileOpened += RenameFileOpened;
             selectedRelation = null;

@@ -173,7 +173,7 @@ namespace uVisStudio.VisDesigner
 		{
 			// Arrow keys and Ctrl+Delete act only when the selected component's form has focus, so
 			// typing elsewhere is not captured.
-			if (SelectionBox.selected != null && SelectionBox.selected.frm.guiInstance.Focused)
+			if (SelectionBox.selected != null && SelectionBox.selected.frm.guiInstance.ContainsFocus)
 			{
 				if (Keys.Left == key) MoveOneStep(HookState.StepDirection.Left);
 				else if (Keys.Right == key) MoveOneStep(HookState.StepDirection.Right);

@@ -221,8 +221,8 @@ namespace uVisStudio.VisDesigner
 				}
 				else
 				{
-					move.NewLeft = box.blueBox.Left;
-					move.NewTop = box.blueBox.Top;
+					move.NewLeft = box.blueBox.Left - box.relativeX;
+					move.NewTop = box.blueBox.Top - box.relativeY;
 				}
 				Transactions.Add(move);
 			}
@@ -345,23 +345,23 @@ namespace uVisStudio.VisDesigner
 			{
 				VisComponent cmp = pair.Value.cmp;
 				MoveTransaction move = new MoveTransaction(cmp, cmp.Bundle.template.FormTpl);
-				move.NewLeft = cmp.guiInstance.Left;
-				move.NewTop = cmp.guiInstance.Top;
+				move.NewLeft = move.OldLeft;
+				move.NewTop = move.OldTop;
 				if (direction == StepDirection.Left)
 				{
-					move.NewLeft = cmp.guiInstance.Left - 1;
+					move.NewLeft = move.OldLeft - 1;
 				}
 				else if (direction == StepDirection.Right)
 				{
-					move.NewLeft = cmp.guiInstance.Left + 1;
+					move.NewLeft = move.OldLeft + 1;
 				}
 				else if (direction == StepDirection.Up)
 				{
-					move.NewTop = cmp.guiInstance.Top - 1;
+					move.NewTop = move.OldTop - 1;
 				}
 				else if (direction == StepDirection.Down)
 				{
-					move.NewTop = cmp.guiInstance.Top + 1;
+					move.NewTop = move.OldTop + 1;
 				}
 				Transactions.Add(move);
 			}

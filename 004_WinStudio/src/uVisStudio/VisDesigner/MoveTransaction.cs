@@ -16,6 +16,8 @@ namespace uVisStudio.VisDesigner
         public VisTool.FormTemplate newFrmTpl = null;
         public int NewLeft;
         public int NewTop;
+        public int OldLeft;
+        public int OldTop;
         public string[] oldFormulas;
 
         /// <summary>
@@ -32,6 +34,11 @@ namespace uVisStudio.VisDesigner
             // The canvas formula and every value property formula are saved before the move, so
             // the old placement can be restored.
             this.CanvasFormula = tpl.propCanvas.Formula;
+            // The place before the move, in the container's scrolled space as NewLeft and NewTop
+            // are; a form's is its place on the screen.
+            System.Windows.Forms.ScrollableControl canvas = instance.guiInstance.Parent as System.Windows.Forms.ScrollableControl;
+            this.OldLeft = instance.guiInstance.Left + (canvas == null ? 0 : canvas.HorizontalScroll.Value);
+            this.OldTop = instance.guiInstance.Top + (canvas == null ? 0 : canvas.VerticalScroll.Value);
 
             int length = tpl.valPropArray.Length;
             this.oldFormulas = new string[length];

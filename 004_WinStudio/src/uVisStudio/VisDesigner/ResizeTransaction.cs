@@ -39,8 +39,10 @@ namespace uVisStudio.VisDesigner
         {
             this.Instance = instance;
             this.tpl = instance.Bundle.template;
-            this.BeforeLeft = instance.guiInstance.Left;
-            this.BeforeTop = instance.guiInstance.Top;
+            // Left and top in the container's scrolled space, as the New values are.
+            System.Windows.Forms.ScrollableControl canvas = instance.guiInstance.Parent as System.Windows.Forms.ScrollableControl;
+            this.BeforeLeft = instance.guiInstance.Left + (canvas == null ? 0 : canvas.HorizontalScroll.Value);
+            this.BeforeTop = instance.guiInstance.Top + (canvas == null ? 0 : canvas.VerticalScroll.Value);
             this.BeforeWidth = instance.guiInstance.Width;
             this.BeforeHeight = instance.guiInstance.Height;
 

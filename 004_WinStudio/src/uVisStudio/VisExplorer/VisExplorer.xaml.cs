@@ -66,6 +66,7 @@ namespace uVisStudio.VisExplorer
 			treeView.MouseDown += TreeViewMouseDown;
 
 			VisExplorerMenu.DirectoryOpened += OnDirectoryOpened;
+			VisEngine.ShowForm += OnShowForm;
         }
 
 		public void UpdateExplorer()
@@ -148,8 +149,21 @@ namespace uVisStudio.VisExplorer
 			}
 		}
 
+		/// <summary>
+		/// Lists the templates of each open form under its .vis file; a file whose form is not open
+		/// has none.
+		/// </summary>
 		private void ManageTemplates()
 		{
+			if (treeView.Nodes.Count == 0) return;
+			foreach (FileViewItem fileViewItem in treeView.Nodes[0].Nodes)
+			{
+				FormTemplate formTemplate;
+				fileViewItem.RemoveTemplates();
+				if (fileViewItem.File.ToUpper().EndsWith(".VIS") && VisEngine.Forms.TryGetValue(Path.GetFileNameWithoutExtension(fileViewItem.File), out formTemplate))
+					foreach (VisTool.Template template in formTemplate.Templates.Values)
+						fileViewItem.AddTemplate(template);
+			}
 		}
 
 		/// <summary>
@@ -288,8 +302,12 @@ namespace uVisStudio.VisExplorer
 			else
 			{
 				TemplateViewItem docViewItem = treeView.SelectedNode as TemplateViewItem;
-				if (docViewItem != null)
+				// A template is copied in place, at its first instance, as a Ctrl-drag that does
+				// not move; a form or a template without instances is not copied.
+				if (docViewItem != null && !(docViewItem.Template is FormTemplate) && docViewItem.Template.RowBundle != null && docViewItem.Template.RowBundle.Instances.Count > 0)
 				{
+					ControlInstance cmp = docViewItem.Template.RowBundle.Instances[0];
+					controller.CopyTemplates(new List<VisDesigner.MoveTransaction> { new VisDesigner.MoveTransaction(cmp, cmp.Bundle.template.FormTpl) { NewLeft = cmp.guiInstance.Left, NewTop = cmp.guiInstance.Top } });
 				}
 			}
 		}

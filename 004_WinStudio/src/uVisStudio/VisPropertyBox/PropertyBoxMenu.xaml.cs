@@ -397,9 +397,9 @@ namespace uVisStudio.VisPropertyBox
                     Image icon = new Image();
                     icon.Width = 16;
                     icon.Height = 16;
-                    // A category with an empty icon name gives a Uri pointing at the Icons folder
-                    // itself.
-                    icon.Source = new BitmapImage(new Uri(VisEngine.CurrentDirectory + "\\Icons\\" + categoryData.Icon));
+                    // A category with an empty icon name shows no icon.
+                    if (categoryData.Icon != "")
+                        icon.Source = new BitmapImage(new Uri(VisEngine.CurrentDirectory + "\\Icons\\" + categoryData.Icon));
                     menuItem.Icon = icon;
                     menuItem.ToolTip = visAtt.LongHelp == null ? visAtt.ShortHelp : visAtt.LongHelp;
                     menuItem.Tag = info;

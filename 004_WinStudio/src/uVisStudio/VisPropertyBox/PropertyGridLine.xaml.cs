@@ -566,11 +566,12 @@ namespace uVisStudio.VisPropertyBox
             else
             {
                 // Parsing the text before the caret sets errors and the chain on the property. The
-                // old formula is set again afterwards, so the stored state is not changed by the
-                // parse. The word being typed at the caret is cut off before the parse and put back
-                // as the end-of-text token, the cut token.
+                // old formula and the form's dirty flag are set again afterwards, so the stored
+                // state is not changed by the parse. The word being typed at the caret is cut off
+                // before the parse and put back as the end-of-text token, the cut token.
                 ErrorLogging.ClearAllErrors(Property.Template.FormTpl.Name);
                 string oldFormula = Property.TemplateProperty.Formula;
+                bool wasDirty = Property.Template.FormTpl.IsDirty;
                 string cut = System.Text.RegularExpressions.Regex.Match(formulaBeforeCursor, @"\p{L}[\p{L}\d_]*$").Value;
                 string beforeCut = formulaBeforeCursor.Substring(0, formulaBeforeCursor.Length - cut.Length);
                 if (VisEngine.SetTemplateFormula(Property.Template, Property.TemplateProperty.Name, beforeCut) == null)
@@ -595,6 +596,7 @@ namespace uVisStudio.VisPropertyBox
                 VisIntelliSense.match = (la.cutToken ? la.val : "").ToLower();
                 possibleEntities = VisIntelliSense.GetSuggestions(pi, Property.Template, Property.TemplateProperty, formulaBeforeCursor);
                 VisEngine.SetTemplateFormula(Property.Template, Property.TemplateProperty.Name, oldFormula);
+                Property.Template.FormTpl.IsDirty = wasDirty;
                 foreach (PopupCategory pc in categories) pc.nameItems.Clear(); // clear old suggestion list
                 bool startVar = false;
                 foreach (KeyValuePair<string, List<Suggestion>> entry in possibleEntities)
