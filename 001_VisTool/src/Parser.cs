@@ -238,7 +238,7 @@ namespace VisTool
         {
             if (tplOrFrm != frm)
             {
-                VisEngine.SetTemplateFormula(tplOrFrm, "Name", bOut.ToString());
+                VisEngine.SetTemplateFormula(tplOrFrm, "Name", bOut.ToString().Trim());
             }
 
             // "--" is one two-character token, so a separator line has to start with at least two

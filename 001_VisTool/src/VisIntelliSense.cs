@@ -43,7 +43,9 @@ namespace VisTool
                     return result;
                 case PathState.Record:
                 case PathState.RecordSet:
-                    foreach (string table in pi.GetSetNames())
+                    // After a many-to-one step the record is one of the relation's target table, as
+                    // the parser reads it.
+                    foreach (string table in pi.state == PathState.Record ? new List<string> { pi.JoinOne.Last().ToTableName } : pi.GetSetNames())
                         AddTable(result, table, pi.state == PathState.Record);
                     return result;
                 case PathState.System:

@@ -671,6 +671,9 @@ namespace uVisStudio
 
         public bool Execute()
         {
+            // Every template keeps its Name, which the saved file's header line holds.
+            if (propName.ToUpper() == "NAME")
+                return false;
             template = template.LookUp();
             if (template == null) return false;
             PropInfo info;

@@ -156,9 +156,9 @@ namespace uVisStudio.VisDesigner
 			if (sg == null)
 				return;
 			PropertyBoxTemplate grid = sg.Grid;
-			// Top, Left, Height and Width are expected in the first category of the grid. They are
+			// Top, Left, Height and Width are looked for in every category of the grid. They are
 			// filled from the form's outer bounds, not its client area.
-			Category cat = grid.Categories[0];
+			foreach (Category cat in grid.Categories)
 			foreach (PropertyGridLine line in cat.Properties)
 			{
 

@@ -62,8 +62,11 @@ namespace uVisStudio.VisDesigner
         {
             ControlInstance cont = null;
             VisForm frmto = null;
-            // A dragged form gets no destination, so cont and frmto stay null.
-            if (!(SelectionBox.selected.cmp is VisForm))
+            // A dragged form gets no destination, so cont and frmto stay null, and no form it was
+            // dragged over makes it a copy.
+            if (SelectionBox.selected.cmp is VisForm)
+                form = null;
+            else
             {
                 form = Hook.GetClickedForm(point);
                 if (form == null)

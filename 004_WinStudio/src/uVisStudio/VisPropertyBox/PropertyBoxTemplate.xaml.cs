@@ -23,9 +23,11 @@ namespace uVisStudio.VisPropertyBox
         public Template Tpl = null;
         
         /// <summary>
-        /// the instance if an instance is selected
+        /// the instance if an instance is selected; kept as its address, so after a refresh, which
+        /// makes the instances anew, it is the instance now at that place
         /// </summary>
-        public VisComponent cmp;
+        public VisComponent cmp { get { return cmpAddress == null ? null : cmpAddress.GetControl(); } set { cmpAddress = value == null ? null : new VisEngine.ControlAddress(value); } }
+        VisEngine.ControlAddress cmpAddress;
         public bool isSomeCopyProperties = false;
         public DateTime LastUsed = DateTime.Now;
 

@@ -576,6 +576,9 @@ namespace uVisStudio.VisPropertyBox
                 string beforeCut = formulaBeforeCursor.Substring(0, formulaBeforeCursor.Length - cut.Length);
                 if (VisEngine.SetTemplateFormula(Property.Template, Property.TemplateProperty.Name, beforeCut) == null)
                     return;
+                // A property without formula is not the one set above, so its chain of an earlier
+                // parse is dropped here.
+                Property.TemplateProperty.startChain = null;
                 Parser ppr = new Parser(Property.Template, new StringReader(beforeCut), Property.TemplateProperty);
                 TplProperty tplProp = Property.TemplateProperty;
                 Error parsererr = null;
