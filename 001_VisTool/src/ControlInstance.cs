@@ -332,6 +332,8 @@ namespace VisTool
             else
                 ErrorLogging.Log(ErrorMode.RunTime, Priority.Error, tpl.FormTpl.Name, tpl.Name,
                                  propGUI.Name, e.Message, exprToken.val, exprToken.line, exprToken.col);
+            // The error list shows the row of the instance that failed.
+            ErrorLogging.GetError(tpl.FormTpl.Name, tpl.Name, propGUI.Name).Index = ctrl.Index;
         }
           // Runs even after an error, so a failing property is not retried or reported as circular
           // during the same pass.
@@ -510,6 +512,7 @@ namespace VisTool
             else
               ErrorLogging.Log(ErrorMode.RunTime, Priority.Error, tpl.FormTpl.Name, tpl.Name, 
                   propertyName, e.Message, exprToken.val, exprToken.line, exprToken.col);
+            ErrorLogging.GetError(tpl.FormTpl.Name, tpl.Name, propertyName).Index = context.Index;
 
             return null;
           }
