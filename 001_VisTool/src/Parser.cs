@@ -593,9 +593,9 @@ namespace VisTool
                     joined = false;
                     break;
                 }
-                if (re.r.ToTableName.ToUpperInvariant() != relation.ToTableName.ToUpperInvariant()
-                    || re.r.FromTableName.ToUpperInvariant() != relation.FromTableName.ToUpperInvariant()
-                    || re.r.Cardinality != relation.Cardinality)
+                if (re.r.ToTableName.ToUpperInvariant() != pi.JoinOne[n].ToTableName.ToUpperInvariant()
+                    || re.r.FromTableName.ToUpperInvariant() != pi.JoinOne[n].FromTableName.ToUpperInvariant()
+                    || re.r.Cardinality != pi.JoinOne[n].Cardinality)
                 {
                     joined = false;
                     break;
@@ -606,10 +606,8 @@ namespace VisTool
             {
                 for (int n = 0; n < pi.JoinOne.Count; n++)
                 {
-                    // Every added RelationExpr is built from the same relation argument, so a
-                    // chain of n collected relations adds n joins of that last relation, each with
-                    // the table name of the matching collected link.
-                    pi.Tsource.dataSource.Joinlist = new RelationExpr(pi.Tsource.dataSource.Joinlist, Operator.JO, relation, token);
+                    // Each collected link of the chain is joined in its order.
+                    pi.Tsource.dataSource.Joinlist = new RelationExpr(pi.Tsource.dataSource.Joinlist, Operator.JO, pi.JoinOne[n], token);
                     pi.Tsource.dataSource.AddSetName(pi.JoinOne[n].ToTableName);
                 }
             }
@@ -1532,6 +1530,7 @@ namespace VisTool
             
             pi.dot = pi.ident = null;
             pi.leftNode = e = null;
+            pi.JoinOne.Clear();
             pi.state = PathState.Unknown;
             pi.T = this.Template;
             PrepareTsource();

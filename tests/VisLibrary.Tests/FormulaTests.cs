@@ -117,10 +117,11 @@ namespace VisLibrary.Tests
         public void NamesAndPaths()
         {
             FormTemplate frm = Open("Names", "Names.vis", "Text: Name\n----------\nLabel: pat\nDataSource: Map.Patient Order By Name\n"
-                + "Text: Templates.vis.Text & \"/\" & Name\nV1: Visits\nV2: DataSource\n----------\nLabel: vis\nDataSource: Visit Order By Day\nText: Visit.Doctor.Name\n");
+                + "Text: Templates.vis.Text & \"/\" & Name\nV1: Visits\nV2: DataSource\n----------\nLabel: vis\nDataSource: Visit Order By Day\nText: Visit.Doctor.Name & \"/\" & Owner.Name\n");
             Assert.Equal(new[] { "Names" }, Texts(frm, "Names"));
-            Assert.Equal(new[] { "Dr. Hansen/Anna Berg", "Dr. Hansen/Carl Dahl", "Dr. Hansen/Eva Frost" }, Texts(frm, "pat"));
-            Assert.Equal(new[] { "Dr. Hansen", "Dr. Lund", "Dr. Hansen", "Dr. Lund", "Dr. Hansen" }, Texts(frm, "vis"));
+            Assert.Equal(new[] { "Dr. Hansen/Anna Berg/Anna Berg", "Dr. Hansen/Anna Berg/Carl Dahl", "Dr. Hansen/Anna Berg/Eva Frost" }, Texts(frm, "pat"));
+            // two many-to-one relations in one formula, each joined once
+            Assert.Equal(new[] { "Dr. Hansen/Anna Berg", "Dr. Lund/Anna Berg", "Dr. Hansen/Carl Dahl", "Dr. Lund/Eva Frost", "Dr. Hansen/Eva Frost" }, Texts(frm, "vis"));
             AssertError("Names", "pat", "V1", "Cannot join with the left side");
             AssertError("Names", "pat", "V2", "Unknown identifier");
         }
