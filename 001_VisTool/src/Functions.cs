@@ -493,7 +493,7 @@ namespace VisTool
         {
             ControlInstance ci = exp.Eval(context, tpl, runtime) as ControlInstance;
             VisEngine.curExprToken = token;
-            if ((index > 0) && !ci.propertyValues[index].Updated)
+            if ((index >= 0) && !ci.propertyValues[index].Updated)
             {
                 ci.EvalAndSetDesignerProperty(ci, tpl, propName, index);
             }
@@ -521,7 +521,7 @@ namespace VisTool
         {
             ControlInstance ci = exp.Eval(context, tpl, runtime) as ControlInstance;
             VisEngine.curExprToken = token;
-            if ((index > 0) && (!ci.propertyValues[index].Updated))
+            if ((index >= 0) && (!ci.propertyValues[index].Updated))
             {
                 ci.EvalAndSetExtendedProperty(ci, tpl, propExtended, index);
             }

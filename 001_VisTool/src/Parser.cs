@@ -726,11 +726,11 @@ namespace VisTool
             }
             if (parent != null && tableName != null)
             {
-                // Each pass replaces leftNode instead of nesting it, so the result is one
-                // ParentExpr whatever the level.
-                for (int i = 0; i < level; i++)
+                // One step up for each level: the parent, then the parent's parent.
+                pi.leftNode = new ParentExpr(token);
+                for (int i = 1; i < level; i++)
                 {
-                    pi.leftNode = new ParentExpr(token);
+                    pi.leftNode = new ParentPropertyExpr(pi.leftNode, token);
                 }
                 pi.leftNode = new FieldExpr(pi.leftNode, tableName, fieldName, token);
                 if (pi.foreignForm == null)
