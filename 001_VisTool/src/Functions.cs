@@ -761,9 +761,10 @@ namespace VisTool
 
         public override object Eval(ControlInstance context, Template tpl, Parser.RuntimeState runtime)
         {
-            ControlInstance ci = leftNode.Eval(context, tpl, runtime) as ControlInstance;
+            object left = leftNode.Eval(context, tpl, runtime);
             VisEngine.curExprToken = token;
-            return new RecordRef(ci.Row, relation);
+            // A link after another many-to-one link reads the same joined row.
+            return new RecordRef(left is RecordRef ? ((RecordRef)left).Row : ((ControlInstance)left).Row, relation);
         }
     }
     public class ControlJoinExpr : Expression

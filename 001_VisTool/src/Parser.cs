@@ -582,33 +582,19 @@ namespace VisTool
         }
 
         //adds the many-to-one joins collected in the path to the data source unless they are already there
-        void JoinRecordRelations(Relationship relation)
+        void JoinRecordRelations()
         {
-            bool joined = true;
-            RelationExpr re = pi.Tsource.dataSource.Joinlist as RelationExpr;
-            for (int n = pi.JoinOne.Count - 1; n >= 0; n--)
+            foreach (Relationship link in pi.JoinOne)
             {
-                if (pi.Tsource.dataSource.Joinlist == null || re == null)
+                bool joined = false;
+                for (RelationExpr re = pi.Tsource.dataSource.Joinlist as RelationExpr; re != null && !joined; re = re.expr as RelationExpr)
+                    joined = re.r.ToTableName.ToUpperInvariant() == link.ToTableName.ToUpperInvariant()
+                          && re.r.FromTableName.ToUpperInvariant() == link.FromTableName.ToUpperInvariant()
+                          && re.r.Cardinality == link.Cardinality;
+                if (!joined)
                 {
-                    joined = false;
-                    break;
-                }
-                if (re.r.ToTableName.ToUpperInvariant() != pi.JoinOne[n].ToTableName.ToUpperInvariant()
-                    || re.r.FromTableName.ToUpperInvariant() != pi.JoinOne[n].FromTableName.ToUpperInvariant()
-                    || re.r.Cardinality != pi.JoinOne[n].Cardinality)
-                {
-                    joined = false;
-                    break;
-                }
-                re = re.expr as RelationExpr;
-            }
-            if (!joined)
-            {
-                for (int n = 0; n < pi.JoinOne.Count; n++)
-                {
-                    // Each collected link of the chain is joined in its order.
-                    pi.Tsource.dataSource.Joinlist = new RelationExpr(pi.Tsource.dataSource.Joinlist, Operator.JO, pi.JoinOne[n], token);
-                    pi.Tsource.dataSource.AddSetName(pi.JoinOne[n].ToTableName);
+                    pi.Tsource.dataSource.Joinlist = new RelationExpr(pi.Tsource.dataSource.Joinlist, Operator.JO, link, token);
+                    pi.Tsource.dataSource.AddSetName(link.ToTableName);
                 }
             }
         }
@@ -651,7 +637,7 @@ namespace VisTool
                 Relationship relation = pi.JoinOne.Last();
                 if (prefix.ToUpper() == relation.ToTableName.ToUpper() && IsFieldName(prefix, fieldName))
                 {
-                    JoinRecordRelations(relation);
+                    JoinRecordRelations();
                     pi.leftNode = new FieldExpr(pi.leftNode, prefix, fieldName, fieldToken);
                     // Fields of another form's data are not added to this form's query field list.
                     if (pi.foreignForm == null)
@@ -690,7 +676,7 @@ namespace VisTool
                 Relationship relation = pi.JoinOne.Last();
                 if (IsFieldName(relation.ToTableName, fieldName))
                 {
-                    JoinRecordRelations(relation);
+                    JoinRecordRelations();
                     pi.leftNode = new FieldExpr(pi.leftNode, relation.ToTableName, fieldName, token);
                     if (pi.foreignForm == null)
                         pi.Tsource.dataSource.AddField(new Field { field = fieldName, prefix = relation.ToTableName });
