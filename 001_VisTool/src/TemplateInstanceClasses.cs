@@ -181,6 +181,8 @@ namespace VisTool
                 String ptmpl = Parser.tplName;
                 String ppropName = Parser.propName;
                 Parser p = new Parser(this, new StringReader(dataSource.Formula), dataSource);
+                // A recompiled DataSource drops its earlier errors, as the other formulas do.
+                foreach (Error e in dataSource.tokenErrors) ErrorLogging.Errors.Remove(e);
                 p.Formula(dataSource);
                 Parser.pi = path;
                 Parser.tplName = ptmpl;

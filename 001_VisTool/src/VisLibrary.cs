@@ -166,7 +166,7 @@ namespace VisTool
 			// Standard properties have no formula to compile here.
 			if (TplProp.PropertyType == ProprtyKind.Standard) continue;
 			// A recompiled formula drops its earlier errors; errors found while reading the file stay.
-			foreach (Error e in ErrorLogging.Errors.Where(e => e.formName == tpl.FormTpl.Name && e.templateName == tpl.Name && e.propertyName == TplProp.Name).ToList()) ErrorLogging.Errors.Remove(e);
+			foreach (Error e in TplProp.tokenErrors) ErrorLogging.Errors.Remove(e);
 
 			Parser parser = new Parser(tpl, new StringReader(TplProp.Formula), TplProp);
 			parser.Formula(TplProp);
@@ -1072,8 +1072,8 @@ createdatasource:
 		else
 		{
 			tplProp = new TemplateProperty(name, type, propKind);
-			// The index is the count at insertion. It selects the instance's value slot, so
-			// properties are never reindexed.
+			// The index is the count at insertion. It selects the instance's value slot;
+			// DeleteTemplateProperty renumbers the rest so they stay below the property count.
 			tplProp.IntancePropIndex = tpl.Properties.Count;
 			if (ppI != null) tplProp.PropertyGUISetter = ppI;
 			if (pax != null) tplProp.PropertyExtendedSetter = pax;

@@ -27,12 +27,13 @@ namespace VisLibrary.Tests
             File.WriteAllText(Path.Combine(dir, "Design.vis"), Design);
             Maps.Hotmap = SerializationHelper.RestoreVism(Path.Combine(dir, "Clinic.vism"), Encoding.Default);
             VisEngine.Forms.Clear();
+            ErrorLogging.ClearAllErrors("Design");
             int bundle;
             return VisEngine.OpenForm("Design", new object[0], out bundle);
         }
 
         static ControlInstance First(FormTemplate frm, string template) { return frm.Templates[template].bundles[0].Instances[0]; }
-        static void Refresh(FormTemplate frm) { ErrorLogging.Errors.Clear(); VisEngine.FormRefresh(frm, Parser.RuntimeState.TreeChange); }
+        static void Refresh(FormTemplate frm) { VisEngine.FormRefresh(frm, Parser.RuntimeState.TreeChange); }
 
         [Fact]
         public void DrawnTemplateIsPlacedInItsContainer()        // TemplateDrawnCommand.Execute
@@ -115,7 +116,16 @@ namespace VisLibrary.Tests
             Assert.Equal("b2", First(frm, "lbl").guiInstance.Text);
             VisEngine.SetTemplateFormula(lbl, "Text", "(\"b\" &");
             Refresh(frm);
-            Assert.NotEmpty(ErrorLogging.Errors.Where(e => e.tpl == lbl && e.propertyName == "Text").Intersect(lbl.Properties["Text"].tokenErrors));
+            Assert.Contains(ErrorLogging.Errors, e => e.formName == "Design" && e.templateName == "lbl" && e.propertyName == "Text");
+            // a mended formula, the DataSource too, leaves the error list
+            Template visits = frm.Templates["lblVisit"];
+            VisEngine.SetTemplateFormula(visits, "DataSource", "Nobody");
+            Refresh(frm);
+            Assert.Contains(ErrorLogging.Errors, e => e.formName == "Design" && e.templateName == "lblVisit" && e.propertyName == "DataSource");
+            VisEngine.SetTemplateFormula(lbl, "Text", "\"c\"");
+            VisEngine.SetTemplateFormula(visits, "DataSource", "Visit");
+            Refresh(frm);
+            Assert.DoesNotContain(ErrorLogging.Errors, e => e.formName == "Design" && (e.templateName == "lbl" || e.templateName == "lblVisit"));
         }
 
         [Fact]
@@ -150,7 +160,7 @@ namespace VisLibrary.Tests
             VisEngine.SetTemplateFormula(frm.Templates["lbl"], "des", "");
             Assert.True(VisEngine.DeleteTemplateProperty(frm, frm.Properties["Width"]));
             Refresh(frm);
-            Assert.True(ErrorLogging.Errors.Count == 0 && frm.bundles[0].Instances[0].guiInstance.BackColor == System.Drawing.Color.Red);
+            Assert.True(!ErrorLogging.Errors.Any(e => e.formName == "Design") && frm.bundles[0].Instances[0].guiInstance.BackColor == System.Drawing.Color.Red);
             Assert.True(frm.Templates["lbl"].DesignProperties["des"].Formula == "" && !frm.Properties.ContainsKey("Width"));
         }
 
