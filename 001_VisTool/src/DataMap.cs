@@ -278,7 +278,7 @@ namespace VisTool
             {
                 Table fromTable = getTable(fromTableName);
                 // A table without relationships has none to match.
-                if (fromTable.Relationships == null) continue;
+                if (!fromTable.hasRelationships()) continue;
                 Dictionary<string, Relationship>.Enumerator relationsEnumerator = fromTable.Relationships.GetEnumerator();
                 while (relationsEnumerator.MoveNext())
                 {

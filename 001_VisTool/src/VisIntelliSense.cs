@@ -88,7 +88,8 @@ namespace VisTool
             if (!Maps.Hotmap.Tables.TryGetValue(table, out t)) return;
             if (fields)
                 foreach (string column in t.Columns.Keys) Add(result, column, "Field", null, null).tblPrefix = table;
-            foreach (string relation in t.Relationships.Keys) Add(result, relation, "Relation", null, null).tblPrefix = table;
+            if (t.hasRelationships())
+                foreach (string relation in t.Relationships.Keys) Add(result, relation, "Relation", null, null).tblPrefix = table;
         }
 
         static void AddSystem(Dictionary<string, List<Suggestion>> result)

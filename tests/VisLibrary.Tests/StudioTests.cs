@@ -176,6 +176,7 @@ namespace VisLibrary.Tests
             };
             Assert.True(new[] { "reason", "owner", "lbl", "text", "refresh" }.All(names("").Contains));
             Assert.Equal(new[] { "born", "id", "name", "visits" }, names("Owner.").OrderBy(k => k));   // the fields and relations of Patient
+            Assert.Equal(new[] { "id", "name" }, names("Doctor.").OrderBy(k => k));                     // Doctor has no relations
         }
 
         [Fact]
