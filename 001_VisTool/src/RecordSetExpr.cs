@@ -149,7 +149,8 @@ namespace VisTool
         }
 
         /// <summary>
-        /// Emits "SELECT [TOP n] f1, f2" or "SELECT [TOP n] *" when there are no fields. The caller
+        /// Emits "SELECT [TOP n] f1, f2" or "SELECT [TOP n] *" when there are no fields; with
+        /// VisEngine.LimitedRows, a select without its own TOP gets TOP MaxRows. The caller
         /// appends the FROM/WHERE text from SQLResult.
         /// </summary>
         public string GetSelect(Template tpl)
@@ -158,6 +159,8 @@ namespace VisTool
 
             if (!string.IsNullOrEmpty(strTop))
                 select += @"TOP " + strTop.Trim() + @" ";
+            else if (VisEngine.LimitedRows)
+                select += @"TOP " + VisEngine.MaxRows + @" ";
 
             List<Field> fieldlist = GetFields(tpl);
 

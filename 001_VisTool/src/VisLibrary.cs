@@ -551,7 +551,7 @@ namespace VisTool
 							Object table = tpl.dataSource.Eval(inst, tpl, runtime);
 							if (table == null) goto createdatasource;
 							// Here the SQL statement is generated
-							string SQLstring = Limit(tpl.dataSource.GetSelect(tpl)) + " FROM " + table.ToString();
+							string SQLstring = tpl.dataSource.GetSelect(tpl) + " FROM " + table.ToString();
 							// The data is reloaded only when the SQL text changes or the state is
 							// at least Requery.
 							if (SQLstring != bundle.SQLstring || runtime >= Parser.RuntimeState.Requery)
@@ -581,7 +581,7 @@ namespace VisTool
 					if (table == null) goto createdatasource;
 					// Here the SQL statement is generated
 
-					string SQLstring = Limit(tpl.dataSource.GetSelect(tpl)) + " FROM " + table.ToString();
+					string SQLstring = tpl.dataSource.GetSelect(tpl) + " FROM " + table.ToString();
 					DataRow[] rows;
 					if (SQLstring != tpl.SQLstring || runtime >= Parser.RuntimeState.Requery)
 					{
@@ -671,12 +671,6 @@ createdatasource:
 			tpl.Visited = false;
 			ErrorLogging.Log(ErrorMode.RunTime, Priority.Error, tpl.FormTpl.Name, tpl.Name, "DataSource", ex.Message);
 		}
-	}
-
-	/// <summary>With LimitedRows, a select without its own TOP gets TOP MaxRows.</summary>
-	static string Limit(string select)
-	{
-		return LimitedRows && !select.StartsWith("SELECT TOP ") ? "SELECT TOP " + MaxRows + select.Substring(6) : select;
 	}
 
 	static void UpdateBundle(ConstructorInfo ciCreateCtlInst, DataRow[] rows, Template tpl, ControlInstance parentInst, int bundleIndex, int numOfChildBundles)
