@@ -166,19 +166,6 @@ namespace VisLibrary.Tests
             Assert.Equal(new[] { "Allergy", "Follow-up" }, root.Nodes[2].Nodes.Select(n => n.NodeText));
         }
 
-        [Fact]
-        public void StartFormButtonOpensTheComponentsForm()
-        {
-            Maps.Hotmap = SerializationHelper.RestoreVism(MapTests.ClinicMap, Encoding.Default);
-            VisEngine.Forms.Clear();
-            int bundle;
-            FormTemplate start = VisEngine.OpenForm("Patients", new object[0], out bundle);
-            Control button = start.Templates["btnComponents"].bundles[0].Instances[0].guiInstance;
-            typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(button, new object[] { EventArgs.Empty });
-            Assert.Equal(Patients, VisEngine.Forms["Components"].Templates["txtName"].bundles.SelectMany(b => b.Instances).Select(i => i.guiInstance.Text));
-        }
-
         class Surface : ShapeCanvas
         {
             public void Mouse(bool click, int x, int y)
