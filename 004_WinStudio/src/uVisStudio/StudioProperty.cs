@@ -115,7 +115,7 @@ namespace uVisStudio
 
 			// When a conversion above throws, the value is treated as null, and Convert.ToString
 			// turns null into an empty string, so a broken object shows as blank.
-			return System.Convert.ToString(value, System.Globalization.CultureInfo.CurrentCulture);
+			return System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
 }

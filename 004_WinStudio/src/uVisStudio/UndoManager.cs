@@ -370,8 +370,6 @@ namespace uVisStudio
                 var tran = oldTransactions[i];
                 copiedTpl = tran.tpl.LookUp();
                 if (copiedTpl == null) return false;
-                // A template that cannot be locked without clones is not copied, and the whole
-                // command fails.
                 newFrmTpl = tran.newFrmTpl;
                 var newTpl = VisEngine.CopyTemplate(copiedTpl, newFrmTpl);
                 if (newTpl == null) return false;
@@ -579,8 +577,8 @@ namespace uVisStudio
             foreach (ResizeTransaction tran in transactions)
             {
                 tpl = tran.tpl.LookUp();
-                // Unlike the other undos, a template that is missing or locked is skipped and the
-                // rest are still restored. If every entry is skipped the final check throws.
+                // Unlike the other undos, a template that is missing is skipped and the rest are
+                // still restored. If every entry is skipped the final check throws.
                 if (tpl == null) continue;
 
                 for (int i = 0; i < tran.oldFormulas.Length; i++)

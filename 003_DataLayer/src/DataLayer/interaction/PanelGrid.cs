@@ -87,8 +87,9 @@ namespace DataLayer.interaction
         private void RowDraggedM(object sender, EventArgs e)
         {}
         /// <summary>
-        /// Hides Control.Width. Reading it has a side effect: when Tag holds a ControlInstance,
-        /// ColumnsWidth is re-evaluated from the designer, and that setter rebuilds the cells.
+        /// Hides Control.Width. Reading it has a side effect: when Tag holds a ControlInstance and
+        /// its template has a ColumnsWidth formula, ColumnsWidth is re-evaluated from the designer,
+        /// and that setter rebuilds the cells.
         /// </summary>
         public new int Width
         {
@@ -120,8 +121,7 @@ namespace DataLayer.interaction
 
         /// <summary>
         /// oldV becomes the same list object as value. Each entry flagged in assignable is then set
-        /// from newV at the same index. assignable must have at least value.Count entries, or
-        /// indexing throws.
+        /// from newV at the same index; entries past assignable's end are kept.
         /// </summary>
         private void compare(List<int> value, out List<int> oldV, List<int> newV, List<bool> assignable)
         {

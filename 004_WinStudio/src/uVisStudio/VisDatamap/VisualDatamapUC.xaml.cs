@@ -110,7 +110,6 @@ namespace uVisStudio.VisDatamap
 
             MouseMove += CanvasMouseMove;
             MouseLeftButtonUp += CanvasMouseUp;
-            MouseRightButtonDown += RightClickOnCanvas;
 
             OpenFileCommand.MapFileOpened += RenameFileOpened;
             selectedRelation = null;

@@ -50,14 +50,14 @@ namespace uVisStudio.VisDesigner
         protected override void OnMove(EventArgs e)
         {
             base.OnMove(e);
-            if (placed && !Visible) Show();
+            if (placed && !Visible && !(Hook.State is HookNeutralState)) Show();
         }
 
         protected override void OnResize(EventArgs e)
         {
             base.OnResize(e);
             Invalidate();
-            if (placed && !Visible) Show();
+            if (placed && !Visible && !(Hook.State is HookNeutralState)) Show();
         }
     }
 }

@@ -196,8 +196,8 @@ namespace uVisStudio.VisDesigner
 		}
 
 		/// <summary>
-		/// With a target form, positions are converted to logical units in the container's scrolled
-		/// client space; e.g. client X 40, scroll 60, Zoom2 2.0 gives (100/2.0+0.5) = 50.
+		/// With a target form, positions are in the container's scrolled client space; e.g. client
+		/// X 40, scroll 60 gives 100.
 		/// </summary>
 		public static List<MoveTransaction> GetMoves(ContainerComponent container, VisForm newFrm)
 		{
@@ -310,8 +310,7 @@ namespace uVisStudio.VisDesigner
 					System.Drawing.Point newPoint = box.blueBox.PointToScreen(new System.Drawing.Point(0, 0));
 					System.Drawing.Point controlPoint = canvas.PointToClient(newPoint);
 					// Htrim and Vtrim are the box's margin around the component; they are removed
-					// from the position and twice from the size before converting to logical
-					// units.
+					// from the position and twice from the size.
 					resize.NewLeft = controlPoint.X + canvas.HorizontalScroll.Value + box.blueBox.Htrim;
 					resize.NewTop = controlPoint.Y + canvas.VerticalScroll.Value + box.blueBox.Vtrim;
 					resize.NewWidth = box.blueBox.Width - box.blueBox.Htrim * 2;

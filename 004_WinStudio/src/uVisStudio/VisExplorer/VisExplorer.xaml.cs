@@ -307,7 +307,10 @@ namespace uVisStudio.VisExplorer
 				if (docViewItem != null && !(docViewItem.Template is FormTemplate) && docViewItem.Template.RowBundle != null && docViewItem.Template.RowBundle.Instances.Count > 0)
 				{
 					ControlInstance cmp = docViewItem.Template.RowBundle.Instances[0];
-					controller.CopyTemplates(new List<VisDesigner.MoveTransaction> { new VisDesigner.MoveTransaction(cmp, cmp.Bundle.template.FormTpl) { NewLeft = cmp.guiInstance.Left, NewTop = cmp.guiInstance.Top } });
+					VisDesigner.MoveTransaction move = new VisDesigner.MoveTransaction(cmp, cmp.Bundle.template.FormTpl);
+					move.NewLeft = move.OldLeft;
+					move.NewTop = move.OldTop;
+					controller.CopyTemplates(new List<VisDesigner.MoveTransaction> { move });
 				}
 			}
 		}

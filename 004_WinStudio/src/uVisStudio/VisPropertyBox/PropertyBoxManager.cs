@@ -151,8 +151,8 @@ namespace uVisStudio.VisPropertyBox
                     if (restructure)
                         sg.Grid.Categories.Clear();
                     sg.Grid.UpdateProperties();
-                    // Example title: template "Button" on clone 2 at row index 3 gives
-                    // "Button(2)[3]". Clone 0 and components without a row add nothing.
+                    // Example title: template "Button" at row index 3 gives "Button[3]".
+                    // Components without a row add nothing.
                     sg.Dock.Title = tpl.Name +
                         (cmp == null || cmp.Row == null ? "" : "["+(cmp.Index)+"]");  
                 }
@@ -369,14 +369,12 @@ namespace uVisStudio.VisPropertyBox
             VisTool.Template tpl = error.tpl;
             if (tpl == null)
                 return;
-           
-            string ext = "";
- 
+
             StudioGrid sg = FindStudioGrid(tpl);
             if (sg == null)
                 sg = GetStudioGrid();
 
-            sg.Dock.Title = tpl.Name + ext;
+            sg.Dock.Title = tpl.Name;
             sg.Grid.UpdateMenu();
 
             VisTool.ControlInstance cmp = null;
@@ -401,10 +399,9 @@ namespace uVisStudio.VisPropertyBox
         private void TemplateSelected(object sender, TemplateEventArgs e)
         {
             VisTool.Template tpl = e.template;
-            string ext = "";
             StudioGrid sg = FindStudioGrid(tpl);
             if (sg != null) {
-                sg.Dock.Title = tpl.Name + ext;
+                sg.Dock.Title = tpl.Name;
                 sg.Grid.UpdateMenu();
                 sg.Grid.CreateProperties(tpl);
                 sg.Dock.Show();
@@ -412,7 +409,7 @@ namespace uVisStudio.VisPropertyBox
             else {
                 sg = GetStudioGrid();
 
-                sg.Dock.Title = tpl.Name + ext;
+                sg.Dock.Title = tpl.Name;
                 sg.Grid.UpdateMenu();
                 sg.Grid.CreateProperties(tpl);
                 sg.Dock.Show(dockManager, AnchorStyle.Top);

@@ -104,8 +104,8 @@ namespace uVisStudio.VisPropertyBox
             // list item with the same key and value.
             KeyValuePair<string, FormTemplate> formKVP = new KeyValuePair<string, FormTemplate>(ft.Name, ft);
 
-            // The key must be built exactly as in PopulateOnlyTemplateCombobox, with the "
-            // Ignore" suffix, or no item matches and the selection is cleared.
+            // The key must be built exactly as in PopulateOnlyTemplateCombobox, or no item
+            // matches and the selection is cleared.
             KeyValuePair<string, Template> templateKVP = new KeyValuePair<string, Template>(CurrentTemplate.Name, CurrentTemplate);
 
             formComboBox.SelectedItem = formKVP;
@@ -262,12 +262,7 @@ namespace uVisStudio.VisPropertyBox
             FormTemplate formTemplate = template.FormTpl;
 
             userChanged = false;
-            // Display keys carry the "    Ignore" suffix, so two templates yield the same key only
-            // if their names collide, which would make Add throw.
-            Dictionary<string, Template> tplMap = new Dictionary<string, Template>(50);
-            foreach (KeyValuePair<string, Template> tpl in formTemplate.Templates)
-                tplMap.Add(tpl.Key, tpl.Value);
-            List<KeyValuePair<string, Template>> lst = tplMap.OrderBy(v => v.Key).ToList();
+            List<KeyValuePair<string, Template>> lst = formTemplate.Templates.OrderBy(v => v.Key).ToList();
             templateComboBox.ItemsSource = lst;
             templateComboBox.DisplayMemberPath = "Key";
             templateComboBox.SelectedValuePath = "Value";
