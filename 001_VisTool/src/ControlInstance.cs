@@ -166,7 +166,7 @@ namespace VisTool
                }
            return lb;
        }
-      private object getRenderedInstance(ControlInstance instance)
+      internal object getRenderedInstance(ControlInstance instance)
       {
           object renderedInstance= null;
           if (instance.IsShape)

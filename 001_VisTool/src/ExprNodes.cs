@@ -18,7 +18,7 @@ namespace VisTool
             if (cp != null)
             {
                 ControlInstance ci = (ControlInstance)cp.exp.Eval(context, tpl, runtime);
-                cp.propGUI.SetValue(ci.IsShape ? (object)ci.Shape : ci.guiInstance, value, null);
+                cp.propGUI.SetValue(ci.getRenderedInstance(ci), value, null);
             }
             else if (ep != null)
                 ep.propExtended.SetValue(ep.exp.Eval(context, tpl, runtime), value, null);
