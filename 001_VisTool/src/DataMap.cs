@@ -254,8 +254,8 @@ namespace VisTool
         /// <param name="relationshipName"></param>
         public Relationship GetRelation(string fromTableName, string relationshipName)
         {
-            // Relationship names match case-sensitively here, and the result is null when the
-            // table has none by that name.
+            // Relationship names match ignoring case, and the result is null when the table has
+            // none by that name.
             Table fromTable = getTable(fromTableName);
             if (fromTable != null)
                 return fromTable.getRelationship(relationshipName);
@@ -270,7 +270,7 @@ namespace VisTool
         /// <returns></returns>
         public List<Relationship> GetRelations(List<string> fromTableNames, string relName)
         {
-            // Names compare ignoring case, unlike GetRelation. Matches come back in list order,
+            // Names compare ignoring case, as in GetRelation. Matches come back in list order,
             // and an unknown table name throws.
             List<Relationship> pathRelations = new List<Relationship>();
 

@@ -129,9 +129,9 @@ namespace VisTool
         }
 
         /// <summary>
-        /// A TimeMode of "simulated," followed by a date-time text freezes every time function at
-        /// that value. Any other TimeMode uses the clock. Maps.Hotmap must be assigned before this
-        /// runs.
+        /// A TimeMode of "simulated," followed by a date-time text, or a bare "simulated" with the
+        /// map's SimulatedTime setting, freezes every time function at that value. Any other
+        /// TimeMode uses the clock. Maps.Hotmap must be assigned before this runs.
         /// </summary>
         public static DateTime RealOrSimulatedDateTime()
         {

@@ -2,13 +2,14 @@ using System.Windows;
 using System.Windows.Controls;
 using VisTool;
 using Parser = VisTool.Parser;
+using VisComponent = VisTool.ControlInstance;
 
-namespace WinStudio
+namespace uVisStudio
 {
   /// <summary>
-  /// Adds no behaviour of its own and relies entirely on the base Property.
+  /// Adds no behaviour of its own and relies entirely on the base StudioProperty.
   /// </summary>
-  public class ParentProperty : Property
+  public class ParentProperty : StudioProperty
   {
     public ParentProperty(Template template, TemplateProperty property, VisComponent instance)
       : base(template, property, instance)

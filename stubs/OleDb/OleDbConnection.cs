@@ -103,8 +103,7 @@ namespace System.Data.OleDb
 
         private DataTable getTables(string table, string type)
         {
-            DataTable result = newRowset("TABLE_CATALOG", typeof(string), "TABLE_SCHEMA", typeof(string),
-                "TABLE_NAME", typeof(string), "TABLE_TYPE", typeof(string));
+            DataTable result = newRowset("TABLE_NAME", typeof(string));
 
             using (SqliteCommand command = new SqliteCommand(
                 "SELECT name, type FROM sqlite_master WHERE type IN ('table', 'view')"
@@ -118,28 +117,24 @@ namespace System.Data.OleDb
                         string tableType = reader.GetString(1) == "view" ? "VIEW"
                             : name.StartsWith("sqlite_", StringComparison.OrdinalIgnoreCase) ? "SYSTEM TABLE" : "TABLE";
                         if (type == null || string.Equals(type, tableType, StringComparison.OrdinalIgnoreCase))
-                            result.Rows.Add(DBNull.Value, DBNull.Value, name, tableType);
+                            result.Rows.Add(name);
                     }
             }
             return result;
         }
 
         /// <summary>
-        /// Both the Columns and the Primary_Keys rowset, from pragma_table_info. A key is the
-        /// pk &gt; 0 columns in key order, named "PrimaryKey" as Access names it.
+        /// Both the Columns and the Primary_Keys rowset, from pragma_table_info, with the columns
+        /// the engine reads. A key is the pk &gt; 0 columns in key order.
         /// </summary>
         private DataTable getColumns(string table, string column, bool keys)
         {
             DataTable result = keys
-                ? newRowset("TABLE_CATALOG", typeof(string), "TABLE_SCHEMA", typeof(string), "TABLE_NAME", typeof(string),
-                    "COLUMN_NAME", typeof(string), "ORDINAL", typeof(long), "PK_NAME", typeof(string))
-                : newRowset("TABLE_CATALOG", typeof(string), "TABLE_SCHEMA", typeof(string), "TABLE_NAME", typeof(string),
-                    "COLUMN_NAME", typeof(string), "ORDINAL_POSITION", typeof(long), "COLUMN_HASDEFAULT", typeof(bool),
-                    "COLUMN_DEFAULT", typeof(string), "IS_NULLABLE", typeof(bool), "DATA_TYPE", typeof(int),
-                    "CHARACTER_MAXIMUM_LENGTH", typeof(long));
+                ? newRowset("COLUMN_NAME", typeof(string))
+                : newRowset("COLUMN_NAME", typeof(string), "DATA_TYPE", typeof(int), "CHARACTER_MAXIMUM_LENGTH", typeof(long));
 
             using (SqliteCommand command = new SqliteCommand(
-                "SELECT m.name, p.cid, p.name, p.type, p.\"notnull\", p.dflt_value, p.pk"
+                "SELECT p.name, p.type"
                 + " FROM sqlite_master AS m, pragma_table_info(m.name) AS p"
                 + " WHERE m.type IN ('table', 'view') AND (@table IS NULL OR m.name = @table COLLATE NOCASE)"
                 + " AND (@column IS NULL OR p.name = @column COLLATE NOCASE) AND (@keys = 0 OR p.pk > 0)"
@@ -153,17 +148,13 @@ namespace System.Data.OleDb
                     {
                         if (keys)
                         {
-                            result.Rows.Add(DBNull.Value, DBNull.Value, reader.GetString(0), reader.GetString(2),
-                                Convert.ToInt64(reader.GetValue(6)), "PrimaryKey");
+                            result.Rows.Add(reader.GetString(0));
                             continue;
                         }
                         Type type;
                         long length;
-                        int code = JetSql.TypeCode(reader.IsDBNull(3) ? null : reader.GetString(3), out type, out length);
-                        bool nullable = Convert.ToInt64(reader.GetValue(4)) == 0 && Convert.ToInt64(reader.GetValue(6)) == 0;
-                        result.Rows.Add(DBNull.Value, DBNull.Value, reader.GetString(0), reader.GetString(2),
-                            Convert.ToInt64(reader.GetValue(1)) + 1, !reader.IsDBNull(5), reader.IsDBNull(5) ? null : "" + reader.GetValue(5),
-                            nullable, code, code == 130 ? (object)length : DBNull.Value);
+                        int code = JetSql.TypeCode(reader.IsDBNull(1) ? null : reader.GetString(1), out type, out length);
+                        result.Rows.Add(reader.GetString(0), code, code == 130 ? (object)length : DBNull.Value);
                     }
             }
             return result;

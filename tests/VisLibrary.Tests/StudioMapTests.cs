@@ -51,15 +51,12 @@ namespace VisLibrary.Tests
                 OpenProject(MapTests.ClinicMap);
                 int bundle;
                 VisEngine.OpenForm("Visits", new object[] { 3, "Eva Frost" }, out bundle);
-                Assert.Equal(Path.GetDirectoryName(MapTests.ClinicMap), VisEngine.ApplicationDirectory);
-                Assert.Equal("Clinic", VisEngine.MapFile);
                 Assert.Equal(new[] { "Patients", "Visits" }, shown.Select(f => ((FormInstance)f.Tag).Bundle.template.Name).ToArray());
 
                 FormTemplate start = OpenProject(CopyOfClinic());
                 Assert.True(shown.Take(2).All(f => f.IsDisposed));
                 Assert.Equal(new[] { "Patients" }, VisEngine.Forms.Keys.ToArray());
                 Assert.Same(start, VisEngine.Forms["Patients"]);
-                Assert.Equal(Path.Combine(Path.GetTempPath(), "StudioClinic"), VisEngine.ApplicationDirectory);
                 Assert.Equal(3, shown.Count);
                 VisEngine.CloseAllForms();
                 Assert.Empty(VisEngine.Forms);

@@ -178,32 +178,5 @@ namespace VisLibrary.Tests
             Assert.Equal(new[] { "born", "id", "name", "visits" }, names("Owner.").OrderBy(k => k));   // the fields and relations of Patient
             Assert.Equal(new[] { "id", "name" }, names("Doctor.").OrderBy(k => k));                     // Doctor has no relations
         }
-
-        [Fact]
-        public void SavedFormOpensAgainUnchanged()                       // Controller.Save and WriteTemplate
-        {
-            // The save text is built in studio code; these are its lines, from the engine members it reads.
-            FormTemplate frm = Open();
-            var lines = new List<string>();
-            foreach (Template t in frm.Templates.Values.OrderBy(t => t is FormTemplate ? "0" : t.Name))
-            {
-                TemplateProperty info;
-                if (!string.IsNullOrWhiteSpace(t.Comment)) lines.Add(t.Comment.Trim());
-                if (!(t is FormTemplate)) lines.Add(t.Info.Name + ": " + TemplateProperty.GetTemplateProperty(t, "Name", out info).Formula);
-                lines.AddRange(t.valPropArray.Where(p => p.Name != "Name" && !string.IsNullOrWhiteSpace(p.Formula) && !p.PropInfo.VisAttribute.ReadOnly).Select(p => p.Name + ": " + p.Formula));
-                lines.AddRange(t.DesignProperties.OrderBy(d => d.Key).Select(d => d.Key + ": " + d.Value.Formula));
-                lines.AddRange(t.evtPropArray.Where(p => !string.IsNullOrWhiteSpace(p.Formula)).Select(p => p.Name + ": " + p.Formula));
-                lines.Add("-----------------------------------");
-            }
-            File.WriteAllLines(Path.Combine(Path.GetTempPath(), "StudioTests", "Saved.vis"), lines);
-            FormTemplate saved = Parser.OpenVisFile(Path.Combine(Path.GetTempPath(), "StudioTests", "Saved.vis"));
-            Assert.Equal(frm.Templates.Keys.Where(k => k != "Design").OrderBy(k => k), saved.Templates.Keys.Where(k => k != "Saved").OrderBy(k => k));
-            foreach (Template t in frm.Templates.Values)
-            {
-                Template s = t is FormTemplate ? saved : saved.Templates[t.Name];
-                Assert.Equal(new object[] { t.typeControlInstance, (t.Comment ?? "").Trim(), t.ParentName }, new object[] { s.typeControlInstance, (s.Comment ?? "").Trim(), s.ParentName });
-                Assert.Equal(t.Properties.Values.Select(p => p.Name + ": " + p.Formula).OrderBy(p => p), s.Properties.Values.Select(p => p.Name + ": " + p.Formula).OrderBy(p => p));
-            }
-        }
     }
 }

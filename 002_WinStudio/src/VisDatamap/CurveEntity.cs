@@ -1,6 +1,6 @@
 using System.Windows;
 
-namespace WinStudio.VisDatamap
+namespace uVisStudio.VisDatamap
 {
     /// <summary>
     /// Line between two boxes, drawn from centre to centre.

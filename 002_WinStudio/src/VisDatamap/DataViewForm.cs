@@ -8,8 +8,8 @@ using System.Data.Odbc;
 
 namespace uVisStudio.VisDatamap {
     /// <summary>
-    /// A WinForms window that shows one table from the first data map in a grid and sizes itself to
-    /// fit the content.
+    /// A WinForms window that shows one table of the open map (Maps.Hotmap) in a grid and sizes
+    /// itself to fit the content.
     /// </summary>
     public class DataViewForm : Form {
         private System.ComponentModel.IContainer components;
@@ -92,7 +92,7 @@ namespace uVisStudio.VisDatamap {
 
         public void FillData(string tabel_name) {
             SetTitle(tabel_name);
-            // Only the first data map is used, so DataMaps must not be empty.
+            // The open map's database is used, so Maps.Hotmap must be set.
             using (OleDbConnection conn = new OleDbConnection(Maps.Hotmap.ConnectionString)) {
                 conn.Open();
                 // The table name is quoted through the provider so that names with spaces or

@@ -1,6 +1,6 @@
 using System;
 
-namespace WinStudio.VisDatamap
+namespace uVisStudio.VisDatamap
 {
     /// <summary>
     /// https://stackoverflow.com/questions/3176602/how-to-force-a-number-to-be-in-a-range-in-c

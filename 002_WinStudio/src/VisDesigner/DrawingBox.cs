@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Forms;
 
-namespace WinStudio.VisDesigner
+namespace uVisStudio.VisDesigner
 {
     /// <summary>
     /// Singleton that draws a rectangle outline while the user drags out a new area on a form. It

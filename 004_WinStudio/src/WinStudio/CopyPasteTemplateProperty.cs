@@ -1,9 +1,7 @@
-using StudioBase;
 using VisTool;
-using VisTool.VisEngine;
-using WinStudio.VisPropertyBox;
+using uVisStudio.VisPropertyBox;
 
-namespace WinStudio
+namespace uVisStudio
 {
     /// <summary>
     /// Pastes a copied property, renaming it if the target template already has one of that name.
@@ -26,28 +24,32 @@ namespace WinStudio
             this.value = property.Formula;
         }
 
-        public void Execute()
+        public bool Execute()
         {
             this.template = this.template.LookUp();
+            if (template == null) return false;
             // The name actually used is stored for Undo.
             name = template.Properties.ContainsKey(propName) ? CreateUniquePropertyName(template, propName) : propName;
-            VisEngine.CreateOrSetTemplateProperty(template, this.name, this.value);
+            if (VisEngine.SetTemplateFormula(template, this.name, this.value) == null) return false;
             UndoManager.Refresh(template);
             TemplateHandler.SelectTemplate(template);
-            PropertyBoxManager.UpdateAllGrids();
+            PropertyBoxManager.UpdateAllGrids(true);
+            return true;
         }
 
-        public void Undo()
+        public bool Undo()
         {
             template = template.LookUp();
 
-            if (template.Properties.ContainsKey(name))
+            if (template != null && template.Properties.ContainsKey(name))
             {
                 VisEngine.DeleteTemplateProperty(template, template.Properties[name]);
                 UndoManager.Refresh(template);
                 TemplateHandler.SelectTemplate(template);
-                PropertyBoxManager.UpdateAllGrids();
+                PropertyBoxManager.UpdateAllGrids(true);
+                return true;
             }
+            return false;
         }
 
         /// <summary>

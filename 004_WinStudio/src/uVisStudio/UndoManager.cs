@@ -219,7 +219,7 @@ namespace uVisStudio
                 // written and the widget keeps its type's default size.
                 if (height > 3) VisEngine.SetTemplateFormula(tpl, "Height", height.ToString());
                 if (width > 3) VisEngine.SetTemplateFormula(tpl, "Width", width.ToString());
-                // The Canvas property is set only when the container supplies a canvas formula.
+                // The Canvas property names the container when the container is not the form.
                 var parentID = container is VisForm ? null : container.Bundle.template.Name;
                 if (parentID != null)
                     VisEngine.SetTemplateFormula(tpl, "Canvas", parentID);

@@ -98,7 +98,7 @@ namespace uVisStudio.VisDesigner
 			// This is the last form close, so save nd close the app from listing.
 			int remainingOB = temp.openBundles;
 
-			// More than one open clone means other copies remain, so nothing is saved.
+			// More than one open bundle means other copies of the form remain open, so nothing is saved.
 			if (remainingOB > 1) // not last one
 				return;
 			

@@ -29,6 +29,10 @@ namespace uVisStudio.VisDesigner
         /// </summary>
         public static Form currentForm;
         public static Control mouseCapture;
+        /// <summary>
+        /// Raised when Escape goes down, for listeners that drop what a gesture left on the screen.
+        /// </summary>
+        public static event EventHandler CancelEvent;
 
         const int WM_KEYDOWN = 0x100, WM_KEYUP = 0x101, WM_MOUSEMOVE = 0x200, WM_LBUTTONDOWN = 0x201, WM_LBUTTONUP = 0x202;
         static bool started;
@@ -58,7 +62,9 @@ namespace uVisStudio.VisDesigner
                 case WM_LBUTTONDOWN: StartPoint = point; State.MouseLeftButtonDown(point); break;
                 case WM_MOUSEMOVE: State.MouseMove(point); break;
                 case WM_LBUTTONUP: State.MouseLeftButtonUp(point); break;
-                case WM_KEYDOWN: State.KeyDown((Keys)(int)msg.wParam); break;
+                case WM_KEYDOWN:
+                    if ((Keys)(int)msg.wParam == Keys.Escape && CancelEvent != null) CancelEvent(null, EventArgs.Empty);
+                    State.KeyDown((Keys)(int)msg.wParam); break;
                 case WM_KEYUP: State.KeyUp((Keys)(int)msg.wParam); break;
                 default: Handled = false; break;
             }

@@ -304,7 +304,7 @@ namespace uVisStudio.VisPropertyBox
 
             foreach (TemplateProperty tplPropVal in template.valPropArray)
             {
-                // Name and Rows are always shown. Other values are shown only when they have a
+                // Name and DataSource are always shown. Other values are shown only when they have a
                 // formula or their attribute asks to be shown initially.
                 if (tplPropVal.Name == "Name")
                 {
