@@ -201,7 +201,7 @@ namespace VisTool
                                 return object.Equals(v1, v2);
                             case TypeCode.Double:
                             case TypeCode.Decimal:
-                                return object.Equals(v1, v2);
+                                return Convert.ToDouble(v1) == Convert.ToDouble(v2);
                             case TypeCode.String:
                                 return string.Compare(v1.ToString(), v2.ToString(), true) == 0;
                             default:
@@ -230,7 +230,7 @@ namespace VisTool
                                 return !object.Equals(v1, v2);
                             case TypeCode.Double:
                             case TypeCode.Decimal:
-                                return !object.Equals(v1, v2);
+                                return Convert.ToDouble(v1) != Convert.ToDouble(v2);
                             case TypeCode.String:
                                 return !(string.Compare(v1.ToString(), v2.ToString(), true) == 0);
                             default:

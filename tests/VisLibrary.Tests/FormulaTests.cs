@@ -64,8 +64,8 @@ namespace VisLibrary.Tests
         [Fact]
         public void Operators()
         {
-            FormTemplate frm = OpenLabel("Ops", "V1: Not False\nV2: False Or True\nV3: True Xor True\nV4: 7.5 \\ 2\nV5: \"Abc\" Like \"a?[a-c]\"\nV6: +5\nV7: 1 +\n");
-            Assert.Equal(new object[] { true, true, false, 4, true, 5 }, Values(frm, "a", "V1", "V2", "V3", "V4", "V5", "V6"));
+            FormTemplate frm = OpenLabel("Ops", "V1: Not False\nV2: False Or True\nV3: True Xor True\nV4: 7.5 \\ 2\nV5: \"Abc\" Like \"a?[a-c]\"\nV6: +5\nV7: 1 +\nV8: 1 = 1.0\nV9: 1 <> 1.0\n");
+            Assert.Equal(new object[] { true, true, false, 4, true, 5, true, false }, Values(frm, "a", "V1", "V2", "V3", "V4", "V5", "V6", "V8", "V9"));
             AssertError("Ops", "a", "V7", "Operand expected");
         }
 
