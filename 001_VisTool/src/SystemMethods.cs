@@ -78,7 +78,7 @@ namespace VisTool
         public static string Left(object o, int count)
         {
             string s = o.ToString();
-            if (s.Length < count - 1)
+            if (s.Length < count)
                 return s;
             return s.Substring(0, count);
         }

@@ -103,8 +103,8 @@ namespace VisLibrary.Tests
             Thread.CurrentThread.CurrentCulture = new CultureInfo("sv-SE");
             try
             {
-                FormTemplate frm = OpenLabel("Funcs", "V1: Rnd(1, 2)\nV2: Day(\"2012-01-05\")\nV3: 1.5 * 2\nV4: #24-12-2012 10:55#\nV5: Day(\"someday\")\n");
-                Assert.Equal(new object[] { 1, 5, 3.0, new DateTime(2012, 12, 24, 10, 55, 0) }, Values(frm, "a", "V1", "V2", "V3", "V4"));
+                FormTemplate frm = OpenLabel("Funcs", "V1: Rnd(1, 2)\nV2: Day(\"2012-01-05\")\nV3: 1.5 * 2\nV4: #24-12-2012 10:55#\nV5: Day(\"someday\")\nV6: System.Left(\"abc\", 4)\n");
+                Assert.Equal(new object[] { 1, 5, 3.0, new DateTime(2012, 12, 24, 10, 55, 0), "abc" }, Values(frm, "a", "V1", "V2", "V3", "V4", "V6"));
                 AssertError("Funcs", "a", "V5", "");  // Mono words this message by culture
             }
             finally
