@@ -597,9 +597,14 @@ namespace VisTool
                     methodParams[i] = Convert.ChangeType(methodParams[i], pars[i].ParameterType);
             }
             object ReturnValue=null;
-            
+            try
+            {
                 ReturnValue = mi.Invoke(method.Instance, methodParams);
-                     
+            }
+            catch (TargetInvocationException ex)
+            {
+                throw ex.InnerException;
+            }
             return ReturnValue; ;
         }
     }

@@ -146,7 +146,7 @@ namespace VisLibrary.Tests
         [Fact]
         public void ErrorReporting()
         {
-            Open("Errs", "Errs.vis", "Text: \"x\"\n----------\nFoo: odd\nText: \"y\"\n----------\nLabel: b\nText: Forms.Second.Width & Nope\n----------\nLabel: c\nDataSource: Patient Order By Id\nTop: 10 \\ (Id - 2)\n",
+            Open("Errs", "Errs.vis", "Text: \"x\"\n----------\nFoo: odd\nText: \"y\"\n----------\nLabel: b\nText: Forms.Second.Width & Nope\n----------\nLabel: c\nDataSource: Patient Order By Id\nTop: 10 \\ (Id - 2)\n----------\nLabel: d\nText: Rnd(2, 1)\n",
                 "Second.vis", "Text: \"x\"\n----------\nLabel: a\nTop: (10 +\n");
             AssertError("Errs", "odd", null, "Control type doesn't exist");
             Assert.DoesNotContain(ErrorLogging.Errors, e => e.formName == "Errs" && e.ErrorMessage.StartsWith("Object reference"));
@@ -154,6 +154,8 @@ namespace VisLibrary.Tests
             AssertError("Errs", "b", "Text", "Unknown identifier");
             // A run-time error names the row of the instance that failed: Id 2 is the second patient.
             Assert.Equal(1, ErrorLogging.GetError("Errs", "c", "Top").Index);
+            // An error inside a system function is reported with its own message.
+            AssertError("Errs", "d", "Text", Assert.ThrowsAny<Exception>(() => SystemMethods.Rnd(2, 1)).Message);
             // Second is compiled after Errs was read, and its error carries its own name.
             FormTemplate second = Parser.OpenVisFile(Path.Combine(dir, "Second.vis"));
             Parser.OpenVisFile(Path.Combine(dir, "Errs.vis"));
