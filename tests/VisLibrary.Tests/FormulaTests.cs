@@ -118,7 +118,7 @@ namespace VisLibrary.Tests
         {
             FormTemplate frm = Open("Names", "Names.vis", "Text: Name\n----------\nLabel: pat\nDataSource: Map.Patient Order By Name\n"
                 + "Text: Templates.vis.Text & \"/\" & Name\nV1: Visits\nV2: DataSource\n----------\nLabel: vis\nDataSource: Visit Order By Day\nText: Visit.Doctor.Name & \"/\" & Owner.Name\n"
-                + "----------\nLabel: own\nDataSource: Visit Order By Day\nText: Owner.Name\nV3: Owner.Gp.Name\n----------\nLabel: rsn\nParent: pat\nDataSource: Parent.Visits\n----------\nLabel: yr\nParent: rsn\nText: Year(Born)\n",
+                + "----------\nLabel: own\nDataSource: Visit Order By Day\nText: Owner.Name\nV3: Owner.Gp.Name\n----------\nLabel: gp\nDataSource: Visit Order By Day\nText: Owner.Gp.Name\n----------\nLabel: gp2\nDataSource: Visit Order By Day\nText: Owner.Patient.Gp.Name\n----------\nLabel: rsn\nParent: pat\nDataSource: Parent.Visits\n----------\nLabel: yr\nParent: rsn\nText: Year(Born)\n",
                 "Clinic.vism", File.ReadAllText(MapTests.ClinicMap) + "----------\ntable: Patient\nGp: one, JOIN Doctor ON Patient.Id = Doctor.Id\n");
             Assert.Equal(new[] { "Names" }, Texts(frm, "Names"));
             Assert.Equal(new[] { "Dr. Hansen/Anna Berg/Anna Berg", "Dr. Hansen/Anna Berg/Carl Dahl", "Dr. Hansen/Anna Berg/Eva Frost" }, Texts(frm, "pat"));
@@ -126,6 +126,9 @@ namespace VisLibrary.Tests
             Assert.Equal(new[] { "Dr. Hansen/Anna Berg", "Dr. Lund/Anna Berg", "Dr. Hansen/Carl Dahl", "Dr. Lund/Eva Frost", "Dr. Hansen/Eva Frost" }, Texts(frm, "vis"));
             // a chain of two many-to-one links: the visit's patient, then that patient's doctor
             Assert.Equal(new object[] { "Dr. Hansen" }, Values(frm, "own", "V3"));
+            // the same chain as the formula's first path, plain and with the table as prefix
+            foreach (string t in new[] { "gp", "gp2" })
+                Assert.Equal(new[] { "Dr. Hansen", "Dr. Hansen", "Dr. Lund", "", "" }, Texts(frm, t));
             // a field of the grandparent's record, two levels up
             Assert.Equal(new[] { "1970", "1970", "1985", "1992", "1992" }, Texts(frm, "yr"));
             AssertError("Names", "pat", "V1", "Cannot join with the left side");
