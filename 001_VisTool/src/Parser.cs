@@ -1604,10 +1604,10 @@ namespace VisTool
                     index();
                 }
 
-                // Inside a query tail, a path that is not a field or a system function is
+                // Inside a query tail, a path that is not a field, an aggregate or a system function is
                 // evaluated in the client rather than in SQL. The SQL text read so far is sealed
                 // as a snippet, and the path's value is concatenated after it.
-                if (isTail && pi.state != PathState.Field&& pi.state != PathState.System)
+                if (isTail && pi.state != PathState.Field&& pi.state != PathState.System && pi.state != PathState.Aggregate)
                 {
                     Expression controlProp = new Constant<string>(MakeSnippet(startSnippet, startPath));
                     if (tail == null) tail = controlProp; else tail = new SQLConcatExpr(tail, controlProp);
@@ -2252,6 +2252,10 @@ namespace VisTool
         /// </summary>
         void queryTailExpr(ref Expression tail)
         {
+            // an aggregate's argument is read by a nested call, which gives back the caller's tail state
+            Token outerStart = startSnippet;
+            Expression outerTail = this.tail;
+            bool outerIsTail = isTail;
             //record the snippet start, the token type and flag this is a tailing expression
             startSnippet = la;
             isTail = true;
@@ -2273,7 +2277,9 @@ namespace VisTool
             if (this.tail == null) this.tail = end;
             else this.tail = new SQLConcatExpr(this.tail, end);
             tail = this.tail;
-            isTail = false;
+            startSnippet = outerStart;
+            this.tail = outerTail;
+            isTail = outerIsTail;
             if (formulaError) tail = null;
         }
 

@@ -138,9 +138,12 @@ namespace VisLibrary.Tests
         [Fact]
         public void Queries()
         {
-            FormTemplate frm = OpenLabel("Sums", "DataSource: Patient Order By Name\nWidth: Sum(Id)\nText: Name\n----------\nLabel: v\nParent: a\nDataSource: Parent.Visits\nText: Reason\n");
+            FormTemplate frm = OpenLabel("Sums", "DataSource: Patient Order By Name\nWidth: Sum(Id)\nText: Name\n----------\nLabel: v\nParent: a\nDataSource: Parent.Visits\nText: Reason\n"
+                + "----------\nLabel: h\nDataSource: Patient.Visits Group By Patient.Name Having Count(VisitId) > 1 Order By Patient.Name\nText: Name\n");
             Assert.Equal(new[] { "Anna Berg", "Carl Dahl", "Eva Frost" }, Texts(frm, "a"));
             Assert.Equal(new[] { "Check-up", "Flu", "Back pain", "Allergy", "Follow-up" }, Texts(frm, "v"));
+            // Having with an aggregate reaches the SQL as written: the patients with more than one visit
+            Assert.Equal(new[] { "Anna Berg", "Eva Frost" }, Texts(frm, "h"));
             // v's query nests the query of a, without a's Order By.
             Assert.DoesNotContain("ORDER BY", frm.Templates["v"].SQLstring.ToUpperInvariant());
             AssertError("Sums", "a", "Width", "The data source needs a Group By");
