@@ -164,6 +164,13 @@ namespace VisLibrary.Tests
             Assert.Equal("Patients", root.NodeText);
             Assert.Equal(Patients, root.Nodes.Select(n => n.NodeText));
             Assert.Equal(new[] { "Allergy", "Follow-up" }, root.Nodes[2].Nodes.Select(n => n.NodeText));
+            // a node paints its grandparent's trunk in its parent's line colour before the parent has painted
+            TreeNodeView visit = root.Nodes[2].Nodes[0];
+            using (Bitmap bitmap = new Bitmap(visit.Width, visit.Height))
+            {
+                visit.DrawToBitmap(bitmap, new Rectangle(0, 0, visit.Width, visit.Height));
+                Assert.Equal(Color.Gray.ToArgb(), bitmap.GetPixel(0, visit.Height - 1).ToArgb());
+            }
         }
 
         class Surface : ShapeCanvas

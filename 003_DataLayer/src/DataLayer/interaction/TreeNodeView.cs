@@ -920,7 +920,7 @@ namespace DataLayer.interaction
                     // Draws the ancestor's trunk through this node's full height unless the parent
                     // is its grandparent's Nodes[0], which is stacked at the bottom.
                     if (grandParent.Nodes.IndexOf(parent) != 0)
-                        e.Graphics.DrawLine(ParentPen, 0, 0, 0, Height);
+                        e.Graphics.DrawLine(new Pen(parent.LineColor) { DashStyle = parent.LineStyle }, 0, 0, 0, Height);
                 }
                          
             }
