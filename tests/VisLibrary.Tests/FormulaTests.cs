@@ -64,8 +64,8 @@ namespace VisLibrary.Tests
         [Fact]
         public void Operators()
         {
-            FormTemplate frm = OpenLabel("Ops", "V1: Not False\nV2: False Or True\nV3: True Xor True\nV4: 7.5 \\ 2\nV5: \"Abc\" Like \"a?[a-c]\"\nV6: +5\nV7: 1 +\n");
-            Assert.Equal(new object[] { true, true, false, 4, true, 5 }, Values(frm, "a", "V1", "V2", "V3", "V4", "V5", "V6"));
+            FormTemplate frm = OpenLabel("Ops", "V1: Not False\nV2: False Or True\nV3: True Xor True\nV4: 7.5 \\ 2\nV5: \"Abc\" Like \"a?[a-c]\"\nV6: +5\nV7: 1 +\nV8: 1 = 1.0\nV9: 1 <> 1.0\n");
+            Assert.Equal(new object[] { true, true, false, 4, true, 5, true, false }, Values(frm, "a", "V1", "V2", "V3", "V4", "V5", "V6", "V8", "V9"));
             AssertError("Ops", "a", "V7", "Operand expected");
         }
 
@@ -103,8 +103,8 @@ namespace VisLibrary.Tests
             Thread.CurrentThread.CurrentCulture = new CultureInfo("sv-SE");
             try
             {
-                FormTemplate frm = OpenLabel("Funcs", "V1: Rnd(1, 2)\nV2: Day(\"2012-01-05\")\nV3: 1.5 * 2\nV4: #24-12-2012 10:55#\nV5: Day(\"someday\")\n");
-                Assert.Equal(new object[] { 1, 5, 3.0, new DateTime(2012, 12, 24, 10, 55, 0) }, Values(frm, "a", "V1", "V2", "V3", "V4"));
+                FormTemplate frm = OpenLabel("Funcs", "V1: Rnd(1, 2)\nV2: Day(\"2012-01-05\")\nV3: 1.5 * 2\nV4: #24-12-2012 10:55#\nV5: Day(\"someday\")\nV6: System.Left(\"abc\", 4)\n");
+                Assert.Equal(new object[] { 1, 5, 3.0, new DateTime(2012, 12, 24, 10, 55, 0), "abc" }, Values(frm, "a", "V1", "V2", "V3", "V4", "V6"));
                 AssertError("Funcs", "a", "V5", "");  // Mono words this message by culture
             }
             finally
@@ -118,7 +118,7 @@ namespace VisLibrary.Tests
         {
             FormTemplate frm = Open("Names", "Names.vis", "Text: Name\n----------\nLabel: pat\nDataSource: Map.Patient Order By Name\n"
                 + "Text: Templates.vis.Text & \"/\" & Name\nV1: Visits\nV2: DataSource\n----------\nLabel: vis\nDataSource: Visit Order By Day\nText: Visit.Doctor.Name & \"/\" & Owner.Name\n"
-                + "----------\nLabel: own\nDataSource: Visit Order By Day\nText: Owner.Name\nV3: Owner.Gp.Name\n----------\nLabel: rsn\nParent: pat\nDataSource: Parent.Visits\n----------\nLabel: yr\nParent: rsn\nText: Year(Born)\n",
+                + "----------\nLabel: own\nDataSource: Visit Order By Day\nText: Owner.Name\nV3: Owner.Gp.Name\n----------\nLabel: gp\nDataSource: Visit Order By Day\nText: Owner.Gp.Name\n----------\nLabel: gp2\nDataSource: Visit Order By Day\nText: Owner.Patient.Gp.Name\n----------\nLabel: rsn\nParent: pat\nDataSource: Parent.Visits\n----------\nLabel: yr\nParent: rsn\nText: Year(Born)\n",
                 "Clinic.vism", File.ReadAllText(MapTests.ClinicMap) + "----------\ntable: Patient\nGp: one, JOIN Doctor ON Patient.Id = Doctor.Id\n");
             Assert.Equal(new[] { "Names" }, Texts(frm, "Names"));
             Assert.Equal(new[] { "Dr. Hansen/Anna Berg/Anna Berg", "Dr. Hansen/Anna Berg/Carl Dahl", "Dr. Hansen/Anna Berg/Eva Frost" }, Texts(frm, "pat"));
@@ -126,6 +126,9 @@ namespace VisLibrary.Tests
             Assert.Equal(new[] { "Dr. Hansen/Anna Berg", "Dr. Lund/Anna Berg", "Dr. Hansen/Carl Dahl", "Dr. Lund/Eva Frost", "Dr. Hansen/Eva Frost" }, Texts(frm, "vis"));
             // a chain of two many-to-one links: the visit's patient, then that patient's doctor
             Assert.Equal(new object[] { "Dr. Hansen" }, Values(frm, "own", "V3"));
+            // the same chain as the formula's first path, plain and with the table as prefix
+            foreach (string t in new[] { "gp", "gp2" })
+                Assert.Equal(new[] { "Dr. Hansen", "Dr. Hansen", "Dr. Lund", "", "" }, Texts(frm, t));
             // a field of the grandparent's record, two levels up
             Assert.Equal(new[] { "1970", "1970", "1985", "1992", "1992" }, Texts(frm, "yr"));
             AssertError("Names", "pat", "V1", "Cannot join with the left side");
@@ -135,9 +138,12 @@ namespace VisLibrary.Tests
         [Fact]
         public void Queries()
         {
-            FormTemplate frm = OpenLabel("Sums", "DataSource: Patient Order By Name\nWidth: Sum(Id)\nText: Name\n----------\nLabel: v\nParent: a\nDataSource: Parent.Visits\nText: Reason\n");
+            FormTemplate frm = OpenLabel("Sums", "DataSource: Patient Order By Name\nWidth: Sum(Id)\nText: Name\n----------\nLabel: v\nParent: a\nDataSource: Parent.Visits\nText: Reason\n"
+                + "----------\nLabel: h\nDataSource: Patient.Visits Group By Patient.Name Having Count(VisitId) > 1 Order By Patient.Name\nText: Name\n");
             Assert.Equal(new[] { "Anna Berg", "Carl Dahl", "Eva Frost" }, Texts(frm, "a"));
             Assert.Equal(new[] { "Check-up", "Flu", "Back pain", "Allergy", "Follow-up" }, Texts(frm, "v"));
+            // Having with an aggregate reaches the SQL as written: the patients with more than one visit
+            Assert.Equal(new[] { "Anna Berg", "Eva Frost" }, Texts(frm, "h"));
             // v's query nests the query of a, without a's Order By.
             Assert.DoesNotContain("ORDER BY", frm.Templates["v"].SQLstring.ToUpperInvariant());
             AssertError("Sums", "a", "Width", "The data source needs a Group By");
@@ -146,7 +152,7 @@ namespace VisLibrary.Tests
         [Fact]
         public void ErrorReporting()
         {
-            Open("Errs", "Errs.vis", "Text: \"x\"\n----------\nFoo: odd\nText: \"y\"\n----------\nLabel: b\nText: Forms.Second.Width & Nope\n----------\nLabel: c\nDataSource: Patient Order By Id\nTop: 10 \\ (Id - 2)\n",
+            Open("Errs", "Errs.vis", "Text: \"x\"\n----------\nFoo: odd\nText: \"y\"\n----------\nLabel: b\nText: Forms.Second.Width & Nope\n----------\nLabel: c\nDataSource: Patient Order By Id\nTop: 10 \\ (Id - 2)\n----------\nLabel: d\nText: Rnd(2, 1)\n",
                 "Second.vis", "Text: \"x\"\n----------\nLabel: a\nTop: (10 +\n");
             AssertError("Errs", "odd", null, "Control type doesn't exist");
             Assert.DoesNotContain(ErrorLogging.Errors, e => e.formName == "Errs" && e.ErrorMessage.StartsWith("Object reference"));
@@ -154,6 +160,8 @@ namespace VisLibrary.Tests
             AssertError("Errs", "b", "Text", "Unknown identifier");
             // A run-time error names the row of the instance that failed: Id 2 is the second patient.
             Assert.Equal(1, ErrorLogging.GetError("Errs", "c", "Top").Index);
+            // An error inside a system function is reported with its own message.
+            AssertError("Errs", "d", "Text", Assert.ThrowsAny<Exception>(() => SystemMethods.Rnd(2, 1)).Message);
             // Second is compiled after Errs was read, and its error carries its own name.
             FormTemplate second = Parser.OpenVisFile(Path.Combine(dir, "Second.vis"));
             Parser.OpenVisFile(Path.Combine(dir, "Errs.vis"));
