@@ -201,7 +201,10 @@ namespace VisTool
                                 return object.Equals(v1, v2);
                             case TypeCode.Double:
                             case TypeCode.Decimal:
-                                return Convert.ToDouble(v1) == Convert.ToDouble(v2);
+                                // an integer and a double compare as numbers; other values compare as objects
+                                if ((c1 == TypeCode.Int32 || c1 == TypeCode.Double) && (c2 == TypeCode.Int32 || c2 == TypeCode.Double))
+                                    return Convert.ToDouble(v1) == Convert.ToDouble(v2);
+                                return object.Equals(v1, v2);
                             case TypeCode.String:
                                 return string.Compare(v1.ToString(), v2.ToString(), true) == 0;
                             default:
@@ -230,7 +233,10 @@ namespace VisTool
                                 return !object.Equals(v1, v2);
                             case TypeCode.Double:
                             case TypeCode.Decimal:
-                                return Convert.ToDouble(v1) != Convert.ToDouble(v2);
+                                // an integer and a double compare as numbers; other values compare as objects
+                                if ((c1 == TypeCode.Int32 || c1 == TypeCode.Double) && (c2 == TypeCode.Int32 || c2 == TypeCode.Double))
+                                    return Convert.ToDouble(v1) != Convert.ToDouble(v2);
+                                return !object.Equals(v1, v2);
                             case TypeCode.String:
                                 return !(string.Compare(v1.ToString(), v2.ToString(), true) == 0);
                             default:

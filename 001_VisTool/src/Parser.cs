@@ -854,7 +854,7 @@ namespace VisTool
                 return false;
             if (!IsDot(next, "."))
                 return false;
-            if (!(pi.state == PathState.Record ? new List<string> { pi.JoinOne.Last().ToTableName } : pi.GetSetNames()).Contains(setName))
+            if (!pi.GetLinkTables().Contains(setName))
                 return false;
 
             pi.prefix = pi.ident;
@@ -892,7 +892,7 @@ namespace VisTool
             if (pi.dot != null && !IsDot(pi.dot, "-<", "=<", ">-", ">=", "."))
                 return false;
             string relationName = pi.ident.val;
-            List<Relationship> relations = Maps.Hotmap.GetRelations(pi.state == PathState.Record ? new List<string> { pi.JoinOne.Last().ToTableName } : pi.GetSetNames(), relationName);
+            List<Relationship> relations = Maps.Hotmap.GetRelations(pi.GetLinkTables(), relationName);
             if (relations.Count == 1)
             {
                 if (relations[0].Cardinality != CardinalityType.ONE)

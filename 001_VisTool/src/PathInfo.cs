@@ -56,5 +56,13 @@ namespace VisTool
             }
             return ret;
         }
+
+        /// <summary>
+        /// The tables the next link starts from: after a many-to-one step, that step's target table.
+        /// </summary>
+        public List<string> GetLinkTables()
+        {
+            return state == PathState.Record ? new List<string> { JoinOne.Last().ToTableName } : GetSetNames();
+        }
     }
 }

@@ -45,7 +45,7 @@ namespace VisTool
                 case PathState.RecordSet:
                     // After a many-to-one step the record is one of the relation's target table, as
                     // the parser reads it.
-                    foreach (string table in pi.state == PathState.Record ? new List<string> { pi.JoinOne.Last().ToTableName } : pi.GetSetNames())
+                    foreach (string table in pi.GetLinkTables())
                         AddTable(result, table, pi.state == PathState.Record);
                     return result;
                 case PathState.System:
