@@ -16,7 +16,6 @@ namespace DataLayer.interaction
     public class TreeNodeView : Control
     {
         public delegate void TopChanged(object sender, EventArgs e);
-        public Pen ParentPen = null;
         public event TopChanged? TopChange;
         public event EventHandler? Collapse;
         public event EventHandler? Expand;
@@ -902,12 +901,6 @@ namespace DataLayer.interaction
                 pen.Color = LineColor;
 
                 e.Graphics.DrawLine(pen, vertX, top, vertX, bottom);//vertical line
-
-                if (Nodes != null)
-                {
-                    for (int i = 0; i < Nodes.Count; i++)
-                        Nodes[i].ParentPen = pen;
-                }
             }
 
             if (Parent is TreeNodeView)
