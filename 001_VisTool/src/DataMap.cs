@@ -110,7 +110,7 @@ namespace VisTool
                     string dataSource = regexDataSource.Match(value).Groups["matched"].Value;
                     if (!string.IsNullOrEmpty(dataSource))
                     {
-                        if (!File.Exists(dataSource))
+                        if (!File.Exists(dataSource + ".mdb"))
                         {
                             // Needs a filePath containing a backslash, so a relative data source
                             // requires the DataMap(filePath) constructor.
