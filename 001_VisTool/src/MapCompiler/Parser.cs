@@ -264,8 +264,7 @@ bool WeakSeparator(int n, int syFol, int repFol) {
 					formula+=token.val; 
 				}
 			}
-			// This is restored only on the non-null path, so after a \0 value or an error, spaces
-			// stay significant.
+			// This is restored on every path, so spaces are ignored again after the value.
 			scanner.SetIgnoreSpaceState(true);
 			Expect(6);
 			while (la.kind == 1 || la.kind == 6) {
@@ -276,8 +275,9 @@ bool WeakSeparator(int n, int syFol, int repFol) {
 				}
 			}
 		} else if (la.kind == 14) {
+			scanner.SetIgnoreSpaceState(true);
 			Get();
-		} else SynErr(16);
+		} else { scanner.SetIgnoreSpaceState(true); SynErr(16); }
 	}
 
 	void Relation(string fromTable, out Relationship r) {
