@@ -25,7 +25,7 @@ namespace VisTool
             // TOP goes before the table text and has no separator between them, so TableExpr has
             // to begin with its own leading space or keyword.
             return (string.IsNullOrEmpty(TopExpr) ? "" : " TOP " + TopExpr.Trim())
-                + TableExpr.Trim()
+                + TableExpr.TrimEnd()
                 + (string.IsNullOrEmpty(WhereExpr) ? "" : " WHERE " + WhereExpr.Trim())
                 + (string.IsNullOrEmpty(GroupByExpr) ? "" : " GROUP BY " + GroupByExpr.Trim())
                 + (string.IsNullOrEmpty(HavingExpr) ? "" : " HAVING " + HavingExpr.Trim())
