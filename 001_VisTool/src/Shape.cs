@@ -85,8 +85,7 @@ namespace VisTool
                 if (canvas != null && value != canvas)
                     canvas.RemoveShape(this);
 
-                // Assigning null detaches from the old canvas, but the field keeps its old
-                // reference.
+                // Assigning null detaches from the old canvas and clears the field.
                 if (value != canvas)
                     if (value != null)//if null - allow setter to remove from old canvass
                     {
@@ -94,6 +93,8 @@ namespace VisTool
                         value.AddShape(this);
                         value.Invalidate();//refresh display
                     }
+                    else
+                        canvas = null;
             }
         }
         public int Alpha
@@ -174,6 +175,8 @@ namespace VisTool
         {
             get { return location; }
             set { location = value;
+                left = value.X;
+                top = value.Y;
                 // Arguments go in the order Create(height, width, x, y).
                 Create(height,width,value.X,value.Y);
             // The constructor always subscribes LocationChange, so this call never meets a null
