@@ -10,6 +10,8 @@ namespace WinStudio {
         private string value = null;
         private Property property = null;
         private string oldValue = null;
+        private string oldLeft = null;
+        private string oldTop = null;
         public ChangeTemplatePropertyValueCommand(Property property, string value) {
             this.property = property;
             this.oldValue = property.GetFormula();
@@ -20,6 +22,8 @@ namespace WinStudio {
             // Changing a data source or rows value also offsets position so repeated rows stack 25
             // units apart.
             if (key.ToUpper().Equals("DATASOURCE") || key.ToUpper().Equals("ROWS")) {
+                this.oldLeft = this.property.Template.PropLeft == null ? null : this.property.Template.PropLeft.Formula;
+                this.oldTop = this.property.Template.PropTop == null ? null : this.property.Template.PropTop.Formula;
                 this.DatasourceProperty(this.property, this.value);
                 return;
             }
@@ -28,7 +32,9 @@ namespace WinStudio {
         public void Undo() {
             string key = property.GetKernelName();
             if (key.ToUpper().Equals("DATASOURCE") || key.ToUpper().Equals("ROWS")) {
-                this.DatasourceProperty(this.property, this.oldValue);
+                VisEngine.SetTemplateFormula(this.property.Template, "Left", this.oldLeft);
+                VisEngine.SetTemplateFormula(this.property.Template, "Top", this.oldTop);
+                ChangeTemplatePropertyValue(this.property, this.oldValue);
                 return;
             }
             ChangeTemplatePropertyValue(this.property, this.oldValue);
@@ -36,7 +42,7 @@ namespace WinStudio {
 
         /// <summary>
         /// Index offsets are appended only when all four edges are simple formulas, and undo
-        /// appends them a second time.
+        /// restores the edge formulas held before execution.
         /// </summary>
         private void DatasourceProperty(Property property, string value) {
             Template template = this.property.Template;
