@@ -19,7 +19,7 @@ namespace WinStudio
         public void Execute()
         {
             string extension = Path.GetExtension(file);
-            string template = VisEngine.ProgramDirectory + "\\" + "default" + "." + extension;
+            string template = VisEngine.ProgramDirectory + "\\" + "default" + extension;
             string location = VisEngine.ApplicationDirectory + "\\" + file;
             File.Copy(template, location);
             SystemMethods.Refresh();
