@@ -21,6 +21,7 @@ namespace WinStudio
             var bitmap = new BitmapImage();
             var stream = new MemoryStream();
             image.Save(stream, ImageFormat.Png);
+            stream.Position = 0;
             bitmap.BeginInit();
             bitmap.StreamSource = stream;
             bitmap.EndInit();
@@ -93,7 +94,8 @@ namespace WinStudio
         {
             if (instance.IsShape)
             {
-                return PointToClient(instance.Canvas, point);
+                var canvasPoint = PointToClient(instance.Canvas, point);
+                return new Point(canvasPoint.X - instance.Left, canvasPoint.Y - instance.Top);
             }
             return instance.guiInstance.PointToClient(point);
         }
