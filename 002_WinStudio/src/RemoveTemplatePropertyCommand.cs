@@ -18,8 +18,9 @@ namespace WinStudio {
         /// Execute quietly skips a template that no longer exists or lacks the property.
         /// </summary>
         public void Execute() {
-            this.template = this.template.LookUp();
-            if (this.template == null) { return; }
+            Template current = this.template.LookUp();
+            if (current == null) { return; }
+            this.template = current;
             if (this.template.Properties.ContainsKey(this.name)) {
                 VisEngine.DeleteTemplateProperty(this.template, this.template.Properties[this.name]);
                 UndoManager.Refresh(this.template);
