@@ -127,10 +127,11 @@ namespace WinStudio
             if (TemplateProperty.expr == null) return string.Empty;
 
             // List-typed values are joined with ", ", for example a list of 1, 2 and 3 becomes "1,
-            // 2, 3"; an empty list would throw at index 0.
+            // 2, 3"; an empty list yields an empty string.
             if (TemplateProperty.expr.GetType() == typeof(ExpressionList))
             {
                 dynamic list = value;
+                if (list.Count == 0) return string.Empty;
                 string ret = list[0].ToString();
                 for (int j = 1; j < list.Count; j++)
                 {
