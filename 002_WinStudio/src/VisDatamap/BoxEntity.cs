@@ -65,8 +65,8 @@ namespace WinStudio.VisDatamap
             set
             {
                 fieldsVisible = value;
-                // Writes the field directly, so the connection points are not rebuilt here.
-                height = fieldsVisible ? height_expanded : height_collapsed;
+                // Goes through Height, so the connection points are rebuilt here.
+                Height = fieldsVisible ? height_expanded : height_collapsed;
             }
         }            
 
@@ -149,11 +149,11 @@ namespace WinStudio.VisDatamap
             this.width = width;
             this.Fields = Fields;
             // Built before the heights are set, while height is still zero, so the points sit on
-            // the top edge until the next geometry setter runs.
+            // the top edge until FieldsVisible below sets the height.
             MakeConnectionPoints();
             this.height_expanded = height_expanded;
             this.height_collapsed = height_collapsed;
-            // Assigns the collapsed height to the field without going through Height.
+            // Assigns the collapsed height through Height, which rebuilds the connection points.
             FieldsVisible = false;
         }
         
