@@ -80,13 +80,14 @@ namespace uVisStudio.VisDatamap {
                     // getTable is used only as an existence check; a column with no table of the
                     // same name throws, and the handler returns after showing a message.
                     var check = Maps.Hotmap.getTable(columnName);
-                    conditions = " WHERE " + columnName + " = " + cell_collection[0].ToString();
+                    conditions = " WHERE " + columnName + " = " + Convert.ToString(cell_collection[0].Value);
                 }catch(Exception){
                     MessageBox.Show("Couldnt find table named: " + columnName);
                     return;
                 }
                 DataViewForm frm = new DataViewForm();                
-                frm.FillData(columnName);
+                frm.FillDataWithConditions(columnName, conditions);
+                frm.Show();
             }
         }
 
