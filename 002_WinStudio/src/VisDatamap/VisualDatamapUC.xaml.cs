@@ -504,7 +504,7 @@ namespace WinStudio.VisDatamap
             // StackPanel, then borderContents, then the Border. Changing that nesting makes these
             // casts throw.
             Border border = (Border)((Panel)((StackPanel)((Image)sender).Parent).Parent).Parent;
-            string name = border.Name;
+            string name = border.Uid;
             BoxEntity box = (BoxEntity)border.Tag;
             if (box == null)
             {
@@ -672,7 +672,7 @@ namespace WinStudio.VisDatamap
             Border border = (Border)sender;
             BoxEntity box = (BoxEntity)border.Tag;
             Point curr_pos = Mouse.GetPosition(this);
-            selectedBox = border.Name;
+            selectedBox = border.Uid;
             resizeStruct curr_resize = new resizeStruct();
             curr_resize.resizePoint = curr_pos;
             curr_resize.curr_height = box.Height;
@@ -743,7 +743,7 @@ namespace WinStudio.VisDatamap
         {
             Border border = new Border
             {
-                Name = boxEntity.Name,
+                Uid = boxEntity.Name,
                 Width = boxEntity.Width,
                 Height = boxEntity.Height,
                 Background = boxBrush,
@@ -800,9 +800,9 @@ namespace WinStudio.VisDatamap
             Header.Children.Add(nameLabel);
             borderContents.Children.Add(Header);
             borderContents.Children.Add(Body);
-            // Border.Name must be a valid XAML name. A table name that is not a valid identifier
-            // will make the Name setter throw.
-            borderDictionary.Add(border.Name, boxEntity);
+            // The table name is kept in Border.Uid, which accepts any string, because Border.Name
+            // must be a valid XAML name.
+            borderDictionary.Add(border.Uid, boxEntity);
 
             if (boxEntity.fieldsVisible)
             {
