@@ -53,9 +53,9 @@ namespace WinStudio.VisExplorer
 
         private void TextBoxTextChanged(object sender, TextChangedEventArgs e)
         {
-            // The typed name is checked only inside the application directory, not in the folder
-            // of the file being renamed; an empty box checks the directory path itself.
-            bool isNewName = !File.Exists( VisEngine.ApplicationDirectory + @"\" + textBox.Text );
+            // The typed name is checked in the folder of the file being renamed; an empty box
+            // checks the directory path itself.
+            bool isNewName = !File.Exists( Path.Combine( VisEngine.ApplicationDirectory, Path.GetDirectoryName( file ) ) + @"\" + textBox.Text );
 
             if (isNewName)
             {
