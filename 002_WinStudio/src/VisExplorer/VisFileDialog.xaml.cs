@@ -30,7 +30,7 @@ namespace uVisStudio.VisExplorer
         }
 
         /// <summary>
-        /// Builds "name.TYPE" from the name box and the chosen type. The controls keep their text
+        /// Builds "name.TYPE" from the name box and the chosen type, inside the directory box's folder. The controls keep their text
         /// after Close, so reading them afterwards still works.
         /// </summary>
         void OkButtonClick(object sender, RoutedEventArgs e)
@@ -40,7 +40,7 @@ namespace uVisStudio.VisExplorer
             var fileName = fileNameTextBox.Text;
 
             var fileType = GetFileType();
-            var filePath = fileName + "." +  fileType;
+            var filePath = System.IO.Path.Combine(directoryTextBox.Text, fileName + "." +  fileType);
             
             controller.CreateFile(filePath);
         }

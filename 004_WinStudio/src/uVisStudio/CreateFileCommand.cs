@@ -13,7 +13,7 @@ namespace uVisStudio {
             // The template is "default" plus the new file's extension in the program directory,
             // e.g. "form.vis" copies "default.vis".
             string defaultFile = VisEngine.CurrentDirectory + "\\default" + ext;
-            string newFile = VisEngine.ApplicationDirectory + "\\" + file;
+            string newFile = System.IO.Path.Combine(VisEngine.ApplicationDirectory, file);
 
             // File.Copy throws if the target already exists, since no overwrite flag is passed.
             System.IO.File.Copy(defaultFile, newFile);
@@ -25,7 +25,7 @@ namespace uVisStudio {
         }
 
         public bool Undo() {
-            string newFile = VisEngine.ApplicationDirectory + "\\" + file;
+            string newFile = System.IO.Path.Combine(VisEngine.ApplicationDirectory, file);
 
             // Undo rebuilds the same path as Execute, so it depends on ApplicationDirectory being
             // unchanged.
