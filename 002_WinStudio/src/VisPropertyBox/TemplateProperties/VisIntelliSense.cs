@@ -474,7 +474,7 @@ namespace WinStudio.VisPropertyBox.TemplateProperties
                                             // only when the source template's own data set has the
                                             // table and the current template has a DataSource.
                                             // Every other table is reached through "Parent.".
-                                            string prefix = pi.Tsource.DataSource.setNames.Contains(tblName)
+                                            string prefix = pi.Tsource.DataSource != null && pi.Tsource.DataSource.setNames.Contains(tblName)
                                                           && pi.T.DataSource != null 
                                                           || selectedTplProperty.Name.ToLower() == "datasource" ? "" : "Parent.";
                                             Table curTbl = dictOfTbl[tblName];
