@@ -59,9 +59,8 @@ namespace WinStudio.VisToolbox
             IsExpanded = !IsExpanded;
             expandButton.Source = IsExpanded ? WinStudio.Properties.Resources.treeview_collapse.GetImage() : WinStudio.Properties.Resources.treeview_expand.GetImage();
 
-            // This throws when no handler has been attached, so IsExpandedChanged must be set
-            // before the button is clicked.
-            IsExpandedChanged(this, new EventArgs());
+            // Listeners are notified only when a handler has been attached to IsExpandedChanged.
+            if (IsExpandedChanged != null) IsExpandedChanged(this, new EventArgs());
         }
 
         /// <summary>
