@@ -365,6 +365,8 @@ namespace DataLayer.interaction
             {
                 Area current = (Area)ci.Shape;
                 current.startPointIndex = ci.Index;
+                current.decompoased = false;
+                current.horizonGraphPoints = null;
             }
         }
         private void horizonGraphAlgorithm(float y, bool invert, Pen pen, int index)
@@ -441,14 +443,14 @@ namespace DataLayer.interaction
             //get max height
             for (int i = 0; i < Points.Length; i++)
             {
-                // The band height comes from the largest absolute y and the width from the largest
-                // x, both over the plain points and not the inserted ones.
-                if (Height < Math.Abs(Points[i].Y)) Height = Math.Abs(Points[i].Y);
+                // The band height comes from the largest distance of a y from the axis and the
+                // width from the largest x, both over the plain points and not the inserted ones.
+                if (Height < Math.Abs(Points[i].Y - y)) Height = Math.Abs(Points[i].Y - y);
                 if (Width < Points[i].X) Width = Points[i].X;
             }
-            // Each band covers (Height - y) / bands. For example, Height 300, axis 150 and 3 bands
+            // Each band covers Height / bands. For example, a largest distance of 150 and 3 bands
             // give 50 pixels per band.
-            float Section = (Height - y) / bands;
+            float Section = Height / bands;
             float endX = Width;
 
 
@@ -626,8 +628,8 @@ namespace DataLayer.interaction
                     // can be filled.
                     Path.AddCurve(HorizonGraphPoints, startPointIndex, 1, Tension);
                     // used to close the shape
-                    Path.AddLine((float)AxisStartPoint[0], (float)AxisStartPoint[1],
-                        (float)AxisEndPoint[0], (float)AxisEndPoint[1]);
+                    Path.AddLine(HorizonGraphPoints[startPointIndex + 1].X, (float)AxisStartPoint[1],
+                        HorizonGraphPoints[startPointIndex].X, (float)AxisEndPoint[1]);
                 }
                 else
                 {
