@@ -192,12 +192,13 @@ namespace DataLayer.interaction
                     pen.DashStyle = borderStyle;
                     pen.Width = Weight;
                 }
-                // A segment count of 0 means the whole curve. The count is stored, so later paints
-                // keep that length even if more points are added.
-                if (numberOfSegments == 0)
+                // A segment count of 0 means the whole curve. The count is taken from the current
+                // points on each paint.
+                int segments = numberOfSegments;
+                if (segments == 0)
                     if (points != null)
-                        numberOfSegments = points.Length - 1;
-                e.Graphics.DrawCurve(pen, points, start, numberOfSegments, tension);
+                        segments = points.Length - 1;
+                e.Graphics.DrawCurve(pen, points, start, segments, tension);
                 foreach (CurvePoint p in CurvePoints)
                     p.Paint(e);
 
