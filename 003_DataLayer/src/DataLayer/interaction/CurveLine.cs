@@ -27,10 +27,9 @@ namespace DataLayer.interaction
 
             get
             {
-                // This works the same way as Area.Points: the first line's array is reused until a
-                // start point has been registered.
-                if (!FirstLine.RecalculatePoints || points == null)
-                    points = FirstLine.FirstInstancePoints;
+                // The first line's array is shared and is rebuilt there once a start point has been
+                // registered.
+                points = FirstLine.FirstInstancePoints;
                 return points;
             }
         }
@@ -47,8 +46,9 @@ namespace DataLayer.interaction
         {
             get
             {
-                if (!RecalculatePoints || points == null)
+                if (RecalculatePoints || points == null)
                 {
+                    RecalculatePoints = false;
                     points = new Point[Instance.Bundle.Instances.Count];
                     int i = 0;
                     foreach (ControlInstance ci in Instance.Bundle.Instances)
@@ -176,7 +176,7 @@ namespace DataLayer.interaction
             if (FirstLine.FirstInstanceStartPoints.ContainsKey(instance))
                 FirstLine.FirstInstanceStartPoints[instance] = point;
             else FirstLine.FirstInstanceStartPoints.Add(instance, point);
-            RecalculatePoints = true;
+            FirstLine.RecalculatePoints = true;
         }
 
         private float tension = 0.5f;
