@@ -87,9 +87,9 @@ namespace DataLayer.interaction
                 
                 if (value != this.curveInstance)
                 {
-                    // Throws on a null value that differs from the current one; a non-Curve shape
+                    // A null value leaves the point without a curve; a non-Curve shape
                     // is stored without registering.
-                    if (value.Shape is Curve)
+                    if (value != null && value.Shape is Curve)
                     {
                         this.curve = (Curve)value.Shape;
                         this.curve.AddPoint(this);
@@ -116,8 +116,8 @@ namespace DataLayer.interaction
             set 
             { 
                 height = value;
-                // Unlike the Width setter, this sets Point to the corner and not the centre.
-                this.point = new PointF(location.X , location.Y);
+                // Like the Width setter, this sets Point to the centre of the box.
+                this.point = new PointF(location.X + Width / 2f, location.Y + Height / 2f);
                 this.Create(this.Location.X, this.Location.Y, this.Width, this.Height);
             }
         }
