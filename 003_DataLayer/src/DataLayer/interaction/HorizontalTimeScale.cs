@@ -779,11 +779,15 @@ namespace DataLayer.interaction
 			if (Canvas != null)
 				if (Canvas.Intervals != null)
 				{
+					while (Canvas.Intervals.Count > 0 && borderPixels.Count <= Canvas.Intervals.Count)
+						borderPixels.Add(0);
+					while (Canvas.Intervals.Count > 0 && borderValues.Count <= Canvas.Intervals.Count)
+						borderValues.Add(DateTime.MinValue);
 					for (int i = 0; i < Canvas.Intervals.Count; i++)
 					{
 						// Index i + 1 is written on the last interval, so borderPixels and
-						// borderValues must each already hold at least one entry more than
-						// Canvas.Intervals; shorter lists throw ArgumentOutOfRangeException here.
+						// borderValues are first grown to hold at least one entry more than
+						// Canvas.Intervals.
 						borderPixels[i] = Canvas.Intervals[i].LeftBorder.BorderPx;
 						borderValues[i] = Canvas.Intervals[i].LeftBorder.BorderVal;
 						if (i == Canvas.Intervals.Count - 1)
