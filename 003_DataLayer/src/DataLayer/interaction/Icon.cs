@@ -51,6 +51,7 @@ namespace DataLayer.interaction
             // The file name is taken relative to the application directory; a missing or
             // unreadable file throws here.
             image = Bitmap.FromFile(VisTool.VisEngine.ApplicationDirectory + @"\" + fileName);
+            sizeFitted = false;
             fitImage();
             Invalidate();
         }
