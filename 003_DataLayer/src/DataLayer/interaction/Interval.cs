@@ -1209,9 +1209,9 @@ namespace DataLayer.interaction
                     res = endYear - startYear;
                     int yearlengh;
                     if (DateTime.IsLeapYear(point.Year)) yearlengh = 366; else yearlengh = 365;
-                    // The fraction within the year is measured from Jan 1 of the previous year, so
-                    // this term is at least 1.
-                    res = res + point.Subtract(new DateTime(point.Year - 1, 1, 1)).TotalDays / yearlengh;
+                    // The fraction within the year is measured from Jan 1 of the point's year, so
+                    // this term is below 1.
+                    res = res + point.Subtract(new DateTime(point.Year, 1, 1)).TotalDays / yearlengh;
                     value = (int)(res * periodLength / steps);
                 }
                 else
@@ -1255,21 +1255,21 @@ namespace DataLayer.interaction
                             else
                                 if (pres == PeriodicPresentationType.Hours)
                                 {
-                                    DateTime startDate = new DateTime(periodStartTime.Year, periodStartTime.Month, periodStartTime.Day);
+                                    DateTime startDate = new DateTime(periodStartTime.Year, periodStartTime.Month, periodStartTime.Day, periodStartTime.Hour, 00, 00);
                                     double res = point.Subtract(startDate).TotalHours;
                                     value = (int)(res * periodLength / steps); ;
                                 }
                                 else
                                     if (pres == PeriodicPresentationType.Minutes)
                                     {
-                                        DateTime startDate = new DateTime(periodStartTime.Year, periodStartTime.Month, periodStartTime.Day);
+                                        DateTime startDate = new DateTime(periodStartTime.Year, periodStartTime.Month, periodStartTime.Day, periodStartTime.Hour, periodStartTime.Minute, 00);
                                         double res = point.Subtract(startDate).TotalMinutes;
                                         value = (int)(res * periodLength / steps); ;
                                     }
                                     else
                                         if (pres == PeriodicPresentationType.Seconds)
                                         {
-                                            DateTime startDate = new DateTime(periodStartTime.Year, periodStartTime.Month, periodStartTime.Day);
+                                            DateTime startDate = new DateTime(periodStartTime.Year, periodStartTime.Month, periodStartTime.Day, periodStartTime.Hour, periodStartTime.Minute, periodStartTime.Second);
                                             double res = point.Subtract(startDate).TotalSeconds;
                                             value = (int)(res * periodLength / steps); ;
                                         }
