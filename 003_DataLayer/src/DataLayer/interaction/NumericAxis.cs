@@ -104,6 +104,11 @@ namespace DataLayer.interaction
             double width = 0, finalWidth = 0;
             bool StopSign = false;
             bool OriginalWidth = false;
+            if (range == 0 || MinUnitWidth == 0)
+            {
+                tickMarks.Clear();
+                return;
+            }
             // The first pass divides each pattern step by powers of ten, starting from the largest
             // step, and keeps the last step whose units still fit within Length. For example, with
             // range 100, step 5/10 = 0.5, 200 units and MinUnitWidth 2, the 400 pixels needed fail
@@ -176,9 +181,9 @@ namespace DataLayer.interaction
             tickMarks.Clear();
             double value = 0;
             double position = 0;
-            // The first tick is MinValue plus the absolute remainder. For example, MinValue 7 with
-            // step 5 gives 9, while MinValue -7 gives -5.
-            value = MinValue + Math.Abs(MinValue % ZoomFactor);
+            // The first tick is the first multiple of the step at or above MinValue. For example,
+            // MinValue 7 with step 5 gives 10, while MinValue -7 gives -5.
+            value = MinValue - MinValue % ZoomFactor + (MinValue % ZoomFactor > 0 ? ZoomFactor : 0);
             // The leftover length is spread over the units so that they fill Length exactly. For
             // example, Length 300 with 20 units of 10 pixels gives units of 15 pixels.
             extraUnit = (Length - (MinUnitWidth * numberOfUnits)) / numberOfUnits;
