@@ -33,8 +33,8 @@ namespace DataLayer.interaction
         private bool panelCellsCreated;
 
         /// <summary>
-        /// Maps each cell's inner panel to its column and row; it is cleared on every rebuild and
-        /// only refilled for newly created canvases.
+        /// Maps each cell's inner panel to its column and row; it is cleared and refilled on every
+        /// rebuild.
         /// </summary>
         public Dictionary<DoubleBufferedPanel, Cell> Cells = new Dictionary<DoubleBufferedPanel, Cell>();
 
@@ -280,7 +280,8 @@ namespace DataLayer.interaction
             rowDragging = -1;
             dragging = false;
             DoubleBufferedPanel panel = null;
-            // Expects panelCells to match the current list sizes; call after createCells has run.
+            // createCells rebuilds panelCells first if the list sizes changed.
+            createCells();
             for (int col = 0; col < ColumnWidths.Count; col++)
             {
                 for (int row = 0; row < RowHeights.Count; row++)
@@ -289,6 +290,7 @@ namespace DataLayer.interaction
                     panel.Refresh();
                 }
             }
+            base.Refresh();
         }
         /// <summary>
         /// While a drag is armed, moves the red splitter line with the mouse, holding it where the
@@ -1025,7 +1027,17 @@ namespace DataLayer.interaction
                 if (panelCells == null || panelCells.GetLength(0) != ColumnWidths.Count ||
                     panelCells.GetLength(1) != rowsHeight.Count)
                 {
+                    Canvas[,] oldCells = panelCells;
                     panelCells = new Canvas[ColumnWidths.Count,RowHeights.Count];
+                    // Canvases inside both the old and new bounds are kept with their contents;
+                    // the others are disposed.
+                    if (oldCells != null)
+                        for (int c = 0; c < oldCells.GetLength(0); c++)
+                            for (int r = 0; r < oldCells.GetLength(1); r++)
+                                if (c < ColumnWidths.Count && r < RowHeights.Count)
+                                    panelCells[c, r] = oldCells[c, r];
+                                else if (oldCells[c, r] != null)
+                                    oldCells[c, r].GuiInstance.Dispose();
                 }
 				
                 // go over the columns and rows
@@ -1091,9 +1103,6 @@ namespace DataLayer.interaction
 							panel.HorizontalScroll.MouseEnter += new EventHandler(scrollMove);
 							panel.VerticalScroll.MouseEnter += new EventHandler(scrollMove);
 							panel.VirtualSpaceChanged += new EventHandler(panelVSpaceChanged);
-							// Only newly made canvases are added, so after Cells.Clear a rebuild
-							// of the same shape leaves the map empty.
-							Cells.Add(panel, new Cell(w, h));
 
 							// set the background color
 							if (h%2 == 0)
@@ -1106,6 +1115,8 @@ namespace DataLayer.interaction
 							temp.GuiInstance.Parent = this;
 							temp.GuiInstance.BringToFront();
 						}
+						// Every cell is added after Cells.Clear, reused canvases included.
+						Cells.Add(panelCells[w, h].GuiInstance as DoubleBufferedPanel, new Cell(w, h));
                     }
                 }
 
@@ -1259,7 +1270,8 @@ namespace DataLayer.interaction
 				bool verticalPivot = vcolumnScroll >= 0 && vcolumnScroll < ColumnWidths.Count,
 					 horizPivot = hrowScroll >= 0 && hrowScroll < RowHeights.Count;
 
-				int maxW = 0, maxH = 0;
+				int maxW = 0;
+				int[] maxH = new int[RowHeights.Count];
 
 				// reset the virtual width and height of all the panels
 				for (int x = 0; x < ColumnWidths.Count; x++)
@@ -1276,6 +1288,7 @@ namespace DataLayer.interaction
 				// calculate the virtual width and height for the scrolls
 				for (int x = 0; x < ColumnWidths.Count; x++)
 				{
+					maxW = 0;
 					for (int y = 0; y < RowHeights.Count; y++)
 					{
 						temp = panelCells[x, y].GuiInstance as DoubleBufferedPanel;
@@ -1300,7 +1313,7 @@ namespace DataLayer.interaction
 									pivotPanelV.VScrollAlwaysVisible = true;
 									// The largest content height found so far sets the pivot's
 									// virtual height, so one bar can reach every cell in its row.
-									maxH = maxH < temp.MaxHeight ? temp.MaxHeight : maxH;
+									maxH[y] = maxH[y] < temp.MaxHeight ? temp.MaxHeight : maxH[y];
 								}
 							}
 						}
@@ -1326,10 +1339,16 @@ namespace DataLayer.interaction
 							pivotPanelH.SetVirtualWidth(maxW);
 					}
 
-					// set the virtual height for the column scroll
-					if (pivotPanelV != null && pivotPanelV.MaxHeight < maxH)
-						pivotPanelV.SetVirtualHeight(maxH);
 				}
+
+				// set the virtual height for each row's scroll
+				if (verticalPivot)
+					for (int y = 0; y < RowHeights.Count; y++)
+					{
+						pivotPanelV = panelCells[vcolumnScroll, y].GuiInstance as DoubleBufferedPanel;
+						if (pivotPanelV.MaxHeight < maxH[y])
+							pivotPanelV.SetVirtualHeight(maxH[y]);
+					}
 				
 				scrollsSynchornized = true;
 			}
