@@ -37,9 +37,6 @@ namespace DataLayer.interaction
             set
             {
                 canvasHeight = value;
-                // The assigned value is discarded; the height always ends up as
-                // PreferredSize.Height.
-                canvasHeight = this.PreferredSize.Height;
             }
         }
         #region Splitter pictures
@@ -319,6 +316,12 @@ namespace DataLayer.interaction
             adjustSliders();
             adjustSplitterResizer();
             base.OnPaint(e);
+        }
+        protected override void OnControlAdded(ControlEventArgs e)
+        {
+            base.OnControlAdded(e);
+            if (internalPanel != null && e.Control != internalPanel)
+                internalPanel.SendToBack();
         }
         private Panel internalPanel;
     }
