@@ -359,8 +359,18 @@ namespace DataLayer.interaction
                 // existing canvases are reused, and only their rectangles are rebuilt.
                 if ( panelCells == null ||  ( panelCells.GetLength(0) != ColumnsWidth.Count || panelCells.GetLength(1) != rowsHeight.Count ) )
                 {
+                    VisTool.Canvas[,] oldCells = this.panelCells;
                     this.panelCells = new VisTool.Canvas[this.ColumnsWidth.Count, this.RowsHeight.Count];
                     this.cells = new ColoredRectangle[ColumnsWidth.Count, rowsHeight.Count];
+                    // Canvases inside both the old and new bounds are kept with their contents;
+                    // the others are disposed.
+                    if (oldCells != null)
+                        for (int c = 0; c < oldCells.GetLength(0); c++)
+                            for (int r = 0; r < oldCells.GetLength(1); r++)
+                                if (c < ColumnsWidth.Count && r < RowsHeight.Count)
+                                    this.panelCells[c, r] = oldCells[c, r];
+                                else if (oldCells[c, r] != null)
+                                    oldCells[c, r].guiInstance.Dispose();
                 }
                  Rectangle rectangle;
                 int left = 0, top = 0, width=0, height=0;
@@ -1078,10 +1088,22 @@ namespace DataLayer.interaction
         /// <summary>
         /// Runs only once the borders exist. Assumes rowBorders has RowsHeight.Count + 1 entries
         /// and columnBorders has ColumnsWidth.Count + 1. If the counts change after the borders are
-        /// created, the indexing goes out of range.
+        /// created, the borders are rebuilt first.
         /// </summary>
         private void adjustBorders()
         {
+            if (this.bordersCreated && (rowBorders.Count != RowsHeight.Count + 1 || columnBorders.Count != ColumnsWidth.Count + 1))
+            {
+                foreach (RowBorder r in rowBorders)
+                    r.Dispose();
+                foreach (ColumnBorder c in columnBorders)
+                    c.Dispose();
+                rowBorders.Clear();
+                columnBorders.Clear();
+                this.bordersCreated = false;
+                this.createBorders();
+                return;
+            }
             if (this.bordersCreated)
             {
                 for (int i = 0; i <= RowsHeight.Count; i++)
