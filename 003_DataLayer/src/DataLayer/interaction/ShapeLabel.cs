@@ -128,10 +128,11 @@ namespace DataLayer.interaction
             set 
                 {                 
                     bold = value;
-                    // Clearing the flag leaves the style bit set; a false value only updates the
-                    // field.
+                    // Clearing the flag removes the style bit; setting it adds the bit.
                     if (value)
                         font = new Font(font, font.Style | FontStyle.Bold);
+                    else
+                        font = new Font(font, font.Style & ~FontStyle.Bold);
                 }
         }
         private bool italic;
@@ -144,6 +145,8 @@ namespace DataLayer.interaction
                 italic = value;
                 if (value)
                     font = new Font(font, font.Style | FontStyle.Italic);
+                else
+                    font = new Font(font, font.Style & ~FontStyle.Italic);
             }
         }
         private bool underline;
@@ -156,6 +159,8 @@ namespace DataLayer.interaction
                 underline = value;
                 if (value)
                     font = new Font(font, font.Style | FontStyle.Underline);
+                else
+                    font = new Font(font, font.Style & ~FontStyle.Underline);
             }
         }
         private Font font;        
