@@ -36,8 +36,8 @@ namespace DataLayer.interaction
                 if (value != numberOfCycles)
                 {
                     // Clearing created forces Create to rebuild the path on the next paint.
-                    // CycleLinearLength does not clear it, so a change there takes effect only
-                    // after another property changes.
+                    // Every property that shapes the spiral clears it, so a change takes effect
+                    // on the next paint.
                     created = false;
                     numberOfCycles = value;
                 }
@@ -52,6 +52,7 @@ namespace DataLayer.interaction
             }
             set
             {
+                created = false;
                 cycleLinearLength = value;
             }
         }
@@ -187,11 +188,10 @@ namespace DataLayer.interaction
 
                 // Trims points from the first and last cycles in proportion to their length over
                 // CycleLinearLength. For example, a length of 2.5 with a cycle length of 5 and 50
-                // points per cycle trims 25 points. With the defaults of 50 over 5 the result is
-                // negative, so the array can exceed n while the loop fills only indices up to
-                // n-after.
-                int before = pointsPerCycle - (int)(firstCycleLength / CycleLinearLength * pointsPerCycle);
-                int after = pointsPerCycle - (int)(lastCycleLength / CycleLinearLength * pointsPerCycle);
+                // points per cycle trims 25 points. With the defaults of 50 over 5 the result would
+                // be negative, so it is held at zero and no points are trimmed from that end.
+                int before = Math.Max(0, pointsPerCycle - (int)(firstCycleLength / CycleLinearLength * pointsPerCycle));
+                int after = Math.Max(0, pointsPerCycle - (int)(lastCycleLength / CycleLinearLength * pointsPerCycle));
 
                 points = new PointF[n - before - after];
 
