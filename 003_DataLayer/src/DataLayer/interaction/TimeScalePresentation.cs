@@ -349,9 +349,9 @@ namespace DataLayer.interaction
         public static float MinSmallTagUnitWidth(TimeScalePresenationType largeTagPres, float unitWidth)
         {
             // Scales the width by the ratio of the two levels' day counts. Example: 1 year over 6
-            // months is 365 / 182 ≈ 2.005, so a unit width of 100 gives ≈ 49.9. Reads the backing
-            // fields directly, so it throws NullReferenceException if load() has not run yet.
-            return unitWidth / (numberOfDays[largeTagPres] / numberOfDays[smallTagPresentation[largeTagPres]]);
+            // months is 365 / 182 ≈ 2.005, so a unit width of 100 gives ≈ 49.9. Reads through the
+            // property getters, so the tables are loaded on first use.
+            return unitWidth / (NumberOfDays[largeTagPres] / NumberOfDays[SmallTagPresentation[largeTagPres]]);
         }
         /// <summary>
         /// This method is used to append the second line inside the unit and give a format based on the given 
