@@ -50,6 +50,7 @@ namespace DataLayer.interaction
                 }
             }
 
+            base.OnPaint(e);
         }
     }
 }
