@@ -403,8 +403,7 @@ namespace DataLayer.interaction
         }
 
         /// <summary>
-        /// Ancestor Right values, not Left offsets, are added here, so the result is not the same
-        /// as ALeft plus Width.
+        /// Ancestor Left offsets are added here, so the result is the same as ALeft plus Width.
         /// </summary>
         private int getARight()
         {
@@ -419,7 +418,7 @@ namespace DataLayer.interaction
                 if (curCtl is Form)
                     break;
 
-                x = x + curCtl.Right;
+                x = x + curCtl.Left;
                 curCtl = curCtl.Parent;
             }
 
@@ -439,7 +438,7 @@ namespace DataLayer.interaction
                 if (curCtl is Form)
                     break;
 
-                y = y + curCtl.Bottom;
+                y = y + curCtl.Top;
                 curCtl = curCtl.Parent;
             }
 
