@@ -30,10 +30,11 @@ namespace PRILATRO.Controls
             Graphics graphics = e.Graphics;
             // The rectangle is shrunk by the truncated pen width so the right and bottom edges
             // stay inside the client area; a width of 2.5 subtracts 2.
-            graphics.DrawRectangle(new Pen( new SolidBrush(_clrBorder), _intWidth), new Rectangle(0, 0, Width - (int)_intWidth, Height - (int)_intWidth));
-            // Disposes the Graphics owned by the PaintEventArgs, after which the event's caller
-            // can no longer use it.
-            graphics.Dispose();
+            Pen pen = new Pen( new SolidBrush(_clrBorder), _intWidth);
+            graphics.DrawRectangle(pen, new Rectangle(0, 0, Width - (int)_intWidth, Height - (int)_intWidth));
+            // Disposes the pen created for this paint; the Graphics stays owned by the
+            // PaintEventArgs.
+            pen.Dispose();
         }
 
         /// <summary>
