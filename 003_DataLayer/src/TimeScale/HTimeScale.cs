@@ -688,7 +688,7 @@ namespace TimeScale
                 Interval interval = Intervals[i];
 
                 Rectangle intervalRect = new Rectangle(RelativeX(interval.fromPx), RelativeY(this.top), 
-                    interval.toPx - interval.fromPx + 1, PhyS(height));
+                    RelativeX(interval.toPx) - RelativeX(interval.fromPx) + 1, PhyS(height));
                 Brush backBrush;
                 if (i < backColors.Length) backBrush = new SolidBrush(backColors[i]);
                 else backBrush = new SolidBrush(this.backColor);
@@ -702,20 +702,20 @@ namespace TimeScale
                             RelativeX(largeTag.pixel), RelativeY(this.top + topHeight));
                         // The label is clipped to the gap up to the next tag, and NoWrap keeps it
                         // on a single line.
-                        int width = interval.topTags[t + 1].pixel - largeTag.pixel + 1;
+                        int width = RelativeX(interval.topTags[t + 1].pixel) - RelativeX(largeTag.pixel) + 1;
                         if (width > 0)
                             e.Graphics.DrawString(largeTag.dt.ToString(interval.intervalType.TopLabel), HTimeScale.labelFont, tagBrush,
-                                new Rectangle(RelativeX(largeTag.pixel + 1), RelativeY(this.top + 2), width, largeHeight), new StringFormat(StringFormatFlags.NoWrap));
+                                new Rectangle(RelativeX(largeTag.pixel + 1), RelativeY(this.top + 2), width, PhyS(largeHeight)), new StringFormat(StringFormatFlags.NoWrap));
                     }
                 }
                 for (int t = 0; t < interval.largeTags.Count - 1; t++) {
                     Tag largeTag = interval.largeTags[t];
                     e.Graphics.DrawLine(largeTagPen, RelativeX(largeTag.pixel), RelativeY(this.top + topHeight),
                         RelativeX(largeTag.pixel), RelativeY(this.top + height));
-                    int width = interval.largeTags[t + 1].pixel - largeTag.pixel + 1;
+                    int width = RelativeX(interval.largeTags[t + 1].pixel) - RelativeX(largeTag.pixel) + 1;
                     if (width > 0)
                         e.Graphics.DrawString(largeTag.dt.ToString(interval.intervalType.LargeTagLabel), HTimeScale.labelFont, tagBrush,
-                        new Rectangle(RelativeX(largeTag.pixel + 1), RelativeY(this.top + topHeight + 2), width, largeHeight), new StringFormat(StringFormatFlags.NoWrap));
+                        new Rectangle(RelativeX(largeTag.pixel + 1), RelativeY(this.top + topHeight + 2), width, PhyS(largeHeight)), new StringFormat(StringFormatFlags.NoWrap));
                 }
                 foreach (Tag tag in interval.smallTags)
                     e.Graphics.DrawLine(smallTagPen, RelativeX(tag.pixel), RelativeY(this.top + topHeight + largeHeight),
