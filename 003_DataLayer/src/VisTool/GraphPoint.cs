@@ -354,6 +354,9 @@ namespace VisTool
 	e.Graphics.DrawPath(pen, p);
 	e.Graphics.FillPath(brush, p);
       }
+      p.Dispose();
+      pen.Dispose();
+      brush.Dispose();
     }
   }
 }
