@@ -68,6 +68,7 @@ namespace VisTool
 
 		protected override void OnPaint(PaintEventArgs e)
 		{
+			if (text == null) return;
 			Graphics g = e.Graphics;
 			StringFormat oFormat = new StringFormat();
 			oFormat.Alignment = StringAlignment.Center;
@@ -75,7 +76,7 @@ namespace VisTool
 
 			Brush oFontBrush = new SolidBrush(this.ForeColor);
 
-			// MeasureString runs on the full text. A null Text gives no characters to draw, and
+			// MeasureString runs on the full text. An empty Text gives no characters to draw, and
 			// Arc mode then divides by a length of zero.
 			float fStringLength = g.MeasureString(text,this.Font).Width;
 			float fStringHeight = g.MeasureString(text,this.Font).Height;
