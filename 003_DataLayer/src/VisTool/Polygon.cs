@@ -172,7 +172,7 @@ namespace VisTool {
     /// </summary>
     public static bool SetTopFormula(ComponentInfo componentInfo, Template tpl, Template oldTpl, int pos, int oldPos) {
       TplProperty prop = tpl.valPropArray[YpositionsID];
-      if (prop.Formula == null) { prop.Formula = pos + ", 15, -15"; }
+      if (prop.Formula == null) { prop.Formula = pos + ", 15, -15"; return true; }
       ExpressionList el = prop.expr as ExpressionList;
       if (el  == null) return false;
       Token commaToken = prop.startChain;	// token for the first Y value
