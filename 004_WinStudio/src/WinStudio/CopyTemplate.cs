@@ -31,8 +31,9 @@ namespace WinStudio
 
         public void Undo()
         {
-            // The copy reference is the one returned by Execute and is not looked up again.
+            // The copy reference returned by Execute is looked up again in the current bundle.
             original = original.LookUp();
+            copy = copy.LookUp();
             VisEngine.DeleteTemplate(copy);
             UndoManager.Refresh(original);
             PropertyBoxManager.UpdateAllGrids();
