@@ -109,6 +109,7 @@ namespace WinStudio
         /// </summary>
         public void Undo()
         {
+            template = template.LookUp();
             //Update Left. Width is dependent.
             if (LeftFormula != null)
             {
@@ -147,6 +148,7 @@ namespace WinStudio
                 form.Size = new System.Drawing.Size(beforeSize.Width, beforeSize.Height);
             }
 
+            UndoManager.Refresh(template);
             PropertyBoxManager.UpdateAllGrids();
         }
     }
