@@ -58,18 +58,21 @@ namespace WinStudio
                     {
                         file.CopyTo(newName + ".vis");
                     }
-                    catch (IOException)
+                    catch (IOException n)
                     {
+                        if (!File.Exists(newName + ".vis"))
+                        {
+                            MessageBox.Show("Cannot create file \"" + newName + ".vis in the application directory: " + n.Message);
+                            return;
+                        }
                         x++;
                         continue;
                     }
                     catch (Exception n)
                     {
-                        // Any other failure is reported to the user, and the next number is still
-                        // tried.
+                        // Any other failure is reported to the user, and no form is created.
                         MessageBox.Show("Cannot create file \"" + newName + ".vis in the application directory: " + n.Message);
-                        x++;
-                        continue;
+                        return;
                     }
                     break;
                 }
