@@ -68,8 +68,9 @@ namespace WinStudio
                     VisEngine.CreateOrSetTemplateProperty(template, "Right", transaction.RightFormula);
                     VisEngine.CreateOrSetTemplateProperty(template, "Top", transaction.TopFormula);
                     VisEngine.CreateOrSetTemplateProperty(template, "Bottom", transaction.BottomFormula);
-                    // A form template never has a Canvas, so it is removed instead of restored.
-                    if (template is FormTemplate)
+                    // A form template never has a Canvas, and an empty recorded Canvas means the
+                    // template was on the form, so it is removed instead of restored.
+                    if (template is FormTemplate || string.IsNullOrEmpty(transaction.CanvasFormula))
                     {
                         VisEngine.DeleteTemplateProperty(template, "Canvas");
                     }
