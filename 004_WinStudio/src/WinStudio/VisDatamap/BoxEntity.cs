@@ -47,8 +47,9 @@ namespace uVisStudio.VisDatamap
             {
                 fieldsVisible = value;
                 // Folding only changes height and not the Height property, so the link points are
-                // not rebuilt here.
+                // rebuilt here.
                 height = (fieldsVisible) ? height_expanded : height_collapsed;
+                MakeConnectionPoints();
             }
         }
 
@@ -146,7 +147,7 @@ namespace uVisStudio.VisDatamap
 
             this.height_expanded = height_expanded;
             this.height_collapsed = height_collapsed;
-            // Going through the property sets height to the collapsed value.
+            // Going through the property sets height to the collapsed value and rebuilds the points.
             this.FieldsVisible = false;
 
         }
