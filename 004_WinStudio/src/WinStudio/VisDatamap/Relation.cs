@@ -64,7 +64,7 @@ namespace uVisStudio.VisDatamap
 
             // XOR ignores the order of source and sink, so reversed relations that are equal also
             // get the same hash. Throws if either box is null.
-            return (this.source.GetHashCode() ^ this.sink.GetHashCode() ^ this.relationType.GetHashCode());
+            return (this.source.GetHashCode() ^ this.sink.GetHashCode() ^ (this.relationType == RelationType.manyone ? RelationType.onemany : this.relationType).GetHashCode());
         }
     }
 }
