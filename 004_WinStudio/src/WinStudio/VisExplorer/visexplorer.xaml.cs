@@ -138,9 +138,9 @@ namespace WinStudio.VisExplorer {
           continue;
         var name = Path.GetFileNameWithoutExtension(item.File);
         var form = VisEngine.GetFormTemplate(name, -1);
-        // Children are rebuilt only when the counts already match; any other case, including a
-        // form that is not open, leaves the file with no template nodes.
-        if(form != null && form.Templates.Count == item.Templates.Count) {
+        // Children are rebuilt whenever the form is open; a form that is not open leaves the
+        // file with no template nodes.
+        if(form != null) {
           item.RemoveTemplates();
           foreach(var template in form.Templates) {
             var t = template.Value;
