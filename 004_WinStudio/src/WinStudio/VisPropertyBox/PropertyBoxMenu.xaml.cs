@@ -413,7 +413,8 @@ namespace WinStudio.VisPropertyBox
                     var icon = new Image();
                     icon.Width = 16;
                     icon.Height = 16;
-                    icon.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri(VisEngine.ProgramDirectory + @"\Icons\" + cat.Icon));
+                    if (!string.IsNullOrEmpty(cat.Icon))
+                        icon.Source = new System.Windows.Media.Imaging.BitmapImage(new System.Uri(VisEngine.ProgramDirectory + @"\Icons\" + cat.Icon));
                     menuItem.Icon = icon;
                     menuItem.ToolTip = (att.LongHelp == null) ? att.ShortHelp : att.LongHelp;
                     menuItem.Tag = pi;
