@@ -431,15 +431,18 @@ namespace WinStudio.VisPropertyBox
             }
             if (openedFromFloatingWindow)
             {
-                // Reuses the floating window that made the request. This passes e.Instance, which
-                // is null when a template was selected without an instance.
+                // Reuses the floating window that made the request. The template itself is passed
+                // when it was selected without an instance.
                 openedFrom.Grid.Tpl = tpl;
                 string id = "";
                 if (tpl is FormTemplate)
                     id = " cloneID " + (tpl as FormTemplate).cloneID.ToString();
                 openedFrom.Dock.Title = tpl.Name + id;
                 openedFrom.Grid.UpdateMenu();
-                openedFrom.Grid.CreateProperties(e.Instance);
+                if (e.Instance == null)
+                    openedFrom.Grid.CreateProperties(tpl);
+                else
+                    openedFrom.Grid.CreateProperties(e.Instance);
             }
         }
 
