@@ -14,6 +14,7 @@ namespace WinStudio {
       var img = new BitmapImage();
       var mStream = new MemoryStream();
       image.Save(mStream, System.Drawing.Imaging.ImageFormat.Png);
+      mStream.Position = 0;
       img.BeginInit();
       img.StreamSource = mStream;
       img.EndInit();
@@ -76,9 +77,10 @@ namespace WinStudio {
 
 
     public static System.Drawing.Point PointToClient(this VisComponent instance, System.Drawing.Point point) {
-      if(instance.GuiInstance == null)
-        return instance.Canvas.PointToClient(point);
-      else
+      if(instance.GuiInstance == null) {
+        System.Drawing.Point relPoint = instance.Canvas.PointToClient(point);
+        return new System.Drawing.Point(relPoint.X - instance.RelativeX(instance.Left), relPoint.Y - instance.RelativeY(instance.Top));
+      } else
         return instance.GuiInstance.PointToClient(point);
     }
 
