@@ -22,6 +22,7 @@ namespace uVisStudio
 			BitmapImage result = new BitmapImage();
 			System.IO.MemoryStream stream = new System.IO.MemoryStream();
 			image.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+			stream.Position = 0;
 			result.BeginInit();
 			result.StreamSource = stream;
 			result.EndInit();
