@@ -359,7 +359,10 @@ namespace uVisStudio.VisPropertyBox
                     studioGrid.Grid.Tpl = tpl;
                     studioGrid.Dock.Title = tpl.Name + ext;
                     studioGrid.Grid.UpdateMenu();
-                    studioGrid.Grid.CreateProperties(e.Instance);
+                    if (e.Instance == null)
+                        studioGrid.Grid.CreateProperties(tpl);
+                    else
+                        studioGrid.Grid.CreateProperties(e.Instance);
                     studioGrid.Dock.Show();
                 }
            }
