@@ -92,7 +92,7 @@ namespace WinStudio {
             if (this.TopFormula != null) {
                 VisEngine.SetTemplateFormula(this.template, "Top", this.TopFormula);
             }
-            if (this.RightFormula != null) {
+            if (this.BottomFormula != null) {
                 VisEngine.SetTemplateFormula(this.template, "Bottom", this.BottomFormula);
             }
             if (this.WidthFormula != null) {
@@ -108,6 +108,8 @@ namespace WinStudio {
                 var f = instance.FindForm();
                 f.Size = new Size(this.beforeSize.Width, this.beforeSize.Height);
             }
+
+            UndoManager.Refresh(this.template);
         }
     }
 }
