@@ -491,7 +491,7 @@ namespace uVisStudio.VisDatamap
             
             //set visibility of the list inside the box entity.            
             Border b = (Border)((System.Windows.Controls.Panel)((StackPanel)((Image)sender).Parent).Parent).Parent; // b==box/border
-            string name = b.Name;
+            string name = b.Uid;
             BoxEntity box = (BoxEntity)(b).Tag;
 
             if (box == null)
@@ -528,7 +528,7 @@ namespace uVisStudio.VisDatamap
                 if (selectedBox == null)
                     return;
 
-                // selectedBox holds the border name, which is the table name. It is only set by a
+                // selectedBox holds the border Uid, which is the table name. It is only set by a
                 // press on a box that was drawn in the current pass, so the lookup finds it.
                 BoxEntity box = borderDictionary[selectedBox];
 
@@ -674,7 +674,7 @@ namespace uVisStudio.VisDatamap
             
             Point originalMarginPoint = Mouse.GetPosition(this);
 
-            selectedBox = b.Name;
+            selectedBox = b.Uid;
 
             resizeStruct tresize = new resizeStruct();
             tresize.resizePoint = originalMarginPoint;
@@ -756,7 +756,7 @@ namespace uVisStudio.VisDatamap
             {
                 Border b = new Border
                 {
-                    Name = boxEntity.Name,
+                    Uid = boxEntity.Name,
                     Width = boxEntity.Width,
                     Height = boxEntity.Height,
                     Background = boxBrush,
@@ -830,7 +830,7 @@ namespace uVisStudio.VisDatamap
                 
                 // Add throws on a duplicate name. The catch then marks the box disabled, so it is
                 // skipped on every later redraw.
-                borderDictionary.Add(b.Name, boxEntity);
+                borderDictionary.Add(b.Uid, boxEntity);
 
                 if (boxEntity.fieldsVisible)
                 {
