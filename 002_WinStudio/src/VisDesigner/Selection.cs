@@ -658,8 +658,6 @@ namespace uVisStudio.VisDesigner
                 pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
                 g.DrawLine(pen, 0, 0, this.Width, 0);
             }
-
-            g.Dispose();
         }
     }
 
@@ -717,8 +715,6 @@ namespace uVisStudio.VisDesigner
             }
 
             g.DrawRectangle(new System.Drawing.Pen(System.Drawing.Brushes.White), 0, 0, width, width);
-
-            g.Dispose();
         }
 
         /// <summary>
