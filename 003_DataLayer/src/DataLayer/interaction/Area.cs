@@ -140,11 +140,9 @@ namespace DataLayer.interaction
 
             get
             {
-                // Until a point has changed since the last build, the shared array is taken from
-                // the first line. Once RecalculatePoints is set, the cached array is kept as it
-                // is.
-                if (!FirstLine.RecalculatePoints || points == null)
-                    points = FirstLine.FirstInstancePoints;
+                // The first line's array is shared and is rebuilt there once a start point has been
+                // registered.
+                points = FirstLine.FirstInstancePoints;
                 return points;
             }
             set
@@ -176,8 +174,9 @@ namespace DataLayer.interaction
                 // The array holds one point per instance, in bundle order. Each point is read from
                 // that instance's Area, so every shape in the bundle must be an Area or the cast
                 // throws.
-                if (!RecalculatePoints || points == null)
+                if (RecalculatePoints || points == null)
                 {
+                    RecalculatePoints = false;
                     points = new PointF[Instance.Bundle.Instances.Count];
                     for (int i = 0; i < Instance.Bundle.Instances.Count; i++)
                     {
@@ -314,8 +313,8 @@ namespace DataLayer.interaction
                     // The coordinates are cut to whole numbers before they are stored as a PointF.
                     // For example, (10.7, 3.2) becomes (10, 3).
                     Point = new PointF((int)startPoint[0], (int)startPoint[1]);
-                    // Registering the point also sets RecalculatePoints, so the next read of
-                    // Points keeps the array cached here.
+                    // Registering the point sets the first line's RecalculatePoints, so the next
+                    // read of Points rebuilds the shared array.
                     addPoint(Instance, Point);
                 }
             }
@@ -467,7 +466,7 @@ namespace DataLayer.interaction
             if (FirstLine.FirstInstanceStartPoints.ContainsKey(instance))
                 FirstLine.FirstInstanceStartPoints[instance] = point;
             else FirstLine.FirstInstanceStartPoints.Add(instance, point);
-            RecalculatePoints = true;
+            FirstLine.RecalculatePoints = true;
 
         }
 
