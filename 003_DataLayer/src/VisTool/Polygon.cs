@@ -244,7 +244,10 @@ namespace VisTool {
       if (fill) {
 	Brush brush = new SolidBrush(backColor);
 	e.Graphics.FillPath(brush, p);
+	brush.Dispose();
       }
+      p.Dispose();
+      pen.Dispose();
     }
   }
 }
