@@ -386,6 +386,8 @@ namespace DataLayer.interaction
                 e.Graphics.DrawLine(p, 1, 1, LeftTransperentLength - 1, 1);
                 e.Graphics.DrawLine(p, Width - 1, 1, Width - LeftTransperentLength + 1, 1);
             }
+            sb.Dispose();
+            p.Dispose();
             base.OnPaint(e);
         }
         protected override void OnMouseDown(MouseEventArgs e)

@@ -347,8 +347,10 @@ namespace DataLayer.interaction
                 this.create(e);
                 Brush brush = new SolidBrush(this.drawingColor);
                 e.Graphics.DrawPath(pen, this.Path);
+                brush.Dispose();
                 brush = new SolidBrush(this.BackColor);
                 e.Graphics.FillPath(brush, this.Path);
+                brush.Dispose();
                 brush = new SolidBrush(this.ForeColor);
                 // Tag must hold a ControlInstance with a Bundle or this line throws.
                 VisTool.ControlInstance ci = (VisTool.ControlInstance)this.Tag;

@@ -223,6 +223,7 @@ namespace DataLayer.interaction
             if (Visible)
             {
                 Create();
+                if (pen != null) pen.Dispose();
                 pen = new Pen(BorderColor, 1F);
                 pen.DashStyle = borderStyle;
                 pen.Width = Weight;
