@@ -1284,6 +1284,7 @@ namespace DataLayer.interaction
             pen.Dispose();
             brushRect.Dispose();
             brushRect2.Dispose();
+            base.OnPaint(e);
         }
     }
 }

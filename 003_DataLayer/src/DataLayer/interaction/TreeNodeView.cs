@@ -941,6 +941,7 @@ namespace DataLayer.interaction
             {
 
             }           
+            base.OnPaint(e);
         }
         #endregion
     }
