@@ -203,6 +203,9 @@ namespace VisLibrary.Tests
             Assert.False(box.IsVisible(40, 30));
             ShapeLabel label = new ShapeLabel { Left = 5, Top = 6, Width = 50, Height = 20 };
             Assert.Equal(new RectangleF(5, 6, 50, 20), label.Path.GetBounds());
+            box.Location = new Point(50, 60);
+            box.Top = 20;
+            Assert.Equal(new Point(50, 20), box.Location);
         }
 
         [Fact]
@@ -243,6 +246,11 @@ namespace VisLibrary.Tests
             surface.Mouse(false, 5, 5);
             surface.Mouse(false, 50, 50);
             Assert.Equal(new[] { "over click", "over leave", "under leave" }, log);
+            // a shape taken off its canvas and put back is clicked again
+            under.Canvas = null;
+            under.Canvas = surface;
+            surface.Mouse(true, 5, 5);
+            Assert.Equal("under click", log.Last());
         }
 
         [Fact]
@@ -257,6 +265,15 @@ namespace VisLibrary.Tests
             Assert.Equal(40 + (int)Math.Round(60 * 850 / 121.0), march);
             Assert.Equal(march, scale.HPos(scale.CalculateDateTime(march)));
             Assert.Equal(0, scale.HPos(new DateTime(2012, 6, 1)));
+            // with borders given as times alone, the pixels are filled in from the intervals
+            HorizontalTimeScale times = new HorizontalTimeScale();
+            times.BorderValues = new List<DateTime> { new DateTime(2012, 1, 1), new DateTime(2012, 5, 1) };
+            times.HPos(new DateTime(2012, 3, 1));
+            Assert.Equal(2, times.BorderPixels.Count);
+            // a periodic scale of years puts each year one period length further
+            HorizontalTimeScale years = new HorizontalTimeScale { Periodic = true, PeriodicPresentation = PeriodicPresentationType.Years,
+                PeriodStartTime = new DateTime(2010, 1, 1), PeriodEndTime = new DateTime(2015, 1, 1), PeriodLength = 100, PeriodicSteps = 1 };
+            Assert.Equal(100, years.HPos(new DateTime(2011, 1, 1)));
         }
 
         [Fact]
@@ -268,6 +285,13 @@ namespace VisLibrary.Tests
             Assert.Equal(new Rectangle(104, 34, 43, 36), grid.Cell(1, 1).guiInstance.Bounds);
             Assert.Equal(new Rectangle(4, 74, 96, 3), grid.Cell(0, 2).guiInstance.Bounds);
             Assert.Throws<IndexOutOfRangeException>(() => grid.Cell(2, 0));
+            // a row added after the first paint keeps the cells and what stands in them
+            VisTool.Canvas cell = grid.Cell(0, 0);
+            using (Bitmap bitmap = new Bitmap(200, 100))
+                grid.DrawToBitmap(bitmap, new Rectangle(0, 0, 200, 100));
+            grid.RowsHeight = new List<int> { 30, 40, 5, 20 };
+            Assert.Same(cell, grid.Cell(0, 0));
+            Assert.False(cell.guiInstance.IsDisposed);
         }
     }
 }
