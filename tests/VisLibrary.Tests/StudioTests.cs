@@ -10,7 +10,7 @@ using Xunit;
 
 namespace VisLibrary.Tests
 {
-    /// <summary>The studio's designer and property grid commands (004_WinStudio/src/uVisStudio/UndoManager.cs), each ending
+    /// <summary>The studio's designer and property grid commands (Studio/src/uVisStudio/UndoManager.cs), each ending
     /// with a TreeChange refresh (UndoManager.Refresh), its formula popup and its save, through the engine calls they make.</summary>
     public class StudioTests
     {
