@@ -180,17 +180,17 @@ bool WeakSeparator(int n, int syFol, int repFol) {
 	/// table blocks, each with its relations.
 	/// </summary>
 	void Deserialization() {
-		while (la.kind == 1 || la.kind == 6) {
-			if (la.kind == 1) {
+		while (la.kind == Space_Sym || la.kind == NewLine_Sym) {
+			if (la.kind == Space_Sym) {
 				Get();
 			} else {
 				Get();
 			}
 		}
-		while (la.kind == 3) {
+		while (la.kind == ident_Sym) {
 			Modes();
 		}
-		if (la.kind == 7) {
+		if (la.kind == Separator_Sym) {
 			SeparatorNewLine();
 		}
 		Expect(database_Sym);
@@ -201,10 +201,10 @@ bool WeakSeparator(int n, int syFol, int repFol) {
 		dataMap.ConnectionString=connectionString;
 		
 		
-		while (la.kind == 7) {
+		while (la.kind == Separator_Sym) {
 			SeparatorNewLine();
 			// Blank separator lines between table blocks are allowed.
-			while (la.kind == 7) {
+			while (la.kind == Separator_Sym) {
 				SeparatorNewLine();
 			}
 			Expect(table_Sym);
@@ -214,7 +214,7 @@ bool WeakSeparator(int n, int syFol, int repFol) {
 			Relationship relationship;
 			Relation(fromTable,out relationship);
 			// The parsed relationships are not collected here.
-			while (la.kind == 3) {
+			while (la.kind == ident_Sym) {
 				Relation(fromTable,out relationship);
 			}
 		}
@@ -223,7 +223,7 @@ bool WeakSeparator(int n, int syFol, int repFol) {
 	void Modes() {
 		string propName=""; 
 		string propValue=""; 
-		Expect(3);
+		Expect(ident_Sym);
 		propName=token.val; 
 		Expect(colon_Sym);
 		AnyFormulaText(out propValue);
@@ -234,9 +234,9 @@ bool WeakSeparator(int n, int syFol, int repFol) {
 	}
 
 	void SeparatorNewLine() {
-		Expect(7);
-		while (la.kind == 1 || la.kind == 6) {
-			if (la.kind == 1) {
+		Expect(Separator_Sym);
+		while (la.kind == Space_Sym || la.kind == NewLine_Sym) {
+			if (la.kind == Space_Sym) {
 				Get();
 			} else {
 				Get();
@@ -256,25 +256,25 @@ bool WeakSeparator(int n, int syFol, int repFol) {
 			while (StartOf(2)) {
 				Get();
 				formula+=token.val; 
-				while (la.kind == 2) {
+				while (la.kind == ProgramNewLine_Sym) {
 					// A ProgramNewLine continues the text onto the next line, and the token that
 					// follows it is added as well.
-					Expect(2);
+					Expect(ProgramNewLine_Sym);
 					Get();
 					formula+=token.val; 
 				}
 			}
 			// This is restored on every path, so spaces are ignored again after the value.
 			scanner.SetIgnoreSpaceState(true);
-			Expect(6);
-			while (la.kind == 1 || la.kind == 6) {
-				if (la.kind == 1) {
+			Expect(NewLine_Sym);
+			while (la.kind == Space_Sym || la.kind == NewLine_Sym) {
+				if (la.kind == Space_Sym) {
 					Get();
 				} else {
 					Get();
 				}
 			}
-		} else if (la.kind == 14) {
+		} else if (la.kind == nul_Sym) {
 			scanner.SetIgnoreSpaceState(true);
 			Get();
 		} else { scanner.SetIgnoreSpaceState(true); SynErr(16); }
@@ -284,14 +284,14 @@ bool WeakSeparator(int n, int syFol, int repFol) {
 		string ident;string defAnyFormulaText=""; 
 		CardinalityType cardinality=CardinalityType.Unknown;
 		
-		Expect(3);
+		Expect(ident_Sym);
 		ident=token.val; 
 		Expect(colon_Sym);
-		if (la.kind == 9) {
+		if (la.kind == one_Sym) {
 			Get();
 			// "one" gives ONE and "many" gives MANY, naming the relation from the far side.
 			cardinality = CardinalityType.ONE;
-		} else if (la.kind == 8) {
+		} else if (la.kind == many_Sym) {
 			Get();
 			cardinality = CardinalityType.MANY;
 		} else SynErr(17);
@@ -309,7 +309,7 @@ bool WeakSeparator(int n, int syFol, int repFol) {
 		la.val = "";		
 		Get();
 		Deserialization();
-		Expect(0);
+		Expect(EOF_SYM);
 
 	}
 } // end Parser
