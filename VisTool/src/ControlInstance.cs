@@ -37,8 +37,8 @@ namespace VisTool
       public InstanceProp[] propertyValues;              // Holds the value of the formulas of TemplateProperties
       public DataRow Row;                                // DataRow instance
       public ControlInstance canvas;    // This member only applies to shapes 
-      private int bd;
-      public int zOrder { get { return bd; } set { bd = value; } }
+      private int zOrderValue;
+      public int zOrder { get { return zOrderValue; } set { zOrderValue = value; } }
       /// <summary>
       /// A shape without an explicit canvas falls back to the topmost instance, found by walking
       /// Bundle.Parent up to the root bundle.
@@ -170,7 +170,7 @@ namespace VisTool
       {
           object renderedInstance= null;
           if (instance.IsShape)
-              renderedInstance = instance.Shape as Shape;
+              renderedInstance = instance.Shape;
           else 
               renderedInstance = instance.guiInstance;
           return renderedInstance;  
@@ -298,11 +298,11 @@ namespace VisTool
               bool isArray = value.GetType().IsArray;
 
               bool controlIsNotShape = !ctrl.IsShape;
-              bool propIsNameOrTop =  String.Compare(propGUI.Name, "Left", true) == 0
+              bool propIsLeftOrTop =  String.Compare(propGUI.Name, "Left", true) == 0
                                     || String.Compare(propGUI.Name, "Top", true) == 0;
               // Formula positions are in content coordinates, so a control inside a scrolled panel
               // is shifted by the current scroll offset.
-              if (controlIsNotShape && propIsNameOrTop) // If the control is WindowControl(not IShapeBase) and property is LEFT or TOP
+              if (controlIsNotShape && propIsLeftOrTop) // If the control is WindowControl(not IShapeBase) and property is LEFT or TOP
                   value = adjustScrollingProp(propGUI.Name, ctrl, value);  // Adjust it with canvas SCROLL offset
              
               // If it is Winforms based control set multiline else use the original value
@@ -444,12 +444,12 @@ namespace VisTool
           if (context.propertyValues[propIndex].Initialized) // Do not process a property if it has been visited
               return;
           context.propertyValues[propIndex].Initialized = true;
-          StatementList ss = prop.expr as StatementList;       
+          StatementList statements = prop.expr as StatementList;       
           // Handle functions differently
-          Expression sthExpr = ss.expressions[0];
-          if (sthExpr is FunctionProperty)
+          Expression firstStatement = statements.expressions[0];
+          if (firstStatement is FunctionProperty)
           {
-              MethodInfo listener = (sthExpr.Eval(context, tpl, Parser.RuntimeState.Default) as MethodObject).Method;
+              MethodInfo listener = (firstStatement.Eval(context, tpl, Parser.RuntimeState.Default) as MethodObject).Method;
               Type hType = prop.PropertyEventSetter.EventHandlerType;
               // A function reference is bound as a static delegate of the event's own handler
               // type.

@@ -141,21 +141,21 @@ namespace VisTool
         public override object Eval(ControlInstance context, Template tpl, Parser.RuntimeState runtime)
         {
             VisEngine.curExprToken = token;
-            ControlInstance baseInst, targetInst = (ControlInstance)leftNode.Eval(context, tpl, runtime);
-            FormTemplate frmTpl = targetInst.Bundle.template.FormTpl;
+            ControlInstance found, searchFrom = (ControlInstance)leftNode.Eval(context, tpl, runtime);
+            FormTemplate frmTpl = searchFrom.Bundle.template.FormTpl;
             // Creates instances for the target template before searching, so a template that has
             // not been built yet can still be found.
             if (!targetTpl.Updated)
                 VisEngine.CreateInstances(targetTpl, runtime);
             // Searches from the given instance up through its ancestors and returns the nearest
             // match.
-            while (targetInst != null)
+            while (searchFrom != null)
             {
-                Template tmpl = targetInst.Bundle.template;
-                baseInst = FindTargetControl(targetInst, targetTpl);
-                if (baseInst != null)
-                    return baseInst;
-                targetInst = targetInst.Bundle.Parent;
+                Template tmpl = searchFrom.Bundle.template;
+                found = FindTargetControl(searchFrom, targetTpl);
+                if (found != null)
+                    return found;
+                searchFrom = searchFrom.Bundle.Parent;
             }
             throw new Exception(targetTpl + " has no controls");
         }
@@ -192,20 +192,20 @@ namespace VisTool
         {
             VisEngine.curExprToken = token;
             Template targetTpl;
-            ControlInstance baseInst, targetInst = (ControlInstance)leftNode.Eval(context, tpl, runtime);
-            FormTemplate frmTpl = targetInst.Bundle.template.FormTpl;
+            ControlInstance found, searchFrom = (ControlInstance)leftNode.Eval(context, tpl, runtime);
+            FormTemplate frmTpl = searchFrom.Bundle.template.FormTpl;
             // Looks the template up by name in the same form as the left-hand instance.
             if (!frmTpl.Templates.TryGetValue(targetTplName, out targetTpl))
                 throw new Exception("Cannot locate " + targetTplName + " in the form");
             if (!targetTpl.Updated)
                 VisEngine.CreateInstances(targetTpl, runtime);
-            while (targetInst != null)
+            while (searchFrom != null)
             {
-                Template tmpl = targetInst.Bundle.template;
-                baseInst = TemplateRefExpr.FindTargetControl(targetInst, targetTpl);
-                if (baseInst != null)
-                    return baseInst;
-                targetInst = targetInst.Bundle.Parent;
+                Template tmpl = searchFrom.Bundle.template;
+                found = TemplateRefExpr.FindTargetControl(searchFrom, targetTpl);
+                if (found != null)
+                    return found;
+                searchFrom = searchFrom.Bundle.Parent;
             }
             throw new Exception(targetTplName + " has no controls");
         }

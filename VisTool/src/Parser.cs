@@ -376,12 +376,12 @@ namespace VisTool
                     return false;
                 case PathState.Unknown:
                     if (IsDot(pi.dot, "!", "-="))
-                        return IsB() || IsA() || IsC();
-                    return IsA() || IsB() || IsC();
+                        return IsControlStep() || IsDataStep() || IsGlobalStep();
+                    return IsDataStep() || IsControlStep() || IsGlobalStep();
                 case PathState.Control:
                     if (IsDot(pi.dot, "!", "-="))
-                        return IsB() || IsA();
-                    return IsA() || IsB();
+                        return IsControlStep() || IsDataStep();
+                    return IsDataStep() || IsControlStep();
                 case PathState.Map:
                     if (IsDot(pi.dot, ".", "!") && IsSet())
                     {
@@ -442,7 +442,7 @@ namespace VisTool
         /// prefixed relation, aggregate, then the unprefixed forms. The prefixed forms look at the
         /// tokens ahead, so they must run first.
         /// </summary>
-        bool IsA()
+        bool IsDataStep()
         {
             if (IsPrefixedField())
             {
@@ -487,7 +487,7 @@ namespace VisTool
         /// whose type is a ControlInstance keeps the path in the Control state, so further member
         /// steps can follow it.
         /// </summary>
-        bool IsB()
+        bool IsControlStep()
         {
             if (IsControlJoin() || IsPrefixedControlJoin())
             {
@@ -515,7 +515,7 @@ namespace VisTool
         /// This tries names that are not tied to the current template: other forms, fields of
         /// ancestors' data sources, map tables, then system functions.
         /// </summary>
-        bool IsC()
+        bool IsGlobalStep()
         {
             if (IsForm())
             {
@@ -1130,11 +1130,11 @@ namespace VisTool
                 resultType = funcPropInfo[0].ReturnType;
                 return true;
             }
-            MethodInfo eventInfo;
-            if (IsUserEventHandlerName(target, out eventInfo))
+            MethodInfo userMethod;
+            if (IsUserEventHandlerName(target, out userMethod))
             {
                 if (pi.leftNode == null) pi.leftNode = new MeExpr(token);
-                FunctionProperty f = new FunctionProperty(pi.leftNode, eventInfo, token);
+                FunctionProperty f = new FunctionProperty(pi.leftNode, userMethod, token);
                 f.thirdParty = true;
                 pi.leftNode = f;
                 resultType = null;
@@ -1609,8 +1609,8 @@ namespace VisTool
                 // as a snippet, and the path's value is concatenated after it.
                 if (isTail && pi.state != PathState.Field&& pi.state != PathState.System && pi.state != PathState.Aggregate)
                 {
-                    Expression controlProp = new Constant<string>(MakeSnippet(startSnippet, startPath));
-                    if (tail == null) tail = controlProp; else tail = new SQLConcatExpr(tail, controlProp);
+                    Expression snippet = new Constant<string>(MakeSnippet(startSnippet, startPath));
+                    if (tail == null) tail = snippet; else tail = new SQLConcatExpr(tail, snippet);
                     isTail = false;
                     Template Tsource = pi.T.ParentTemplate;
                     while (Tsource != null && Tsource.dataSource == null)

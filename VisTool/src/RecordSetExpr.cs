@@ -193,11 +193,11 @@ namespace VisTool
             if (dynamicFields == null)
             {
                 Field field;
-                foreach (Expression nid in expFields)
+                foreach (Expression fieldExpr in expFields)
                 {
                     // Evaluated with no control context and RuntimeState.Init, so a dynamic field
                     // expression cannot depend on the current control.
-                    field = (Field)nid.Eval(null, tpl, Parser.RuntimeState.Init);
+                    field = (Field)fieldExpr.Eval(null, tpl, Parser.RuntimeState.Init);
                     if (fields.Count(p => p.@field.ToUpperInvariant() == field.@field.ToUpperInvariant()
                         && p.alias.ToUpperInvariant() == field.alias.ToUpperInvariant()
                         && p.isAggregate == field.isAggregate) == 0)
@@ -348,34 +348,34 @@ namespace VisTool
         public DataRelation LinkRecordSetExpr(RecordSetExpr toBeLinkedRecordSetExpr,
             List<Field> fromKeyFields, List<Field> toKeyFields, string linkName, CardinalityType cardinality)
         {
-            DataColumn[] primaryKey, linkKey;
+            DataColumn[] fromColumns, toColumns;
             DataColumn[] parentColumns = null;
             DataColumn[] childColumns = null;
             DataRelation relation;
 
-            DataTable dataTable1 = RecordSet;
-            DataTable dataTable2 = toBeLinkedRecordSetExpr.RecordSet;
+            DataTable fromTable = RecordSet;
+            DataTable toTable = toBeLinkedRecordSetExpr.RecordSet;
 
-            primaryKey = new DataColumn[fromKeyFields.Count];
+            fromColumns = new DataColumn[fromKeyFields.Count];
             for (int i = 0; i < fromKeyFields.Count; i++)
-                primaryKey[i] = dataTable1.Columns[fromKeyFields[i].prefix + "." + fromKeyFields[i].@field];
+                fromColumns[i] = fromTable.Columns[fromKeyFields[i].prefix + "." + fromKeyFields[i].@field];
 
-            linkKey = new DataColumn[toKeyFields.Count];
+            toColumns = new DataColumn[toKeyFields.Count];
             for (int i = 0; i < toKeyFields.Count; i++)
-                linkKey[i] = dataTable2.Columns[toKeyFields[i].prefix + "." + toKeyFields[i].@field];
+                toColumns[i] = toTable.Columns[toKeyFields[i].prefix + "." + toKeyFields[i].@field];
 
             // For many-to-one the linked set is the parent; for one-to-many this set is. Any other
             // cardinality leaves both arrays null.
             switch (cardinality)
             {
                 case CardinalityType.ONE:
-                    parentColumns = linkKey;
-                    childColumns = primaryKey;
+                    parentColumns = toColumns;
+                    childColumns = fromColumns;
                     break;
 
                 case CardinalityType.MANY:
-                    parentColumns = primaryKey;
-                    childColumns = linkKey;
+                    parentColumns = fromColumns;
+                    childColumns = toColumns;
                     break;
             }
 

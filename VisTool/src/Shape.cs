@@ -145,9 +145,9 @@ namespace VisTool
             set { borderStyleString = value;
             // Matching ignores case, and any unrecognised name falls back to Solid. A null value
             // throws here after the string has already been stored.
-            string styleLower = value.ToUpper();
+            string styleUpper = value.ToUpper();
 
-                switch (styleLower)
+                switch (styleUpper)
                 {
                     case "DOT":
                         borderStyle = DashStyle.Dot;
@@ -311,7 +311,7 @@ namespace VisTool
                 {
                     // The pen is built lazily and cached until BorderColor, Weight or BorderStyle
                     // clears it.
-                    pen = new Pen(BorderColor, (float)1f);
+                    pen = new Pen(BorderColor, 1f);
                     pen.DashStyle = borderStyle;
                     pen.Width = (float)Weight;
                 }

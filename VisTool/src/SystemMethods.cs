@@ -135,17 +135,17 @@ namespace VisTool
         /// </summary>
         public static DateTime RealOrSimulatedDateTime()
         {
-            string x = Maps.Hotmap.TimeMode;
+            string timeMode = Maps.Hotmap.TimeMode;
             // A map may also give the time as its own SimulatedTime setting.
-            if (x.Trim() == "simulated") x += "," + Maps.Hotmap.SimulatedTime;
+            if (timeMode.Trim() == "simulated") timeMode += "," + Maps.Hotmap.SimulatedTime;
 
 
-            if (x.Contains("simulated,"))
+            if (timeMode.Contains("simulated,"))
             {
                 // Replace removes every "simulated," in the text, not just the prefix. The rest is
                 // parsed with the current culture and throws FormatException when it is not a
                 // date.
-                string simTime = x.Replace("simulated,",""); // Parse the simulated time from the TimeMode field
+                string simTime = timeMode.Replace("simulated,",""); // Parse the simulated time from the TimeMode field
                 simTime = simTime.Trim();
                 DateTime time = DateTime.Parse(simTime);
 
@@ -400,9 +400,9 @@ namespace VisTool
             }
             else
             {
-                instanceControl = (System.Windows.Forms.Control)instance.guiInstance;
+                instanceControl = instance.guiInstance;
                 // For controls Canvas must be non-null, since its guiInstance is read.
-                canvasControl = (System.Windows.Forms.Control)Canvas.guiInstance;
+                canvasControl = Canvas.guiInstance;
                 currentObj = instanceControl;
                 propInfo = typeof(System.Windows.Forms.Control).GetProperty(propName);
                 ins = propInfo.GetValue(instanceControl, null);
@@ -477,7 +477,7 @@ namespace VisTool
                 }
                 else
                 {
-                    instanceControl = (System.Windows.Forms.Control)instance.guiInstance;
+                    instanceControl = instance.guiInstance;
                     propInfo = typeof(System.Windows.Forms.Control).GetProperty(propertyName);
                     propInfo.SetValue(instanceControl, val, new object[] { });
                 }
@@ -515,7 +515,7 @@ namespace VisTool
                 }
                 else
                 {
-                    instanceControl = (System.Windows.Forms.Control)instance.guiInstance;
+                    instanceControl = instance.guiInstance;
                     propInfo = typeof(System.Windows.Forms.Control).GetProperty(propertyName);
                     ins = propInfo.GetValue(instanceControl, null);
                 }

@@ -83,18 +83,18 @@ namespace VisTool
 	{
 		// Only the extension is changed, so "C:\a\Form1.vis" gives "C:\a\Form1.cs" and
 		// "C:\a\Form1.csproj".
-		string cs_proj_Path = Path.ChangeExtension(visFilePath, ".cs");
-		string target_csproj_Path = Path.ChangeExtension(visFilePath, ".csproj");
+		string csFilePath = Path.ChangeExtension(visFilePath, ".cs");
+		string csprojPath = Path.ChangeExtension(visFilePath, ".csproj");
 		// The text between the last backslash and the last dot, so "C:\a\Form1.vis" gives "Form1".
 		// It also names the output dll.
 		string nameSpace = visFilePath.Substring(visFilePath.LastIndexOf("\\") + 1, (visFilePath.LastIndexOf(".") - visFilePath.LastIndexOf("\\") - 1));
 
 		// A form with no .cs or no .csproj file has no user code to build, so this counts as
 		// success.
-		if (!File.Exists(cs_proj_Path) || !File.Exists(target_csproj_Path)) return true;
+		if (!File.Exists(csFilePath) || !File.Exists(csprojPath)) return true;
 		CodeDomProvider provider = new Microsoft.CSharp.CSharpCodeProvider();
 		CompilerParameters compPars = new CompilerParameters();
-		XElement root = XElement.Load(target_csproj_Path);
+		XElement root = XElement.Load(csprojPath);
 
 		// Element names are matched on their local name and upper-cased, so the project's XML
 		// namespace and casing do not matter.
@@ -134,11 +134,11 @@ namespace VisTool
 
 		compPars.GenerateInMemory = false;
 		compPars.TreatWarningsAsErrors = false;
-		CompilerResults res = provider.CompileAssemblyFromFile(compPars, cs_proj_Path);
+		CompilerResults res = provider.CompileAssemblyFromFile(compPars, csFilePath);
 		// CodeDom puts warnings in Errors too, so a warning alone makes this method return false.
 		if (res.Errors.Count > 0)
 		{
-			Debug.Print("Errors building {0} into {1}", cs_proj_Path, res.PathToAssembly);
+			Debug.Print("Errors building {0} into {1}", csFilePath, res.PathToAssembly);
 			foreach (CompilerError ce in res.Errors)
 				Debug.Print("  {0}", ce.ToString());
 		}
@@ -495,7 +495,7 @@ namespace VisTool
 		foreach (FormInstance inst in bundle.Instances)
 		{
 			if(isDesignMode)
-				ShowForm?.Invoke(inst, new DesignModeEventArgs((Form)(object)inst.guiInstance, frmtpl));
+				ShowForm?.Invoke(inst, new DesignModeEventArgs((Form)inst.guiInstance, frmtpl));
 			else
 				inst.guiInstance.Show();
 		}
@@ -549,7 +549,7 @@ namespace VisTool
 							if (bundle.Instances.Count > 0) inst = bundle.Instances[0];
 
 							Object table = tpl.dataSource.Eval(inst, tpl, runtime);
-							if (table == null) goto createdatasource;
+							if (table == null) goto createUnboundInstances;
 							// Here the SQL statement is generated
 							string SQLstring = tpl.dataSource.GetSelect(tpl) + " FROM " + table.ToString();
 							// The data is reloaded only when the SQL text changes or the state is
@@ -560,7 +560,7 @@ namespace VisTool
 								tpl.SQLchanged = true;
 								// Oracle datasource needs connection - but must wait until expressions in SQLstring is eval'ed
 								tpl.dataSource.Load(SQLstring);
-								if (tpl.dataSource.RecordSet == null) goto createdatasource;
+								if (tpl.dataSource.RecordSet == null) goto createUnboundInstances;
 							}
 							DataRow[] rows = tpl.dataSource.RecordSet.Rows.OfType<DataRow>().ToArray();
 							UpdateBundle(ciCreateCtlInst, rows, tpl, null, i, numOfChildBundles);
@@ -578,7 +578,7 @@ namespace VisTool
 					if (bundle.Instances.Count > 0) inst = bundle.Instances[0];
 
 					Object table = tpl.dataSource.Eval(inst, tpl, Parser.RuntimeState.Init);
-					if (table == null) goto createdatasource;
+					if (table == null) goto createUnboundInstances;
 					// Here the SQL statement is generated
 
 					string SQLstring = tpl.dataSource.GetSelect(tpl) + " FROM " + table.ToString();
@@ -589,7 +589,7 @@ namespace VisTool
 						tpl.SQLchanged = true;
 						// Oracle datasource needs connection - but must wait until expressions in SQLstring is eval'ed
 						tpl.dataSource.Load(SQLstring);
-						if (tpl.dataSource.RecordSet == null) goto createdatasource;
+						if (tpl.dataSource.RecordSet == null) goto createUnboundInstances;
 						if (tpl.dataSource.ParentADOLink != null)
 						{
 							var parTemplate = tpl.ParentTemplate;
@@ -645,7 +645,7 @@ namespace VisTool
 			}
 // A template with no data source, or whose load gave nothing, gets one unbound instance per
 // bundle.
-createdatasource:
+createUnboundInstances:
 			if (tpl.ParentTemplate != null)
 			{
 				foreach (Bundle iBundle in tpl.ParentTemplate.bundles)
@@ -675,10 +675,10 @@ createdatasource:
 
 	static void UpdateBundle(ConstructorInfo ciCreateCtlInst, DataRow[] rows, Template tpl, ControlInstance parentInst, int bundleIndex, int numOfChildBundles)
 	{
-		// Number of instances to generate
-		int noInst = 0;
+		// Number of instances the bundle holds now
+		int existingCount = 0;
 		// No rows means exactly one instance. Otherwise there is one instance per row.
-		int res = rows == null ? 1 : rows.Length;
+		int neededCount = rows == null ? 1 : rows.Length;
 		Bundle bundle;
 		if (parentInst != null)
 		{
@@ -700,28 +700,28 @@ createdatasource:
 				if (frmInst.childBundles == null)
 					frmInst.childBundles = new Bundle[numOfChildBundles];
 		}
-		noInst = bundle.Instances.Count;
+		existingCount = bundle.Instances.Count;
 
-		// The bundle is resized to res. For example, 5 instances and 3 rows means instances 3 and
+		// The bundle is resized to neededCount. For example, 5 instances and 3 rows means instances 3 and
 		// 4 are deleted and removed.
-		if (noInst < res)
-			bundle.Instances.Capacity = res;
-		else if (noInst > res)
+		if (existingCount < neededCount)
+			bundle.Instances.Capacity = neededCount;
+		else if (existingCount > neededCount)
 		{
-			tpl.deleteInstances(bundle, res, noInst-res);
-			bundle.Instances.RemoveRange(res, noInst-res);
+			tpl.deleteInstances(bundle, neededCount, existingCount-neededCount);
+			bundle.Instances.RemoveRange(neededCount, existingCount-neededCount);
 		}
 
 		if (rows != null)
 		{
 			// Existing instances are rebound to the new rows. New instances receive their row
 			// through the constructor.
-			int loopOverNoInst = noInst < res ? noInst : res;
-			for (int i = 0; i < loopOverNoInst; i++)
+			int reboundCount = existingCount < neededCount ? existingCount : neededCount;
+			for (int i = 0; i < reboundCount; i++)
 				bundle.Instances[i].Row = rows[i];
 		}
 
-		for (int i = noInst; i < res; i++)
+		for (int i = existingCount; i < neededCount; i++)
 		{
 			ControlInstance inst = ciCreateCtlInst.Invoke(new object[] { tpl.Properties.Count, numOfChildBundles, rows == null ? null : rows[i], bundle })as ControlInstance;
 			// Tag points back to the ControlInstance from whichever visual the instance uses.
@@ -1024,9 +1024,9 @@ createdatasource:
 		ProprtyKind propKind;
 		Type type = null;
 		string propNameLongOrShort = name.ToUpperInvariant();
-		PropertyInfo ppI = null;
-		PropertyInfo pax = null;
-		EventInfo eax = null;
+		PropertyInfo guiProp = null;
+		PropertyInfo extendedProp = null;
+		EventInfo guiEvent = null;
 
 		// The checks run in a fixed order: standard, GUI property, extended property, GUI event,
 		// and otherwise designer. A name matching several kinds takes the first.
@@ -1035,23 +1035,23 @@ createdatasource:
 			propKind = ProprtyKind.Standard;
 			type = typeof(object);
 		}
-		else if (Parser.IsGUIPropName(tpl, name, out ppI))
+		else if (Parser.IsGUIPropName(tpl, name, out guiProp))
 		{
 			propKind = ProprtyKind.GUI;
-			type = ppI.PropertyType;
-			propName = ppI.Name;
+			type = guiProp.PropertyType;
+			propName = guiProp.Name;
 		}
-		else if (Parser.IsExtendedPropName(tpl, name, out pax))
+		else if (Parser.IsExtendedPropName(tpl, name, out extendedProp))
 		{
 			propKind = ProprtyKind.Extended;
-			type = pax.PropertyType;
-			propName = pax.Name;
+			type = extendedProp.PropertyType;
+			propName = extendedProp.Name;
 		}
-		else if (VisEngine.IsGUIeventName(tpl, name, out eax))
+		else if (VisEngine.IsGUIeventName(tpl, name, out guiEvent))
 		{
 			propKind = ProprtyKind.EventHandler;
 			type = null;
-			propName = eax.Name;
+			propName = guiEvent.Name;
 		}
 		else
 		{
@@ -1069,9 +1069,9 @@ createdatasource:
 			// The index is the count at insertion. It selects the instance's value slot;
 			// DeleteTemplateProperty renumbers the rest so they stay below the property count.
 			tplProp.IntancePropIndex = tpl.Properties.Count;
-			if (ppI != null) tplProp.PropertyGUISetter = ppI;
-			if (pax != null) tplProp.PropertyExtendedSetter = pax;
-			if (eax != null) tplProp.PropertyEventSetter = eax;
+			if (guiProp != null) tplProp.PropertyGUISetter = guiProp;
+			if (extendedProp != null) tplProp.PropertyExtendedSetter = extendedProp;
+			if (guiEvent != null) tplProp.PropertyEventSetter = guiEvent;
 			tplProp.tpl = tpl;
 			tpl.Properties[name] = tplProp;
 		}

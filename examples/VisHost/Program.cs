@@ -23,8 +23,8 @@ namespace VisHost
                 return 2;
             }
             Maps.Hotmap = SerializationHelper.RestoreVism(Path.GetFullPath(args[0]), Encoding.Default);
-            int bundle;
-            FormTemplate form = Maps.Hotmap == null ? null : VisEngine.OpenForm(Maps.Hotmap.StartUpForm, new object[0], out bundle);
+            int bundleIndex;
+            FormTemplate form = Maps.Hotmap == null ? null : VisEngine.OpenForm(Maps.Hotmap.StartUpForm, new object[0], out bundleIndex);
             foreach (Error e in ErrorLogging.Errors)
                 Console.Error.WriteLine(e.formName + "." + e.templateName + "." + e.propertyName + ": " + e.ErrorMessage);
             if (form == null)
