@@ -571,9 +571,7 @@ namespace VisTool
 
         public override object Eval(ControlInstance context, Template tpl, Parser.RuntimeState runtime)
         {
-            object instance = null;
-            MethodObject method = new MethodObject { Method = MethodInfo, Instance = instance };
-            return method;
+            return new MethodObject { Method = MethodInfo };
         }
     }
     public class FunctionCall : Expression

@@ -1617,7 +1617,7 @@ namespace VisTool
                     {
                         Tsource = Tsource.ParentTemplate;
                     }
-                    pi.Tsource = Tsource == null ? null : Tsource;
+                    pi.Tsource = Tsource;
                 }
 
                 while (dotOps())
@@ -1740,42 +1740,42 @@ namespace VisTool
                 }
             }
 
-            List<Expression> tags = parameters as List<Expression>;
+            List<Expression> args = parameters as List<Expression>;
             for(int i=0; i<methodParams.Length; i++)
             {
                 if (methodParams[i].ParameterType == typeof(Font))
                 {
-                    tags[i] = new FontConverterExpr(tags[i], t);
+                    args[i] = new FontConverterExpr(args[i], t);
                 }
                 else if (methodParams[i].ParameterType == typeof(Color))
                 {
-                    tags[i] = new ColorConverterExpr(tags[i], t);
+                    args[i] = new ColorConverterExpr(args[i], t);
                 }
                 else if (methodParams[i].ParameterType == typeof(object[]))
                 {
                     List<Expression> objParams = new List<Expression>();
-                    for (int j = i; j < tags.Count; j++)
+                    for (int j = i; j < args.Count; j++)
                     {
                         //Generate ObjectArrayConverterExpr
-                        objParams.Add(tags[j]);
+                        objParams.Add(args[j]);
                     }
-                    List<Expression> tmps= new List<Expression>();
+                    List<Expression> packedArgs= new List<Expression>();
                     for (int j = 0; j < i; j++)
                     {
-                        tmps.Add(tags[j]);
+                        packedArgs.Add(args[j]);
                     }
-                    tmps.Add(new ObjectArrayConverterExpr(objParams, t));
-                    tags= tmps;
+                    packedArgs.Add(new ObjectArrayConverterExpr(objParams, t));
+                    args= packedArgs;
                     break;
                 }
             }
-            parameters = tags;
+            parameters = args;
 
             //For thirdPartControl, the handler is separated out during functionparameter generation in path() function
             FunctionProperty f = pi.leftNode as FunctionProperty;
             // A method from the form's own assembly is not wrapped in a FunctionCall here.
             if (f != null && f.thirdParty) return;
-            e = pi.leftNode = new FunctionCall(pi.leftNode, tags, t);
+            e = pi.leftNode = new FunctionCall(pi.leftNode, args, t);
         }
 
         /// <summary>

@@ -369,8 +369,7 @@ namespace VisTool
         /// <returns>boolean result</returns>
         public virtual bool IsVisible(int x, int y)
         {
-            Point p = new Point(x,y);
-            return IsVisible(p);
+            return IsVisible(new Point(x,y));
         }
 
         protected void triggerBackColorChange()

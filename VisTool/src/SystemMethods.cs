@@ -147,9 +147,7 @@ namespace VisTool
                 // date.
                 string simTime = timeMode.Replace("simulated,",""); // Parse the simulated time from the TimeMode field
                 simTime = simTime.Trim();
-                DateTime time = DateTime.Parse(simTime);
-
-                return time;
+                return DateTime.Parse(simTime);
             }
             return DateTime.Now;
 
@@ -383,7 +381,7 @@ namespace VisTool
             Shape shapeObj = null;
 
             PropertyInfo propInfo = null;
-            object ins = null;
+            object propValue = null;
 
             if (isShape)
             {
@@ -395,7 +393,7 @@ namespace VisTool
                 // "top" even though the checks above ignore case. An unknown name leaves propInfo
                 // null.
                 propInfo = typeof(Shape).GetProperty(propName);
-                ins = propInfo.GetValue(shapeObj, null);
+                propValue = propInfo.GetValue(shapeObj, null);
 
             }
             else
@@ -405,13 +403,13 @@ namespace VisTool
                 canvasControl = Canvas.guiInstance;
                 currentObj = instanceControl;
                 propInfo = typeof(System.Windows.Forms.Control).GetProperty(propName);
-                ins = propInfo.GetValue(instanceControl, null);
+                propValue = propInfo.GetValue(instanceControl, null);
 
 
             }
             if (topBotLeftRight)
             {
-                p = Convert.ToInt32(ins);
+                p = Convert.ToInt32(propValue);
                 // Walks up to the top-level control. scrollPanel ends as the outermost Panel
                 // ancestor, because each Panel met later overwrites it.
                 while (currentObj.Parent != null)
@@ -504,12 +502,12 @@ namespace VisTool
                 Shape shapeObj = null;
                 System.Windows.Forms.Control instanceControl = null;
                 PropertyInfo propInfo = null;
-                object ins = null;
+                object propValue = null;
                 if (isShape)
                 {
                     shapeObj = instance.Shape;
                     propInfo = typeof(Shape).GetProperty(propertyName);
-                    ins = propInfo.GetValue(shapeObj, null);
+                    propValue = propInfo.GetValue(shapeObj, null);
 
 
                 }
@@ -517,10 +515,10 @@ namespace VisTool
                 {
                     instanceControl = instance.guiInstance;
                     propInfo = typeof(System.Windows.Forms.Control).GetProperty(propertyName);
-                    ins = propInfo.GetValue(instanceControl, null);
+                    propValue = propInfo.GetValue(instanceControl, null);
                 }
 
-                return ins;
+                return propValue;
             }
 
 

@@ -84,8 +84,7 @@ namespace VisTool
                     Assembly asm = Assembly.LoadFrom(file);
                     foreach (Type t in asm.GetTypes())
                     {
-                        bool subT = t.IsSubclassOf(typeof(ControlInstance));
-                        if (subT)
+                        if (t.IsSubclassOf(typeof(ControlInstance)))
                         {
                             XmlElement element = xdoc.CreateElement("Template");
                             XmlAttribute name = xdoc.CreateAttribute("Name");
@@ -173,8 +172,7 @@ namespace VisTool
         public static TemplatePresentation GetTemplatePresentation(string library)
         {
             TemplatePresentation tp;
-            bool isGet = TemplatePresentations.TryGetValue(library, out tp);
-            if (isGet)
+            if (TemplatePresentations.TryGetValue(library, out tp))
             {
                 return tp;
             }

@@ -951,15 +951,12 @@ createUnboundInstances:
 	/// </summary>
 	public static TemplateProperty CreateTemplateProperty(Template template, string name, string formula, ProprtyKind proprtyKind)
 	{
-		bool propertyExists = template.Properties.ContainsKey(name);
-		if (propertyExists)
+		if (template.Properties.ContainsKey(name))
 			return null;
 
 		SetTemplateFormula(template, name, formula);
 		template.FormTpl.IsDirty = true;
-		TemplateProperty templateProperty = template.Properties[name];
-
-		return templateProperty;
+		return template.Properties[name];
 	}
 
 	/// <summary>
