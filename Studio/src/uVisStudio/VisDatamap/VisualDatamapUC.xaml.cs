@@ -111,7 +111,7 @@ namespace uVisStudio.VisDatamap
             MouseMove += CanvasMouseMove;
             MouseLeftButtonUp += CanvasMouseUp;
 
-            OpenFileCommand.MapFileOpened += RenameFileOpened;
+            OpenFileCommand.MapFileOpened += OnMapFileOpened;
             selectedRelation = null;
 
             // The layout is offered for saving when the application's dispatcher shuts down, so
@@ -123,7 +123,7 @@ namespace uVisStudio.VisDatamap
 			SaveSetup();
 		}
 
-        void RenameFileOpened(object sender, EventArgs e)
+        void OnMapFileOpened(object sender, EventArgs e)
         {
             CreateEntities();
             DrawEverything();
@@ -161,71 +161,71 @@ namespace uVisStudio.VisDatamap
             // The row width grows with the square root of the table count. With 16 tables it is
             // 200 * 4 − 150 = 650, so boxes placed 200 pixels apart starting at 5 give four per
             // row, and the next row starts 100 pixels lower.
-            int crossWidthTemp = (int)(200 * Math.Sqrt(Maps.Hotmap.getTableNames().Count)) - 150;
+            int rowWidthLimit = (int)(200 * Math.Sqrt(Maps.Hotmap.getTableNames().Count)) - 150;
             int topPos = 5;
             int leftPos = 5;
-            for (int row = 0, col = 0; row < tables.Count; row++)
+            for (int tableIndex = 0, layoutRow = 0; tableIndex < tables.Count; tableIndex++)
             {
                 // The first primary key column of the table, null when it has none.
-                string pk = Maps.Hotmap.Tables[tables[row]].Keys.Keys.FirstOrDefault();
-                List<string> collists = new List<string>();
-                foreach (KeyValuePair<string, Column> col_pair in Maps.Hotmap.Tables[tables[row]].Columns)
+                string pk = Maps.Hotmap.Tables[tables[tableIndex]].Keys.Keys.FirstOrDefault();
+                List<string> nonKeyColumns = new List<string>();
+                foreach (KeyValuePair<string, Column> col_pair in Maps.Hotmap.Tables[tables[tableIndex]].Columns)
                 {
                     if (col_pair.Key != pk)
-                        collists.Add(col_pair.Key);
+                        nonKeyColumns.Add(col_pair.Key);
                 }
 
                 // The collapsed width scales with the number of non-key columns. For example, 5
                 // columns give 5 * 20 + 45 = 145.
-                int widthBox = collists.Count * 20 + 45;
+                int widthBox = nonKeyColumns.Count * 20 + 45;
                 int heightBox = 30;
-                BoxEntity tempBox = new BoxEntity(tables[row], pk, leftPos, topPos + col * 100, 150, widthBox, heightBox, collists);
+                BoxEntity tempBox = new BoxEntity(tables[tableIndex], pk, leftPos, topPos + layoutRow * 100, 150, widthBox, heightBox, nonKeyColumns);
                 tmp_entities.Add(tempBox.Name, tempBox);
 
                 //New box on right
                 leftPos = leftPos + 200;
-                if (leftPos > crossWidthTemp)
+                if (leftPos > rowWidthLimit)
                 {
                     leftPos = 5;
-                    col++;
+                    layoutRow++;
 
                 }
 
             }
 
             //Add all necessary relations to the entities.            
-            foreach (string targetTable in tables)
+            foreach (string fromTable in tables)
             {
-                BoxEntity targetBox = tmp_entities[targetTable];
-                foreach (string sourceTable in tables)
+                BoxEntity fromBox = tmp_entities[fromTable];
+                foreach (string toTable in tables)
                 {
                     // Only the first relationship between a table pair is shown. Because the loop
                     // visits both (A,B) and (B,A), a relationship can produce two Relation
                     // objects, and the duplicate cleanup below collapses those.
-                    if (Maps.Hotmap.GetRelations(targetTable, sourceTable).Count > 0)
+                    if (Maps.Hotmap.GetRelations(fromTable, toTable).Count > 0)
                     {
 
-                        Relationship rel = Maps.Hotmap.GetRelations(targetTable, sourceTable)[0];
-                        BoxEntity sourceBox = tmp_entities[sourceTable];
+                        Relationship rel = Maps.Hotmap.GetRelations(fromTable, toTable)[0];
+                        BoxEntity toBox = tmp_entities[toTable];
                         Relation relation;
                         if (rel.Cardinality == CardinalityType.MANY)
                         {
-                            relation = new Relation(sourceBox, targetBox, RelationType.onemany);
+                            relation = new Relation(toBox, fromBox, RelationType.onemany);
                             relations.Add(relation);
                         }
                         else if (rel.Cardinality == CardinalityType.ONE)
                         {
-                            relation = new Relation(sourceBox, targetBox, RelationType.manyone);
+                            relation = new Relation(toBox, fromBox, RelationType.manyone);
                             relations.Add(relation);
                         }
                         else
                         {
-                            relation = new Relation(sourceBox, targetBox, RelationType.unknown);
+                            relation = new Relation(toBox, fromBox, RelationType.unknown);
                             relations.Add(relation);
                         }
                     }                    
                 }
-                entities.Add(targetBox);
+                entities.Add(fromBox);
             }
 
             //Clean up duplicate relations
@@ -1049,27 +1049,27 @@ namespace uVisStudio.VisDatamap
             sink.ConnectionPoints.Remove(sinkEntityPoint);
         }
 
-        private void DrawPoint(BoxEntityPoint sourceEntityPoint, bool many)
+        private void DrawPoint(BoxEntityPoint entityPoint, bool many)
         {
-            Point point = sourceEntityPoint.Point;
+            Point point = entityPoint.Point;
             int rotationAngle = 0;
             int offsetTranslateX = 0, offsetTranslateY = 0;
-            if (sourceEntityPoint.PointPosition == PointPosition.Top)
+            if (entityPoint.PointPosition == PointPosition.Top)
             {
                 rotationAngle = 0;
                 offsetTranslateY = -10;
             }
-            else if (sourceEntityPoint.PointPosition == PointPosition.Right)
+            else if (entityPoint.PointPosition == PointPosition.Right)
             {
                 rotationAngle = 90;
                 offsetTranslateX = 10;
             }
-            else if (sourceEntityPoint.PointPosition == PointPosition.Bottom)
+            else if (entityPoint.PointPosition == PointPosition.Bottom)
             {
                 rotationAngle = 180;
                 offsetTranslateY = 10;
             }
-            else if (sourceEntityPoint.PointPosition == PointPosition.Left)
+            else if (entityPoint.PointPosition == PointPosition.Left)
             {
                 rotationAngle = 270;
                 offsetTranslateX = -10;
@@ -1077,47 +1077,47 @@ namespace uVisStudio.VisDatamap
 
             if (many == true)
             {
-                Line thread1 = new Line();
-                thread1.X1 = point.X;
-                thread1.Y1 = point.Y;
-                thread1.X2 = point.X;
-                thread1.Y2 = point.Y + 10;
-                thread1.Stroke = connectorBrush;
-                thread1.StrokeThickness = connectorThickness;
+                Line centerStroke = new Line();
+                centerStroke.X1 = point.X;
+                centerStroke.Y1 = point.Y;
+                centerStroke.X2 = point.X;
+                centerStroke.Y2 = point.Y + 10;
+                centerStroke.Stroke = connectorBrush;
+                centerStroke.StrokeThickness = connectorThickness;
 
-                Line thread2 = new Line();
-                thread2.X1 = point.X;
-                thread2.Y1 = point.Y;
-                thread2.X2 = point.X - 5;
-                thread2.Y2 = point.Y + 10;
-                thread2.Stroke = connectorBrush;
-                thread2.StrokeThickness = connectorThickness;
+                Line leftStroke = new Line();
+                leftStroke.X1 = point.X;
+                leftStroke.Y1 = point.Y;
+                leftStroke.X2 = point.X - 5;
+                leftStroke.Y2 = point.Y + 10;
+                leftStroke.Stroke = connectorBrush;
+                leftStroke.StrokeThickness = connectorThickness;
 
-                Line thread3 = new Line();
-                thread3.X1 = point.X;
-                thread3.Y1 = point.Y;
-                thread3.X2 = point.X + 5;
-                thread3.Y2 = point.Y + 10;
-                thread3.Stroke = connectorBrush;
-                thread3.Stroke = connectorBrush;
-                thread3.StrokeThickness = connectorThickness;
+                Line rightStroke = new Line();
+                rightStroke.X1 = point.X;
+                rightStroke.Y1 = point.Y;
+                rightStroke.X2 = point.X + 5;
+                rightStroke.Y2 = point.Y + 10;
+                rightStroke.Stroke = connectorBrush;
+                rightStroke.Stroke = connectorBrush;
+                rightStroke.StrokeThickness = connectorThickness;
 
                 System.Windows.Media.TranslateTransform offsetTranslate = new System.Windows.Media.TranslateTransform(offsetTranslateX, offsetTranslateY);
                 // All three strokes are drawn pointing down (+Y) from the point and then rotated
                 // about it by the side's angle. For example, 90 degrees turns them to point right.
                 // After that they are shifted 10 pixels outward, away from the box.
-                System.Windows.Media.RotateTransform rotate = new System.Windows.Media.RotateTransform(rotationAngle, thread2.X1, thread2.Y1);
-                System.Windows.Media.TransformGroup gr = new System.Windows.Media.TransformGroup();
-                gr.Children.Add(rotate);
-                gr.Children.Add(offsetTranslate);
+                System.Windows.Media.RotateTransform rotate = new System.Windows.Media.RotateTransform(rotationAngle, leftStroke.X1, leftStroke.Y1);
+                System.Windows.Media.TransformGroup transforms = new System.Windows.Media.TransformGroup();
+                transforms.Children.Add(rotate);
+                transforms.Children.Add(offsetTranslate);
 
-                thread2.RenderTransform = gr;
-                thread1.RenderTransform = gr;
-                thread3.RenderTransform = gr;
+                leftStroke.RenderTransform = transforms;
+                centerStroke.RenderTransform = transforms;
+                rightStroke.RenderTransform = transforms;
 
-                designerCanvas.Children.Add(thread1);
-                designerCanvas.Children.Add(thread2);
-                designerCanvas.Children.Add(thread3);
+                designerCanvas.Children.Add(centerStroke);
+                designerCanvas.Children.Add(leftStroke);
+                designerCanvas.Children.Add(rightStroke);
             }
 
             else if (many == false)
