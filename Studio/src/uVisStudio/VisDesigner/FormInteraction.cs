@@ -83,7 +83,7 @@ namespace uVisStudio.VisDesigner
 
 			VisForm visForm = (VisForm) form.Tag;
 
-			FormTemplate temp = visForm.Bundle.template.FormTpl;
+			FormTemplate formTemplate = visForm.Bundle.template.FormTpl;
 			
 
 			// Only the first selection entry is checked; if it is on this form, every selection
@@ -96,14 +96,12 @@ namespace uVisStudio.VisDesigner
 			}
 
 			// This is the last form close, so save nd close the app from listing.
-			int remainingOB = temp.openBundles;
-
 			// More than one open bundle means other copies of the form remain open, so nothing is saved.
-			if (remainingOB > 1) // not last one
+			if (formTemplate.openBundles > 1) // not last one
 				return;
 			
 			// When SaveFile returns true, the close is cancelled and the form stays open.
-			if (controller.SaveFile(temp, true))
+			if (controller.SaveFile(formTemplate, true))
 				e.Cancel = true;
 			
 		}
@@ -131,7 +129,7 @@ namespace uVisStudio.VisDesigner
 
         public void FormLocationChanged(object sender, EventArgs e)
 		{
-			Template temp = null;
+			Template template = null;
 			Form form = (Form)sender;
 
 			ControlInstance vcmp = form.Tag as ControlInstance;
@@ -151,8 +149,8 @@ namespace uVisStudio.VisDesigner
 			}
 
 
-			temp = vcmp.Bundle.template;
-			StudioGrid sg = PropertyBoxManager.FindStudioGrid(temp);
+			template = vcmp.Bundle.template;
+			StudioGrid sg = PropertyBoxManager.FindStudioGrid(template);
 			if (sg == null)
 				return;
 			PropertyBoxTemplate grid = sg.Grid;

@@ -29,15 +29,15 @@ namespace uVisStudio.VisDesigner
 
             // Offset is relative to the current blue box position, so each move adds only the
             // change since the last event; e.g. point 150, drag offset 10, box at 120 gives +20.
-            int X = point.X - SelectionBox.dragOffsetX - SelectionBox.selected.blueBox.Left;
-            int Y = point.Y - SelectionBox.dragOffsetY - SelectionBox.selected.blueBox.Top;
+            int dx = point.X - SelectionBox.dragOffsetX - SelectionBox.selected.blueBox.Left;
+            int dy = point.Y - SelectionBox.dragOffsetY - SelectionBox.selected.blueBox.Top;
 
             BlueBox boxCtrl;
             foreach (KeyValuePair<Template, SelectionBox> pair in SelectionBox.selections)
             {
                 boxCtrl = pair.Value.blueBox;
-                boxCtrl.Left += X;
-                boxCtrl.Top += Y;
+                boxCtrl.Left += dx;
+                boxCtrl.Top += dy;
                 boxCtrl.Invalidate();
             }
         }

@@ -46,8 +46,7 @@ namespace uVisStudio.VisDesigner
 
 		public static bool IsDesignMode()
 		{
-			bool designMode = (VisEngine.InteractionMode != VisEngine.interactionMode.viewmode);
-			return designMode;
+			return (VisEngine.InteractionMode != VisEngine.interactionMode.viewmode);
 		}
 
 		/// <summary>
@@ -56,12 +55,10 @@ namespace uVisStudio.VisDesigner
 		/// </summary>
 		public static bool IsDesignClick()
 		{
-			bool c1 = (VisEngine.InteractionMode == VisEngine.interactionMode.editmode);
-			bool c2 = (VisEngine.InteractionMode == VisEngine.interactionMode.contextmode);
-			bool c3 = (VisEngine.InteractionMode == VisEngine.interactionMode.designmode);
-			bool flag = (System.Windows.Forms.Control.ModifierKeys == System.Windows.Forms.Keys.Control && c1 || System.Windows.Forms.Control.ModifierKeys == System.Windows.Forms.Keys.Alt && c2 || c3);
-
-			return flag;
+			bool isEditMode = (VisEngine.InteractionMode == VisEngine.interactionMode.editmode);
+			bool isContextMode = (VisEngine.InteractionMode == VisEngine.interactionMode.contextmode);
+			bool isDesignMode = (VisEngine.InteractionMode == VisEngine.interactionMode.designmode);
+			return (System.Windows.Forms.Control.ModifierKeys == System.Windows.Forms.Keys.Control && isEditMode || System.Windows.Forms.Control.ModifierKeys == System.Windows.Forms.Keys.Alt && isContextMode || isDesignMode);
 		}
 
 		/// <summary>
@@ -167,14 +164,14 @@ namespace uVisStudio.VisDesigner
 			if (mouseOvers.Count == 0) return;
 			SortComponentsBySize(ref mouseOvers);
 			// Index of the top of the previous click stack, or -1 when nothing was clicked before.
-			int dlg = SelectionBox.clickedStack.Count - 1;
+			int topIndex = SelectionBox.clickedStack.Count - 1;
 			VisComponent visComponent = mouseOvers[mouseOvers.Count - 1];
 			// Clicking the same spot again cycles down through the overlapping components,
 			// wrapping from index 0 back to the top of the stack.
-			if (dlg >= 0 && SelectionBox.clickedStack[dlg] == visComponent) // same two components selected
+			if (topIndex >= 0 && SelectionBox.clickedStack[topIndex] == visComponent) // same two components selected
 			{
 				SelectionBox.latestIndex--;
-				if (SelectionBox.latestIndex < 0) SelectionBox.latestIndex = dlg;
+				if (SelectionBox.latestIndex < 0) SelectionBox.latestIndex = topIndex;
 				visComponent = SelectionBox.clickedStack[SelectionBox.latestIndex];
 			}
 			else
@@ -326,10 +323,10 @@ namespace uVisStudio.VisDesigner
 
         public static void DeleteSelected()
 		{
-			List<Template> Transactions = new List<Template>();
+			List<Template> templates = new List<Template>();
 			foreach (KeyValuePair<Template, SelectionBox> pair in SelectionBox.selections)
-				Transactions.Add(pair.Value.tpl);
-			Controller.Instance.DeleteTemplates(Transactions);
+				templates.Add(pair.Value.tpl);
+			Controller.Instance.DeleteTemplates(templates);
 		}
 
 		/// <summary>
