@@ -91,8 +91,8 @@ namespace uVisStudio
 			{
 				if (value is VisComponent)
 				{
-					var VisComponent = value as ControlInstance;
-					return VisComponent.Bundle.template.Name + "[" + VisComponent.Index + ", last=" + (VisComponent.Bundle.Last - 1) + "]";
+					var instance = value as ControlInstance;
+					return instance.Bundle.template.Name + "[" + instance.Index + ", last=" + (instance.Bundle.Last - 1) + "]";
 				}
 				else
 				if (value is Bundle)

@@ -53,9 +53,9 @@ namespace uVisStudio.VisPropertyBox
                 if ((dock.Parent != null) && (dock.Parent is FloatingDockablePane) &&
                         (dock.Parent as FloatingDockablePane).Parent != null && (dock.Parent as FloatingDockablePane).Parent is DockableFloatingWindow) {
                     FloatingDockablePane fdp = (FloatingDockablePane)dock.Parent;
-                    DockableFloatingWindow padre = (DockableFloatingWindow)fdp.Parent;
-                    padre.Width = standardDockWidth;
-                    padre.Height = standardDockHeight;
+                    DockableFloatingWindow floatingWindow = (DockableFloatingWindow)fdp.Parent;
+                    floatingWindow.Width = standardDockWidth;
+                    floatingWindow.Height = standardDockHeight;
                 }
             }            
         }
@@ -95,17 +95,17 @@ namespace uVisStudio.VisPropertyBox
                 sgrid.Grid.UpdateMenu();
          
         }
-        static private void UpdateInstanceValues(PropertyBoxTemplate tpl)
+        static private void UpdateInstanceValues(PropertyBoxTemplate grid)
         {
-            if (tpl.Tpl == null)
+            if (grid.Tpl == null)
                 return;
     
-            foreach (Category cat in tpl.Categories) {
+            foreach (Category cat in grid.Categories) {
                 foreach (PropertyGridLine pgl in cat.Properties) {
       
                     // The control address is derived from the component, so it must be rebuilt
                     // after the component is set.
-                    pgl.Property.visComponent = tpl.cmp;
+                    pgl.Property.visComponent = grid.cmp;
                     pgl.Property.controlAddress = new VisTool.VisEngine.ControlAddress(pgl.Property.visComponent);
                     pgl.instanceValue.Text = pgl.Property.GetVisComponentValue();
                     // Wrapping is off, so the tooltip carries the full value.
@@ -170,13 +170,13 @@ namespace uVisStudio.VisPropertyBox
             for (int i = 0; i < StudioGrids.Count; i++) {
                 if (StudioGrids[i].Dock.State == DockableContentState.Hidden)
                     continue;
-                PropertyBoxTemplate sg = StudioGrids[i].Grid;
+                PropertyBoxTemplate grid = StudioGrids[i].Grid;
                 // Matches by template name and form template name, not by reference, and skips
                 // hidden grids.
-                if ((sg.Tpl != null) && tpl.Name == sg.Tpl.Name && tpl.FormTpl.Name == sg.Tpl.FormTpl.Name) {
+                if ((grid.Tpl != null) && tpl.Name == grid.Tpl.Name && tpl.FormTpl.Name == grid.Tpl.FormTpl.Name) {
                     // Rebinds the grid to the passed form template object, so the reference
                     // comparison in OnFormsClosed sees the current one.
-                    sg.Tpl.FormTpl = tpl.FormTpl;
+                    grid.Tpl.FormTpl = tpl.FormTpl;
                     
                     return StudioGrids[i];
                 }

@@ -425,23 +425,23 @@ namespace uVisStudio.VisPropertyBox
             //Focus on the new property
             foreach (StudioGrid studioGrid in PropertyBoxManager.StudioGrids)
                 foreach (Category category in studioGrid.Grid.Categories)
-                    foreach (PropertyGridLine property in category.Properties)
+                    foreach (PropertyGridLine line in category.Properties)
                     {
                         // A line matches when it belongs to the current template and has the
                         // property's name.
-                        TemplateProperty tplp = property.Property.TemplateProperty;
+                        TemplateProperty tplProp = line.Property.TemplateProperty;
                         if (propInfo == null) //is designer
                         {
-                            if (tplp.PropertyType == ProprtyKind.Designer)
+                            if (tplProp.PropertyType == ProprtyKind.Designer)
                             {
-                                property.formulaEditor.Focus();
+                                line.formulaEditor.Focus();
                                 return;
                             }
                         }
                         else
-                        if (tplp.tpl == CurrentTemplate && tplp.Name == propInfo.Name)
+                        if (tplProp.tpl == CurrentTemplate && tplProp.Name == propInfo.Name)
                         {
-                            property.formulaEditor.Focus();
+                            line.formulaEditor.Focus();
                             return;
                         }
                     }

@@ -361,12 +361,12 @@ namespace uVisStudio.VisPropertyBox
 
             // Categories that got no property are dropped, so seeding a category never shows an
             // empty header.
-            List<CategoryData> cateogries2 = new List<CategoryData>(10);
+            List<CategoryData> nonEmptyCategories = new List<CategoryData>(10);
             for (int i = 0; i < categories.Count; i++)
                 if (categories[i].Properties.Count > 0)
-                    cateogries2.Add(categories[i]);
+                    nonEmptyCategories.Add(categories[i]);
 
-            return cateogries2;
+            return nonEmptyCategories;
         }
 
         public static void AddCategorizedItem(List<CategoryData> categories, String categoryName, 
@@ -438,16 +438,16 @@ namespace uVisStudio.VisPropertyBox
 
             for (int i = 0; i < data.Properties.Count; i++)
             {
-                PropertyGridLine grid;
+                PropertyGridLine line;
                 if (i >= category.Properties.Count)
                 {
-                    grid = new PropertyGridLine(this, data.Properties[i]);
-                    category.Properties.Add(grid);
+                    line = new PropertyGridLine(this, data.Properties[i]);
+                    category.Properties.Add(line);
                 }
                 else
                 {
-                    grid = category.Properties[i];
-                    grid.UpdateData(data.Properties[i]);
+                    line = category.Properties[i];
+                    line.UpdateData(data.Properties[i]);
                 }
             }
         }

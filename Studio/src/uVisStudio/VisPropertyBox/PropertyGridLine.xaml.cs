@@ -399,7 +399,7 @@ namespace uVisStudio.VisPropertyBox
             int startLength = 0;
             int endMove = 0;
             string newBeforeCursor = "";
-            string dot = "";
+            string leadingSpace = "";
             string middle = "";
             NameItem nameItem = (NameItem)autoListbox.SelectedItem;
             if (nameItem != null)
@@ -418,7 +418,7 @@ namespace uVisStudio.VisPropertyBox
                     if (dotOperator == null) dotOperator = "";
                     // The space in front of the lookahead token is kept, so the inserted word
                     // keeps the user's spacing.
-                    dot = la.space;
+                    leadingSpace = la.space;
                     // cut last word if not complete
                     if (pi.dot != null)
                     {
@@ -429,7 +429,7 @@ namespace uVisStudio.VisPropertyBox
                         if (pi.dot.next.EOF) middle = dotOperator;
                         else pi.dot.val = dotOperator;
                     }
-                    middle += dot + (nameItem.PrefixNeeded ? nameItem.Prefix + nameItem.Name : nameItem.Name);
+                    middle += leadingSpace + (nameItem.PrefixNeeded ? nameItem.Prefix + nameItem.Name : nameItem.Name);
                     // A half-typed word and its leading space are cut, so the suggestion replaces
                     // it rather than adding to it.
                     if (la.cutToken) startLength += la.val.Length + la.space.Length;
@@ -601,14 +601,14 @@ namespace uVisStudio.VisPropertyBox
                 VisEngine.SetTemplateFormula(Property.Template, Property.TemplateProperty.Name, oldFormula);
                 Property.Template.FormTpl.IsDirty = wasDirty;
                 foreach (PopupCategory pc in categories) pc.nameItems.Clear(); // clear old suggestion list
-                bool startVar = false;
+                bool anyPrefixMatch = false;
                 foreach (KeyValuePair<string, List<Suggestion>> entry in possibleEntities)
                 {
-                    if (entry.Key.StartsWith(VisIntelliSense.match)) {startVar = true; insertItems(entry.Value);}
+                    if (entry.Key.StartsWith(VisIntelliSense.match)) {anyPrefixMatch = true; insertItems(entry.Value);}
                 }
                 // Prefix matches are preferred; a substring match is the fallback only when no key
                 // starts with the text typed.
-                if (!startVar) // has match any where in the string
+                if (!anyPrefixMatch) // has match any where in the string
                     foreach (KeyValuePair<string, List<Suggestion>> entry in possibleEntities)
                     {
                         if (entry.Key.Contains(VisIntelliSense.match)) insertItems(entry.Value);
@@ -651,22 +651,22 @@ namespace uVisStudio.VisPropertyBox
         }
         private void insertItems(List<Suggestion> list)
         {
-            bool unam = true;
-            bool innAggr = false;
+            bool unambiguous = true;
+            bool tablePrefixesDiffer = false;
             if (list.Count > 1)
             {
                 // If entries under one key differ in prefix or dot operator, the items are marked
                 // as needing a prefix.
                 for (int i = 1; i < list.Count; i++) if (list[i].prefix != list[0].prefix || list[i].dotOperator != list[0].dotOperator)
                     {
-                        unam = false;break; // not unambiguous
+                        unambiguous = false;break;
                     }
                 for (int i = 0; i < list.Count; i++)
                 {
                     if (list[i].tblPrefix == null) continue;
                     for (int j = i + 1; j < list.Count; j++) 
-                        if (list[j].tblPrefix!= null && list[j].tblPrefix != list[i].tblPrefix) innAggr = true;
-                    if (innAggr) break;
+                        if (list[j].tblPrefix!= null && list[j].tblPrefix != list[i].tblPrefix) tablePrefixesDiffer = true;
+                    if (tablePrefixesDiffer) break;
                 }
             }
             foreach (Suggestion s in list)
@@ -680,7 +680,7 @@ namespace uVisStudio.VisPropertyBox
                 }
                 string newPrefix = "";
                 string newInsert = "";
-                if (s.tblPrefix != null && innAggr)
+                if (s.tblPrefix != null && tablePrefixesDiffer)
                 {
                     newPrefix = s.prefix + "."; newInsert = s.tblPrefix + s.dotOperator + s.name;
                 }
@@ -696,7 +696,7 @@ namespace uVisStudio.VisPropertyBox
                 // For explanations starting with "(", the inserted text is put in front so the
                 // help reads like a call signature.
                 string longHelp = s.longExplanation != null && s.longExplanation.StartsWith("(") ? newInsert : "";
-                NameItem nm = new NameItem(null, s.dotOperator, newPrefix, !unam, newInsert, true, longHelp + s.longExplanation, s.shortExplanation, s.position);
+                NameItem nm = new NameItem(null, s.dotOperator, newPrefix, !unambiguous, newInsert, true, longHelp + s.longExplanation, s.shortExplanation, s.position);
                 categories[i].nameItems.Add(nm);
             }
         }
