@@ -188,7 +188,7 @@ namespace uVisStudio
 
         void WriteTemplateProperties(VisTool.Template template, List<string> lines)
         {
-            var propertyGrids = PropertyBoxMenu.CreateCategories(template.Info);
+            var categories = PropertyBoxMenu.CreateCategories(template.Info);
 
             foreach (VisTool.TemplateProperty valProp in template.valPropArray)
             {

@@ -922,19 +922,19 @@ namespace uVisStudio
     public class ChangeTemplateTypeCommand : ICommand
     {
         Template template;
-        string oldValue;
+        string oldType;
         string newType;
 
         /// <summary>
         /// Construct a new change template type command
         /// </summary>
-        /// <param name="property">The template</param>
+        /// <param name="template">The template</param>
         /// <param name="oldType">The old type</param>
         /// <param name="newType">The new type</param>
-        public ChangeTemplateTypeCommand(Template property, string oldType, string newType)
+        public ChangeTemplateTypeCommand(Template template, string oldType, string newType)
         {
-            this.template = property;
-            oldValue = oldType;
+            this.template = template;
+            this.oldType = oldType;
             this.newType = newType;
         }
 
@@ -949,7 +949,7 @@ namespace uVisStudio
         {
             template = template.LookUp();
             if (template == null) return false;
-            return ChangeTemplateType(template, oldValue);
+            return ChangeTemplateType(template, oldType);
         }
 
         private bool ChangeTemplateType(Template template, string value)

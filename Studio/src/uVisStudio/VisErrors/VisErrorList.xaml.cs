@@ -57,16 +57,16 @@ namespace uVisStudio.VisErrors
 
 			foreach (Error error in errs)
 			{
-				string templateName = error.formName + ": " + error.templateName;
+				string message = error.formName + ": " + error.templateName;
 				// Load errors add the property, token line and token text. Other errors add
 				// "[index]" only for runtime errors with an index of 0 or more.
 				if (error.mode == ErrorMode.CompileTime)
-					templateName += " " + error.propertyName + ", line " + error.token.line + " " + error.token.val + ": " + error.ErrorMessage;
+					message += " " + error.propertyName + ", line " + error.token.line + " " + error.token.val + ": " + error.ErrorMessage;
 				else
-					templateName += (error.mode == ErrorMode.RunTime && error.Index >= 0 ? "[" + error.Index + "]" : "") + "! " + error.propertyName + ": " + error.ErrorMessage;
+					message += (error.mode == ErrorMode.RunTime && error.Index >= 0 ? "[" + error.Index + "]" : "") + "! " + error.propertyName + ": " + error.ErrorMessage;
 
 				// Every entry is drawn in red whatever its mode.
-				ErrorItem item = new ErrorItem(error, templateName, Brushes.Red);
+				ErrorItem item = new ErrorItem(error, message, Brushes.Red);
 				ErrorList.Items.Add(item);
 
 			}
@@ -106,12 +106,12 @@ namespace uVisStudio.VisErrors
 			Error = error;
 			Template = template;
 			Property = property;
-			var bundle = template.RowBundle.Instances;
+			var instances = template.RowBundle.Instances;
 			// cmp stays null unless Index points at an existing row instance; a negative Index
 			// means no particular row.
 			if (error.Index >= 0 && error.Index < template.RowBundle.Instances.Count)
 			{
-				cmp = bundle[error.Index];
+				cmp = instances[error.Index];
 			}
 		}
 	}

@@ -57,8 +57,8 @@ namespace uVisStudio.VisExplorer
 			treeView.NodeMouseDoubleClick += FileViewNodeMouseDoubleClick;
 			treeView.NodeMouseDoubleClick += TemplateViewNodeMouseDoubleClick;
 			// KeyPress is used rather than KeyDown, so Enter arrives as the character '\r'.
-			treeView.KeyPress += FileViewKeyDown;
-			treeView.KeyPress += TemplateViewKeyDown;
+			treeView.KeyPress += FileViewKeyPress;
+			treeView.KeyPress += TemplateViewKeyPress;
 
 			contextMenu = new ContextMenu();
 			contextMenu.Popup += ContextMenuPopup;
@@ -216,7 +216,7 @@ namespace uVisStudio.VisExplorer
 			contextMenu.MenuItems.Add(deleteItem);
 		}
 
-		private void FileViewKeyDown(object sender, KeyPressEventArgs e)
+		private void FileViewKeyPress(object sender, KeyPressEventArgs e)
 		{
 			if (e.KeyChar == '\r')
 			{
@@ -235,7 +235,7 @@ namespace uVisStudio.VisExplorer
 			}
 		}
 
-		private void TemplateViewKeyDown(object sender, KeyPressEventArgs e)
+		private void TemplateViewKeyPress(object sender, KeyPressEventArgs e)
 		{
 			if (e.KeyChar == '\r')
 			{
@@ -294,19 +294,19 @@ namespace uVisStudio.VisExplorer
 
 		private void CopyItemClick(object sender, EventArgs eventArgs)
 		{
-			FileViewItem projectNode = treeView.SelectedNode as FileViewItem;
-			if (projectNode != null)
+			FileViewItem fileNode = treeView.SelectedNode as FileViewItem;
+			if (fileNode != null)
 			{
-				controller.CopyFile(projectNode.File);
+				controller.CopyFile(fileNode.File);
 			}
 			else
 			{
-				TemplateViewItem docViewItem = treeView.SelectedNode as TemplateViewItem;
+				TemplateViewItem templateNode = treeView.SelectedNode as TemplateViewItem;
 				// A template is copied in place, at its first instance, as a Ctrl-drag that does
 				// not move; a form or a template without instances is not copied.
-				if (docViewItem != null && !(docViewItem.Template is FormTemplate) && docViewItem.Template.RowBundle != null && docViewItem.Template.RowBundle.Instances.Count > 0)
+				if (templateNode != null && !(templateNode.Template is FormTemplate) && templateNode.Template.RowBundle != null && templateNode.Template.RowBundle.Instances.Count > 0)
 				{
-					ControlInstance cmp = docViewItem.Template.RowBundle.Instances[0];
+					ControlInstance cmp = templateNode.Template.RowBundle.Instances[0];
 					VisDesigner.MoveTransaction move = new VisDesigner.MoveTransaction(cmp, cmp.Bundle.template.FormTpl);
 					move.NewLeft = move.OldLeft;
 					move.NewTop = move.OldTop;
@@ -317,10 +317,10 @@ namespace uVisStudio.VisExplorer
 
 		private void DeleteItemClick(object sender, EventArgs eventArgs)
 		{
-			FileViewItem projectNode = treeView.SelectedNode as FileViewItem;
-			if (projectNode != null)
+			FileViewItem fileNode = treeView.SelectedNode as FileViewItem;
+			if (fileNode != null)
 			{
-				controller.DeleteFile(projectNode.File);
+				controller.DeleteFile(fileNode.File);
 			}
 			else
 			{
