@@ -44,24 +44,24 @@ namespace uVisStudio.VisDesigner
         {
             // The rectangle is given in screen coordinates and converted to the form's client
             // coordinates.
-            System.Drawing.Rectangle clientPanel = form.RectangleToClient(rectangle);
+            System.Drawing.Rectangle clientRect = form.RectangleToClient(rectangle);
 
-            LSide.Left = clientPanel.Left;
-            LSide.Top = clientPanel.Top;
-            LSide.Height = clientPanel.Height;
+            LSide.Left = clientRect.Left;
+            LSide.Top = clientRect.Top;
+            LSide.Height = clientRect.Height;
 
-            RSide.Left = clientPanel.Right;
-            RSide.Top = clientPanel.Top;
+            RSide.Left = clientRect.Right;
+            RSide.Top = clientRect.Top;
             // The right side is two pixels taller so that it meets the bottom side at the corner.
-            RSide.Height = clientPanel.Height + 2;
+            RSide.Height = clientRect.Height + 2;
 
-            TSide.Left = clientPanel.Left;
-            TSide.Top = clientPanel.Top;
-            TSide.Width = clientPanel.Width;
+            TSide.Left = clientRect.Left;
+            TSide.Top = clientRect.Top;
+            TSide.Width = clientRect.Width;
 
-            BSide.Left = clientPanel.Left;
-            BSide.Top = clientPanel.Bottom;
-            BSide.Width = clientPanel.Width;
+            BSide.Left = clientRect.Left;
+            BSide.Top = clientRect.Bottom;
+            BSide.Width = clientRect.Width;
 
             // Each side is added once per form and brought to the front. On later calls during a
             // drag, the sides are only moved.

@@ -371,9 +371,9 @@ namespace uVisStudio.VisDesigner
                 if (box.form != e.form) continue;
                 bool wasSelected = box == selected;
                 DeleteBox(box.tpl);
-                VisComponent again = box.address.GetControl();
-                if (again == null) continue;
-                SelectionBox newBox = new SelectionBox(again);
+                VisComponent current = box.address.GetControl();
+                if (current == null) continue;
+                SelectionBox newBox = new SelectionBox(current);
                 if (wasSelected) selected = newBox;
             }
 
@@ -552,10 +552,10 @@ namespace uVisStudio.VisDesigner
             // Each edge is tested against a band twice the border width, centred on the edge. With
             // a border of 2, the left band covers Left-2 up to but not including Left+2.
             int x = SelectionBox.BorderWidth;
-            System.Drawing.Rectangle LPanel = new System.Drawing.Rectangle(SelectionArea.Left - x, SelectionArea.Top, x * 2, SelectionArea.Height);
-            System.Drawing.Rectangle TPanel = new System.Drawing.Rectangle(SelectionArea.Left, SelectionArea.Top - x, SelectionArea.Width, x*2);
-            System.Drawing.Rectangle RPanel = new System.Drawing.Rectangle(SelectionArea.Right - x, SelectionArea.Top, x * 2, SelectionArea.Height);
-            System.Drawing.Rectangle BPanel = new System.Drawing.Rectangle(SelectionArea.Left, SelectionArea.Bottom - x, SelectionArea.Width, x * 2);
+            System.Drawing.Rectangle leftBand = new System.Drawing.Rectangle(SelectionArea.Left - x, SelectionArea.Top, x * 2, SelectionArea.Height);
+            System.Drawing.Rectangle topBand = new System.Drawing.Rectangle(SelectionArea.Left, SelectionArea.Top - x, SelectionArea.Width, x*2);
+            System.Drawing.Rectangle rightBand = new System.Drawing.Rectangle(SelectionArea.Right - x, SelectionArea.Top, x * 2, SelectionArea.Height);
+            System.Drawing.Rectangle bottomBand = new System.Drawing.Rectangle(SelectionArea.Left, SelectionArea.Bottom - x, SelectionArea.Width, x * 2);
 
             // Handles are checked first, so a point on a handle reports no resize even when it
             // also lies inside an edge band.
@@ -566,13 +566,13 @@ namespace uVisStudio.VisDesigner
                     return HookResizeMode.Nothing;
                 }
             }
-            if (LPanel.Contains(p))
+            if (leftBand.Contains(p))
                 return HookResizeMode.West;
-            if (TPanel.Contains(p))
+            if (topBand.Contains(p))
                 return HookResizeMode.North;
-            if (RPanel.Contains(p))
+            if (rightBand.Contains(p))
                 return HookResizeMode.East;
-            if (BPanel.Contains(p))
+            if (bottomBand.Contains(p))
                 return HookResizeMode.South;
             return HookResizeMode.Nothing;
         }
