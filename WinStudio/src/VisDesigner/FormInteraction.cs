@@ -66,7 +66,7 @@ namespace WinStudio.VisDesigner
             FormInstance formInst = (FormInstance)sender;
             // The file is saved before the controller is told the form closed.
             controller.SaveFile(formInst.Bundle.template.FormTpl, true);
-            controller.FormClosed(((VisComponent)formInst).Bundle.template.FormTpl);
+            controller.FormClosed(formInst.Bundle.template.FormTpl);
         }
 
         public void FormDragDrop(object sender, DragEventArgs e)

@@ -454,7 +454,7 @@ namespace WinStudio.VisPropertyBox
         /// </summary>
         private void RemovePropertyButtonClicked(object sender, RoutedEventArgs e)
         {
-            var template = (Template)CurrentTemplate;
+            var template = CurrentTemplate;
             if (PropertyGrid.SelectedProperty != null)
             {
                 var prop = PropertyGrid.SelectedProperty.Property;

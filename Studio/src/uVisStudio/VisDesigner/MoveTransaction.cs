@@ -43,7 +43,7 @@ namespace uVisStudio.VisDesigner
             int length = tpl.valPropArray.Length;
             this.oldFormulas = new string[length];
             for (int i = 0; i < length; i++)
-                this.oldFormulas[i] = ((TemplateProperty)tpl.valPropArray[i]).Formula;
+                this.oldFormulas[i] = tpl.valPropArray[i].Formula;
         }
     }
 }

@@ -37,14 +37,10 @@ namespace uVisStudio.VisPropertyBox
             this.PropertyName = stuProp.TemplateProperty.Name;
             this.Formula = gridLine.GetRichText();
             Template template = stuProp.Template;
-            // The template's form is cast to Template so its name can head the title, as "Form:
-            // Element".
-            Template formTpl = (Template)template.FormTpl;
-            string title = formTpl.Name + ": " + template.Name;
             this.controlTextBox.Text = gridLine.instanceValue.Text;
             this.controlTextBox.FontSize = pixels;
             this.nameLabel.FontSize = pixels;
-            this.Title = title;
+            this.Title = template.FormTpl.Name + ": " + template.Name;
             this.nameTextBox.Text = this.PropertyName;
             this.nameTextBox.FontSize = pixels;
             SetFormula(this.Formula);

@@ -520,7 +520,7 @@ namespace WinStudio.VisPropertyBox.TemplateProperties
                         // template. Suggested here are the form name itself and the "Me" and
                         // "Parent" prefixes. With a dot and a space, all three are offered
                         // regardless of the token.
-                        Template p = VisEngine.Forms[((Template)selectedTemplate.FormTpl).Name];
+                        Template p = VisEngine.Forms[selectedTemplate.FormTpl.Name];
                         if (p.Name.ToLower().Contains(curToken) || pi.dot != null && isSpace == true)
                         {
                             curStruct.Name = p.Name;
@@ -547,7 +547,7 @@ namespace WinStudio.VisPropertyBox.TemplateProperties
                     case IntelliSenseState.Template:
                         // Only templates on the selected template's own form are offered, looked
                         // up by the form's name in VisEngine.Forms.
-                        Dictionary<string, Template> curForm = VisEngine.Forms[((Template)selectedTemplate.FormTpl).Name].Templates;
+                        Dictionary<string, Template> curForm = VisEngine.Forms[selectedTemplate.FormTpl.Name].Templates;
                         foreach (KeyValuePair<string, Template> curPair in curForm)
                         {
                             string curKey = curPair.Key;
