@@ -31,16 +31,14 @@ namespace uVisStudio.VisDatamap
             // Read from the box each time, so the end follows the box as it moves or resizes.
             int x = source.Left + source.Width / 2;
             int y = source.Top + source.Height / 2;
-            Point point = new Point(x, y);
-            return point;
+            return new Point(x, y);
         }
 
         public Point GetSinkPoint()
         {
             int x = sink.Left + sink.Width / 2;
             int y = sink.Top + sink.Height / 2;
-            Point point = new Point(x, y);
-            return point;
+            return new Point(x, y);
         }
     }
 }

@@ -42,10 +42,9 @@ namespace uVisStudio.VisDatamap {
             // Every row, plus the header, is assumed to be 25 pixels: 10 rows give 275 and a test
             // height of 295.
             int height = dataGridView1.RowCount * 25 + 25;
-            int heighttest = height + 20;            
             // When the rows will not fit, a vertical scrollbar appears, so 17 more pixels of width
             // (76 instead of 59) are allowed for it.
-            if (heighttest > this.MaximumSize.Height)
+            if (height + 20 > this.MaximumSize.Height)
             {
                 this.Width = width + 76;
             }
@@ -53,10 +52,9 @@ namespace uVisStudio.VisDatamap {
                 this.Width = width + 59;
             }
             //width test
-            int widthtest = width + 58;
             // When the columns are too wide, a horizontal scrollbar appears, so 6 more pixels of
             // height (30 instead of 24) are allowed for it.
-            if (widthtest > this.MaximumSize.Width)
+            if (width + 58 > this.MaximumSize.Width)
             {
                 this.Height = height + 30;
             }

@@ -177,10 +177,10 @@ namespace uVisStudio.VisDatamap
         /// </summary>
         public Point GetCenter()
         {
-            int cntrpntx = left + this.width / 2;
-            int cntrpnty = top + this.height / 2;
+            int centerX = left + this.width / 2;
+            int centerY = top + this.height / 2;
 
-            return new Point(Convert.ToDouble(cntrpntx), Convert.ToDouble(cntrpnty));
+            return new Point(centerX, centerY);
         }
 
         /// <summary>
@@ -191,51 +191,22 @@ namespace uVisStudio.VisDatamap
         public void MakeConnectionPoints()
         {
 
-            BoxEntityPoint bep1 = new BoxEntityPoint(new Point(Convert.ToDouble(this.left),
-                Convert.ToDouble(this.top + this.height / 2)), PointPosition.Left);
-
-            BoxEntityPoint bep2 = new BoxEntityPoint(new Point(Convert.ToDouble(this.left),
-                Convert.ToDouble(this.top + this.height / 4)), PointPosition.Left);
-
-            BoxEntityPoint bep3 = new BoxEntityPoint(new Point(Convert.ToDouble(this.left),
-                Convert.ToDouble(this.top + 3 * this.height / 4)), PointPosition.Left);
-
-            BoxEntityPoint bep4 = new BoxEntityPoint(new Point(Convert.ToDouble(this.left + this.width / 2),
-                Convert.ToDouble(this.top)), PointPosition.Top);
-
-            BoxEntityPoint bep5 = new BoxEntityPoint(new Point(Convert.ToDouble(this.left + this.width / 4), Convert.ToDouble(this.top)), PointPosition.Top);
-
-            BoxEntityPoint bep6 = new BoxEntityPoint(new Point(Convert.ToDouble(this.left + 3 * this.width / 4), Convert.ToDouble(this.top)), PointPosition.Top);
-            BoxEntityPoint bep7 = new BoxEntityPoint(new Point(Convert.ToDouble(this.left + this.width),
-                Convert.ToDouble(this.top + this.height / 2)), PointPosition.Right);
-
-            BoxEntityPoint bep8 = new BoxEntityPoint(new Point(Convert.ToDouble(this.left + this.width),
-                Convert.ToDouble(this.top + this.height / 4)), PointPosition.Right);
-
-            BoxEntityPoint bep9 = new BoxEntityPoint(new Point(Convert.ToDouble(this.left + this.width),
-                Convert.ToDouble(this.top + 3 * this.height / 4)), PointPosition.Right);
-
-            BoxEntityPoint bep10 = new BoxEntityPoint(new Point(Convert.ToDouble(this.left + this.width / 2),
-                Convert.ToDouble(this.top + this.height)), PointPosition.Bottom);
-
-            BoxEntityPoint bep11 = new BoxEntityPoint(new Point(Convert.ToDouble(this.left + this.width / 4), Convert.ToDouble(this.top + this.height)), PointPosition.Bottom);
-
-            BoxEntityPoint bep12 = new BoxEntityPoint(new Point(Convert.ToDouble(this.left + 3 * this.width / 4), Convert.ToDouble(this.top + this.height)), PointPosition.Bottom);
-
             // Clear list loading by new information
-            this.ConnectionPoints = new List<BoxEntityPoint>();
-            this.ConnectionPoints.Add(bep1);
-            this.ConnectionPoints.Add(bep2);
-            this.ConnectionPoints.Add(bep3);
-            this.ConnectionPoints.Add(bep4);
-            this.ConnectionPoints.Add(bep5);
-            this.ConnectionPoints.Add(bep6);
-            this.ConnectionPoints.Add(bep7);
-            this.ConnectionPoints.Add(bep8);
-            this.ConnectionPoints.Add(bep9);
-            this.ConnectionPoints.Add(bep10);
-            this.ConnectionPoints.Add(bep11);
-            this.ConnectionPoints.Add(bep12);
+            this.ConnectionPoints = new List<BoxEntityPoint>
+            {
+                new BoxEntityPoint(new Point(this.left, this.top + this.height / 2), PointPosition.Left),
+                new BoxEntityPoint(new Point(this.left, this.top + this.height / 4), PointPosition.Left),
+                new BoxEntityPoint(new Point(this.left, this.top + 3 * this.height / 4), PointPosition.Left),
+                new BoxEntityPoint(new Point(this.left + this.width / 2, this.top), PointPosition.Top),
+                new BoxEntityPoint(new Point(this.left + this.width / 4, this.top), PointPosition.Top),
+                new BoxEntityPoint(new Point(this.left + 3 * this.width / 4, this.top), PointPosition.Top),
+                new BoxEntityPoint(new Point(this.left + this.width, this.top + this.height / 2), PointPosition.Right),
+                new BoxEntityPoint(new Point(this.left + this.width, this.top + this.height / 4), PointPosition.Right),
+                new BoxEntityPoint(new Point(this.left + this.width, this.top + 3 * this.height / 4), PointPosition.Right),
+                new BoxEntityPoint(new Point(this.left + this.width / 2, this.top + this.height), PointPosition.Bottom),
+                new BoxEntityPoint(new Point(this.left + this.width / 4, this.top + this.height), PointPosition.Bottom),
+                new BoxEntityPoint(new Point(this.left + 3 * this.width / 4, this.top + this.height), PointPosition.Bottom)
+            };
 
         }
 

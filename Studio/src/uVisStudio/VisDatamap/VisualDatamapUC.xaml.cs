@@ -250,8 +250,7 @@ namespace uVisStudio.VisDatamap
             //Create selectors. 
             foreach (Relation rel in relations)
             {
-                Relation relation = rel; //this is a mere reference.
-                RelationSelector rs = new RelationSelector(relation, new Point(0, 0), false, this);
+                RelationSelector rs = new RelationSelector(rel, new Point(0, 0), false, this);
                 relationSelectors.Add(rs);
             }
             
@@ -270,8 +269,7 @@ namespace uVisStudio.VisDatamap
             {
                 // MakeConnectionPoints must run before any relation is drawn, because drawing
                 // removes points from these lists.
-                BoxEntity tmp = be;
-                tmp.MakeConnectionPoints();
+                be.MakeConnectionPoints();
             }
 
             foreach (Relation rel in relations)
@@ -283,9 +281,8 @@ namespace uVisStudio.VisDatamap
             // is the stacking order, so the last box drawn ends up on top.
             foreach (BoxEntity boxEntity in entities)
             {
-                BoxEntity box = boxEntity;
-                if(!box.disabled)
-                    DrawBoxEntity(box); //draw after the lines, to have them on top of the lines!
+                if(!boxEntity.disabled)
+                    DrawBoxEntity(boxEntity); //draw after the lines, to have them on top of the lines!
             }
 
         }

@@ -133,8 +133,7 @@ namespace uVisStudio.VisPropertyBox
             StudioGrid studioGrid = FindStudioGrid(this);
             VisComponent visComponent = null;
 
-            bool ret = VisDesigner.SelectionBox.selections.TryGetValue(template, out selectionBox);
-            if (ret)
+            if (VisDesigner.SelectionBox.selections.TryGetValue(template, out selectionBox))
                 visComponent = selectionBox.cmp;
             else if (template.RowBundle != null && template.RowBundle.Instances.Count > 0)
             {
@@ -245,8 +244,7 @@ namespace uVisStudio.VisPropertyBox
                 if (tmpForm.Value.openBundles > 0)
                     openForms.Add(tmpForm.Key, tmpForm.Value);
 
-            List<KeyValuePair<string, FormTemplate>> listt = openForms.OrderBy(v => v.Key).ToList();
-            formComboBox.ItemsSource = listt;
+            formComboBox.ItemsSource = openForms.OrderBy(v => v.Key).ToList();
             formComboBox.DisplayMemberPath = "Key";
             formComboBox.SelectedValuePath = "Value";
             if (formTemplate == null)
@@ -262,8 +260,7 @@ namespace uVisStudio.VisPropertyBox
             FormTemplate formTemplate = template.FormTpl;
 
             userChanged = false;
-            List<KeyValuePair<string, Template>> lst = formTemplate.Templates.OrderBy(v => v.Key).ToList();
-            templateComboBox.ItemsSource = lst;
+            templateComboBox.ItemsSource = formTemplate.Templates.OrderBy(v => v.Key).ToList();
             templateComboBox.DisplayMemberPath = "Key";
             templateComboBox.SelectedValuePath = "Value";
             KeyValuePair<string, Template> kvp = new KeyValuePair<string, Template>(template.Name, template);

@@ -90,7 +90,6 @@ namespace uVisStudio.VisPropertyBox
             // ist die standardGUI ausgewählt, wird autmatisch niemals ein Control angezeigt.
             // es gibt aber teilweise Funktionen, die die gewählte GUI dann an ein Control übergeben.
             // Um die Funktion richtig ausführen zu lassen, wird hier das erste Grid aus der Projektliste verwendet.
-            VisComponent instance = null;
             // The shown values come from the first instance of the row bundle. Without one, cmp is
             // null and only the template is shown.
             if (template.RowBundle != null && template.RowBundle.Instances.Count > 0 )
@@ -103,7 +102,7 @@ namespace uVisStudio.VisPropertyBox
             }
             Tpl = template;
             // The menu gets no component here, only the template.
-            menu.VisComponent = instance;
+            menu.VisComponent = null;
             menu.CurrentTemplate = template;
             menu.SelectTemplate(template);
             CreateProperties(Tpl, cmp);
@@ -262,9 +261,7 @@ namespace uVisStudio.VisPropertyBox
             // The alphabetical view ignores categories and their expanded state and shows every
             // line without headers. This uses the culture-sensitive string comparison.
             properties.Sort((a, b) => a.Property.TemplateProperty.Name.CompareTo(b.Property.TemplateProperty.Name));
-            List<System.Windows.Controls.UserControl> list 
-                = new List<System.Windows.Controls.UserControl>(properties);
-            return list;
+            return new List<System.Windows.Controls.UserControl>(properties);
         }
 
         /// <summary>
