@@ -867,7 +867,7 @@ namespace WinStudio.VisDatamap
             {
                 Data = firstPath,
                 Stroke = new SolidColorBrush(color),
-                StrokeThickness = 2
+                StrokeThickness = connectorThickness
             };
             canvas.Children.Add(linked);
             return firstPath;

@@ -53,7 +53,7 @@ namespace uVisStudio.VisDesigner
             RSide.Left = clientRect.Right;
             RSide.Top = clientRect.Top;
             // The right side is two pixels taller so that it meets the bottom side at the corner.
-            RSide.Height = clientRect.Height + 2;
+            RSide.Height = clientRect.Height + SelectionBox.BorderWidth;
 
             TSide.Left = clientRect.Left;
             TSide.Top = clientRect.Top;

@@ -123,7 +123,7 @@ namespace WinStudio.VisDesigner
 			}
 			// Areas of 50 square pixels or less count as a stray click and create nothing. For
 			// example, 7x7=49 is ignored while 8x7=56 creates a control.
-			if (width * height > 50) controller.ControlTemplateDrawn(info, parent, origin, width, height);
+			if (width * height > FormInteraction.MinRectangleSize) controller.ControlTemplateDrawn(info, parent, origin, width, height);
 			box.EndDraw();
             // The toolbox item is cleared after one draw, so each toolbox pick draws at most one
             // control.

@@ -598,7 +598,7 @@ namespace uVisStudio.VisDesigner
             RLine.Left = SelectionArea.Right;
             RLine.Top = SelectionArea.Top;
             // The right line is two pixels taller so that it reaches down to the bottom line.
-            RLine.Height = SelectionArea.Height + 2;
+            RLine.Height = SelectionArea.Height + SelectionBox.BorderWidth;
 
             TLine.Left = SelectionArea.Left;
             TLine.Top = SelectionArea.Top;

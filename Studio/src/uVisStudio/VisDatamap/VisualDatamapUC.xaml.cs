@@ -915,7 +915,7 @@ namespace uVisStudio.VisDatamap
 
             PathGeometry pg = new PathGeometry { Figures = pfc };
 
-            System.Windows.Shapes.Path path = new System.Windows.Shapes.Path { Data = pg, Stroke = new SolidColorBrush(color), StrokeThickness = 2 };
+            System.Windows.Shapes.Path path = new System.Windows.Shapes.Path { Data = pg, Stroke = new SolidColorBrush(color), StrokeThickness = connectorThickness };
             canvas.Children.Add(path);
             return pg;
         }
