@@ -32,10 +32,10 @@ namespace WinStudio
                 {
                     // Right and bottom edges are derived, e.g. Left 10 plus Width 50 gives edge
                     // 60.
-                    int x = transaction.BeforeLeft + transaction.BeforeWidth;
-                    int x_ = transaction.CurrentLeft + transaction.CurrentWidth;
-                    int y = transaction.BeforeTop + transaction.BeforeHeight;
-                    int y_ = transaction.CurrentTop + transaction.CurrentHeight;
+                    int oldRight = transaction.BeforeLeft + transaction.BeforeWidth;
+                    int newRight = transaction.CurrentLeft + transaction.CurrentWidth;
+                    int oldBottom = transaction.BeforeTop + transaction.BeforeHeight;
+                    int newBottom = transaction.CurrentTop + transaction.CurrentHeight;
 
             // Update Left and width.
                     if (transaction.BeforeLeft != transaction.CurrentLeft)
@@ -60,24 +60,24 @@ namespace WinStudio
                         Utility.ChangeExpressionValue(template.PropHeight, transaction.CurrentHeight);
                     }
                     //Update Right and width.
-                    else if (x != x_)
+                    else if (oldRight != newRight)
                     {
                         if (template.PropRight == null && template.PropWidth == null)
                         {
                             VisEngine.CreateOrSetTemplateProperty(template, "Width", transaction.CurrentWidth.ToString());
                         }
                         // The right edge takes the new edge coordinate, not the width.
-                        Utility.ChangeExpressionValue(template.PropRight, x_);
+                        Utility.ChangeExpressionValue(template.PropRight, newRight);
                         Utility.ChangeExpressionValue(template.PropWidth, transaction.CurrentWidth);
                     }
                     //Update Bottom and height.
-                    else if (y != y_)
+                    else if (oldBottom != newBottom)
                     {
                         if (template.PropBottom == null && template.PropHeight == null)
                         {
                             VisEngine.CreateOrSetTemplateProperty(template, "Height", transaction.CurrentHeight.ToString());
                         }
-                        Utility.ChangeExpressionValue(template.PropBottom, y_);
+                        Utility.ChangeExpressionValue(template.PropBottom, newBottom);
                         Utility.ChangeExpressionValue(template.PropHeight, transaction.CurrentHeight);
                     }
                 }

@@ -74,21 +74,20 @@ namespace WinStudio.VisDesigner
             Form form = (Form)sender;
             VisComponent visComp = (VisComponent)form.Tag;
             // DragEventArgs coordinates are in screen space, hence the PointToClient conversions.
-            Point formP = new Point(e.X, e.Y);
+            Point screenPoint = new Point(e.X, e.Y);
 
-            Point CompP = visComp.PointToClient(formP);
+            Point dropPoint = visComp.PointToClient(screenPoint);
             ComponentInfo CompInfo = (ComponentInfo) e.Data.GetData(typeof(ComponentInfo));
 
             // When the drop lands on a container, the drop point is made relative to that
             // container instead of the form.
-            if (Utility.HasContainer(form, formP))
+            if (Utility.HasContainer(form, screenPoint))
             {
-                VisComponent Contr = Utility.FindContainer(form, formP);
-                visComp = Contr;
-                CompP = visComp.PointToClient(formP);
+                visComp = Utility.FindContainer(form, screenPoint);
+                dropPoint = visComp.PointToClient(screenPoint);
             }
             
-             controller.TemplateDropped(CompInfo, visComp, CompP);
+             controller.TemplateDropped(CompInfo, visComp, dropPoint);
         }
 
         public void FormLocationChanged(object sender, EventArgs e)

@@ -158,7 +158,7 @@ namespace WinStudio.VisPropertyBox
         /// First instance of the first bundle that has any; null when the template has no instances
         /// anywhere.
         /// </summary>
-        private VisComponent randomInstance(Template tpl)
+        private VisComponent firstInstance(Template tpl)
         {
             for (var i = 0; i < tpl.bundles.Count; i++)
                 if (tpl.bundles[i].Instances.Count > 0) return tpl.bundles[i].Instances[0];
@@ -196,15 +196,15 @@ namespace WinStudio.VisPropertyBox
         /// </summary>
         private void highlightSelectedTemplate(Template template)
         {
-            var booshMgr = SelectionBox.Instance();
+            var selectionBox = SelectionBox.Instance();
             var staticPropertyGrid = FindStudioGrid(this);
-            var selectedInstance = booshMgr.SelectedInstance();
+            var selectedInstance = selectionBox.SelectedInstance();
             var instance = selectedInstance != null ? closestInstance(template, selectedInstance) : null;
-            var node = instance != null ? instance : randomInstance(template);
+            var node = instance != null ? instance : firstInstance(template);
             if (node != null)
             {
                 var l = new List<VisComponent> { node };
-                booshMgr.ShowInstances(l);
+                selectionBox.ShowInstances(l);
                 // The check reads the list after ShowInstances, which receives it as an argument.
                 if (l.Count == 1)
                     TemplateHandler.SelectTemplate(l[0], staticPropertyGrid);

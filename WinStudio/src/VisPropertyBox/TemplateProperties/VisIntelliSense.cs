@@ -689,9 +689,9 @@ namespace WinStudio.VisPropertyBox.TemplateProperties
                         // The property is resolved by name on the first component instance's
                         // runtime type. It is assumed to exist, because GetProperty returns null
                         // for a missing name.
-                        VisComponent widereportcontrol = selectedTemplate.bundles[0].Instances[0];
+                        VisComponent firstInstance = selectedTemplate.bundles[0].Instances[0];
 
-                        PropertyInfo property = widereportcontrol.guiInstance.GetType().GetProperty(selectedTplProperty.Name);
+                        PropertyInfo property = firstInstance.guiInstance.GetType().GetProperty(selectedTplProperty.Name);
                
 
                         if(property.PropertyType.IsEnum)
@@ -804,8 +804,8 @@ namespace WinStudio.VisPropertyBox.TemplateProperties
 
             // Properties of the live control come from the first instance of the first bundle, so
             // the template must have at least one of each.
-            var widereportcontrol = curTemplate.bundles[0].Instances[0].guiInstance;
-            foreach (PropertyInfo eachProperty in widereportcontrol.GetType().GetProperties())
+            var control = curTemplate.bundles[0].Instances[0].guiInstance;
+            foreach (PropertyInfo eachProperty in control.GetType().GetProperties())
             {
                 String propertyName = eachProperty.Name;
                 if (propertyName.ToLower().StartsWith(curToken) && eachProperty.CanWrite)
