@@ -30,7 +30,7 @@ namespace DataLayer.interaction
         private int movingBorderStatus = Constant.V_NOBORDER;
         private static class Constant { public const int V_NOBORDER = 0, V_LEFT_PREV = 1, V_LEFT_OUT = 2, V_RIGHT_OUT = 3, V_RIGHT_NEXT = 4; }
         Dictionary<TimeScalePresenationType, float> minUnits;
-        public int SidePosition = 0;
+        public int SidePosition = TimeScalePresentation.NO_SIDE;
         #endregion
 
         #region Border and Presentation
@@ -809,12 +809,12 @@ namespace DataLayer.interaction
             #endregion
 
             pen.Color = timeScaleCanvas.ForeColor;
-            // SidePosition 11 is the left half and 10 is the right half, as set by GetSide. The
-            // value 12, the exact middle, highlights nothing.
-            if (SidePosition == 11 && readyToDrag)
+            // SidePosition LEFT_SIDE is the left half and RIGHT_SIDE is the right half, as set by
+            // GetSide. CENTER, the exact middle, highlights nothing.
+            if (SidePosition == TimeScalePresentation.LEFT_SIDE && readyToDrag)
                 paintSide(e, pen, true);
             else
-                if (SidePosition == 10 && readyToDrag)
+                if (SidePosition == TimeScalePresentation.RIGHT_SIDE && readyToDrag)
                     paintSide(e, pen, false);
 
             #region drawing
@@ -915,9 +915,9 @@ namespace DataLayer.interaction
 
         /// <summary>
         /// The cached visible borders are dropped first so that they are recomputed from the
-        /// current scroll position. The return value is 10 for the right half, 11 for the left half
-        /// and 12 for exactly the middle. For example, with a visible width of 101, X = 50 gives 11
-        /// and X = 51 gives 10.
+        /// current scroll position. The return value is RIGHT_SIDE for the right half, LEFT_SIDE for
+        /// the left half and CENTER for exactly the middle. For example, with a visible width of
+        /// 101, X = 50 gives LEFT_SIDE and X = 51 gives RIGHT_SIDE.
         /// </summary>
         public int GetSide(int X)
         {
@@ -930,14 +930,14 @@ namespace DataLayer.interaction
 
             if (X > width / 2)
             {
-                SidePosition = 10;
+                SidePosition = TimeScalePresentation.RIGHT_SIDE;
             }
             else
                 if (X < width / 2)
                 {
-                    SidePosition = 11;
+                    SidePosition = TimeScalePresentation.LEFT_SIDE;
                 }
-                else SidePosition = 12;
+                else SidePosition = TimeScalePresentation.CENTER;
             return SidePosition;
         }
 
@@ -993,7 +993,7 @@ namespace DataLayer.interaction
         #region drawing extension functions
         /// <summary>
         /// Draws the label for a year boundary (Jan 1) or month start without a tick line, and
-        /// records its position. For day scales the label switches to format 6 when format 2 does
+        /// records its position. For day scales the label switches to DAILY when DAILYEXTRA does
         /// not fit. The fit test uses the unit width scaled by 4/5 for _5Days and by 1/2 for
         /// _2Days.
         /// </summary>
@@ -1008,12 +1008,12 @@ namespace DataLayer.interaction
             float min2 = min + extraUnit;
             if (presentaion == TimeScalePresenationType._5Days) min2 = min2 * 4 / 5;
             if (presentaion == TimeScalePresenationType._2Days) min2 = min2 / 2;
-            if (TimeScalePresentation.GenericPresentation(presentaion) == 2)
+            if (TimeScalePresentation.GenericPresentation(presentaion) == TimeScalePresentation.DAILYEXTRA)
             {
-                format = TimeScalePresentation.Format2Lines(point, 2, false);
+                format = TimeScalePresentation.Format2Lines(point, TimeScalePresentation.DAILYEXTRA, false);
                 float width = e.Graphics.MeasureString(format, timeScaleCanvas.Frame.SmallTagFont).Width;
                 bool day2 = width > min2;
-                if (day2) format = TimeScalePresentation.Format2Lines(point, 6, false);
+                if (day2) format = TimeScalePresentation.Format2Lines(point, TimeScalePresentation.DAILY, false);
 
             }
             else format = TimeScalePresentation.Format2Lines(point, TimeScalePresentation.GenericPresentation(presentaion), false);
@@ -1305,7 +1305,7 @@ namespace DataLayer.interaction
         private double calculateDaySteps(double numberOfDays, float steps, int generalPresentation)
         {
             DateTime tempDate;
-            if (generalPresentation == 1)
+            if (generalPresentation == TimeScalePresentation.HOURLY)
                 tempDate = LeftBorder.BorderVal.AddHours(numberOfDays);
             else
                 tempDate = LeftBorder.BorderVal.AddDays(numberOfDays);
@@ -1321,22 +1321,22 @@ namespace DataLayer.interaction
             int numberOfDaysSteps = 0;
             for (int i = 1; i <= steps; i++)
             {
-                if (generalPresentation == 4)
+                if (generalPresentation == TimeScalePresentation.MONTHLY)
                 {
                     numberOfDaysSteps += DateTime.DaysInMonth(startYear, startMonth);
                     increaseMonth(1, ref startMonth, ref startYear);
                 }
                 else
-                    if (generalPresentation == 5)
+                    if (generalPresentation == TimeScalePresentation.YEARLY)
                     {
                         if (DateTime.IsLeapYear(startYear)) numberOfDaysSteps += 366;
                         else numberOfDaysSteps += 365;
                         startYear++;
                     }
                     else
-                        if (generalPresentation == 2)
+                        if (generalPresentation == TimeScalePresentation.DAILYEXTRA)
                             return steps - daySteps;
-                        else if (generalPresentation == 1) return steps - hourSteps;
+                        else if (generalPresentation == TimeScalePresentation.HOURLY) return steps - hourSteps;
 
 
             }
@@ -1378,7 +1378,7 @@ namespace DataLayer.interaction
             int minute = firstDisplayedDate.Minute;
             int second = firstDisplayedDate.Second;
 
-            if (generalPresentation == 4)
+            if (generalPresentation == TimeScalePresentation.MONTHLY)
             {
                 hour = 00;
                 day = 1;
@@ -1389,7 +1389,7 @@ namespace DataLayer.interaction
 
             }
             else
-                if (generalPresentation == 5)
+                if (generalPresentation == TimeScalePresentation.YEARLY)
                 {
                     hour = 00;
                     day = 1;
@@ -1398,14 +1398,14 @@ namespace DataLayer.interaction
                     year = firstDisplayedDate.Year + steps - yearSteps;
                 }
                 else
-                    if (generalPresentation == 2)
+                    if (generalPresentation == TimeScalePresentation.DAILYEXTRA)
                     {
                         hour = 00;
                         if (zeroHour && zeroDaySteps) return 0;
                         increaseDay(steps - daySteps, ref day, ref month, ref year);
                     }
                     else
-                        if (generalPresentation == 1)
+                        if (generalPresentation == TimeScalePresentation.HOURLY)
                         {
                             if (zeroMinute && zeroHourSteps) return 0;
                             increaseHour(steps - hourSteps, ref hour, ref day, ref month, ref year);
@@ -1455,8 +1455,8 @@ namespace DataLayer.interaction
         /// <summary>
         /// Walks the tick offsets from daysOffset to totalDays in steps from calculateDaySteps,
         /// drawing each date that is not yet tagged and not past end. Offsets count hours when
-        /// generalPresentation is 1 and days otherwise. The walk stops once a tick lies more than
-        /// half a canvas past the right edge.
+        /// generalPresentation is HOURLY and days otherwise. The walk stops once a tick lies more
+        /// than half a canvas past the right edge.
         /// </summary>
         private void drawTags(DateTime start, DateTime end, double daysOffset, int totalDays, int steps,
             float daySteps, int generalPresentation, Pen pen, PaintEventArgs e, TimeScalePresenationType presentation, bool smallTags)
@@ -1469,7 +1469,7 @@ namespace DataLayer.interaction
             {
                 #region Calculating Day
 
-                if (generalPresentation == 1)
+                if (generalPresentation == TimeScalePresentation.HOURLY)
                     timespan = TimeSpan.FromHours(days);
                 else
                     timespan = TimeSpan.FromDays(days);
@@ -1481,11 +1481,11 @@ namespace DataLayer.interaction
 
                 if (!checkTag(tempDate) && tempDate <= end)
                 {
-                    if (generalPresentation == 5)
+                    if (generalPresentation == TimeScalePresentation.YEARLY)
                         drawTag(tempDate, start, pen, e, daySteps,
                             TimeScalePresentation.Format2Lines(tempDate, generalPresentation, smallTags), presentation,smallTags);
                     else
-                        if (generalPresentation == 4)
+                        if (generalPresentation == TimeScalePresentation.MONTHLY)
                         {
                             // Jan 1 in the month scale is a year boundary. It gets a label only,
                             // plus a 2nd-line border, and only in the large-tag pass.
@@ -1503,7 +1503,7 @@ namespace DataLayer.interaction
                                         TimeScalePresentation.Format2Lines(tempDate, generalPresentation, smallTags), presentation, smallTags);
                         }
                         else
-                            if (generalPresentation == 2)
+                            if (generalPresentation == TimeScalePresentation.DAILYEXTRA)
                             {
                                 // The 1st of a month is skipped here, because drawMonthLargeTags
                                 // labels it. Other days are pushed forward to the next multiple of
@@ -1525,7 +1525,7 @@ namespace DataLayer.interaction
                                 }
                             }
                             else
-                                if (generalPresentation == 1)
+                                if (generalPresentation == TimeScalePresentation.HOURLY)
                                 {
                                     // Hour ticks are drawn only in the small-tag pass.
                                     if (smallTags)
@@ -1540,8 +1540,8 @@ namespace DataLayer.interaction
         /// <summary>
         /// Draws the large ticks, then the small ticks if there are any, then the second line.
         /// Small ticks exist only when the extra width is more than half the minimum unit width and
-        /// the scale is in years (5), months (4) or days (2). In the hour pass of the small ticks,
-        /// offsets and limits are in hours, not days.
+        /// the scale is in years (YEARLY), months (MONTHLY) or days (DAILYEXTRA). In the hour pass
+        /// of the small ticks, offsets and limits are in hours, not days.
         /// </summary>
         private void dailyPaint(DateTime start, DateTime end, Pen pen, PaintEventArgs e, float daySteps)
         {
@@ -1563,9 +1563,9 @@ namespace DataLayer.interaction
             if (_freaky)
                 switch (generalPresentation)
                 {
-                    case 5: _freaky2 = false; break;
-                    case 4: _freaky2 = false; break;
-                    case 2: _freaky2 = false; break;
+                    case TimeScalePresentation.YEARLY: _freaky2 = false; break;
+                    case TimeScalePresentation.MONTHLY: _freaky2 = false; break;
+                    case TimeScalePresentation.DAILYEXTRA: _freaky2 = false; break;
                     default: _freaky2 = true; break;
                 }
             else _freaky2 = true;
@@ -1582,7 +1582,7 @@ namespace DataLayer.interaction
             {
                 TimeScalePresentation.GetGeneralPresetnationAndSteps(smallTagPresentation, out smallSteps, out smallGeneralPresentation);
 
-                if (smallGeneralPresentation == 1)
+                if (smallGeneralPresentation == TimeScalePresentation.HOURLY)
                 {
                     smalldaysoffset = TimeSpan.FromTicks(calculateOffsetDays(start, smallSteps, smallGeneralPresentation)).TotalHours;
                     drawTags(start, end, smalldaysoffset, totalHours, smallSteps, TimeScalePresentation.NumberOfDays[smallTagPresentation], smallGeneralPresentation, pen, e, smallTagPresentation, true);
@@ -1637,8 +1637,8 @@ namespace DataLayer.interaction
 
         }
         /// <summary>
-        /// Next second-line boundary, which is the next year for months (4) or the next month for
-        /// days (2). Other values return the 1st of the same month.
+        /// Next second-line boundary, which is the next year for months (MONTHLY) or the next month
+        /// for days (DAILYEXTRA). Other values return the 1st of the same month.
         /// </summary>
         private DateTime next2ndLineValue(DateTime value, int generalPresentation)
         {
@@ -1646,8 +1646,8 @@ namespace DataLayer.interaction
             int year = value.Year;
             switch (generalPresentation)
             {
-                case 4: year++; break;
-                case 2: month++; if (month > 12) { month = 1; year++; } break;
+                case TimeScalePresentation.MONTHLY: year++; break;
+                case TimeScalePresentation.DAILYEXTRA: month++; if (month > 12) { month = 1; year++; } break;
             }
             return new DateTime(year, month, 1);
         }
@@ -1657,8 +1657,8 @@ namespace DataLayer.interaction
             int year = value.Year;
             switch (generalPresentation)
             {
-                case 4: year--; break;
-                case 2: month--; if (month < 1) { month = 12; year--; } break;
+                case TimeScalePresentation.MONTHLY: year--; break;
+                case TimeScalePresentation.DAILYEXTRA: month--; if (month < 1) { month = 12; year--; } break;
             }
             return new DateTime(year, month, 1);
         }
@@ -1698,8 +1698,8 @@ namespace DataLayer.interaction
             int year = value.Year;
             switch (generalPresentation)
             {
-                case 4: year--; break;
-                case 2: month--; if (month < 1) { month = 12; year--; } break;
+                case TimeScalePresentation.MONTHLY: year--; break;
+                case TimeScalePresentation.DAILYEXTRA: month--; if (month < 1) { month = 12; year--; } break;
             }
             return new DateTime(year, month, 1);
         }
@@ -1719,8 +1719,8 @@ namespace DataLayer.interaction
             pen.Color = Color.Gray;
             this.draw2ndLine(pen, e, LeftBorder.BorderPx, timeScaleCanvas.ThirdHLineY, this.Width, timeScaleCanvas.SecondHLineY - timeScaleCanvas.ThirdHLineY);
             pen.Color = timeScaleCanvas.Frame.TagColor;
-            if (genericPresentation != 4 && genericPresentation != 2) return;
-            if (genericPresentation == 2)
+            if (genericPresentation != TimeScalePresentation.MONTHLY && genericPresentation != TimeScalePresentation.DAILYEXTRA) return;
+            if (genericPresentation == TimeScalePresentation.DAILYEXTRA)
                 drawMonthLargeTags(e, steps, presentation);
 
             bool first = true;
@@ -1917,7 +1917,7 @@ namespace DataLayer.interaction
                 brush = new SolidBrush(timeScaleCanvas.Frame.LargeLabelColor);
                 font = timeScaleCanvas.Frame.LargeTagFont;
                 tagHeight = timeScaleCanvas.Frame.SecondLevelLargeTagHeight;
-                if (TimeScalePresentation.GenericPresentation(presentaion) == 2)
+                if (TimeScalePresentation.GenericPresentation(presentaion) == TimeScalePresentation.DAILYEXTRA)
                     font = timeScaleCanvas.Frame.SmallTagFont;
                 if (!smallTagsExist)
                     labelY = timeScaleCanvas.Height - (timeScaleCanvas.Frame.LargeTagHeight + 2);
@@ -1941,9 +1941,9 @@ namespace DataLayer.interaction
         /// <summary>
         /// Draws a tick and, unless suppressed, its label. sizeIsOk is set when the label is wider
         /// than the unit plus 5 px (large) or half a unit (small). Day labels then get one more try
-        /// in format 6 before suppression. Small labels are also suppressed when the small scale
-        /// shares the large one's generic kind, or when units are at least 4 small units wide and
-        /// under 13 px each.
+        /// in the DAILY format before suppression. Small labels are also suppressed when the small
+        /// scale shares the large one's generic kind, or when units are at least 4 small units wide
+        /// and under 13 px each.
         /// </summary>
         private void drawTagLabel(Pen pen, int tagHeight, PaintEventArgs e, float x, int y, string labelText, bool smallLabel, DateTime point)
         {
@@ -1962,10 +1962,10 @@ namespace DataLayer.interaction
             }
 
             if (sizeIsOk)
-                if (!smallLabel && TimeScalePresentation.GenericPresentation(presentaion) == 2 ||
-                    smallLabel && TimeScalePresentation.GenericPresentation(TimeScalePresentation.SmallTagPresentation[presentaion]) == 2)
+                if (!smallLabel && TimeScalePresentation.GenericPresentation(presentaion) == TimeScalePresentation.DAILYEXTRA ||
+                    smallLabel && TimeScalePresentation.GenericPresentation(TimeScalePresentation.SmallTagPresentation[presentaion]) == TimeScalePresentation.DAILYEXTRA)
                 {
-                    labelText = TimeScalePresentation.Format2Lines(point, 6, smallLabel);
+                    labelText = TimeScalePresentation.Format2Lines(point, TimeScalePresentation.DAILY, smallLabel);
 
                     width = e.Graphics.MeasureString(labelText, timeScaleCanvas.Frame.SmallTagFont).Width;
                     sizeIsOk = false;
@@ -2001,7 +2001,7 @@ namespace DataLayer.interaction
 
             // A small non-hour tick on the 30th is not drawn at all. It is also removed from the
             // tag dictionary, so hit tests do not snap to it.
-            bool freakyCase = smallLabel && point.Day == 30 && !(TimeScalePresentation.GenericPresentation(smallTagPresenation) == 1);
+            bool freakyCase = smallLabel && point.Day == 30 && !(TimeScalePresentation.GenericPresentation(smallTagPresenation) == TimeScalePresentation.HOURLY);
 
             if (!freakyCase)
             {

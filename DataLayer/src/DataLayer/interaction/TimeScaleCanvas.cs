@@ -211,7 +211,7 @@ namespace DataLayer.interaction
                         interactingInterval.setMovingBorder(false);                    
                     // Clears the drag state so the next MouseMove can pick a new interval under
                     // the cursor.
-                    interactingInterval.SidePosition = 0;
+                    interactingInterval.SidePosition = TimeScalePresentation.NO_SIDE;
                     interactingInterval = null;
                 }
                 // Raised on every release in non-periodic mode, even when nothing was dragged.
@@ -414,11 +414,10 @@ namespace DataLayer.interaction
                         !interactingInterval.RightSideDragging &&
                         !interactingInterval.LeftSideDragging)
                     {
-                        // GetSide returns 10 for the right side and 11 for the left side; once a
-                        // side is chosen it stays fixed until release.
-                        if (interactingInterval.GetSide(e.X) == 10)
+                        // Once a side is chosen with GetSide it stays fixed until release.
+                        if (interactingInterval.GetSide(e.X) == TimeScalePresentation.RIGHT_SIDE)
                             interactingInterval.RightSideDragging = true;
-                        else if (interactingInterval.GetSide(e.X) == 11)
+                        else if (interactingInterval.GetSide(e.X) == TimeScalePresentation.LEFT_SIDE)
                             interactingInterval.LeftSideDragging = true;
                     }                    
                     if (interactingInterval.RightSideDragging)

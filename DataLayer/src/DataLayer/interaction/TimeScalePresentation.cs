@@ -71,10 +71,6 @@ namespace DataLayer.interaction
         public const int YEARLY = 5;
         public const int DAILY = 6;
 
-        /// <summary>
-        /// These values share one numeric range with the step counts in
-        /// GetGeneralPresetnationAndSteps: 10 and 17 double as the step counts for 10 and 20 years.
-        /// </summary>
         public const int RIGHT_SIDE = 10;
         public const int LEFT_SIDE = 11;
         public const int CENTER = 12;
@@ -187,19 +183,19 @@ namespace DataLayer.interaction
             || presentation == TimeScalePresenationType._5Years
             || presentation == TimeScalePresenationType._2Years
             || presentation == TimeScalePresenationType._1Year))
-                p = 5;
+                p = YEARLY;
             else if (presentation == TimeScalePresenationType._6Months
             || presentation == TimeScalePresenationType._3Months
             || presentation == TimeScalePresenationType._2Months
             || presentation == TimeScalePresenationType._1Month)
-                p = 4;
+                p = MONTHLY;
             else if (presentation == TimeScalePresenationType._15Days
             || presentation == TimeScalePresenationType._5Days
             || presentation == TimeScalePresenationType._2Days
             || presentation == TimeScalePresenationType._1Day)
-                p = 2;
+                p = DAILYEXTRA;
             else if (presentation == TimeScalePresenationType._12Hours)
-                p = 1;
+                p = HOURLY;
             return p;
         }
         /// <summary>
@@ -211,14 +207,12 @@ namespace DataLayer.interaction
         /// presentation (Hourly,Daily,Monthly,Yearly)</param>
         public static void GetGeneralPresetnationAndSteps(TimeScalePresenationType presentaion, out int steps, out int generalPresentation)
         {
-            // Most cases set steps to the number of units in the level, but 20 years, 10 years, 15
-            // days and 12 hours take the values of the side and border constants (17, 10, 15, 12).
             switch (presentaion)
             {
                 case TimeScalePresenationType._50Years: { steps = 50; break; }
                 case TimeScalePresenationType._25Years: { steps = 25; break; }
-                case TimeScalePresenationType._20Years: { steps = END_RIGHT_BORDER; break; }
-                case TimeScalePresenationType._10Years: { steps = RIGHT_SIDE; break; }
+                case TimeScalePresenationType._20Years: { steps = 20; break; }
+                case TimeScalePresenationType._10Years: { steps = 10; break; }
                 case TimeScalePresenationType._5Years: { steps = 5; break; }
                 case TimeScalePresenationType._2Years: { steps = 2; break; }
                 case TimeScalePresenationType._1Year: { steps = 1; break; }
@@ -226,11 +220,11 @@ namespace DataLayer.interaction
                 case TimeScalePresenationType._3Months: { steps = 3; break; }
                 case TimeScalePresenationType._2Months: { steps = 2; break; }
                 case TimeScalePresenationType._1Month: { steps = 1; break; }
-                case TimeScalePresenationType._15Days: { steps = RIGHT_DIRECTION; break; }
+                case TimeScalePresenationType._15Days: { steps = 15; break; }
                 case TimeScalePresenationType._5Days: { steps = 5; break; }
                 case TimeScalePresenationType._2Days: { steps = 2; break; }
                 case TimeScalePresenationType._1Day: { steps = 1; break; }
-                case TimeScalePresenationType._12Hours: { steps = CENTER; break; }
+                case TimeScalePresenationType._12Hours: { steps = 12; break; }
                 // The value written to generalPresentation here is always overwritten below.
                 default: { generalPresentation = 0; steps = 0; break; }
             }
