@@ -92,7 +92,7 @@ namespace DataLayer.interaction
 			{
                 // Reading this property overwrites the stored list with the canvas state first, so
                 // a list obtained earlier and kept by the caller is changed in place.
-                adjustBorders(); 
+                readBordersFromCanvas(); 
 				return borderValues;
 			}
 			set 
@@ -115,7 +115,7 @@ namespace DataLayer.interaction
 		{
 			get 
 			{
-				adjustBorders(); 
+				readBordersFromCanvas(); 
 				return borderPixels;
 			}
 			set 
@@ -774,7 +774,7 @@ namespace DataLayer.interaction
 		/// borderValues, so the getters of BorderValues and BorderPixels report positions moved by
 		/// dragging or scrolling rather than the values last assigned.
 		/// </summary>
-		private void adjustBorders()
+		private void readBordersFromCanvas()
 		{
 			if (Canvas != null)
 				if (Canvas.Intervals != null)

@@ -28,7 +28,7 @@ namespace DataLayer.interaction
         private bool readyToMoveBorder = false;
         private bool movingBorder;
         private int movingBorderStatus = Constant.V_NOBORDER;
-        private static class Constant { public const int V_NOBORDER = 0, V_LEFT_PREV = 1, V_LEFT_OUT = 2, V_RIGHT_OUT = 3, V_RIGHT_NEXT = 4; }
+        private static class Constant { public const int V_NOBORDER = 0, V_LEFT_PREV = 1, V_LEFT_OUT = 2, V_RIGHT_NEXT = 3, V_RIGHT_OUT = 4; }
         Dictionary<TimeScalePresenationType, float> minUnits;
         public int SidePosition = TimeScalePresentation.NO_SIDE;
         #endregion
@@ -56,7 +56,7 @@ namespace DataLayer.interaction
         #endregion
         #region flags
         private bool smallTagsExist = false;
-        private bool dontDrawSmallTagLabels = false;
+        private bool suppressTagLabel = false;
         #endregion
         #endregion
         #region constructor
@@ -262,7 +262,7 @@ namespace DataLayer.interaction
                     }
                 }
                 else
-                    if (movingBorderStatus == Constant.V_RIGHT_OUT)
+                    if (movingBorderStatus == Constant.V_RIGHT_NEXT)
                     {
                         if (nextInt != null)
                             if ((newX > RightBorder.BorderPx && newX < nextInt.RightBorder.BorderPx - timeScaleCanvas.Frame.MinIntervalWidth) ||
@@ -276,7 +276,7 @@ namespace DataLayer.interaction
                             }
                     }
                     else
-                        if (movingBorderStatus == Constant.V_RIGHT_NEXT)
+                        if (movingBorderStatus == Constant.V_RIGHT_OUT)
                         {
                             if (newX > LeftBorder.BorderPx + timeScaleCanvas.Frame.MinIntervalWidth)
                             {
@@ -457,7 +457,7 @@ namespace DataLayer.interaction
         /// <summary>
         /// Sets movingBorderStatus from the mouse x. A border is hit only at 1 or 2 pixels inside
         /// the segment, so the borders of two neighbouring segments do not overlap. V_LEFT_PREV and
-        /// V_RIGHT_OUT mean there is a neighbour on that side. V_LEFT_OUT and V_RIGHT_NEXT mean
+        /// V_RIGHT_NEXT mean there is a neighbour on that side. V_LEFT_OUT and V_RIGHT_OUT mean
         /// this is the outer segment.
         /// </summary>
         public void CheckBorder(int X)
@@ -472,10 +472,10 @@ namespace DataLayer.interaction
                     movingBorderStatus = Constant.V_LEFT_OUT;
                 else
                     if ((X == RightBorder.BorderPx - 1 || X == RightBorder.BorderPx - 2) && nextInt != null)
-                        movingBorderStatus = Constant.V_RIGHT_OUT;
+                        movingBorderStatus = Constant.V_RIGHT_NEXT;
                     else
                         if ((X == RightBorder.BorderPx - 1 || X == RightBorder.BorderPx - 2) && nextInt == null)
-                            movingBorderStatus = Constant.V_RIGHT_NEXT;
+                            movingBorderStatus = Constant.V_RIGHT_OUT;
                         else
                             movingBorderStatus = Constant.V_NOBORDER;
 
@@ -605,15 +605,15 @@ namespace DataLayer.interaction
             pres = TimeScalePresenationType.NA;
 
 
-            float numwidth;
-            float leftover;
+            float extraPerUnit;
+            float units;
 
             foreach (KeyValuePair<TimeScalePresenationType, float> kv in minUnits)
             {
                 KeyValuePair<TimeScalePresenationType, float> temp = kv;
-                leftover = numberOfUnits(leftBorder.BorderVal, rightBorder.BorderVal, temp.Key);
-                numwidth = temp.Value / leftover;
-                adjustedMinUnits.Add(temp.Key, numwidth);
+                units = numberOfUnits(leftBorder.BorderVal, rightBorder.BorderVal, temp.Key);
+                extraPerUnit = temp.Value / units;
+                adjustedMinUnits.Add(temp.Key, extraPerUnit);
 
             }
             // An empty dictionary keeps extraUNIT at 0 and pres at NA. That marks the segment as
@@ -1099,11 +1099,11 @@ namespace DataLayer.interaction
         /// </summary>
         public int TotalUnits()
         {
-            int type;
+            int units;
             PeriodicPresentationType pres = timeScaleCanvas.Frame.PeriodicPresentation;
             int steps = timeScaleCanvas.Frame.PeriodicSteps;
             int periodLength = timeScaleCanvas.Frame.PeriodLength;
-            type = 0;
+            units = 0;
             int startYear;
             int endYear;
             if (pres == PeriodicPresentationType.Years)
@@ -1112,7 +1112,7 @@ namespace DataLayer.interaction
                 endYear = periodEndTime.Year;
                 DateTime __startDate = new DateTime(startYear, 1, 1);
                 DateTime __endDate = new DateTime(endYear, 1, 1);
-                type = endYear - startYear;
+                units = endYear - startYear;
             }
             else
                 if (pres == PeriodicPresentationType.Months)
@@ -1125,7 +1125,7 @@ namespace DataLayer.interaction
                     int res = 0;
                     res += ((endYear - startYear2) * 12);
                     res = res - startMonth + endMonth;
-                    type = res;
+                    units = res;
                 }
                 else
                     if (pres == PeriodicPresentationType.Weeks)
@@ -1141,7 +1141,7 @@ namespace DataLayer.interaction
                         double res = 0;
                         double res2 = endDT.Subtract(startDT).TotalDays;
                         res = res2 / 7;
-                        type = (int)res;
+                        units = (int)res;
 
                     }
                     else
@@ -1150,7 +1150,7 @@ namespace DataLayer.interaction
                             DateTime startDate = new DateTime(periodStartTime.Year, periodStartTime.Month, periodStartTime.Day);
                             DateTime endDate = new DateTime(periodEndTime.Year, periodEndTime.Month, periodEndTime.Day);
                             double res = endDate.Subtract(startDate).TotalDays;
-                            type = (int)res;
+                            units = (int)res;
                         }
                         else
                             if (pres == PeriodicPresentationType.Hours)
@@ -1160,7 +1160,7 @@ namespace DataLayer.interaction
                                 DateTime endDate = new DateTime(periodEndTime.Year, periodEndTime.Month, periodEndTime.Day
                                     , periodEndTime.Hour, 00, 00);
                                 double res = endDate.Subtract(startDate).TotalHours;
-                                type = (int)res;
+                                units = (int)res;
                             }
                             else
                                 if (pres == PeriodicPresentationType.Minutes)
@@ -1170,7 +1170,7 @@ namespace DataLayer.interaction
                                     DateTime endDate = new DateTime(periodEndTime.Year, periodEndTime.Month, periodEndTime.Day
                                         , periodEndTime.Hour, periodEndTime.Minute, 00);
                                     double res = endDate.Subtract(startDate).TotalMinutes;
-                                    type = (int)res;
+                                    units = (int)res;
                                 }
                                 else
                                     if (pres == PeriodicPresentationType.Seconds)
@@ -1180,9 +1180,9 @@ namespace DataLayer.interaction
                                         DateTime endDate = new DateTime(periodEndTime.Year, periodEndTime.Month, periodEndTime.Day
                                             , periodEndTime.Hour, periodEndTime.Minute, periodEndTime.Second);
                                         double res = endDate.Subtract(startDate).TotalSeconds;
-                                        type = (int)res;
+                                        units = (int)res;
                                     }
-            return type;
+            return units;
         }
         /// <summary>
         /// Outside periodic mode this is the scaled distance from the left border. In periodic mode
@@ -1557,20 +1557,20 @@ namespace DataLayer.interaction
             TimeScalePresenationType smallTagPresentation = TimeScalePresentation.SmallTagPresentation[presentaion];
             // For example, with a 20 px minimum unit and 11 px extra, the spare room is large
             // enough to fit a finer tick between large ticks.
-            bool _freaky = extraUnit > TimeScalePresentation.MinUnitWidth(presentaion) / 2;
-            bool _freaky2 = false;
+            bool roomForSmallTags = extraUnit > TimeScalePresentation.MinUnitWidth(presentaion) / 2;
+            bool noSmallTags = false;
 
-            if (_freaky)
+            if (roomForSmallTags)
                 switch (generalPresentation)
                 {
-                    case TimeScalePresentation.YEARLY: _freaky2 = false; break;
-                    case TimeScalePresentation.MONTHLY: _freaky2 = false; break;
-                    case TimeScalePresentation.DAILYEXTRA: _freaky2 = false; break;
-                    default: _freaky2 = true; break;
+                    case TimeScalePresentation.YEARLY: noSmallTags = false; break;
+                    case TimeScalePresentation.MONTHLY: noSmallTags = false; break;
+                    case TimeScalePresentation.DAILYEXTRA: noSmallTags = false; break;
+                    default: noSmallTags = true; break;
                 }
-            else _freaky2 = true;
+            else noSmallTags = true;
 
-            smallTagsExist =_freaky2 ? false : true;
+            smallTagsExist = !noSmallTags;
 
 
             daysoffset = TimeSpan.FromTicks(calculateOffsetDays(start, steps, generalPresentation)).TotalDays;
@@ -1939,11 +1939,11 @@ namespace DataLayer.interaction
         }
 
         /// <summary>
-        /// Draws a tick and, unless suppressed, its label. sizeIsOk is set when the label is wider
-        /// than the unit plus 5 px (large) or half a unit (small). Day labels then get one more try
-        /// in the DAILY format before suppression. Small labels are also suppressed when the small
-        /// scale shares the large one's generic kind, or when units are at least 4 small units wide
-        /// and under 13 px each.
+        /// Draws a tick and, unless suppressed, its label. labelTooWide is set when the label is
+        /// wider than the unit plus 5 px (large) or half a unit (small). Day labels then get one
+        /// more try in the DAILY format before suppression. Small labels are also suppressed when
+        /// the small scale shares the large one's generic kind, or when units are at least 4 small
+        /// units wide and under 13 px each.
         /// </summary>
         private void drawTagLabel(Pen pen, int tagHeight, PaintEventArgs e, float x, int y, string labelText, bool smallLabel, DateTime point)
         {
@@ -1955,23 +1955,23 @@ namespace DataLayer.interaction
             float realUnitWidth = minWidth + extraUnit;
             float realSmallTagsUnitWidth = TimeScalePresentation.MinSmallTagUnitWidth(presentaion,realUnitWidth);
             TimeScalePresenationType smallTagPresenation = TimeScalePresentation.SmallTagPresentation[presentaion];
-            bool sizeIsOk = false;
+            bool labelTooWide = false;
             if (!smallLabel && width > realUnitWidth + 5 || smallLabel && width > realUnitWidth / 2)
             {
-                sizeIsOk = true;
+                labelTooWide = true;
             }
 
-            if (sizeIsOk)
+            if (labelTooWide)
                 if (!smallLabel && TimeScalePresentation.GenericPresentation(presentaion) == TimeScalePresentation.DAILYEXTRA ||
                     smallLabel && TimeScalePresentation.GenericPresentation(TimeScalePresentation.SmallTagPresentation[presentaion]) == TimeScalePresentation.DAILYEXTRA)
                 {
                     labelText = TimeScalePresentation.Format2Lines(point, TimeScalePresentation.DAILY, smallLabel);
 
                     width = e.Graphics.MeasureString(labelText, timeScaleCanvas.Frame.SmallTagFont).Width;
-                    sizeIsOk = false;
+                    labelTooWide = false;
                     if (!smallLabel && width > realUnitWidth + 5 || smallLabel && width > realUnitWidth / 2)
                     {
-                        sizeIsOk = true;
+                        labelTooWide = true;
                     }
                 }
 
@@ -1987,26 +1987,26 @@ namespace DataLayer.interaction
             bool specialCase = (presentaion == TimeScalePresenationType._5Days ||
                 presentaion == TimeScalePresenationType._2Days) && point.Day == 30;
 
-            dontDrawSmallTagLabels = (smallLabel && (smallTagGenPresIsThere || smallTagSecondCase)
-                || specialCase ) || sizeIsOk;
+            suppressTagLabel = (smallLabel && (smallTagGenPresIsThere || smallTagSecondCase)
+                || specialCase ) || labelTooWide;
 
             if (!smallLabel)
                 pen.Width = 1;
             else
                 pen.Width = 0.5F;
-            if (smallLabel && dontDrawSmallTagLabels)
+            if (smallLabel && suppressTagLabel)
                 tagHeight = timeScaleCanvas.Frame.SmallNonLabelTagHeight;
-            if (smallLabel && !dontDrawSmallTagLabels)
+            if (smallLabel && !suppressTagLabel)
                 tagHeight = timeScaleCanvas.Frame.SmallTagHeight;
 
             // A small non-hour tick on the 30th is not drawn at all. It is also removed from the
             // tag dictionary, so hit tests do not snap to it.
-            bool freakyCase = smallLabel && point.Day == 30 && !(TimeScalePresentation.GenericPresentation(smallTagPresenation) == TimeScalePresentation.HOURLY);
+            bool skipTickOn30th = smallLabel && point.Day == 30 && !(TimeScalePresentation.GenericPresentation(smallTagPresenation) == TimeScalePresentation.HOURLY);
 
-            if (!freakyCase)
+            if (!skipTickOn30th)
             {
                 drawTag(pen, tagHeight, e, x, y);
-                if(!dontDrawSmallTagLabels)
+                if(!suppressTagLabel)
                     drawLabel(e, x, y, labelText, smallLabel);
             }
             else

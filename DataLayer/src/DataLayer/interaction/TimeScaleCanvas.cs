@@ -261,18 +261,18 @@ namespace DataLayer.interaction
             bool frameBehindRight = lastBorderPos > Frame.Width;
             // Example: first border at -100, last border at 300, frame width 500, total width 400
             // gives LargeChange 300.
-            bool condition2a = frameBehindLeft && lastBorderPos < Frame.Width && canvasWidth < Frame.Width;
-            bool condition2b = frameBehindRight && firstBorderPos > 0 && canvasWidth < Frame.Width;
+            bool onlyLeftHiddenAndFits = frameBehindLeft && lastBorderPos < Frame.Width && canvasWidth < Frame.Width;
+            bool onlyRightHiddenAndFits = frameBehindRight && firstBorderPos > 0 && canvasWidth < Frame.Width;
             bool condition3 = !frameBehindLeft && !frameBehindRight;
             // The scroll bar is needed whenever either end lies outside the frame.
-            bool condition4 = frameBehindLeft ? true : frameBehindRight;
+            bool needsScrollBar = frameBehindLeft || frameBehindRight;
             try
             {
-                if (condition2a)
+                if (onlyLeftHiddenAndFits)
                 {
                     Frame.ScrollBar.LargeChange = lastBorderPos;
                 }
-                else if (condition2b)
+                else if (onlyRightHiddenAndFits)
                 {
                     Frame.ScrollBar.LargeChange = Frame.Width - firstBorderPos;
                 }
@@ -280,7 +280,7 @@ namespace DataLayer.interaction
                 {
                     Frame.ScrollBar.LargeChange = Frame.Width;
                 }
-                if (condition4)
+                if (needsScrollBar)
                 {
                     Frame.ScrollBar.Maximum = lastBorderPos - firstBorderPos;
                     Frame.ShowScrollBar(true);
