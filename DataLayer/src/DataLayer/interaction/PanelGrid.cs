@@ -674,7 +674,7 @@ namespace DataLayer.interaction
             int newRightWidth = 0;
             int newLeftWidth = 0;
             ColumnBorder column = (ColumnBorder)sender;
-            bool isVSplitterinParent = false;
+            bool isVSplitterInFront = false;
             if (Parent != null)
             {
                 // A child index of 0 or 1 counts as already in front. Index 1 is allowed because
@@ -683,15 +683,15 @@ namespace DataLayer.interaction
                 switch (ind)
                 { 
                     case 0:
-                        isVSplitterinParent = true;
+                        isVSplitterInFront = true;
                         break;
                     case 1:
-                        isVSplitterinParent = true;
+                        isVSplitterInFront = true;
                         break;
                 }
                     
             }
-            if(Parent != null && !isVSplitterinParent)
+            if(Parent != null && !isVSplitterInFront)
                 Parent.Controls.SetChildIndex(VSplitterResizer, 0);
                
                 if(!VSplitterResizer.Visible)
@@ -852,8 +852,8 @@ namespace DataLayer.interaction
                 // Moving the shared border by difference takes width from the right column and
                 // gives it to the left one. For example, 100 and 100 with difference 20 give left
                 // 120 and right 80.
-                int newW = rightW - difference;
-                int oldW = leftW + difference;
+                int rightAfter = rightW - difference;
+                int leftAfter = leftW + difference;
                 int newLeftW=0; newRightW = 0;
                 if (!rightHigherMax && !rightLowerMin)
                 {
@@ -861,7 +861,7 @@ namespace DataLayer.interaction
                     {
                         if (!leftToMax && !rightToMin)
                         {
-                            if (checkCellsWidth(oldW, newW, out newLeftW, out newRightW))
+                            if (checkCellsWidth(leftAfter, rightAfter, out newLeftW, out newRightW))
                                 adjust = true;
                         }
                     }
@@ -869,7 +869,7 @@ namespace DataLayer.interaction
                     {
                         if (!rightToMax && !leftToMin)
                         {
-                            if (checkCellsWidth(oldW, newW, out newLeftW, out newRightW))
+                            if (checkCellsWidth(leftAfter, rightAfter, out newLeftW, out newRightW))
                                 adjust = true;
                         }
                     }
@@ -904,10 +904,8 @@ namespace DataLayer.interaction
                 else
                    ColumnsWidth[column.LeftColumnWidthIndex] = leftW + difference;
                forceCreateCells();
-               // Despite the name, this holds the new width of the left column, read back after
-               // clamping.
-               newRightW = ColumnsWidth[column.LeftColumnWidthIndex];
-                if (newRightW != leftW)
+               int newLeftW = ColumnsWidth[column.LeftColumnWidthIndex];
+                if (newLeftW != leftW)
                 {
                     adjustPanelCells();
                     adjustBorders();
@@ -938,22 +936,22 @@ namespace DataLayer.interaction
                 bottomHeight = RowsHeight[row.BottomRowHeightIndex];
 
             int ind = 0;
-            bool isHSplitterinParent = false;
+            bool isHSplitterInFront = false;
             if (Parent != null)
             {
                 ind = Parent.Controls.GetChildIndex(HSplitterResizer);
                 switch (ind)
                 {
                     case 0:
-                        isHSplitterinParent = true;
+                        isHSplitterInFront = true;
                         break;
                     case 1:
-                        isHSplitterinParent = true;
+                        isHSplitterInFront = true;
                         break;
                 }
             }
 
-                if (Parent != null && !isHSplitterinParent)
+                if (Parent != null && !isHSplitterInFront)
                     Parent.Controls.SetChildIndex(HSplitterResizer, 0);
                 if (!HSplitterResizer.Visible)
                     HSplitterResizer.Visible = true;
