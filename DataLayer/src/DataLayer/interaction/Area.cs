@@ -207,8 +207,8 @@ namespace DataLayer.interaction
                     if (firstLine != null) return firstLine;
                 else
                 {
-                    ControlInstance FirstInstance = Instance.Bundle.Instances[0];
-                    firstLine = (Area)FirstInstance.Shape;
+                    ControlInstance firstInstance = Instance.Bundle.Instances[0];
+                    firstLine = (Area)firstInstance.Shape;
                     return firstLine;
                 }
             }
@@ -294,20 +294,19 @@ namespace DataLayer.interaction
             get { return startPoint; }
             set
             {
-                bool chngd = true;
-                // Despite its name, chngd ends up true only when the new list matches the old one
-                // element by element. A null old list or a different count is treated as a change.
+                bool unchanged = true;
+                // A null old list or a different count is treated as a change.
                 if (startPoint != null && startPoint.Count == value.Count)
                 {
                     for (int i = 0; i < startPoint.Count; i++)
                         if (startPoint[i] != value[i])
                         {
-                            chngd = false;
+                            unchanged = false;
                             break;
                         }
                 }
-                else chngd = false;
-                if (!chngd)
+                else unchanged = false;
+                if (!unchanged)
                 {
                     startPoint = value;
                     // The coordinates are cut to whole numbers before they are stored as a PointF.
@@ -380,28 +379,28 @@ namespace DataLayer.interaction
 
 
             // The scan for the crossing point runs along the axis height y, starting at x = 0.
-            PointF StartPoint = new PointF(0, y);
+            PointF crossing = new PointF(0, y);
 
             for (int i = 0; i < Instance.Bundle.Instances.Count - 1; i++)
             {
-                bool SwapRequired = true;
+                bool splitRequired = true;
                 Area current = (Area)Instance.Bundle.Instances[i].Shape;
                 current.Create();
                 // No split is needed when both ends lie on the same side of the axis. An end lying
                 // exactly on the axis counts for both sides.
-                if (current.StartPoint[1] >= y && current.EndPoint[1] >= y || current.StartPoint[1] <= y && current.EndPoint[1] <= y) SwapRequired = false;
-                if (SwapRequired)
+                if (current.StartPoint[1] >= y && current.EndPoint[1] >= y || current.StartPoint[1] <= y && current.EndPoint[1] <= y) splitRequired = false;
+                if (splitRequired)
                 {
                     // The scan moves one pixel to the right until the pen outline of the segment
                     // touches the axis line. If it passes both ends without a hit, the split is
                     // dropped.
-                    while (!current.Path.IsOutlineVisible(StartPoint, pen))
+                    while (!current.Path.IsOutlineVisible(crossing, pen))
                     {
-                        StartPoint.X++;
-                        if (StartPoint.X > current.StartPoint[0] && StartPoint.X > current.EndPoint[0])
+                        crossing.X++;
+                        if (crossing.X > current.StartPoint[0] && crossing.X > current.EndPoint[0])
                         {
 
-                            SwapRequired = false;
+                            splitRequired = false;
                             break;
                         }
                     }
@@ -414,11 +413,11 @@ namespace DataLayer.interaction
                 }
                 // A crossing found exactly at an end point adds no new point, because that point
                 // is already in the list.
-                if (SwapRequired && (StartPoint.X == current.StartPoint[0] && StartPoint.Y == current.StartPoint[1] || StartPoint.X == current.EndPoint[0] && StartPoint.Y == current.EndPoint[1]))
-                    SwapRequired = false;
+                if (splitRequired && (crossing.X == current.StartPoint[0] && crossing.Y == current.StartPoint[1] || crossing.X == current.EndPoint[0] && crossing.Y == current.EndPoint[1]))
+                    splitRequired = false;
 
 
-                if (SwapRequired)
+                if (splitRequired)
                 {
                     // The crossing is inserted right after this segment's start. The start index
                     // of every later area then moves up by one, so each index still points at its
@@ -426,7 +425,7 @@ namespace DataLayer.interaction
                     // segment 2 from index 2 to 3.
                     current.decompoased = true;
                     //First insert the point to the colorline manupulated pts's area
-                    FirstInstanceHorizonGraphPoints.Insert(current.startPointIndex + 1, StartPoint);
+                    FirstInstanceHorizonGraphPoints.Insert(current.startPointIndex + 1, crossing);
 
                     // Then Increment the listed indexes of Area objects shapes within the same bundle
                     for (int j = i + 1; j < Instance.Bundle.Instances.Count; j++)
@@ -436,26 +435,26 @@ namespace DataLayer.interaction
                     }
                 }
             }
-            float Height = 0;
-            float Width = 0;
+            float maxDistance = 0;
+            float maxX = 0;
 
             //get max height
             for (int i = 0; i < Points.Length; i++)
             {
                 // The band height comes from the largest distance of a y from the axis and the
                 // width from the largest x, both over the plain points and not the inserted ones.
-                if (Height < Math.Abs(Points[i].Y - y)) Height = Math.Abs(Points[i].Y - y);
-                if (Width < Points[i].X) Width = Points[i].X;
+                if (maxDistance < Math.Abs(Points[i].Y - y)) maxDistance = Math.Abs(Points[i].Y - y);
+                if (maxX < Points[i].X) maxX = Points[i].X;
             }
-            // Each band covers Height / bands. For example, a largest distance of 150 and 3 bands
-            // give 50 pixels per band.
-            float Section = Height / bands;
-            float endX = Width;
+            // Each band covers maxDistance / bands. For example, a largest distance of 150 and 3
+            // bands give 50 pixels per band.
+            float bandHeight = maxDistance / bands;
+            float endX = maxX;
 
 
             //create the region
-            FirstInstanceRegion = new Region(new RectangleF(0, y - Section, endX, Section));
-            FirstInstanceHeight = Section;
+            FirstInstanceRegion = new Region(new RectangleF(0, y - bandHeight, endX, bandHeight));
+            FirstInstanceHeight = bandHeight;
         }
 
         #endregion

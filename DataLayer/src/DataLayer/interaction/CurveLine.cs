@@ -89,8 +89,8 @@ namespace DataLayer.interaction
                     // Instance may not be set yet; it is then recovered from Tag before the first
                     // instance is looked up.
                     if (Instance == null) Instance = (ControlInstance)Tag;
-                    ControlInstance FirstInstance = Instance.Bundle.Instances[0];
-                    firstLine = (CurveLine)FirstInstance.Shape;
+                    ControlInstance firstInstance = Instance.Bundle.Instances[0];
+                    firstLine = (CurveLine)firstInstance.Shape;
 
                     return firstLine;
                 }
@@ -147,18 +147,18 @@ namespace DataLayer.interaction
                 // Start points of the last instance are ignored, so it never registers a point.
                 if (!LastInstance)
                 {
-                    bool chngd = true;
+                    bool unchanged = true;
                     if (startPoint != null && startPoint.Count == value.Count)
                     {
                         for (int i = 0; i < startPoint.Count; i++)
                             if (startPoint[i] != value[i])
                             {
-                                chngd = false;
+                                unchanged = false;
                                 break;
                             }
                     }
-                    else chngd = false;
-                    if (!chngd)
+                    else unchanged = false;
+                    if (!unchanged)
                     {
                         startPoint = value;
                         // The coordinates are cut to integer pixels.

@@ -199,19 +199,19 @@ namespace DataLayer.interaction
         protected override void onMouseMove(object sender, MouseEventArgs e)
         {
             base.onMouseMove(sender, e);
-            int imgoX = 0;
-            int imgoY = 0;
+            int deltaX = 0;
+            int deltaY = 0;
 
             // Moves by the mouse delta since the last event, e.g. from 50 to 57 moves Left 7 to
             // the right.
             if (this.readyToMove && this.Moveble)
             {
-                imgoX = e.X - oldX;
-                imgoY = e.Y - oldY;
+                deltaX = e.X - oldX;
+                deltaY = e.Y - oldY;
                 oldX = e.X;
                 oldY = e.Y;
-                this.Left = this.Left + imgoX;
-                this.Top = this.Top + imgoY;
+                this.Left = this.Left + deltaX;
+                this.Top = this.Top + deltaY;
                 this.Canvas.Invalidate();
             }
 
@@ -265,12 +265,12 @@ namespace DataLayer.interaction
         private void center(PaintEventArgs e)
         {
             SizeF size = e.Graphics.MeasureString(this.Text, this.Font);
-            int Height = (int)size.Height + 1;
-            int Width = (int)size.Width + 1;
-            this.paddingLeft = (this.Width - Width) / 2;
+            int textHeight = (int)size.Height + 1;
+            int textWidth = (int)size.Width + 1;
+            this.paddingLeft = (this.Width - textWidth) / 2;
             // A text wider than the box gives a negative padding, which is clamped to 0.
             if (this.paddingLeft + this.Left < this.Left) this.paddingLeft = 0;
-            this.paddingTop = (this.Height - Height) / 2;
+            this.paddingTop = (this.Height - textHeight) / 2;
             if (this.paddingTop + this.Top < this.Top) this.paddingTop = 0;
             this.updateRec();
         }       

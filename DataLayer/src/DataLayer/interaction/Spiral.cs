@@ -154,12 +154,12 @@ namespace DataLayer.interaction
             double angle = ((double)(totalPoints - polarCurrentPoint)) * 2 * Math.PI / ((double)pointsPerCycle);
             // Goes from 0 at the outer end of the point count toward 1 at its inner end, scaling
             // Radius around the centre at Left+Radius, Top+Radius.
-            double templateSize = 1 - ((totalPoints - polarCurrentPoint) / totalPoints);
+            double radiusScale = 1 - ((totalPoints - polarCurrentPoint) / totalPoints);
 
             if (H)
-                pos = (Left + Radius * (1 + templateSize * Math.Cos(angle)));
+                pos = (Left + Radius * (1 + radiusScale * Math.Cos(angle)));
             else
-                pos = (Top + Radius * (1 + templateSize * Math.Sin(angle)));
+                pos = (Top + Radius * (1 + radiusScale * Math.Sin(angle)));
 
             return pos;
         }
@@ -182,7 +182,7 @@ namespace DataLayer.interaction
             {
                 float c = numberOfCycles;
                 int n = pointsPerCycle * numberOfCycles;
-                float curX; float curY;
+                float angle; float radiusScale;
 
                 Path = new GraphicsPath();
 
@@ -199,11 +199,11 @@ namespace DataLayer.interaction
                 {
                     // The angle is (n-i)·2π / pointsPerCycle, so each cycle takes pointsPerCycle
                     // points. The radius scale 1-(n-i)/n grows linearly from the centre outward.
-                    curX = (float)((n - i) * 2 * Math.PI / ((float)n / c));
-                    curY = 1f - (float)(n - i) / (float)n;
+                    angle = (float)((n - i) * 2 * Math.PI / ((float)n / c));
+                    radiusScale = 1f - (float)(n - i) / (float)n;
 
-                    points[i - before].X = (float)(Left + Radius * (1 + curY * Math.Cos(curX)));
-                    points[i - before].Y = (float)(Top + Radius * (1 + curY * Math.Sin(curX)));
+                    points[i - before].X = (float)(Left + Radius * (1 + radiusScale * Math.Cos(angle)));
+                    points[i - before].Y = (float)(Top + Radius * (1 + radiusScale * Math.Sin(angle)));
                 }
 
                 // AddLines joins consecutive points with straight segments, so PointsPerCycle sets
