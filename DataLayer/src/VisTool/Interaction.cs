@@ -244,10 +244,10 @@ namespace VisTool
         {
             guiInstance = new System.Windows.Forms.CheckBox();
             guiInstance.Tag = this;
-            ((System.Windows.Forms.CheckBox)this.guiInstance).CheckedChanged += new EventHandler(TextboxInstance_TextChanged);
+            ((System.Windows.Forms.CheckBox)this.guiInstance).CheckedChanged += new EventHandler(CheckBox_CheckedChanged);
         }
 
-        private void TextboxInstance_TextChanged(object sender, EventArgs e)
+        private void CheckBox_CheckedChanged(object sender, EventArgs e)
         {
             _value = ((System.Windows.Forms.CheckBox)this.guiInstance).Checked;
         }
@@ -396,16 +396,16 @@ namespace VisTool
                 Graphics g = parentInstance.CreateGraphics();
                
                 Point point1 = new Point(this.guiInstance.Left + this.guiInstance.Width / 2, this.guiInstance.Top + this.guiInstance.Height / 2);
-                Point point = new Point(point1.X-parentInstance.Left , point1.Y-parentInstance.Top);
+                Point current = new Point(point1.X-parentInstance.Left , point1.Y-parentInstance.Top);
 
                 // The previous point is Instances[Index-1] in the same bundle, so points are
                 // joined in index order.
                 Point point2 = new Point(this.Bundle.Instances[this.Index-1].guiInstance.Left + this.Bundle.Instances[this.Index-1].guiInstance.Width / 2, this.Bundle.Instances[this.Index-1].guiInstance.Top + this.Bundle.Instances[this.Index-1].guiInstance.Height / 2);
-                Point right = new Point(point2.X - parentInstance.Left, point2.Y - parentInstance.Top);
+                Point previous = new Point(point2.X - parentInstance.Left, point2.Y - parentInstance.Top);
 
                 // The line uses the point control's BackColor, and LineWidth as its width.
                 Pen pen = new Pen(new SolidBrush(guiInstance.BackColor), (float)LineWidth);
-                g.DrawLine(pen, point, right);
+                g.DrawLine(pen, current, previous);
                 g.Dispose();
             }
         }

@@ -44,7 +44,7 @@ namespace DataLayer.interaction
         private DashStyle lineStyle;
         private Image? expandIcon;
         private Image? collapseIcon;
-        private bool chckBox = false;
+        private bool showCheckBox = false;
         private string? text = null;
         private Color textBackColor;
         private object? id = null;
@@ -109,10 +109,10 @@ namespace DataLayer.interaction
         [Description("Whether you want to show a checkbox next to the node item")]
         public bool CheckBox
         {
-            get => chckBox;
+            get => showCheckBox;
             set
             {
-                chckBox = value;
+                showCheckBox = value;
                 adjustCheckBox();
             }
         }

@@ -9,8 +9,8 @@ namespace PRILATRO.Controls
     /// </summary>
     public class Box : Control
     {
-        private Color _clrBorder = Color.Black;
-        private float _intWidth = 1.0f;
+        private Color _borderColor = Color.Black;
+        private float _borderWidth = 1.0f;
 
         /// <summary>
         /// Initializes a new instance of the box class.
@@ -30,8 +30,8 @@ namespace PRILATRO.Controls
             Graphics graphics = e.Graphics;
             // The rectangle is shrunk by the truncated pen width so the right and bottom edges
             // stay inside the client area; a width of 2.5 subtracts 2.
-            Pen pen = new Pen( new SolidBrush(_clrBorder), _intWidth);
-            graphics.DrawRectangle(pen, new Rectangle(0, 0, Width - (int)_intWidth, Height - (int)_intWidth));
+            Pen pen = new Pen( new SolidBrush(_borderColor), _borderWidth);
+            graphics.DrawRectangle(pen, new Rectangle(0, 0, Width - (int)_borderWidth, Height - (int)_borderWidth));
             // Disposes the pen created for this paint; the Graphics stays owned by the
             // PaintEventArgs.
             pen.Dispose();
@@ -44,14 +44,14 @@ namespace PRILATRO.Controls
         {
             get
             {
-                return this._clrBorder;
+                return this._borderColor;
             }
 
             // The setter does not call Invalidate, so a new color shows only after the next
             // repaint.
             set
             {
-                this._clrBorder = value;
+                this._borderColor = value;
             }
         }
 
@@ -62,12 +62,12 @@ namespace PRILATRO.Controls
         {
             get
             {
-                return this._intWidth;
+                return this._borderWidth;
             }
 
             set
             {
-                this._intWidth = value;
+                this._borderWidth = value;
             }
         }
     }
