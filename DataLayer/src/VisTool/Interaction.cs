@@ -474,8 +474,7 @@ namespace VisTool
         public TreeNodeView(int numOfFormulas, int numOfChildBundle, System.Data.DataRow row, Bundle bundle)
             : base(numOfFormulas, numOfChildBundle, row, bundle)
         {
-            DataLayer.interaction.TreeNodeView n = new DataLayer.interaction.TreeNodeView();
-            guiInstance = n;
+            guiInstance = new DataLayer.interaction.TreeNodeView();
             guiInstance.Tag = this;
         }
         public void CreateRecursiveTemplates()

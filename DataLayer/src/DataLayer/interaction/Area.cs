@@ -449,11 +449,10 @@ namespace DataLayer.interaction
             // Each band covers maxDistance / bands. For example, a largest distance of 150 and 3
             // bands give 50 pixels per band.
             float bandHeight = maxDistance / bands;
-            float endX = maxX;
 
 
             //create the region
-            FirstInstanceRegion = new Region(new RectangleF(0, y - bandHeight, endX, bandHeight));
+            FirstInstanceRegion = new Region(new RectangleF(0, y - bandHeight, maxX, bandHeight));
             FirstInstanceHeight = bandHeight;
         }
 

@@ -610,10 +610,9 @@ namespace DataLayer.interaction
 
             foreach (KeyValuePair<TimeScalePresenationType, float> kv in minUnits)
             {
-                KeyValuePair<TimeScalePresenationType, float> temp = kv;
-                units = numberOfUnits(leftBorder.BorderVal, rightBorder.BorderVal, temp.Key);
-                extraPerUnit = temp.Value / units;
-                adjustedMinUnits.Add(temp.Key, extraPerUnit);
+                units = numberOfUnits(leftBorder.BorderVal, rightBorder.BorderVal, kv.Key);
+                extraPerUnit = kv.Value / units;
+                adjustedMinUnits.Add(kv.Key, extraPerUnit);
 
             }
             // An empty dictionary keeps extraUNIT at 0 and pres at NA. That marks the segment as
@@ -621,10 +620,9 @@ namespace DataLayer.interaction
             if (adjustedMinUnits.Count != 0) extraUNIT = adjustedMinUnits.Values.Min();
             foreach (KeyValuePair<TimeScalePresenationType, float> kv in adjustedMinUnits)
             {
-                KeyValuePair<TimeScalePresenationType, float> temp = kv;
                 // On an exact tie of the float values, the last matching key in enumeration order
                 // wins.
-                if (temp.Value == extraUNIT) pres = temp.Key;
+                if (kv.Value == extraUNIT) pres = kv.Key;
             }
 
 
@@ -708,9 +706,7 @@ namespace DataLayer.interaction
         }
         public DateTime CalculateDateTime(float x)
         {
-            DateTime possibility = calculateDateTime(x, true);
-
-            return possibility;
+            return calculateDateTime(x, true);
 
         }
 
@@ -1138,10 +1134,7 @@ namespace DataLayer.interaction
                         DayOfWeek firstDOW = DayOfWeek.Monday;
                         DateTime startDT = getWeekStartingOnMonday(periodStartTime);
                         DateTime endDT = getWeekStartingOnMonday(periodEndTime);
-                        double res = 0;
-                        double res2 = endDT.Subtract(startDT).TotalDays;
-                        res = res2 / 7;
-                        units = (int)res;
+                        units = (int)(endDT.Subtract(startDT).TotalDays / 7);
 
                     }
                     else
@@ -1240,9 +1233,7 @@ namespace DataLayer.interaction
                             CalendarWeekRule calWeekRule = info.DateTimeFormat.CalendarWeekRule;
                             DayOfWeek firstDOW = DayOfWeek.Monday;
                             DateTime startDT = getWeekStartingOnMonday(periodStartTime);
-                            double res = 0;
-                            double res2 = point.Subtract(startDT).TotalDays;
-                            res = res2 / 7;
+                            double res = point.Subtract(startDT).TotalDays / 7;
                             value = (int)(res * periodLength / steps); ;
                         }
                         else

@@ -1216,8 +1216,7 @@ namespace DataLayer.interaction
 
                     foreach (RowBorder rw in rowBorders)
                     {
-                        row = (RowBorder)rw;
-                        column.IntersectionHPoints.Add(row.Location.Y);
+                        column.IntersectionHPoints.Add(rw.Location.Y);
                     }
 
                     if (j != ColumnsWidth.Count)

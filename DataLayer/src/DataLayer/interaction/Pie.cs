@@ -125,20 +125,20 @@ namespace DataLayer.interaction
             // The segment ends at StartAngle and runs backwards by SweepAngle, e.g. start 90 and
             // sweep 30 draws from 60 to 90 degrees.
             float start = (float)(this.startAngle - this.sweepAngle);            
-            ArcPath.AddArc(ArcRectangle, (float)start, (float)this.sweepAngle);
+            ArcPath.AddArc(ArcRectangle, start, (float)this.sweepAngle);
 
             // A zero outer radius adds no pie, leaving Path empty unless an inner radius is set.
             if (OuterRadius > 0)
-                Path.AddPie(ArcRectangle, (float)start, (float)this.sweepAngle);
+                Path.AddPie(ArcRectangle, start, (float)this.sweepAngle);
             
             // An inner radius replaces the solid pie with a ring segment: the outer arc reversed,
             // then the inner arc, joined by closing the figure.
             if (InnerRadius > 0)
             {
                 this.Path = new GraphicsPath();
-                this.Path.AddArc(ArcRectangle,(float)start, (float)this.sweepAngle);
+                this.Path.AddArc(ArcRectangle,start, (float)this.sweepAngle);
                 this.Path.Reverse();
-                this.Path.AddArc(ArcRectangle2, (float)start, (float)this.sweepAngle);
+                this.Path.AddArc(ArcRectangle2, start, (float)this.sweepAngle);
                 this.Path.CloseAllFigures();
             }
         }

@@ -151,7 +151,7 @@ namespace DataLayer.interaction
             int pointsFrom = (currentCycle + 1) * pointsPerCycle;
             double polarCurrentPoint = currentCyclePos * (pointsFrom + pointsUpTo);
             int totalPoints = pointsPerCycle * numberOfCycles;
-            double angle = ((double)(totalPoints - polarCurrentPoint)) * 2 * Math.PI / ((double)pointsPerCycle);
+            double angle = (totalPoints - polarCurrentPoint) * 2 * Math.PI / ((double)pointsPerCycle);
             // Goes from 0 at the outer end of the point count toward 1 at its inner end, scaling
             // Radius around the centre at Left+Radius, Top+Radius.
             double radiusScale = 1 - ((totalPoints - polarCurrentPoint) / totalPoints);

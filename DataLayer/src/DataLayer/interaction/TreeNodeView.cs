@@ -31,8 +31,7 @@ namespace DataLayer.interaction
             set
             {
                 base.Top = value;
-                EventArgs eventArgs = new EventArgs();
-                TopChange(this, eventArgs);
+                TopChange(this, new EventArgs());
             }
         }
         public bool Layout = false;
@@ -664,14 +663,12 @@ namespace DataLayer.interaction
 
         private void TriggerCollapse()
         {
-            EventArgs e = new EventArgs();
-            Collapse(this, e);
+            Collapse(this, new EventArgs());
         }
 
         private void TriggerExpand()
         {
-            EventArgs e = new EventArgs();
-            Expand(this, e);
+            Expand(this, new EventArgs());
         }
 
         private void onTreeNodeViewMouseDown(object sender, MouseEventArgs e)
