@@ -169,12 +169,12 @@ namespace VisTool
 					}
 					break;
 				case Orientation.Rotate://Rotate
-					double iAngle = rotationAngle/180*Math.PI;
+					double angleRadians = rotationAngle/180*Math.PI;
 					// The rotated text box is offset so its centre lands on the control's centre.
 					// The rotated extents come from the width and height, projected with sin and
 					// cos of the angle.
-					g.TranslateTransform((this.ClientRectangle.Width+(float)(fStringHeight*Math.Sin(iAngle))-(float)(fStringLength*Math.Cos(iAngle)))/2,
-						(this.ClientRectangle.Height-(float)(fStringHeight*Math.Cos(iAngle))-(float)(fStringLength*Math.Sin(iAngle)))/2);
+					g.TranslateTransform((this.ClientRectangle.Width+(float)(fStringHeight*Math.Sin(angleRadians))-(float)(fStringLength*Math.Cos(angleRadians)))/2,
+						(this.ClientRectangle.Height-(float)(fStringHeight*Math.Cos(angleRadians))-(float)(fStringLength*Math.Sin(angleRadians)))/2);
 					// Rotation is applied after translation, so the string turns about its own
 					// top-left corner at the offset point.
 					g.RotateTransform((float)rotationAngle);

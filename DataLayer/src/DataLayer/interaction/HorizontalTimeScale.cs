@@ -9,7 +9,7 @@ namespace DataLayer.interaction
 	public class HorizontalTimeScale : Control
 	{
 		private ControlInstance controlInstance = null;
-		private List<VisTool.Canvas> values;
+		private List<VisTool.Canvas> extTickCanvasList;
 		public TimeScaleCanvas Canvas;
 		public List<Border> Borders;
 		public HScrollBar ScrollBar;
@@ -581,12 +581,12 @@ namespace DataLayer.interaction
 		
 		public List<VisTool.Canvas> extTickCanvases
 		{
-			get { return values; }
+			get { return extTickCanvasList; }
 			set
 			{
-				if (value != values)
+				if (value != extTickCanvasList)
 				{
-					// A null value throws here, before values is replaced.
+					// A null value throws here, before extTickCanvasList is replaced.
 					foreach (VisTool.Canvas c in value)
 					{
 						// The cast throws when guiInstance is not a Panel. The handler is added
@@ -596,7 +596,7 @@ namespace DataLayer.interaction
 						if (p != null)
 							p.Paint += new PaintEventHandler(paintExtTickMarksOnCanvas);
 					}
-					values = value;
+					extTickCanvasList = value;
 				}
 			}
 		}
