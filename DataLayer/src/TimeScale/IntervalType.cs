@@ -6,9 +6,8 @@ namespace TimeScale
 	};
 
 	/// <summary>
-	/// Parameter named maxDaysPerPixel is stored as minPxPerDay; Interval treats it as the smallest
-	/// pixels-per-day this layout accepts. Prefixes s, l and t select small, large and top tick
-	/// units.
+	/// Interval treats minPxPerDay as the smallest pixels-per-day this layout accepts. Prefixes
+	/// s, l and t select small, large and top tick units.
 	/// </summary>
 	public struct IntervalType
 	{
@@ -23,9 +22,9 @@ namespace TimeScale
 		public string LargeTagLabel;
 		public string TopLabel;
 
-		public IntervalType(double maxDaysPerPixel, UnitType sUnit, int sUnitCount,int sUnitRepeat, UnitType lUnit, int lUnitCount, int lUnitRepeat, UnitType tUnit, string LargeTagLabel, string TopLabel)
+		public IntervalType(double minPxPerDay, UnitType sUnit, int sUnitCount,int sUnitRepeat, UnitType lUnit, int lUnitCount, int lUnitRepeat, UnitType tUnit, string LargeTagLabel, string TopLabel)
 		{
-			minPxPerDay = maxDaysPerPixel;
+			this.minPxPerDay = minPxPerDay;
 			this.sUnit = sUnit;
 			this.sUnitCount = sUnitCount;
 			this.sUnitRepeat = sUnitRepeat;

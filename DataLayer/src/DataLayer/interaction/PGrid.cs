@@ -244,13 +244,13 @@ namespace DataLayer.interaction
         /// </summary>
         private void MouseDown(MouseEventArgs e)
         {
-            var cascade = 0;
+            var border = 0;
             bool row = false;
 
             oldX = e.X;
             oldY = e.Y;
 
-            checkBorder(out cascade, out row, oldX, oldY);
+            checkBorder(out border, out row, oldX, oldY);
 
             // A press during an active drag keeps the border chosen first.
             if (!dragging && !readyToDrag)
@@ -259,12 +259,12 @@ namespace DataLayer.interaction
 
                 if (row)
                 {
-                    rowDragging = cascade;
+                    rowDragging = border;
                     colDragging = -1;
                 }
                 else
                 {
-                    colDragging = cascade;
+                    colDragging = border;
                     rowDragging = -1;
                 }
                 
@@ -298,8 +298,8 @@ namespace DataLayer.interaction
         /// </summary>
         private void MouseMove(MouseEventArgs e)
         {
-            int d = 0;
-            int dc = 0;
+            int splitterTop = 0;
+            int splitterLeft = 0;
 			
 			// hoding the mouse and moving
             if (readyToDrag)
@@ -319,13 +319,13 @@ namespace DataLayer.interaction
 						// the splitter thickness.
 						if (rowDragging == 0)
 						{
-						finalY = d = Top + borderWeight + RowHeights[0] - minCellHeight - HSplitterResizer.Height;
+						finalY = splitterTop = Top + borderWeight + RowHeights[0] - minCellHeight - HSplitterResizer.Height;
 						}
 						else
 						{
                         // An inner border stops minCellHeight below the top of the row it resizes,
                         // found from the borders and heights of the rows above.
-                        finalY = d = Top + borderWeight*(rowDragging + 1) + minCellHeight + getPrev(rowDragging - 1, false);
+                        finalY = splitterTop = Top + borderWeight*(rowDragging + 1) + minCellHeight + getPrev(rowDragging - 1, false);
 						}
 					}
 					else
@@ -333,12 +333,12 @@ namespace DataLayer.interaction
 						finalY = e.Y;
 						// The splitter is a sibling in the parent, so the grid's Top is added to
 						// turn the local y into parent coordinates.
-						d = Top + finalY;
+						splitterTop = Top + finalY;
 					}
 					//set the position and visibility of HSplitterResizer to move with the mouse
 					HSplitterResizer.Visible = true;
 					HSplitterResizer.BringToFront();
-					HSplitterResizer.Top = d;
+					HSplitterResizer.Top = splitterTop;
 					VSplitterResizer.Visible = false;
 
 					dragging = true;
@@ -352,22 +352,22 @@ namespace DataLayer.interaction
 						// Same limit as the row case, measured along x.
 						if (colDragging == 0)
 						{
-						finalX = dc = Left + borderWeight + ColumnWidths[0] - minCellWidth - VSplitterResizer.Width;
+						finalX = splitterLeft = Left + borderWeight + ColumnWidths[0] - minCellWidth - VSplitterResizer.Width;
 						}
 						else
 						{
-                        finalX = dc = Left + borderWeight*(colDragging + 1) + minCellWidth + getPrev(colDragging - 1, true);
+                        finalX = splitterLeft = Left + borderWeight*(colDragging + 1) + minCellWidth + getPrev(colDragging - 1, true);
 						}
 					}
 					else
 					{
 						finalX = e.X;
 						// Grid-local x plus Left gives the parent x of the splitter.
-						dc = finalX + Left;
+						splitterLeft = finalX + Left;
 					}
 					VSplitterResizer.Visible = true;
                     VSplitterResizer.BringToFront();
-                    VSplitterResizer.Left = dc;
+                    VSplitterResizer.Left = splitterLeft;
 					HSplitterResizer.Visible = false;
 
 					dragging = true;
@@ -682,27 +682,27 @@ namespace DataLayer.interaction
             border = 0;
             row = false;
 
-            int cascadeH = 0;
-            int cascadeW = 0;
+            int rowBandBottom = 0;
+            int columnBandRight = 0;
 
-            int cell = BorderWeight;
+            int band = BorderWeight;
 
             // check the columns and the rows
             for (int j = 0; j <= ColumnWidths.Count; j++)
             {
                 for (int i = 0; i <= RowHeights.Count; i++)
                 {
-                    // Bottom of the border band before row i; the band spans cascadeH - cell to
-                    // cascadeH.
-                    cascadeH = cell*(i + 1) + (i == 0 ? 0 : RowHeights[i - 1] + getPrev(i - 1, false));
-                    cascadeW = cell*(j + 1) + (j == 0 ? 0 : ColumnWidths[j - 1] + getPrev(j - 1, true));
+                    // Bottom of the border band before row i; the band spans rowBandBottom - band
+                    // to rowBandBottom.
+                    rowBandBottom = band*(i + 1) + (i == 0 ? 0 : RowHeights[i - 1] + getPrev(i - 1, false));
+                    columnBandRight = band*(j + 1) + (j == 0 ? 0 : ColumnWidths[j - 1] + getPrev(j - 1, true));
 
-                    if (y >= cascadeH - cell && y <= cascadeH)
+                    if (y >= rowBandBottom - band && y <= rowBandBottom)
                     {
                         row = true;
                         border = i;
                     }
-                    else if (x >= cascadeW - cell && x <= cascadeW)
+                    else if (x >= columnBandRight - band && x <= columnBandRight)
                     {
                         row = false;
                         border = j;
@@ -862,14 +862,14 @@ namespace DataLayer.interaction
         /// </summary>
         private void adjustHeightValue()
         {
-            int cascade = 0;
+            int totalHeight = 0;
             if(panelCells != null)
             for (int i = 0; i < RowHeights.Count; i++)
             {
-                cascade += panelCells[0, i].GuiInstance.Height;
+                totalHeight += panelCells[0, i].GuiInstance.Height;
             }
             // The extra pixel matches the + 1 used when createCells sets Height.
-            if (cascade != 0) height = cascade + 1;
+            if (totalHeight != 0) height = totalHeight + 1;
         }
 
         #endregion
