@@ -98,8 +98,8 @@ namespace VisTool
       }
 
       /// <summary>
-      /// A property may be assigned when its formula is an Init formula or has not produced a value
-      /// yet; an unknown property is always assignable.
+      /// A property may be assigned when it has no formula, its formula is an Init formula or has not
+      /// produced a value yet; an unknown property is always assignable.
       /// </summary>
       public bool IsAssignable(string propertyName)
       {
@@ -112,7 +112,7 @@ namespace VisTool
                   InstanceProp instProp = propertyValues[prop.IntancePropIndex];
                   initialized = instProp.Initialized;
                   Expression formula = prop.expr;
-                  if (formula.Init || !initialized)
+                  if (formula == null || formula.Init || !initialized)
                       return true;
                   else
                       return false;
@@ -462,12 +462,12 @@ namespace VisTool
           }
           else
           {
-              // Other event formulas are re-evaluated on each firing; Scroll and Mouse events need
-              // their own delegate signatures to be accepted by AddEventHandler.
-              if (propName.ToUpper() == "SCROLL")
+              // Other event formulas are re-evaluated on each firing; events of the scroll and mouse
+              // handler types need their own delegate signatures to be accepted by AddEventHandler.
+              if (prop.PropertyEventSetter.EventHandlerType == typeof(ScrollEventHandler))
                   prop.PropertyEventSetter.AddEventHandler(renderedInstance,
                       new ScrollEventHandler((o, e) => prop.expr.Eval(context, tpl, Parser.RuntimeState.Default)));
-              else if (propName.ToUpper().StartsWith("MOUSE"))
+              else if (prop.PropertyEventSetter.EventHandlerType == typeof(MouseEventHandler))
                   prop.PropertyEventSetter.AddEventHandler(renderedInstance,
                       new MouseEventHandler((o, e) => prop.expr.Eval(context, tpl, Parser.RuntimeState.Default)));
               else

@@ -189,6 +189,8 @@ namespace VisTool
                             cType = TypeCode.Int32;
                         else if (c1 == TypeCode.DateTime && c2 == TypeCode.DateTime)
                             cType = TypeCode.DateTime;
+                        else if (c1 == TypeCode.Boolean && c2 == TypeCode.Boolean)
+                            cType = TypeCode.Boolean;
                         else if (c1 == TypeCode.String || c2 == TypeCode.String)
                             cType = TypeCode.String;
 
@@ -196,7 +198,11 @@ namespace VisTool
                         {
                             case TypeCode.Int16:
                             case TypeCode.Int32:
+                                // two integers, one held as another numeric type, compare as numbers
+                                if (c1 == c2)
+                                    return Convert.ToDouble(v1) == Convert.ToDouble(v2);
                                 return object.Equals(v1, v2);
+                            case TypeCode.Boolean:
                             case TypeCode.DateTime:
                                 return object.Equals(v1, v2);
                             case TypeCode.Double:
@@ -221,6 +227,8 @@ namespace VisTool
                             cType = TypeCode.Int32;
                         else if (c1 == TypeCode.DateTime && c2 == TypeCode.DateTime)
                             cType = TypeCode.DateTime;
+                        else if (c1 == TypeCode.Boolean && c2 == TypeCode.Boolean)
+                            cType = TypeCode.Boolean;
                         else if (c1 == TypeCode.String || c2 == TypeCode.String)
                             cType = TypeCode.String;
                         switch (cType)
@@ -228,7 +236,11 @@ namespace VisTool
                             case TypeCode.Int16:
                             case TypeCode.Int32:
                             case TypeCode.Int64:
+                                // two integers, one held as another numeric type, compare as numbers
+                                if (c1 == c2)
+                                    return Convert.ToDouble(v1) != Convert.ToDouble(v2);
                                 return !object.Equals(v1, v2);
+                            case TypeCode.Boolean:
                             case TypeCode.DateTime:
                                 return !object.Equals(v1, v2);
                             case TypeCode.Double:
@@ -801,6 +813,8 @@ namespace VisTool
             DataRow[] rows = ci.Row.GetParentRows(ADOrelationID);
             if (rows == null || rows.Length == 0)
                 rows = ci.Row.GetChildRows(ADOrelationID);
+            if (rows.Length == 0)
+                return null;
             targetRow = rows[0];
             Template target = tpl.FormTpl.Templates[targetTemplate];
             foreach (Bundle b in target.bundles)
@@ -929,8 +943,9 @@ namespace VisTool
 
                 for (int i = 0; i < r.FromKeys.Count; i++)
                 {
-                    sql += Regex.Replace(strFromKeysFields, r.FromKeysFields[i].ToString().Replace(".", "\\."), curAlias + "." + r.FromKeysFields[i].field, RegexOptions.IgnoreCase);
+                    strFromKeysFields = Regex.Replace(strFromKeysFields, r.FromKeysFields[i].ToString().Replace(".", "\\."), curAlias + "." + r.FromKeysFields[i].field, RegexOptions.IgnoreCase);
                 }
+                sql += strFromKeysFields;
             }
             else
             {
@@ -1042,7 +1057,7 @@ namespace VisTool
             if (obj is string)
                 sb.Append(((string)obj).Replace("\"", "\"\""));
             else
-                sb.Append(obj.ToString());
+                sb.Append(Convert.ToString(obj, System.Globalization.CultureInfo.InvariantCulture));
             sb.Append(quote);
 
             return sb;

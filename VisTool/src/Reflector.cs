@@ -130,14 +130,13 @@ namespace VisTool
                 PI = target.GetType().GetProperty(pi.Name);
                 if (PI != null)
                 {
-                    // The switch is on the declaring class's type code, not on the property type,
-                    // so for ordinary classes neither case matches.
-                    switch (Type.GetTypeCode(pi.DeclaringType))
+                    // A string target takes the text, an integer target its parsed value.
+                    switch (Type.GetTypeCode(PI.PropertyType))
                     {
-                        case TypeCode.Int32:
+                        case TypeCode.String:
                             PI.SetValue(target, pi.GetValue(model, null), null);
                             break;
-                        case TypeCode.String:
+                        case TypeCode.Int32:
                             PI.SetValue(target, int.Parse((string)pi.GetValue(model, null)), null);
                             break;
                     }

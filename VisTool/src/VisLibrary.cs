@@ -135,7 +135,7 @@ namespace VisTool
 		compPars.GenerateInMemory = false;
 		compPars.TreatWarningsAsErrors = false;
 		CompilerResults res = provider.CompileAssemblyFromFile(compPars, csFilePath);
-		// CodeDom puts warnings in Errors too, so a warning alone makes this method return false.
+		// CodeDom puts warnings in Errors too; only errors make this method return false.
 		if (res.Errors.Count > 0)
 		{
 			Debug.Print("Errors building {0} into {1}", csFilePath, res.PathToAssembly);
@@ -143,7 +143,7 @@ namespace VisTool
 				Debug.Print("  {0}", ce.ToString());
 		}
 		// Return value of True signals success
-		return res.Errors.Count > 0 ? false : true;
+		return res.Errors.HasErrors ? false : true;
 	}
 
 	/// <summary>
@@ -942,7 +942,9 @@ createUnboundInstances:
 		Template foundTemplate = GetTemplate(template.FormTpl.Name, newName);
 		if (foundTemplate != null)
 			throw new Exception("Not possible to rename template because there already exists a template with that name");
+		template.FormTpl.Templates.Remove(template.Name);
 		template.Name = newName;
+		template.FormTpl.Templates.Add(newName, template);
 		template.FormTpl.IsDirty = true;
 	}
 

@@ -25,8 +25,8 @@ namespace System.Data.OleDb
 
         /// <summary>
         /// Outside '...', [...] and `...`: "text" becomes 'text' ("" is one ", ' is doubled),
-        /// #date# becomes 'yyyy-MM-dd HH:mm:ss' (read in the current culture, then the invariant
-        /// one; left as it is when neither reads it), and SELECT TOP n drops TOP n and ends that
+        /// #date# becomes 'yyyy-MM-dd HH:mm:ss' (read in the invariant culture, month first as Jet
+        /// reads it, then the current one; left as it is when neither reads it), and SELECT TOP n drops TOP n and ends that
         /// SELECT, at its own parenthesis level, with LIMIT n.
         /// </summary>
         internal static string Translate(string sql)
@@ -108,8 +108,8 @@ namespace System.Data.OleDb
 
         private static bool readDate(string text, out DateTime date)
         {
-            return DateTime.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.AllowWhiteSpaces, out date)
-                || DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces, out date);
+            return DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces, out date)
+                || DateTime.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.AllowWhiteSpaces, out date);
         }
 
         /// <summary>

@@ -64,23 +64,33 @@ namespace VisLibrary.Tests
         [Fact]
         public void Operators()
         {
-            FormTemplate frm = OpenLabel("Ops", "V1: Not False\nV2: False Or True\nV3: True Xor True\nV4: 7.5 \\ 2\nV5: \"Abc\" Like \"a?[a-c]\"\nV6: +5\nV7: 1 +\nV8: 1 = 1.0\nV9: 1 <> 1.0\n");
-            Assert.Equal(new object[] { true, true, false, 4, true, 5, true, false }, Values(frm, "a", "V1", "V2", "V3", "V4", "V5", "V6", "V8", "V9"));
+            FormTemplate frm = OpenLabel("Ops", "V1: Not False\nV2: False Or True\nV3: True Xor True\nV4: 7.5 \\ 2\nV5: \"Abc\" Like \"a?[a-c]\"\nV6: +5\nV7: 1 +\nV8: 1 = 1.0\nV9: 1 <> 1.0\nV10: True = True\nV11: True <> True\n");
+            Assert.Equal(new object[] { true, true, false, 4, true, 5, true, false, true, false }, Values(frm, "a", "V1", "V2", "V3", "V4", "V5", "V6", "V8", "V9", "V10", "V11"));
             AssertError("Ops", "a", "V7", "Operand expected");
+            // integers that the host hands in as other numeric types compare as numbers
+            File.WriteAllText(Path.Combine(dir, "Host.vis"), "Text: \"x\"\n----------\nLabel: a\nV1: Param[0] = 5\nV2: Param[1] <> 5\n");
+            int bundle;
+            Assert.Equal(new object[] { true, false }, Values(VisEngine.OpenForm("Host", new object[] { 5m, (short)5 }, out bundle), "a", "V1", "V2"));
         }
 
         [Fact]
         public void StatementsAndEvents()
         {
             FormTemplate frm = Open("Code", "Code.vis", "Text: \"x\"\n----------\nLabel: a\nClick: CS.OnClick()\n----------\nLabel: b\nClick: !CS.OnClick()\n"
-                    + "----------\nButton: c\nClicks: Init 0\nClick: Me.Text = \"clicked\", Me.Clicks = Me.Clicks + 1, Parent.Text = \"form\"\nV1: Refresh()\n",
-                "Code.cs", "namespace Code { public class Code { public static void OnClick(object sender, System.EventArgs e) { ((System.Windows.Forms.Control)sender).Text = \"by code\"; } } }",
+                    + "----------\nButton: c\nClicks: Init 0\nClick: Me.Text = \"clicked\", Me.Clicks = Me.Clicks + 1, Parent.Text = \"form\"\nV1: Refresh()\n"
+                    + "----------\nLabel: d\nMouseEnter: Me.Text = \"entered\"\n----------\nTrackBar: e\nMoves: Init 0\nScroll: Me.Moves = Me.Moves + 1\n",
+                "Code.cs", "#warning a warning alone is no failure\nnamespace Code { public class Code { public static void OnClick(object sender, System.EventArgs e) { ((System.Windows.Forms.Control)sender).Text = \"by code\"; } } }",
                 "Code.csproj", "<Project><ItemGroup><Reference Include=\"System\" /><Reference Include=\"System.Windows.Forms\" /><Reference Include=\"VisLibrary\" /></ItemGroup></Project>");
             MethodInfo onClick = typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance);
             foreach (string t in new[] { "a", "b", "c" })
                 onClick.Invoke(Instances(frm, t)[0].guiInstance, new object[] { EventArgs.Empty });
             Assert.Equal(new[] { "by code", "by code", "clicked", "form" }, new[] { "a", "b", "c", "Code" }.SelectMany(t => Texts(frm, t)));
             Assert.Equal(new object[] { 1 }, Values(frm, "c", "Clicks"));
+            typeof(Control).GetMethod("OnMouseEnter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Instances(frm, "d")[0].guiInstance, new object[] { EventArgs.Empty });
+            typeof(System.Windows.Forms.TrackBar).GetMethod("OnScroll", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Instances(frm, "e")[0].guiInstance, new object[] { EventArgs.Empty });
+            Assert.Equal(new[] { "entered" }, Texts(frm, "d"));
+            Assert.Equal(new object[] { 1 }, Values(frm, "e", "Moves"));
+            Assert.True(VisEngine.CompileUserCode(dir + "\\Code.vis"));
             AssertError("Code", "c", "V1", "Cannot be used in expressions");
         }
 
@@ -94,6 +104,7 @@ namespace VisLibrary.Tests
             VisEngine.FormRefresh(frm, Parser.RuntimeState.ValueChange);
             Assert.Equal(new object[] { new object[] { 5, null }, new object[] { null, 6 } }, Values(frm, "a", "V1", "V2"));
             AssertError("Lists", "a", "V3", "Operand expected");
+            Assert.True(Instances(frm, "a")[0].IsAssignable("V3"));
         }
 
         [Fact]
@@ -106,6 +117,11 @@ namespace VisLibrary.Tests
                 FormTemplate frm = OpenLabel("Funcs", "V1: Rnd(1, 2)\nV2: Day(\"2012-01-05\")\nV3: 1.5 * 2\nV4: #24-12-2012 10:55#\nV5: Day(\"someday\")\nV6: System.Left(\"abc\", 4)\n");
                 Assert.Equal(new object[] { 1, 5, 3.0, new DateTime(2012, 12, 24, 10, 55, 0), "abc" }, Values(frm, "a", "V1", "V2", "V3", "V4", "V6"));
                 AssertError("Funcs", "a", "V5", "");  // Mono words this message by culture
+                // a date and a number put into a query are written as Jet reads them, whatever the culture
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("da-DK");
+                frm = Open("Query", "Query.vis", "Text: \"x\"\nD: #2012-03-04#\nN: 2.5\n----------\nLabel: a\nDataSource: Visit Where Day < Parent.D Order By Day\nText: Reason\n"
+                    + "----------\nLabel: b\nDataSource: Visit Where VisitId < Parent.N Order By Day\nText: Reason\n");
+                Assert.Equal(new[] { "Check-up", "Flu", "Check-up", "Flu" }, Texts(frm, "a").Concat(Texts(frm, "b")));
             }
             finally
             {
@@ -118,8 +134,9 @@ namespace VisLibrary.Tests
         {
             FormTemplate frm = Open("Names", "Names.vis", "Text: Name\n----------\nLabel: pat\nDataSource: Map.Patient Order By Name\n"
                 + "Text: Templates.vis.Text & \"/\" & Name\nV1: Visits\nV2: DataSource\n----------\nLabel: vis\nDataSource: Visit Order By Day\nText: Visit.Doctor.Name & \"/\" & Owner.Name\n"
-                + "----------\nLabel: own\nDataSource: Visit Order By Day\nText: Owner.Name\nV3: Owner.Gp.Name\n----------\nLabel: gp\nDataSource: Visit Order By Day\nText: Owner.Gp.Name\n----------\nLabel: gp2\nDataSource: Visit Order By Day\nText: Owner.Patient.Gp.Name\n----------\nLabel: rsn\nParent: pat\nDataSource: Parent.Visits\n----------\nLabel: yr\nParent: rsn\nText: Year(Born)\n",
-                "Clinic.vism", File.ReadAllText(MapTests.ClinicMap) + "----------\ntable: Patient\nGp: one, JOIN Doctor ON Patient.Id = Doctor.Id\n");
+                + "----------\nLabel: own\nDataSource: Visit Order By Day\nText: Owner.Name\nV3: Owner.Gp.Name\n----------\nLabel: gp\nDataSource: Visit Order By Day\nText: Owner.Gp.Name\n----------\nLabel: gp2\nDataSource: Visit Order By Day\nText: Owner.Patient.Gp.Name\n----------\nLabel: rsn\nParent: pat\nDataSource: Parent.Visits\n----------\nLabel: yr\nParent: rsn\nText: Year(Born)\n"
+                + "----------\nLabel: doc\nDataSource: Doctor Order By Id\nText: Name\n----------\nLabel: cj\nDataSource: Patient Order By Id\nText: Me-=doc.Text\n",
+                "Clinic.vism", File.ReadAllText(MapTests.ClinicMap) + "----------\ntable: Patient\nGp: one, JOIN Doctor ON Patient.Id = Doctor.Id\nDoctor: one, JOIN Doctor ON Patient.Id = Doctor.Id\n");
             Assert.Equal(new[] { "Names" }, Texts(frm, "Names"));
             Assert.Equal(new[] { "Dr. Hansen/Anna Berg/Anna Berg", "Dr. Hansen/Anna Berg/Carl Dahl", "Dr. Hansen/Anna Berg/Eva Frost" }, Texts(frm, "pat"));
             // two many-to-one relations in one formula, each joined once
@@ -131,6 +148,9 @@ namespace VisLibrary.Tests
                 Assert.Equal(new[] { "Dr. Hansen", "Dr. Hansen", "Dr. Lund", "", "" }, Texts(frm, t));
             // a field of the grandparent's record, two levels up
             Assert.Equal(new[] { "1970", "1970", "1985", "1992", "1992" }, Texts(frm, "yr"));
+            // a control join finds the doctor's label of the same id, and none for the third patient
+            Assert.Equal(new[] { "Dr. Hansen", "Dr. Lund", "" }, Texts(frm, "cj"));
+            Assert.DoesNotContain(ErrorLogging.Errors, e => e.templateName == "cj" && e.ErrorMessage.StartsWith("Index"));
             AssertError("Names", "pat", "V1", "Cannot join with the left side");
             AssertError("Names", "pat", "V2", "Unknown identifier");
         }

@@ -138,6 +138,9 @@ namespace VisLibrary.Tests
             Assert.True(lbl.Properties["BackColor"].Formula == "3" && lbl.Properties["BackColor"].PropertyType == ProprtyKind.GUI);
             Assert.True(VisEngine.RenameTemplateProperty(lbl, lbl.Properties["BackColor"], "Speed"));
             Assert.Equal(ProprtyKind.Designer, lbl.Properties["Speed"].PropertyType);
+            // a renamed template is found under its new name only
+            VisEngine.RenameTemplate(lbl, "lblNote");
+            Assert.True(frm.Templates["lblNote"] == lbl && !frm.Templates.ContainsKey("lbl"));
         }
 
         [Fact]
