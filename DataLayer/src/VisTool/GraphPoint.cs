@@ -340,7 +340,7 @@ namespace VisTool
 	if (dist > 0) frac = frac - pointSize/dist/2;
 	if (frac < 0) frac = 0;
 	p.AddLine(new Point(RelativeX(hPos), RelativeY(vPos)),
-		  new Point(nxt.RelativeX(hPos +(int)(frac * dx)), nxt.RelativeY(vPos +(int)(frac * dy))));
+		  new Point(RelativeX(hPos +(int)(frac * dx)), RelativeY(vPos +(int)(frac * dy))));
 	e.Graphics.DrawPath(pen, p);
 	// The path is reset so the circle drawn below does not also stroke the line.
 	p.Reset();

@@ -12,6 +12,7 @@ namespace WinStudio
         TemplateProperty property;
         string oldName;
         string newName;
+        string oldType;
 
         public ChangePropertyNameCommand(TemplateProperty property, string newName)
         {
@@ -26,6 +27,7 @@ namespace WinStudio
             // The match is case-insensitive.
             if (key.ToUpper().Equals("NAME"))
             {
+                oldType = property.tpl.Info.Type.Name;
                 NameProperty(property, newName);
             }
             else
@@ -41,9 +43,7 @@ namespace WinStudio
             var key = property.Name;
             if (key.ToUpper().Equals("NAME"))
             {
-                // The Name branch applies newName again both ways, so Undo does not go back to an
-                // earlier type.
-                NameProperty(property, newName);
+                NameProperty(property, oldType);
             }
             else
             {

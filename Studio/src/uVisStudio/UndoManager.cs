@@ -892,9 +892,7 @@ namespace uVisStudio
             template = template.LookUp();
             if (template == null) return false;
             PropInfo info;
-            // The lookup goes through the old property's template rather than the freshly
-            // looked-up one, so it depends on that reference still being valid.
-            property = TplProperty.GetTemplateProperty(property.tpl, propName, out info);
+            property = TplProperty.GetTemplateProperty(template, propName, out info);
             if (property == null || ChangeProperty(property, oldFormula) == null)
                 return false;
             else

@@ -41,7 +41,7 @@ namespace WinStudio.VisExplorer
         public void AddTemplate(Template template)
         {
             // Templates and the child nodes are kept in step one to one; ManageTemplates compares
-            // Templates.Count with the form's count to decide whether to rebuild.
+            // Templates and the node texts with the form's templates to decide whether to rebuild.
             Templates.Add(template);
             TemplateViewItem templateViewItem = new TemplateViewItem();
             // Index 2 is the document image that VisExplorer loads third into the tree's
@@ -77,8 +77,8 @@ namespace WinStudio.VisExplorer
         /// </summary>
         public void RemoveTemplates()
         {
-            // Both collections are cleared together so the count comparison in ManageTemplates
-            // stays meaningful.
+            // Both collections are cleared together so the comparison in ManageTemplates stays
+            // meaningful.
             Templates.Clear();
             Nodes.Clear();
         }

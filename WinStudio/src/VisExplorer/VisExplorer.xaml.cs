@@ -215,8 +215,8 @@ namespace WinStudio.VisExplorer
                     if (VisEngine.Forms.ContainsKey(protopyteName))
                     {
                         FormTemplate formTemplate = VisEngine.Forms[protopyteName];
-                        //only re-add if templates are changed.
-                        if (formTemplate.Templates.Count != fileViewItem.Templates.Count)
+                        //only re-add if templates are changed: added, removed, replaced or renamed.
+                        if (!formTemplate.Templates.Values.SequenceEqual(fileViewItem.Templates) || fileViewItem.Nodes.Cast<TemplateViewItem>().Any(n => n.Text != n.Template.Name))
                         {
                             fileViewItem.RemoveTemplates();
                             foreach (KeyValuePair<string, Template> pair in formTemplate.Templates)

@@ -174,7 +174,7 @@ namespace uVisStudio.VisPropertyBox
             if (instance == null || instance.guiInstance == null || instance.guiInstance.IsDisposed) 
             {
                 instance = null;
-                if (tpl.RowBundle != null && tpl.RowBundle.Instances.Count > 0)
+                if (tpl != null && tpl.RowBundle != null && tpl.RowBundle.Instances.Count > 0)
                     instance = tpl.RowBundle.Instances[0];
             }
 
@@ -311,14 +311,14 @@ namespace uVisStudio.VisPropertyBox
                 {
                     studioProp = new RowsProperty(template, tplPropVal, instance);
                 }
-                else if (tplPropVal.Formula != null || tplPropVal.PropInfo.VisAttribute.ShowInitially)
+                else if (tplPropVal.Formula != null || tplPropVal.PropInfo.VisAttribute?.ShowInitially == true)
                 {
                     studioProp = new StudioProperty(template, tplPropVal, instance);
                 }
                 else continue;
 
                 studioProp.attr = tplPropVal.PropInfo.VisAttribute;
-                propertyCategory = tplPropVal.PropInfo.VisAttribute.PropertyCategory;
+                propertyCategory = studioProp.attr?.PropertyCategory;
                 // A property without VisPropAtt gets a default one with Position 0, so it sorts
                 // before Type (Position 2) in its category.
                 if (studioProp.attr == null)
@@ -332,7 +332,7 @@ namespace uVisStudio.VisPropertyBox
 
             foreach (TemplateProperty tplPropEvt in template.evtPropArray)
             {
-                if (tplPropEvt.Formula != null || tplPropEvt.PropInfo.VisAttribute.ShowInitially)
+                if (tplPropEvt.Formula != null || tplPropEvt.PropInfo.VisAttribute?.ShowInitially == true)
                 {
                     studioProp = new StudioProperty(template, tplPropEvt, instance);
                     studioProp.attr = tplPropEvt.PropInfo.VisAttribute;
