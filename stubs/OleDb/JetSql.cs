@@ -26,8 +26,8 @@ namespace System.Data.OleDb
         /// <summary>
         /// Outside '...', [...] and `...`: "text" becomes 'text' ("" is one ", ' is doubled),
         /// #date# becomes 'yyyy-MM-dd HH:mm:ss' (read in the invariant culture, month first as Jet
-        /// reads it, then the current one; left as it is when neither reads it), and SELECT TOP n drops TOP n and ends that
-        /// SELECT, at its own parenthesis level, with LIMIT n.
+        /// reads it, then the current one; left as it is when neither reads it), and SELECT TOP n
+        /// drops TOP n and ends that SELECT, at its own parenthesis level, with LIMIT n.
         /// </summary>
         internal static string Translate(string sql)
         {
